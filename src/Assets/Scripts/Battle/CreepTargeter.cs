@@ -1,0 +1,7 @@
+public class CreepTargeter : Targeter
+{
+    public override Target GetTarget(BridafenCharacter me)
+    {
+        return null;
+    }
+}

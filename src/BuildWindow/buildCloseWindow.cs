@@ -1,0 +1,14 @@
+using UnityEngine;
+
+
+public class BuildClosedWindow : CModalWindow
+{
+
+    // the speechbubble
+    public UILabel m_speechText;
+
+    public string Text
+    {
+        set { m_speechText.text = value; }
+    }
+}

@@ -1,0 +1,5 @@
+public class CampHeroItem
+{
+	public CHeroItem m_hero;
+	public Camp m_camp;
+}

@@ -1,0 +1,26 @@
+using UnityEngine;
+
+public class MessagePassThru : MonoBehaviour
+{
+	public bool Click = true;
+	public bool Press = true;
+	
+	public string ClickFunc = "OnClick";
+	public string PressFunc = "OnPress";
+	
+	void OnClick()
+	{
+		if( !Click ) return;
+		
+		GameObject go = transform.parent.gameObject;
+		UICamera.Notify( go , ClickFunc , null );
+	}
+	
+	void OnPress( bool down )
+	{
+		if( !Press ) return;
+
+		GameObject go = transform.parent.gameObject;
+		UICamera.Notify( go , PressFunc , down );
+	}
+}
