@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
 using DataEditor;
-using customs;
 
 public partial class BridafenGameBoard : CWindow
 {    

@@ -1,4 +1,3 @@
-using BridafenHoudiniShared;
 using DataEditor;
 using System;
 using System.Collections;
@@ -10,9 +9,6 @@ using IMCommon.LootCrate;
 
 public partial class BridafenGameFlow : MonoBehaviour {
     #region Callback classes
-    public delegate void EvolveCallback(bool success, CHeroItem hi);
-    public delegate void EvolveMinionCallback(bool success, CMinionItem mi);
-    public delegate void LootCallback();    
     #endregion
 
     #region Helper functions

@@ -1,11 +1,9 @@
-using FixedPointy;
 using MiniJSON;
 using PlayerData;
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using Zios.Serializer;
 
 public class EvolutionWindow : CWindow
 {

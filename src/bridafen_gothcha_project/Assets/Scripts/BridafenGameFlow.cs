@@ -3,11 +3,9 @@ using System.Collections;
 using System.Collections.Generic;
 using System;
 using System.IO;
-using System.Runtime.Remoting.Metadata.W3cXsd2001;
 using Mobage;
 using DataEditor;
 using RalveZo;
-using BridafenBattleEngine;
 using IdolyticsLib;
 
 public partial class BridafenGameFlow : MonoBehaviour

@@ -2,7 +2,6 @@ using UnityEngine;
 using System;
 using System.Collections.Generic;
 using ExitGames.Client.Photon;
-using SolnoVik;
 
 public class SocialInventoryWindow : InventoryWindow {
 	public static SocialInventoryWindow s_socialInventoryWindow;

@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.Xml.Serialization;
 using RalveZo;
 using DataEditor;
-using RepeatButtonUI;
 
 public partial class BridafenGameBoard : CWindow
 {

@@ -1,6 +1,5 @@
 using UnityEngine;
 using RalveZo;
-using IMBE.Battle;
 
 public class MonsterCollectionUI : MonoBehaviour
 {

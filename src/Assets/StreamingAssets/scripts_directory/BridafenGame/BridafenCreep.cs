@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Collections.Generic;
 using System;
 
-using RO;
 
 public class BridafenCreep : BridafenCharacter
 {

@@ -3,7 +3,6 @@ using System.Linq;
 using System.Xml.Serialization;
 using System.Collections.Generic;
 using UnityEngine;
-using Zenmetor.PlatformUnity;
 
 public class COpponent
 {

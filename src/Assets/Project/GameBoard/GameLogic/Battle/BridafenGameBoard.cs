@@ -1,14 +1,12 @@
 using System;
 using System.Collections.Generic;
-using AcedLogic;
 using ExitGames.Client.Photon;
 using UnityEngine;
 using CodeStage.AntiCheat.ObscuredTypes;
 using System.Linq.Expressions;
-using P31RestKit;
 using JetBrains.Annotations;
 
-public class BridafenGameBoard : CWindow
+public partial class BridafenGameBoard : CWindow
 {
     private void GameUpdateTick(int totalElapsedTicks)
     {
