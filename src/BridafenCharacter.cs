@@ -422,7 +422,7 @@ public class BridafenCharacter : MonoBehaviour
 	{
 		for (StatusEffectData walkStatusEffect = m_data; walkStatusEffect != null; walkStatusEffect = walkStatusEffect.m_nextStatusEffect)
 		{
-			if (walkStatusEffect.statusType == eStatusType.None)
+			if (walkStatusEffect.statusType == StatusType.kNone)
 			{
 				continue;
 			}

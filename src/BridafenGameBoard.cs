@@ -8,6 +8,8 @@ public partial class BridafenGameBoard : CWindow
     {
         kSetup,
         kPlay,
+        kSelectMode,
+        kMapEditor,
     }
     private enum MouseState
     {

@@ -4,8 +4,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using IMCommon;
-using IMCommon.LootCrate;
 
 public partial class BridafenGameFlow : MonoBehaviour {
     #region Callback classes
@@ -728,14 +726,14 @@ public partial class BridafenGameFlow : MonoBehaviour {
             
             case 4:
                 // Dinner with Mada.  "Kyou wa...ramen wo tabemashou.  Okasan! Ramen wo tabemasu." - "Let's eat some ramen!"
-                if (BridafenGlobalVariables.s_globalVariables.TutorialStep < (int)TutorialStepsStoryMode.DINNER_WITH_MADA)
-                    BridafenGlobalVariables.s_globalVariables.TutorialStep = (int)TutorialStepsStoryMode.DINNER_WITH_MADA;
+                if (BridafenGlobalVariables.s_globalVariables.TutorialStep < (int)eTutorialStep.DINNER_WITH_MADA)
+                    BridafenGlobalVariables.s_globalVariables.TutorialStep = (int)eTutorialStep.DINNER_WITH_MADA;
                 break;
             case 7:
                 // Fight Water Dragon (for the first time)
-                if (BridafenGlobalVariables.s_globalVariables.TutorialStep < (int)TutorialStepsStoryMode.START_FOURTH_BATTLE)
+                if (BridafenGlobalVariables.s_globalVariables.TutorialStep < (int)eTutorialStep.START_FOURTH_BATTLE)
                     // Don't advance the tutorial step yet, the player needs to actually enter their second tap battle first.
-                    BridafenGlobalVariables.s_globalVariables.TutorialStep = (int)TutorialStepsStoryMode.FIGHT_WATER_DRAGON;
+                    BridafenGlobalVariables.s_globalVariables.TutorialStep = (int)eTutorialStep.FIGHT_WATER_DRAGON;
                 break;
             }
         }

@@ -7,6 +7,14 @@ public class MessagePassThru : MonoBehaviour
 	
 	public string ClickFunc = "OnClick";
 	public string PressFunc = "OnPress";
+
+	public enum Trigger { OnClick, OnPress }
+
+	/** Pass on the clicks only, or the presses only. */
+	public Trigger trigger {
+		get { return Click ? Trigger.OnClick : Trigger.OnPress; }
+		set { Click = value == Trigger.OnClick; Press = value == Trigger.OnPress; }
+	}
 	
 	void OnClick()
 	{

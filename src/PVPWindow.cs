@@ -145,7 +145,7 @@ public class PVPWindow : CModalWindow
                     "You do not have enough energy to play Qube Duels.  You can get some more at the Marqetplace.", 
                     IdolLanguage.Get("gb.start.ok"), IdolLanguage.Get("gb.click.store"), null, OpenStoreToItems, false);
             }
-            else if (BridafenGlobalVariables.s_globalVariables.Player.GetCurrency(Currency.cubes) > BridafenGlobalVariables.s_globalVariables.Player.MaxCubes)
+            else if (BridafenGlobalVariables.s_globalVariables.Player.GetCurrency(eCurrencyType.kBlueCubes) > BridafenGlobalVariables.s_globalVariables.Player.MaxCubes)
             {
                 CUIManager.Singleton.EnableDialog(IdolLanguage.Get("gb.start.title1"), IdolLanguage.Get("gb.start.msg1"), "No", "Yes", null, FindGameConfirmed);
             }

@@ -122,7 +122,7 @@ public class AchievementWindow : CWindow {
         }
 
         if (m_currentCubes != null) {
-            m_currentCubes.text = string.Format("{0:n0}", BridafenGlobalVariables.s_globalVariables.Player.GetCurrency(DatabaseObject.eCurrency.kMystery));
+            m_currentCubes.text = string.Format("{0:n0}", BridafenGlobalVariables.s_globalVariables.Player.GetCurrency(eCurrencyType.kBlueCubes));
         }
     }
 

@@ -34,7 +34,7 @@ public class BridafenRanged : BridafenHero
 	
 	public override void Spawned(RalveZo.PlacementSpot spot)
 	{
-		if(m_rangedCharacterData.m_heroDefinition.m_charType == (int)HeroTypes.kTimeCat)
+		if(m_rangedCharacterData.m_heroDefinition.m_charType == (int)eCharType.kTimeCat)
 		{
 			BridafenGlobalVariables.s_globalVariables.Player.FlagAchievement(EngineData.TrackerAchievements_Param_achievement_id.first_timecat_encounter);
 		}

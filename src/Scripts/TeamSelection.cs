@@ -273,7 +273,7 @@ public class TeamSelection : MonoBehaviour
         }
     }
 
-    public void SetupMinionsTeam(List<CMinionItem> minions, bool resetScroll)
+    public void SetupMinionsTeam(List<CMinionItem> minions, bool resetScroll = false)
     {
         m_heroes = false;
 

@@ -179,7 +179,7 @@ public class HelpWindow : CModalWindow
     {
         base.OnOpen();
 
-        if (BridafenGameBoard.s_gameBoard.m_levelMode != RalveZo.eLevelMode.kMultiplayer)
+        if (BridafenGameBoard.s_gameBoard.m_levelMode != eLevelMode.kMultiplayer)
         {
             BridafenGameBoard.s_gameBoard.UiPause = true;
         }

@@ -336,7 +336,7 @@ public class TutorialManager : MonoBehaviour
 				for (int k = 0; k < tutorialEntry2.m_nextEntriesToQueue.Count; k++)
 				{
 					TutorialEntry tutorialEntry3 = m_tutorialEntries[tutorialEntry2.m_nextEntriesToQueue[k]];
-					if (tutorialEntry3.m_isValidCall == TutorialBoolMethodCall.kNone || tutorialEntry3.CallBoolUtilMethod(tutorialEntry3.m_isValidCall))
+					if (tutorialEntry3.m_isValidCall == TutorialEntryData.BoolUtilMethod.kNone || tutorialEntry3.CallBoolUtilMethod(tutorialEntry3.m_isValidCall))
 					{
 						int num = tutorialEntry2.m_nextEntriesToQueue[k];
 						TutorialEntry tutorialEntry4 = m_tutorialEntries[num];
@@ -387,7 +387,7 @@ public class TutorialManager : MonoBehaviour
 		for (int i = 0; i < invalidEntry.m_nextEntriesToQueue.Count; i++)
 		{
 			TutorialEntry tutorialEntry = m_tutorialEntries[invalidEntry.m_nextEntriesToQueue[i]];
-			if (tutorialEntry.m_isValidCall == TutorialBoolMethodCall.kNone || tutorialEntry.CallBoolUtilMethod(tutorialEntry.m_isValidCall))
+			if (tutorialEntry.m_isValidCall == TutorialEntryData.BoolUtilMethod.kNone || tutorialEntry.CallBoolUtilMethod(tutorialEntry.m_isValidCall))
 			{
 				list.Add(invalidEntry.m_nextEntriesToQueue[i]);
 			}
@@ -813,11 +813,11 @@ public class TutorialManager : MonoBehaviour
 		DebugConsole.LogError("Shutting down the tutorial");
 		if (BridafenGameboardUi.Singleton() != null)
 		{
-			BridafenGameboardUi.Singleton().EnableInput(isEnabled: true);
+			BridafenGameboardUi.Singleton().EnableInput(true);
 		}
 		if (BridafenGameBoard.s_gameBoard != null)
 		{
-			BridafenGameBoard.s_gameBoard.EnableInput(isEnabled: true);
+			BridafenGameBoard.s_gameBoard.EnableInput(true);
 		}
 		if (TickManager.s_tickManager != null)
 		{
@@ -859,8 +859,8 @@ public class TutorialManager : MonoBehaviour
 	public void Logout()
 	{
 		m_initialized = false;
-		BridafenGameboardUi.Singleton().EnableInput(isEnabled: true);
-		BridafenGameBoard.s_gameBoard.EnableInput(isEnabled: true);
+		BridafenGameboardUi.Singleton().EnableInput(true);
+		BridafenGameBoard.s_gameBoard.EnableInput(true);
 		BridafenGameBoard.s_gameBoard.UiPause = false;
 		LockScreen(locked: false);
 		ClearCurrentTutorialEntries();
@@ -907,7 +907,7 @@ public class TutorialManager : MonoBehaviour
 			m_runningDynamicEntryRoutine = false;
 			yield break;
 		}
-		if (!BridafenGlobalVariables.s_globalVariables.m_globalPtrData.m_evolutionTutorialCompletedFlag.GetBool() && BridafenGlobalVariables.s_globalVariables.TutorialStep >= 21 && BridafenGlobalVariables.s_globalVariables.Player.GetCurrency(CPlayer.CurrencyType.kSoft) >= 3500 && BridafenGlobalVariables.s_globalVariables.m_globalPtrData.GetQuestFlag("WinFlag_00_10_Easy").GetBool() && BridafenGlobalVariables.s_globalVariables.Player.m_heroes.Exists((CHeroItem a) => a.m_evolvable))
+		if (!BridafenGlobalVariables.s_globalVariables.m_globalPtrData.m_evolutionTutorialCompletedFlag.GetBool() && BridafenGlobalVariables.s_globalVariables.TutorialStep >= 21 && BridafenGlobalVariables.s_globalVariables.Player.GetCurrency(eCurrencyType.kBlueCubes) >= 3500 && BridafenGlobalVariables.s_globalVariables.m_globalPtrData.GetQuestFlag("WinFlag_00_10_Easy").GetBool() && BridafenGlobalVariables.s_globalVariables.Player.m_heroes.Exists((CHeroItem a) => a.m_evolvable))
 		{
 			BridafenGameFlow.Singleton.m_allowAnnouncement = false;
 			ShowTutorial(910);

@@ -372,6 +372,7 @@ public static class IMGameFaceAuthenticate
     public enum authMethod
     {
         kDebug,
+        USER_NAME = kDebug,
         kFacebook,
         kGameCenter,
         kGoogle,

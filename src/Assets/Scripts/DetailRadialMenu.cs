@@ -164,7 +164,7 @@ public class DetailRadialMenu : GridMenu
 		if ( m_spot != null && BridafenGameBoard.s_gameBoard.m_rangedRadius != null )
 		{
 			Vector3 heroPos = m_locator.transform.localPosition;
-			if ( m_hero.m_data.m_charType != eHeroType.kAttackSupport && m_hero.m_data.m_charType != eHeroType.kSupportSuicideReset)
+			if ( m_hero.m_data.m_charType != (int)eCharType.kMelee && m_hero.m_data.m_charType != (int)eCharType.kHealer)
 			{
 				BridafenGameBoard.s_gameBoard.DisplayRange( heroPos, (int)m_spot.m_placementSpot.m_occupied.m_rangeMax*2 );
 			}
@@ -212,7 +212,7 @@ public class DetailRadialMenu : GridMenu
 				
 				Fixed32 cur_dmg = Fixed32.Zero;
 				Fixed32 next_dmg = Fixed32.Zero;
-				if( m_character.m_heroItem.m_data.m_charType != eHeroType.kSupportSuicideReset )
+				if( m_character.m_heroItem.m_data.m_charType != (int)eCharType.kHealer )
 				{
 					cur_dmg = m_character.m_heroItem.dps;
 					if( m_character.m_battleDamageLvl > 0 )
@@ -263,7 +263,7 @@ public class DetailRadialMenu : GridMenu
 				m_upgradeDPSCost.textKey = "drm.open.max";
 			}
 			
-			if( m_character.m_heroItem.m_data.m_charType != eHeroType.kSupportSuicideReset )
+			if( m_character.m_heroItem.m_data.m_charType != (int)eCharType.kHealer )
 			{
 				m_attackSecondary.gameObject.SetActive(false);
 				
@@ -345,8 +345,8 @@ public class DetailRadialMenu : GridMenu
 	        BridafenGameBoard.s_gameBoard.m_selectingSupport = true;
 	        BridafenGameBoard.s_gameBoard.m_charSelectMenu.ShowCost( false );
 	        
-	        ButtonMessagePassthru bmp = CWindowManager.Singleton.m_fallthroughCollider.gameObject.GetComponent<ButtonMessagePassthru>();
-	        bmp.trigger = ButtonMessagePassthru.Trigger.OnClick;
+	        MessagePassThru bmp = CWindowManager.Singleton.m_fallthroughCollider.gameObject.GetComponent<MessagePassThru>();
+	        bmp.trigger = MessagePassThru.Trigger.OnClick;
 	        CWindowManager.Singleton.m_colliderCallback = SelectOrClose;
 	        
 	        m_closeOnBGClicked = false;
@@ -373,8 +373,8 @@ public class DetailRadialMenu : GridMenu
         BridafenGameBoard.s_gameBoard.m_selectingSupport = false;
 	    BridafenGameBoard.s_gameBoard.m_charSelectMenu.ShowCost( true );
 	    	
-	    ButtonMessagePassthru bmp = CWindowManager.Singleton.m_fallthroughCollider.gameObject.GetComponent<ButtonMessagePassthru>();
-	    bmp.trigger = ButtonMessagePassthru.Trigger.OnPress;
+	    MessagePassThru bmp = CWindowManager.Singleton.m_fallthroughCollider.gameObject.GetComponent<MessagePassThru>();
+	    bmp.trigger = MessagePassThru.Trigger.OnPress;
 	    CWindowManager.Singleton.m_colliderCallback = null;			
 	    		
 		m_radialItems[0].ClearState();

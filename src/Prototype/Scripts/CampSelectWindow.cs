@@ -290,7 +290,7 @@ public class CampSelectWindow : COverlayWindow
 	
 	private void UpdateIcons()
 	{
-		if(m_item.m_data.m_charType != eCharType.kHealer)
+		if(m_item.m_data.m_charType != (int)eCharType.kHealer)
 		{
 			m_attackSecondary.gameObject.SetActive(false);
 			foreach(UISprite dpsIcon in m_DPSIcons)
@@ -303,16 +303,16 @@ public class CampSelectWindow : COverlayWindow
 		{
 			switch(m_item.m_data.m_charType)
 			{
-            case eCharType.kMelee:
+            case (int)eCharType.kMelee:
 				heroTypeBG.spriteName = "tarp_red";
 				break;
-            case eCharType.kRanged:
+            case (int)eCharType.kRanged:
 				heroTypeBG.spriteName = "tarp_blue";
 				break;
-            case eCharType.kMagic:
+            case (int)eCharType.kMagic:
 				heroTypeBG.spriteName = "tarp_purple";
 				break;
-            case eCharType.kHealer:
+            case (int)eCharType.kHealer:
                 heroTypeBG.spriteName = "tarp_green";
                 break;
 			}

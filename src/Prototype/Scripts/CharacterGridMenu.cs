@@ -58,7 +58,7 @@ public class CharacterGridMenu : GridMenu
 		Vector3 locatorPos = transform.localPosition;
 		locatorPos.z = m_locator.transform.localPosition.z;
 
-        if (charRI.CampHero.Hero.m_data.m_charType != eCharType.kMelee && charRI.CampHero.Hero.m_data.m_charType != eCharType.kHealer)
+        if (charRI.CampHero.Hero.m_data.m_charType != (int)eCharType.kMelee && charRI.CampHero.Hero.m_data.m_charType != (int)eCharType.kHealer)
 		{
             BridafenGameBoard.s_gameBoard.DisplayRange(locatorPos, (int)charRI.CampHero.Hero.m_data.m_rangeMax * 2);
 		}

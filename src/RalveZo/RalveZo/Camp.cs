@@ -7,7 +7,7 @@ namespace RalveZo
 	{
 		public enum CampType
 		{
-			kNormal,
+			kBattle,
 			kSocialCamp,
 			kRecruiter,
 			kEventTower,

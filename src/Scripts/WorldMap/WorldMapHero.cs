@@ -30,10 +30,10 @@ public class WorldMapHero : MonoBehaviour
     PathingInfo                 m_pathingInfo           = null;
     PathingInfo                 m_endPathingInfo        = null;
 
-    Fixed2                      m_currPos               = null;
-    Fixed2                      m_targetPoint           = null;
-    Fixed2                      m_endPoint              = null;
-    protected   Fixed2          m_animDirection         = null;
+    Fixed2                      m_currPos               = Fixed2.zero;
+    Fixed2                      m_targetPoint           = Fixed2.zero;
+    Fixed2                      m_endPoint              = Fixed2.zero;
+    protected   Fixed2          m_animDirection         = Fixed2.zero;
 
     public bool LoadedData
     {

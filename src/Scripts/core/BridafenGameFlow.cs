@@ -576,7 +576,7 @@ public partial class BridafenGameFlow : MonoBehaviour
 
             if (BridafenGlobalVariables.s_globalVariables.m_localPlayerIndex == 0)
             {
-                BridafenGlobalVariables.s_globalVariables.m_welsalor.tagEventWithAttributes("PvP_Match_Start", "Map ID", mapName);
+                BridafenGlobalVariables.s_globalVariables.m_idolytics.tagEventWithAttributes("PvP_Match_Start", "Map ID", mapName);
             }
         }
     }
@@ -701,7 +701,7 @@ public partial class BridafenGameFlow : MonoBehaviour
 
         if (BridafenGlobalVariables.s_globalVariables.m_localPlayerIndex == 0)
         {
-            BridafenGlobalVariables.s_globalVariables.m_welsalor.tagEventWithAttributes("PvP_Match_End", "Match Wave Count", BridafenGameBoard.s_gameBoard.m_minionWaveNumber.ToString());
+            BridafenGlobalVariables.s_globalVariables.m_idolytics.tagEventWithAttributes("PvP_Match_End", "Match Wave Count", BridafenGameBoard.s_gameBoard.m_minionWaveNumber.ToString());
         }
     }
 

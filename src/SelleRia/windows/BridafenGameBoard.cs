@@ -197,7 +197,7 @@ public partial class BridafenGameBoard : CWindow
             return;
         }
 
-        BridafenGlobalVariables.s_globalVariables.m_welsalor.tagEventWithAttributes("PvP_Match_Start", "Player Rank", BridafenGlobalVariables.s_globalVariables.Player.PVPLevel.ToString());
+        BridafenGlobalVariables.s_globalVariables.m_idolytics.tagEventWithAttributes("PvP_Match_Start", "Player Rank", BridafenGlobalVariables.s_globalVariables.Player.PVPLevel.ToString());
 
         CDeck deck = BridafenGlobalVariables.s_globalVariables.Player.CurrentHeroDeck;
 
@@ -213,8 +213,8 @@ public partial class BridafenGameBoard : CWindow
                     activeHero.m_selected = false;
                     m_heroDeck.Add(activeHero);
 
-                    BridafenGlobalVariables.s_globalVariables.m_welsalor.tagEventWithAttributes("HeroData", "Popular Heroes", activeHero.Hero.m_data.ID.ToString());
-                    BridafenGlobalVariables.s_globalVariables.m_welsalor.tagEventWithAttributes("PvP_Match_Start", "PvP Heroes", activeHero.Hero.m_data.ID.ToString());
+                    BridafenGlobalVariables.s_globalVariables.m_idolytics.tagEventWithAttributes("HeroData", "Popular Heroes", activeHero.Hero.m_data.ID.ToString());
+                    BridafenGlobalVariables.s_globalVariables.m_idolytics.tagEventWithAttributes("PvP_Match_Start", "PvP Heroes", activeHero.Hero.m_data.ID.ToString());
                 }
             }
 
@@ -225,7 +225,7 @@ public partial class BridafenGameBoard : CWindow
                 activeHero.m_selected = false;
                 m_heroDeck.Add(activeHero);
 
-                BridafenGlobalVariables.s_globalVariables.m_welsalor.tagEventWithAttributes("HeroData", "Popular Social Heroes", activeHero.Hero.m_data.ID.ToString());
+                BridafenGlobalVariables.s_globalVariables.m_idolytics.tagEventWithAttributes("HeroData", "Popular Social Heroes", activeHero.Hero.m_data.ID.ToString());
             }
         }
 
@@ -251,7 +251,7 @@ public partial class BridafenGameBoard : CWindow
                     activeMinion.m_placed = false;
                     m_minionDeck.Add(activeMinion);
 
-                    BridafenGlobalVariables.s_globalVariables.m_welsalor.tagEventWithAttributes("PvP_Match_Start", "PvP Minions", activeMinion.MinionItem.m_data.ID.ToString());
+                    BridafenGlobalVariables.s_globalVariables.m_idolytics.tagEventWithAttributes("PvP_Match_Start", "PvP Minions", activeMinion.MinionItem.m_data.ID.ToString());
                 }
             }
         }
@@ -579,15 +579,15 @@ public partial class BridafenGameBoard : CWindow
             switch (m_highlightedSpot.m_spotType)
             {
                 case Spot.SpotLocation.Melee:
-                    m_highlightSprite.color = HeroDisplay.s_heroColors[(int)Hero.HeroType.kMelee];
+                    m_highlightSprite.color = HeroDisplay.s_heroColors[(int)eCharType.kMelee - 1];
                     break;
 
                 case Spot.SpotLocation.Ranged:
-                    m_highlightSprite.color = HeroDisplay.s_heroColors[(int)Hero.HeroType.kRanged];
+                    m_highlightSprite.color = HeroDisplay.s_heroColors[(int)eCharType.kRanged - 1];
                     break;
 
                 case Spot.SpotLocation.Support:
-                    m_highlightSprite.color = HeroDisplay.s_heroColors[(int)Hero.HeroType.kSupport];
+                    m_highlightSprite.color = HeroDisplay.s_heroColors[(int)eCharType.kHealer - 1];
                     break;
             }
         }

@@ -49,6 +49,7 @@ public class WWWManager : MonoBehaviour
     #region public fields / properties
 
     public static bool isConnected = true;
+    public const int SUCCESS = (int)ServerResults.Success;
 
     #endregion
 

@@ -1,5 +1,3 @@
-using MiniJSON;
-using PlayerData;
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -391,7 +391,7 @@ public class BridafenGameboardUi : CWindow
         m_mpCurrentLocation = 1 - m_mpCurrentLocation;
         if (BridafenGameBoard.s_gameBoard.m_mapData.m_prototypeData.m_cameraPos0 != null)
         {
-            RalveZo.CameraPos pos = (m_mpCurrentLocation == 0 ? BridafenGameBoard.s_gameBoard.m_mapData.m_prototypeData.m_cameraPos0 : BridafenGameBoard.s_gameBoard.m_mapData.m_prototypeData.m_cameraPos1);
+            RalveZo.MapRadius pos = (m_mpCurrentLocation == 0 ? BridafenGameBoard.s_gameBoard.m_mapData.m_prototypeData.m_cameraPos0 : BridafenGameBoard.s_gameBoard.m_mapData.m_prototypeData.m_cameraPos1);
             BridafenGameBoard.s_gameBoard.transform.localPosition = pos.m_position.ToVector3();            
         }
     }

@@ -270,7 +270,7 @@ public class Camp : MonoBehaviour
       BridafenGlobalVariables.s_globalVariables.PlayGlobalSound("UI_Camp_Event");
     }
     else {
-      if ( InventoryWindow.s_inventoryWindow.WindowMode == InventoryWindow.WindowState.kHeroBrowse ) {
+      if ( InventoryWindow.s_inventoryWindow.WindowMode == InventoryWindow.InventoryWindowMode.kInactive ) {
         BridafenState.Singleton.m_lastSelectedCamp = this;
         if (m_campSpot.m_campType  == RalveZo.CampSpot.CampType.kSocialCamp ) {
           CommonUI.s_commonUI.SocialCampClicked();

@@ -184,7 +184,7 @@ public class CollectionWindow : CWindow {
 
 		if (m_cubeCount != null)
 		{
-			m_cubeCount.text = string.Format("{0:n0}", BridafenGlobalVariables.s_globalVariables.Player.GetCurrency(CurrentyType.Cube));
+			m_cubeCount.text = string.Format("{0:n0}", BridafenGlobalVariables.s_globalVariables.Player.GetCurrency(eCurrencyType.kBlueCubes));
 		}
 	}
 

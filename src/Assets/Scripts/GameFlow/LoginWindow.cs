@@ -49,7 +49,7 @@ public class LoginWindow : COverlayWindow
 
 	public void Update()
 	{
-		if ( BridafenGameFlow.Singleton.m_loginState != BridafenGameFlow.LoginState.NONE )
+		if ( BridafenGameFlow.Singleton.m_loginState != BridafenGameFlow.LoginState.kLoggedOut )
 		{
 			CloseWindow();
 		}

@@ -250,7 +250,7 @@ public class CUIManager : IManagedSingleton {
 		m_touchIndicator.transform.position = touchPos;
 	}
 
-	public void EnableLoadingDialog() {
+	public void EnableLoadingDialog(string msg = null) {
 		CWindowManager.Singleton.OpenWindow("ModalDialog");
 
 		if(m_popup != null) {
@@ -294,6 +294,10 @@ public class CUIManager : IManagedSingleton {
 
 	public void EnableDialog(string title, string msg, string button1Text, string button2Text, bool useBackButton) {
 		EnableDialog(title, msg, button1Text, button2Text, null, null, useBackButton, null);
+	}
+
+	public void EnableDialog(string title, string msg, string button1Text, string button2Text, OKPressedCallback callback1, OKPressedCallback callback2, bool useBackButton = true) {
+		EnableDialog(title, msg, button1Text, button2Text, callback1, callback2, useBackButton, null);
 	}
 
 	public void EnableDialog(string title, string msg, string button1Text, string button2Text, OKPressedCallback callback1, OKPressedCallback callback2, bool useBackButton, OKPressedCallback exitCallback) {

@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
 using Mobage;
-using Cytera.Mobile;
 
 
 /// <summary>
@@ -446,9 +445,9 @@ public class RecruiterWindow : CModalWindow
 
 	public void UpdateCurrencyCounts()
 	{
-		m_currencyCounts[0].text = string.Format("{0:n0}", BridafenGlobalVariables.s_globalVariables.Player.GetCurrency(eCurrency.PREMIUM_COIN));
-		m_currencyCounts[1].text = string.Format("{0:n0}", BridafenGlobalVariables.s_globalVariables.Player.GetCurrency(eCurrency.COIN));
-		m_currencyCounts[2].text = string.Format("{0:n0}", BridafenGlobalVariables.s_globalVariables.Player.GetCurrency(eCurrency.GOLD_COIN));
+		m_currencyCounts[0].text = string.Format("{0:n0}", BridafenGlobalVariables.s_globalVariables.Player.GetCurrency(eCurrencyType.kSummon));
+		m_currencyCounts[1].text = string.Format("{0:n0}", BridafenGlobalVariables.s_globalVariables.Player.GetCurrency(eCurrencyType.kSocial));
+		m_currencyCounts[2].text = string.Format("{0:n0}", BridafenGlobalVariables.s_globalVariables.Player.GetCurrency(eCurrencyType.kPremium));
 	}
 	
 	/// <summary>
@@ -479,17 +478,17 @@ public class RecruiterWindow : CModalWindow
 		if(BridafenGlobalVariables.s_globalVariables.TutorialStep != 5)
 		{
 		// If player doesn't have enough to do it...
-		if(item.m_costType == RecruiterLoot.RecruiterCostType.kSocialCube && BridafenGlobalVariables.s_globalVariables.Player.GetCurrency(eCurrency.COIN) < item.m_cost)
+		if(item.m_costType == RecruiterLoot.RecruiterCostType.kSocialCube && BridafenGlobalVariables.s_globalVariables.Player.GetCurrency(eCurrencyType.kSocial) < item.m_cost)
 		{
 			CUIManager.Singleton.EnableDialog(IdolLanguage.Get("rw.title"), IdolLanguage.Get("rw.click.msg1"), IdolLanguage.Get("rw.ok"));
 			return;
 		}
-		else if(item.m_costType == RecruiterLoot.RecruiterCostType.kSummonCube && BridafenGlobalVariables.s_globalVariables.Player.GetCurrency(eCurrency.PREMIUM_COIN) < item.m_cost)
+		else if(item.m_costType == RecruiterLoot.RecruiterCostType.kSummonCube && BridafenGlobalVariables.s_globalVariables.Player.GetCurrency(eCurrencyType.kSummon) < item.m_cost)
 		{
 			CUIManager.Singleton.EnableDialog(IdolLanguage.Get("rw.title"), IdolLanguage.Get("rw.click.msg3"), IdolLanguage.Get("rw.ok"));
 			return;
 		}
-		else if(item.m_costType == RecruiterLoot.RecruiterCostType.kGoldCube && BridafenGlobalVariables.s_globalVariables.Player.GetCurrency(eCurrency.GOLD_COIN) < item.m_cost)
+		else if(item.m_costType == RecruiterLoot.RecruiterCostType.kGoldCube && BridafenGlobalVariables.s_globalVariables.Player.GetCurrency(eCurrencyType.kPremium) < item.m_cost)
 		{
 			CUIManager.Singleton.EnableDialog(IdolLanguage.Get("rw.title"), IdolLanguage.Get("rw.click.msg2"), IdolLanguage.Get("rw.ok"), IdolLanguage.Get("rw.click.store"), null, OpenStore, false, null);
 			return;

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using Cytera.MobileNotification;
-using Cytera.Mobile;
 
 
 public class RefillTimer : MonoBehaviour

@@ -216,8 +216,8 @@ public class MinionInvItem : MonoBehaviour
                 {
                     Fixed32 val = m_item.m_attack;
 
-                    if (m_item.m_data.m_targetType == RalveZo.TargetType.kFriendArea ||
-                        m_item.m_data.m_targetType == RalveZo.TargetType.kFriends)
+                    if (m_item.m_data.m_targetType == TargetType.kFriendArea ||
+                        m_item.m_data.m_targetType == TargetType.kFriends)
                     {
                         if (count == 0)
                         {

@@ -493,8 +493,8 @@ public partial class BridafenGameBoard : CWindow
 	    if (s_gameBoard.m_rangedRadius != null)
 	    {
 	        Vector3 localPos = s.transform.localPosition;
-			if (s.m_campHero.Hero.m_data.m_charType != eCHeroType.kRanged &&
-	        	s.m_campHero.Hero.m_data.m_charType != eCHeroType.kHealer)
+			if (s.m_campHero.Hero.m_data.m_charType != (int)eCharType.kRanged &&
+	        	s.m_campHero.Hero.m_data.m_charType != (int)eCharType.kHealer)
 			{
 				s_gameBoard.DisplayRange(localPos, (int)s.m_placementSpot.m_occupied.m_rangeMax * 2);
 			}

@@ -6,7 +6,6 @@ using System.IO;
 using Mobage;
 using DataEditor;
 using RalveZo;
-using IdolyticsLib;
 
 public partial class BridafenGameFlow : MonoBehaviour
 {
@@ -59,7 +58,7 @@ public partial class BridafenGameFlow : MonoBehaviour
 
 
   #region Transactions
-  public IEnumerator CR_StartTrans(Transaction t,boolCallback cb)
+  public IEnumerator CR_StartTrans(Transaction t,boolCallback cb = null)
   {
     DebugConsole.Log("Transaction " + t.uid);
     CUIManager.Singleton.EnableLoadingDialog();

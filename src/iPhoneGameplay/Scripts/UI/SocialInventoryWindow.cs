@@ -180,13 +180,13 @@ public class SocialInventoryWindow : InventoryWindow {
 		   (suggestedFriendsList == null || suggestedFriendsList.Count == 0) && (m_socialState != SocialWindowState.kSearch || !String.IsNullOrEmpty(m_searchInput.value))));
 
 		m_slideDisplay.Sort(m_inventoryList);
-		m_slideDisplay.UpdateDisplay();
+		m_slideDisplay.UpdateDisplay(0);
 		m_acceptAllButton.isEnabled = displayedFriendList.Count > 0;
 		m_rejectAllButton.isEnabled = displayedFriendList.Count > 0;
 	}
 	
 	public override void OnOpen() {
-		m_filterPopup.m_sortFilter = m_socialState == SocialWindowState.kUse ? InventoryFilter.SortFilter.kAllURFriends : InventoryFilter.SortFilter.kFriendsAllegiance;
+		m_filterPopup.m_sortFilter = m_socialState == SocialWindowState.kUse ? InventoryFilter.SortFilter.Available : InventoryFilter.SortFilter.Newest;
 		base.OnOpen();
 		CWindowManager.Singleton.BlockInput(0.5f);
 		m_openOnStart = false;

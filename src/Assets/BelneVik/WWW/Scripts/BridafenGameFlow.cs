@@ -701,7 +701,7 @@ public partial class BridafenGameFlow : MonoBehaviour
 			else
 			{
 				bool skipped = int.Parse(anns[i].ID) <= int.Parse(lastID);
-				if ((anns[i].m_annType == Announcement.AnnouncementType.AnnType_EveryLogin && fromLogin) || !skipped)
+				if ((anns[i].m_annType == eAnnouncementType.kEveryLogin && fromLogin) || !skipped)
 				{
 					if (ids != string.Empty)
 					{

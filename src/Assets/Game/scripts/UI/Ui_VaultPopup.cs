@@ -51,11 +51,11 @@ public class VaultPopup : CModalWindow
         //top area
         //---------
         m_currentCubes.text = String.Format("{0:n0}",
-                                  BridafenGlobalVariables.s_globalVariables.Player.GetCurrency((int) CurrencyType.XP)) +
+                                  BridafenGlobalVariables.s_globalVariables.Player.GetCurrency((int) eCurrencyType.kBlueCubes)) +
                               " / " +
                               String.Format("{0:n0}",
                                   BridafenGlobalVariables.s_globalVariables.Player.m_playerDBData.m_numCurrency);
-        m_blueBar.value = ((float) BridafenGlobalVariables.s_globalVariables.Player.GetCurrency((int) CurrencyType.XP)) /
+        m_blueBar.value = ((float) BridafenGlobalVariables.s_globalVariables.Player.GetCurrency((int) eCurrencyType.kBlueCubes)) /
                           ((float) BridafenGlobalVariables.s_globalVariables.Player.m_playerDBData.m_numCurrency);
 
         if (m_nextMaxData != null)
@@ -75,14 +75,14 @@ public class VaultPopup : CModalWindow
         //middle area
         //-----------
         m_socialCount.text = String.Format("{0:n0}",
-            BridafenGlobalVariables.s_globalVariables.Player.GetCurrency((int) CurrencyType.SocialPoint));
+            BridafenGlobalVariables.s_globalVariables.Player.GetCurrency((int) eCurrencyType.kSocial));
         m_summonCount.text =
-            String.Format("{0:n0}", BridafenGlobalVariables.s_globalVariables.Player.GetCurrency((int) CurrencyType.KTX));
+            String.Format("{0:n0}", BridafenGlobalVariables.s_globalVariables.Player.GetCurrency((int) eCurrencyType.kSummon));
 
         //bottom area
         //-----------
         m_currentGold.text =
-            String.Format("{0:n0}", BridafenGlobalVariables.s_globalVariables.Player.GetCurrency((int) CurrencyType.Gold));
+            String.Format("{0:n0}", BridafenGlobalVariables.s_globalVariables.Player.GetCurrency((int) eCurrencyType.kPremium));
     }
 
     public void FindNextMax()

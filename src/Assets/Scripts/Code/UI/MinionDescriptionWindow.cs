@@ -632,7 +632,7 @@ public class MinionDescriptionWindow : CWindow
 		if (!BridafenGlobalVariables.s_globalVariables.m_globalPtrData.m_supportTutorialCompletedFlag.GetBool() && 
 			m_item.m_data.m_charType == (int)CDefinitions.CharacterTypes.Support)
 		{
-			TutorialManager.ShowTutorial((int)Tutorial_ID.Support_01);
+			TutorialManager.ShowTutorial((int)eTutorial.Support_01);
 			return;
 		}
 

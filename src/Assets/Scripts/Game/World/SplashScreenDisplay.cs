@@ -138,7 +138,7 @@ public class SplashScreenDisplay : CWindow
 		yield return new WaitForSeconds( 1.0f );
 		
 		if( !CWindowManager.Singleton.IsWindowOpen( "LoginWindow" ) &&
-			BridafenGameFlow.Singleton.m_loginState == BridafenGameFlow.LoginState.Unknown && 
+			BridafenGameFlow.Singleton.m_loginState == BridafenGameFlow.LoginState.kLoggedOut && 
 			BridafenGameFlow.Singleton.m_staticDataLoaded )
 		{
 			DebugConsole.Log( "CR_CheckForLogin fired" );

@@ -1,6 +1,7 @@
 using UnityEngine;
 
 public class EventReward : DatabaseObject {
+	public enum EventRewardType { kTier, kLeaderBoard }
 	public int m_eventCubeReq;
 	public int m_rewardID;
 	public int m_eventID;

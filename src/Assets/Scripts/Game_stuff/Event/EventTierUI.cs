@@ -259,7 +259,7 @@ public class EventTierUI : MonoBehaviour
 
 	protected virtual void UpdateIcons()
 	{
-		if(m_hero.m_charType != (int)eClassType.kWarrior)
+		if(m_hero.m_charType != (int)eCharType.kHealer)
 		{
 			if(m_attackSecondary != null)
 			{

@@ -331,7 +331,7 @@ public partial class BridafenGameBoard : CWindow
 	public int m_monsterScore = 0;
 	
 	
-	private MouseState m_mouseState = MouseState.kNoState;
+	private MouseState m_mouseState = MouseState.kIdle;
 	
 	private bool m_loaded = false;
 	
@@ -528,7 +528,7 @@ public partial class BridafenGameBoard : CWindow
 				while(!ri.m_finished) {
 					yield return null;
 				}
-				if(ri.m_status != eStatusCode.kSuccess) {
+				if(ri.m_status != 1) {
 					DebugConsole.Log("Error - "+ri.m_json);
 					continue;
 				}

@@ -281,7 +281,7 @@ public class FusionWindow : CWindow
     }
 
     private void UpdateIcons() {
-        if (m_item.m_data.m_charType != (int)HeroType.kSupport) {
+        if (m_item.m_data.m_charType != (int)eCharType.kHealer) {
             int cnt = m_attackSecondary.Length;
             for (int i = 0; i < cnt; i++) {
                 m_attackSecondary[i].gameObject.SetActive(false);
@@ -299,19 +299,19 @@ public class FusionWindow : CWindow
 
         if (m_heroTypeBG != null && m_heroTypeIcon != null) {
             switch (m_item.m_data.m_charType) {
-                case (int)HeroType.kMelee:
+                case (int)eCharType.kMelee:
                     m_heroTypeIcon.spriteName = "icon_melee_class";
                     m_heroTypeBG.spriteName = "box_red";
                 break;
-                case (int)HeroType.kRanged:
+                case (int)eCharType.kRanged:
                     m_heroTypeIcon.spriteName = "icon_range_class";
                     m_heroTypeBG.spriteName = "box_blue";
                 break;
-                case (int)HeroType.kMage:
+                case (int)eCharType.kMagic:
                     m_heroTypeIcon.spriteName = "icon_mage_class";
                     m_heroTypeBG.spriteName = "box_purple";
                 break;
-                case (int)HeroType.kSupport:
+                case (int)eCharType.kHealer:
                     m_heroTypeIcon.spriteName = "icon_support_class";
                     m_heroTypeBG.spriteName = "box_green";
                 break;
@@ -430,7 +430,7 @@ public class FusionWindow : CWindow
 
     public void UpdateBank() {
         int cost = 0;
-        int moneyNow = BridafenGlobalVariables.s_globalVariables.Player.GetCurrency(CPlayer.CurrencyType.kCubes);
+        int moneyNow = BridafenGlobalVariables.s_globalVariables.Player.GetCurrency(eCurrencyType.kBlueCubes);
         int moneyOriginal = moneyNow;
 
         cost = m_xpRequirements[m_projectedLevel] - m_xpRequirements[m_item.m_level];
@@ -448,7 +448,7 @@ public class FusionWindow : CWindow
     }
 
     public bool HaveEnough(int val) {
-        int cubes = BridafenGlobalVariables.s_globalVariables.Player.GetCurrency(CPlayer.CurrencyType.kCubes);
+        int cubes = BridafenGlobalVariables.s_globalVariables.Player.GetCurrency(eCurrencyType.kBlueCubes);
         if (cubes >= val) {
             return true;
         }

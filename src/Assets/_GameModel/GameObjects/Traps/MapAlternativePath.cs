@@ -40,13 +40,13 @@ namespace RalveZo
 			}
 
 			m_initialized = true;
-			Vector3 pos = BridafenGameBoard.s_gameBoard.FixedToWorld(m_bridgePosition.m_position);
+			Vector3 pos = BridafenGameBoard.s_gameBoard.FixedToWorld(m_bridgePosition.m_position, -1);
 
 
 			m_attachedObject = new GameObject();
 			m_attachedObject.name = "AlternativePathObject_" + index;
 			m_attachedSprite = m_attachedObject.AddComponent<IMAnimatedSprite>();
-			m_attachedObject.ParentAndZeroTransforms(parent.gameObject);
+			CUtilFunctions.ParentAndZeroTransforms(m_attachedObject, parent.gameObject);
 			pos.z = 900f;
 			m_attachedSprite.transform.localPosition = pos;
 			m_attachedSprite.PlayAnim(m_bridgeAnim);
@@ -99,7 +99,7 @@ namespace RalveZo
 					Fixed2 damageDirection = creep.m_currPos - m_dangerZone.m_position;
 					FixedPoint fixedDir = FixedPoint.One;
 					Fixed32 damage = creep.m_health * Fixed32.Two;
-					creep.Damaged(damage, damageDirection, null, fixedDir, false);
+					creep.Damaged(damage, damageDirection, null, fixedDir, false, true, FixedPoint.One);
 				}
 				if (creep.m_path == m_primaryPath && creep.m_pathingInfo.m_segmentT <= m_turnBackPoint) {
 					creep.TakeAlternativePath(m_alternativePath);

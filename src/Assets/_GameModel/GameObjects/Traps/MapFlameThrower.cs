@@ -31,11 +31,11 @@ namespace RalveZo
 				return;
 			}
 			m_initialized = true;
-			Vector3 pos = BridafenGameBoard.s_gameBoard.FixedToWorld(m_positionRadius.m_position.ToVector2());
+			Vector3 pos = BridafenGameBoard.s_gameBoard.FixedToWorld(m_positionRadius.m_position.ToVector2(), -1);
 			m_deviceObject = new GameObject();
 			m_deviceObject.name = "SwitchObject_" + index;
 			m_deviceSprite = m_deviceObject.AddComponent<IMAnimatedSprite>();
-			m_deviceObject.ParentAndZeroTransforms(parent.gameObject);
+			CUtilFunctions.ParentAndZeroTransforms(m_deviceObject, parent.gameObject);
 			pos.z = 900f;
 			m_handler = m_deviceObject.AddComponent<MapFlameThrowerHandler>();
 			m_handler.m_flameThrower = this;

@@ -30,21 +30,21 @@ namespace RalveZo
 				return;
 			}
 			m_initialized = true;
-			Vector3 pos = BridafenGameBoard.s_gameBoard.FixedToWorld(m_targetSpot.m_position);
+			Vector3 pos = BridafenGameBoard.s_gameBoard.FixedToWorld(m_targetSpot.m_position, -1);
 			m_originObject = new GameObject();
 			m_originObject.name = "SpotMoverOrigin_" + index;
 			m_originSprite = m_originObject.AddComponent<IMAnimatedSprite>();
-			m_originObject.ParentAndZeroTransforms(parent.gameObject);
+			CUtilFunctions.ParentAndZeroTransforms(m_originObject, parent.gameObject);
 			pos.z = 900f;
 			m_originSprite.transform.localPosition = pos;
 			m_originSprite.PlayAnim(m_coverAnim);
 			m_originSprite.m_sortDepth = BridafenGameBoard.BoardYtoZ(pos.y) + c_objSortFudge;
 			
-			pos = BridafenGameBoard.s_gameBoard.FixedToWorld(m_newSpotPos.m_position);
+			pos = BridafenGameBoard.s_gameBoard.FixedToWorld(m_newSpotPos.m_position, -1);
 			m_newObject = new GameObject();
 			m_newObject.name = "SpotMoverTarget_" + index;
 			m_newSprite = m_newObject.AddComponent<IMAnimatedSprite>();
-			m_newObject.ParentAndZeroTransforms(parent.gameObject);
+			CUtilFunctions.ParentAndZeroTransforms(m_newObject, parent.gameObject);
 			pos.z = 900f;
 			m_newSprite.transform.localPosition = pos;
 			m_newSprite.PlayAnim(m_coverAnim);
@@ -76,7 +76,7 @@ namespace RalveZo
 				newPos = m_originPos;
 				newState = SpotMoverState.kOriginalPos;
 			}
-			Vector3 pos = BridafenGameBoard.s_gameBoard.FixedToWorld(newPos);
+			Vector3 pos = BridafenGameBoard.s_gameBoard.FixedToWorld(newPos, -1);
 			pos.z = 900f;
 			oldSprite.PlayAnim(m_coverAnim, FixedPoint.One);
 			newSprite.PlayAnim(m_coverAnim, FixedPoint.NegativeOne);
@@ -104,7 +104,7 @@ namespace RalveZo
 			if (!coolDown && !m_timerType) {
 				m_state = SpotMoverState.kOriginalPos;
 				m_targetSpot.m_position = m_originPos;
-				Vector3 pos = BridafenGameBoard.s_gameBoard.FixedToWorld(m_originPos);
+				Vector3 pos = BridafenGameBoard.s_gameBoard.FixedToWorld(m_originPos, -1);
 				pos.z = 900f;
 				m_targetSpot.m_spot.gameObject.transform.localPosition = pos;
 				if (m_targetSpot.m_occupied != null) {

@@ -19,11 +19,11 @@ namespace RalveZo
 				return;
 			}
 			m_initialized = true;
-			Vector3 pos = BridafenGameBoard.s_gameBoard.FixedToWorld(m_targetSpot.m_position.ToVector2());
+			Vector3 pos = BridafenGameBoard.s_gameBoard.FixedToWorld(m_targetSpot.m_position.ToVector2(), -1);
 			m_attachedObject = new GameObject();
 			m_attachedObject.name = "SwitchObject_" + index;
 			m_attachedSprite = m_attachedObject.AddComponent<IMAnimatedSprite>();
-			m_attachedObject.ParentAndZeroTransforms(parent.gameObject);
+			CUtilFunctions.ParentAndZeroTransforms(m_attachedObject, parent.gameObject);
 			pos.z = 900f;
 			if (m_timeLimited) {
 				m_handler = m_attachedObject.AddComponent<BasicEventHandler>();

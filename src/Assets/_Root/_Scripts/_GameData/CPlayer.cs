@@ -1091,6 +1091,8 @@ public class CPlayer
 		return 0;
 	}
 	
+	public int GetCurrency(eCurrencyType type) { return GetCurrency((int)type); }
+	
 	public void UpdateMinionTime()
 	{
 		if (BridafenGameBoard.s_gameBoard.m_creepsStarted)

@@ -1,6 +1,5 @@
 using System.Collections;
 using UnityEngine;
-using BridafenGameData;
 
 /// <summary>
 /// A radial item of the character radial menu
@@ -88,7 +87,7 @@ public class CharacterRadialItem : RadialItem {
           m_characterSprite.PlayAnimWithFacing(meleeChar.m_idleAnim, facing, FixedPoint.Zero);
           break;
         case Spot.SpotLocation.Ranged:
-          if (m_campHero.Hero.m_data.m_charType == CharacterType.Ranged) {
+          if (m_campHero.Hero.m_data.m_charType == (int)eCharType.kRanged) {
             m_charBackground.spriteName = "CharacterSel_Blue";
           } else {
             m_charBackground.spriteName = "CharacterSel_Purple";

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using BridafenGameData;
 
 /// <summary>
 /// Radial menu of characters
@@ -59,8 +58,8 @@ public class CharacterRadialMenu : RadialMenu {
     Vector3 pos = this.transform.localPosition;
     pos.z = m_locator.transform.localPosition.z;
 
-    if (item.CampHero.Hero.m_data.m_charType != CharacterType.Melee
-      && item.CampHero.Hero.m_data.m_charType != CharacterType.Support) {
+    if (item.CampHero.Hero.m_data.m_charType != (int)eCharType.kMelee
+      && item.CampHero.Hero.m_data.m_charType != (int)eCharType.kHealer) {
       BridafenGameBoard.s_gameBoard.DisplayRange(pos, (int)item.CampHero.Hero.m_data.m_rangeMax * 2);
     } else {
       BridafenGameBoard.s_gameBoard.m_rangedRadius.gameObject.SetActive(false);

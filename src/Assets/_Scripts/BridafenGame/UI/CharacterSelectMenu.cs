@@ -1,7 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using BridafenGameData;
-using BridafenGameData.UI;
 using System;
 
 public class CharacterSelectMenu : SelectMenu {
@@ -244,8 +242,8 @@ public class CharacterSelectMenu : SelectMenu {
       Vector3 parentSide = m_locator.transform.localPosition;
       parentSide.z = m_locator.transform.localPosition.z;
 
-      if (item.CampHero.Hero.m_data.m_charType != CharacterType.Melee
-        && item.CampHero.Hero.m_data.m_charType != CharacterType.Support) {
+      if (item.CampHero.Hero.m_data.m_charType != (int)eCharType.kMelee
+        && item.CampHero.Hero.m_data.m_charType != (int)eCharType.kHealer) {
         BridafenGameBoard.s_gameBoard.DisplayRange(parentSide, (int)item.CampHero.Hero.m_data.m_rangeMax * 2);
       } else {
         BridafenGameBoard.s_gameBoard.m_rangedRadius.gameObject.SetActive(false);

@@ -1,4 +1,3 @@
-using BridafenGameData;
 
 public class CollectionGroupData {
   public HeroData[] m_heroes = new HeroData[4];

@@ -17,11 +17,6 @@ public class HealthBar : MonoBehaviour
         SetHealth(val.ToFloat());
     }
 
-    public void SetHealth(Fixed32 val)
-    {
-        SetHealth(val.ToFloat());
-    }
-
     public void SetHealth(float val)
     {
         if (m_sprite == null)

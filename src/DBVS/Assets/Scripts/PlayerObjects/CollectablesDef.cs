@@ -81,7 +81,7 @@ public class MinionCard : MonoBehaviour
         CUtilFunctions.SetSprite(m_affinity, m_data.GetAffinitySpriteName(), true);
         switch (m_data.m_charType)
         {
-            case (int)EnumCharacterClasses.kCharClassSupport:
+            case (int)eCharType.kHealer:
                 if (m_dps != null)
                     m_dps.text = "-";
                 break;
@@ -176,7 +176,7 @@ public class MinionCard : MonoBehaviour
     }
     protected virtual void UpdateIcons()
     {
-        if (m_data.m_charType != (int)EnumCharacterClasses.kCharClassHealer)
+        if (m_data.m_charType != (int)eCharType.kHealer)
         {
             if (m_attackSecondary != null)
                 m_attackSecondary.gameObject.SetActive(false);

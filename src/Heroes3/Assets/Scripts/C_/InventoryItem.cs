@@ -240,7 +240,7 @@ public class InventoryItem : MonoBehaviour {
 	}
 
     protected virtual void UpdateIcons() {
-        if(m_item.m_data.m_charType != (int)CharType.kSupport) {
+        if(m_item.m_data.m_charType != (int)eCharType.kHealer) {
             if(m_attackSecondary != null) {
                 m_attackSecondary.gameObject.SetActive(false);
             }
@@ -322,7 +322,7 @@ public class InventoryItem : MonoBehaviour {
 
     public void OnEffectPress(bool down) {
         if(down) {
-            StatusEffectTooltipWindow.s_statusEffectTooltipWindow.OpenStatusEffectTooltip(HeroItem, null);
+            StatusEffectTooltipWindow.s_statusEffectTooltipWindow.OpenStatusEffectTooltip(HeroItem, null, 1);
         } else {
             StatusEffectTooltipWindow.s_statusEffectTooltipWindow.CloseWindow();
         }

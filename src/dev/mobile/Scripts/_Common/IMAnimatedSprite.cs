@@ -918,6 +918,16 @@ public class IMAnimatedSprite : MonoBehaviour, System.IComparable<IMAnimatedSpri
         }
     }
 
+    public void PlayAnim(EngineData.SpriteAnimData spriteAnimData)
+    {
+        PlayAnim(spriteAnimData, FixedPoint.One);
+    }
+
+    public void PlayAnimWithFacing(EngineData.SpriteAnimData spriteAnimData, Fixed2 facingDir)
+    {
+        PlayAnimWithFacing(spriteAnimData, facingDir, FixedPoint.One);
+    }
+
     public void PlayAnim(EngineData.SpriteAnimData spriteAnimData, int rateMultiplier)
     {
         PlayAnim(spriteAnimData, (FixedPoint)rateMultiplier);
@@ -956,6 +966,11 @@ public class IMAnimatedSprite : MonoBehaviour, System.IComparable<IMAnimatedSpri
         PlayAnim(spriteAnimData, rateMultiplier, startFrame, facingDir);
     }
     
+    public void PlayAnimWithFacingRandomStartFrame(EngineData.SpriteAnimData spriteAnimData, Fixed2 facingDir)
+    {
+        PlayAnimWithFacingRandomStartFrame(spriteAnimData, facingDir, FixedPoint.One);
+    }
+
     public void PlayAnimWithFacingRandomStartFrame(EngineData.SpriteAnimData spriteAnimData, Fixed2 facingDir, FixedPoint rateMultiplier)
     {
         int numFrames = spriteAnimData.numFramesPerFacing;

@@ -2,15 +2,13 @@ using System;
 using System.Collections.Generic;
 using ExitGames.Client.Photon;
 using UnityEngine;
-using CodeStage.AntiCheat.ObscuredTypes;
 using System.Linq.Expressions;
-using JetBrains.Annotations;
 
 public partial class BridafenGameBoard : CWindow
 {
     private void GameUpdateTick(int totalElapsedTicks)
     {
-        if (m_boardMode == eBoardMode.kMapEditor)
+        if (m_boardMode == GameBoardMode.kMapEditor)
         {
             ParticleSystem2DManager.s_particleSystem2DManager.UpdateTick(Time.deltaTime);
             return;
@@ -55,7 +53,7 @@ public partial class BridafenGameBoard : CWindow
                 {
                     if(inPvPTutorial)
                     {
-                        TutorialManager.ShowTutorial(eTutorial.GamePlay_PlaceHeroes_03);
+                        TutorialManager.ShowTutorial((int)eTutorial.GamePlay_PlaceHeroes_03);
                     }
 
                     m_creepsCountDownTimer = FixedPoint.Zero;
@@ -68,7 +66,7 @@ public partial class BridafenGameBoard : CWindow
                         {
                             if(s_gameBoard.NumPlayerActiveHeroes < Mathf.Min(s_gameBoard.m_mpHeroLimit, s_gameBoard.m_heroDeck.Count))
                             {
-                                TutorialManager.ShowTutorial(eTutorial.GamePlay_PlaceHeroes_03);
+                                TutorialManager.ShowTutorial((int)eTutorial.GamePlay_PlaceHeroes_03);
                                 m_creepsCountDownTimer = FixedPoint.Zero;
                             }
                             else

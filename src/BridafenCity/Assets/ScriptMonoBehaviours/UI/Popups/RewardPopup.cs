@@ -740,8 +740,8 @@ public class RewardPopup : COverlayWindow
             }            
         }
 
-        if (BridafenGlobalVariables.s_globalVariables.Player.GetCurrency((int)CurrencyType.type.SOCIAL) >= minSocialCost ||
-            BridafenGlobalVariables.s_globalVariables.Player.GetCurrency((int)CurrencyType.type.SUMMON) >= minRareCost)        
+        if (BridafenGlobalVariables.s_globalVariables.Player.GetCurrency((int)eCurrencyType.kSocial) >= minSocialCost ||
+            BridafenGlobalVariables.s_globalVariables.Player.GetCurrency((int)eCurrencyType.kSummon) >= minRareCost)        
             BridafenGlobalVariables.s_globalVariables.m_showRecruiterAlert = true;        
     }
 
@@ -873,8 +873,8 @@ public class RewardPopup : COverlayWindow
             }     
         }
 
-        if (BridafenGlobalVariables.s_globalVariables.Player.GetCurrency((int)CurrencyType.type.SOCIAL) >= minSocialCost ||
-            BridafenGlobalVariables.s_globalVariables.Player.GetCurrency((int)CurrencyType.type.SUMMON) >= minRareCost)        
+        if (BridafenGlobalVariables.s_globalVariables.Player.GetCurrency((int)eCurrencyType.kSocial) >= minSocialCost ||
+            BridafenGlobalVariables.s_globalVariables.Player.GetCurrency((int)eCurrencyType.kSummon) >= minRareCost)        
             BridafenGlobalVariables.s_globalVariables.m_showRecruiterAlert = true;        
     }
 

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using BridafenDataTable;
-using DataTable;
  
  
 // A single allied creep: its battle stats, targeting and special powers.

@@ -62,10 +62,10 @@ public class FBFriendsListUI : MonoBehaviour
 		
 		m_mode = eFBFriendUIMode.kInvite;
 		
-		if(BridafenGameFlow.Singleton.m_nonIxridexFBFriends.Count == 0 && !Application.isEditor && FB.IsLoggedIn) 
+		if(BridafenGameFlow.Singleton.m_nonQubeFBFriends.Count == 0 && !Application.isEditor && FB.IsLoggedIn) 
 		{
 			CUIManager.Singleton.EnableWaitingDialog();
-			StartCoroutine(BridafenGameFlow.Singleton.CR_GetNonIxridexFriends(true, NonIxridexFriendsLoaded));
+			StartCoroutine(BridafenGameFlow.Singleton.CR_GetNonQubeFriends(true, NonIxridexFriendsLoaded));
 		}
 		else
 		{
@@ -77,9 +77,9 @@ public class FBFriendsListUI : MonoBehaviour
 	{		
 		CUIManager.Singleton.DisableDialog();
 		
-		if(BridafenGameFlow.Singleton.m_nonIxridexFBFriends.Count > 0)
+		if(BridafenGameFlow.Singleton.m_nonQubeFBFriends.Count > 0)
 		{
-			m_friendList.AddRange(BridafenGameFlow.Singleton.m_nonIxridexFBFriends);		
+			m_friendList.AddRange(BridafenGameFlow.Singleton.m_nonQubeFBFriends);		
 			
 			Sort();
 			

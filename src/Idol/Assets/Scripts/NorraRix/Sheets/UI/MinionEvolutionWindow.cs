@@ -83,7 +83,7 @@ public class MinionEvolutionWindow : CWindow {
         m_fadeSprite.alpha = 0;
         m_fadeSprite.gameObject.SetActive(false);
 
-        m_coins.text = string.Format("{0:n0}", BridafenGlobalVariables.s_globalVariables.Player.GetCurrency(CurrencyType.kCoins));
+        m_coins.text = string.Format("{0:n0}", BridafenGlobalVariables.s_globalVariables.Player.GetCurrency(eCurrencyType.kBlueCubes));
 
         int i;
         for(i = 0; i < m_upgradeGOs.Length; i++)
@@ -326,7 +326,7 @@ public class MinionEvolutionWindow : CWindow {
     //-------------------------------------------------------------------
     public void MinionSelect()
     {
-        if(m_evoCost > BridafenGlobalVariables.s_globalVariables.Player.GetCurrency(CurrencyType.kCoins))
+        if(m_evoCost > BridafenGlobalVariables.s_globalVariables.Player.GetCurrency(eCurrencyType.kBlueCubes))
         {
             CUIManager.Singleton.EnableDialog(IdolLanguage.Get("ew.heroSel.title"), IdolLanguage.Get("ew.heroSel.msg"), IdolLanguage.Get("ew.heroSel.cancel"), IdolLanguage.Get("ew.heroSel.store"), null, OpenStore, false);
         }

@@ -110,11 +110,11 @@ public class PvPRefillTimer : MonoBehaviour
 		
 		if ( t != System.TimeSpan.Zero )
 		{
-			CNotificationManager.Singleton.ScheduleNotification( t, ValvolioLanguage.Get( "notif.pvp.title" ), ValvolioLanguage.Get( "notif.pvp.msg" ), ValvolioLanguage.Get( "notif.pvp.ticker" ), string.Empty, eNotificationReplaceOption.kEither );
+			CNotificationManager.Singleton.ScheduleNotification( t, IdolLanguage.Get( "notif.pvp.title" ), IdolLanguage.Get( "notif.pvp.msg" ), IdolLanguage.Get( "notif.pvp.ticker" ), string.Empty, eNotificationReplaceOption.kEither );
 		}
 		else
 		{
-			CNotificationManager.Singleton.CancelNotification( t, ValvolioLanguage.Get( "notif.pvp.title" ), ValvolioLanguage.Get( "notif.pvp.msg" ), ValvolioLanguage.Get( "notif.pvp.ticker" ), string.Empty );
+			CNotificationManager.Singleton.CancelNotification( t, IdolLanguage.Get( "notif.pvp.title" ), IdolLanguage.Get( "notif.pvp.msg" ), IdolLanguage.Get( "notif.pvp.ticker" ), string.Empty );
 		}
 	}
 	

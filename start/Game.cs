@@ -1,0 +1,59 @@
+// The host's part of Unity: builds the first scene with the game's own components, runs the player loop.
+using System;
+using UnityEngine;
+
+public static class Game
+{
+	// What Unity's first scene holds: object path = the game's components on it (found by name in the game's assembly).
+	static readonly string[][] s_firstScene =
+	{
+		new[] { "GlobalVariables", "BridafenGlobalVariables" },
+		new[] { "WWWManager", "WWWManager" },
+		new[] { "GameFlow", "BridafenGameFlow" },
+	};
+
+	public static string ServerUrl { get; private set; }
+
+	// Starts the game server stand-in on loopback unless BRIDAFEN_SERVER names one, then builds the first scene.
+	public static void Boot()
+	{
+		ServerUrl = Environment.GetEnvironmentVariable("BRIDAFEN_SERVER");
+		if (string.IsNullOrEmpty(ServerUrl))
+		{
+			ServerUrl = GameServerHost.Start();
+			Environment.SetEnvironmentVariable("BRIDAFEN_SERVER", ServerUrl);
+		}
+		Host.Reset();
+		Host.LoadScene = LoadScene;
+		BuildFirstScene();
+	}
+
+	public static void LoadScene(string scene)
+	{
+		// The empty scene the game loads on restart hands straight on to the first scene.
+		BuildFirstScene();
+	}
+
+	static void BuildFirstScene()
+	{
+		var game = System.Reflection.Assembly.Load("Bridafen");
+		foreach (var entry in s_firstScene)
+		{
+			var type = game.GetType(entry[1]);
+			if (type == null)
+			{
+				Debug.LogError("First scene: no component " + entry[1]);
+				continue;
+			}
+			if (UnityEngine.Object.FindObjectOfType(type) != null)
+			{
+				continue;   // kept through the load (DontDestroyOnLoad)
+			}
+			// As the editor made it: wired before its Awake runs.
+			var go = new GameObject(entry[0]);
+			go.SetActive(false);
+			Host.Wire((Component)go.AddComponent(type));
+			go.SetActive(true);
+		}
+	}
+}

@@ -1,0 +1,72 @@
+// Stands in for UnityEngine.Application: a player that is not the editor; level loads go to the host.
+using System;
+using System.IO;
+
+namespace UnityEngine
+{
+	public enum NetworkReachability
+	{
+		NotReachable,
+		ReachableViaCarrierDataNetwork,
+		ReachableViaLocalAreaNetwork
+	}
+
+	public static class Application
+	{
+		static string s_persistentDataPath;
+
+		public static bool isEditor
+		{
+			get { return false; }
+		}
+
+		public static bool isPlaying
+		{
+			get { return true; }
+		}
+
+		// The scene named is built by the host (Host.LoadScene) after the objects not kept by DontDestroyOnLoad are destroyed.
+		public static void LoadLevel(string name)
+		{
+			Host.LoadLevel(name);
+		}
+
+		public static string loadedLevelName
+		{
+			get { return Host.s_levelName; }
+		}
+
+		public static void Quit()
+		{
+			if (!Host.QuitRequested)
+			{
+				Host.SendToAll("OnApplicationQuit", null, false);
+				Host.QuitRequested = true;
+			}
+		}
+
+		public static void OpenURL(string url)
+		{
+			Debug.Log("OpenURL " + url);
+		}
+
+		// A folder under the temp directory.
+		public static string persistentDataPath
+		{
+			get
+			{
+				if (s_persistentDataPath == null)
+				{
+					s_persistentDataPath = Path.Combine(Path.GetTempPath(), "Bridafen");
+					Directory.CreateDirectory(s_persistentDataPath);
+				}
+				return s_persistentDataPath;
+			}
+		}
+
+		public static NetworkReachability internetReachability
+		{
+			get { return NetworkReachability.ReachableViaLocalAreaNetwork; }
+		}
+	}
+}

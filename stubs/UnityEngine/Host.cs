@@ -1,0 +1,356 @@
+// Stands in for the Unity player's loop, driven by the host: frames at a fixed delta time, end-of-frame destruction, level loads, editor wiring.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+
+namespace UnityEngine
+{
+	public static class Host
+	{
+		public static float FixedDeltaTime = 1f / 30f;
+		public static Action<string> LoadScene;
+		public static bool QuitRequested;
+		public static string DataPath = Path.Combine(AppContext.BaseDirectory, "Data");
+		public static List<string> Log = new List<string>();
+
+		internal static readonly List<GameObject> s_objects = new List<GameObject>();
+		internal static readonly List<MonoBehaviour> s_behaviours = new List<MonoBehaviour>();
+		internal static readonly List<KeyValuePair<Object, double>> s_pendingDestroy = new List<KeyValuePair<Object, double>>();
+		internal static double s_time;
+		internal static double s_realtime;
+		internal static int s_frameCount;
+		internal static float s_timeScale = 1f;
+		internal static string s_levelName = "";
+		static readonly List<string> s_levels = new List<string> { "" };
+		static string s_pendingLevel;
+		static bool s_inFrame;
+
+		// Drops every object (without messages) and sets the clock back to 0.
+		public static void Reset()
+		{
+			foreach (GameObject go in s_objects)
+			{
+				go.m_destroyed = true;
+				foreach (Component c in go.m_components)
+				{
+					c.m_destroyed = true;
+				}
+			}
+			s_objects.Clear();
+			s_behaviours.Clear();
+			s_pendingDestroy.Clear();
+			Coroutines.Clear();
+			s_time = s_realtime = 0;
+			s_frameCount = 0;
+			s_timeScale = 1f;
+			s_levelName = "";
+			s_levels.RemoveRange(1, s_levels.Count - 1);
+			s_pendingLevel = null;
+			QuitRequested = false;
+			lock (Log)
+			{
+				Log.Clear();
+			}
+		}
+
+		// One frame: Start, FixedUpdate, Update, coroutines, LateUpdate, end-of-frame coroutines, destruction, level load.
+		public static void Step()
+		{
+			s_inFrame = true;
+			try
+			{
+				s_frameCount++;
+				s_time += FixedDeltaTime * s_timeScale;
+				s_realtime += FixedDeltaTime;
+				s_behaviours.RemoveAll(b => b.m_destroyed);
+				s_objects.RemoveAll(go => go.m_destroyed);
+				MonoBehaviour[] all = s_behaviours.ToArray();
+				foreach (MonoBehaviour b in all)
+				{
+					if (!b.m_started && Running(b))
+					{
+						b.m_started = true;
+						b.Message("Start");
+					}
+				}
+				Pass(all, "FixedUpdate");
+				Pass(all, "Update");
+				Coroutines.Resume(false);
+				Pass(all, "LateUpdate");
+				Coroutines.Resume(true);
+				for (int i = 0; i < s_pendingDestroy.Count;)
+				{
+					KeyValuePair<Object, double> p = s_pendingDestroy[i];
+					if (p.Value <= s_time + 1e-6)
+					{
+						s_pendingDestroy.RemoveAt(i);
+						DestroyNow(p.Key);
+					}
+					else
+					{
+						i++;
+					}
+				}
+			}
+			finally
+			{
+				s_inFrame = false;
+			}
+			if (s_pendingLevel != null)
+			{
+				LoadPendingLevel();
+			}
+		}
+
+		static bool Running(MonoBehaviour b)
+		{
+			return b.m_enableSent && !b.m_destroyed;
+		}
+
+		static void Pass(MonoBehaviour[] all, string message)
+		{
+			foreach (MonoBehaviour b in all)
+			{
+				if (b.m_started && Running(b))
+				{
+					b.Message(message);
+				}
+			}
+		}
+
+		public static void Run(float seconds)
+		{
+			for (int i = Frames(seconds); i > 0; i--)
+			{
+				Step();
+			}
+		}
+
+		// Steps until cond holds (checked before each frame), at most maxSeconds of frames or until the game quits.
+		public static bool RunUntil(Func<bool> cond, float maxSeconds)
+		{
+			for (int i = Frames(maxSeconds); ; i--)
+			{
+				if (cond())
+				{
+					return true;
+				}
+				if (i <= 0 || QuitRequested)
+				{
+					return false;
+				}
+				Step();
+			}
+		}
+
+		static int Frames(float seconds)
+		{
+			return (int)Math.Ceiling(seconds / FixedDeltaTime - 1e-4);
+		}
+
+		// To every script of the scene that has the method (OnApplicationPause, OnApplicationQuit...).
+		internal static void SendToAll(string message, object value, bool hasValue)
+		{
+			foreach (MonoBehaviour b in s_behaviours.ToArray())
+			{
+				if (!b.m_destroyed && b.m_awoken)
+				{
+					b.Send(message, value, hasValue);
+				}
+			}
+		}
+
+		internal static void DestroyNow(Object o)
+		{
+			if ((object)o == null || o.m_destroyed)
+			{
+				return;
+			}
+			if (o is GameObject go)
+			{
+				Teardown(go);
+				Transform parent = go.transform.m_parent;
+				if ((object)parent != null)
+				{
+					parent.m_children.Remove(go.transform);
+				}
+			}
+			else if (o is Transform)
+			{
+				Debug.LogError("Can't destroy Transform component of '" + o.name + "'. Destroy the game object instead.");
+			}
+			else if (o is Component c)
+			{
+				if (c is Behaviour b)
+				{
+					Teardown(b);
+				}
+				c.m_gameObject?.m_components.Remove(c);
+				c.m_destroyed = true;
+			}
+			else
+			{
+				o.m_destroyed = true;
+			}
+		}
+
+		// OnDisable and OnDestroy through the hierarchy, then every part is null.
+		static void Teardown(GameObject go)
+		{
+			foreach (Component c in go.m_components.ToArray())
+			{
+				if (c is Behaviour b)
+				{
+					Teardown(b);
+				}
+			}
+			foreach (Transform child in go.transform.m_children.ToArray())
+			{
+				Teardown(child.m_gameObject);
+			}
+			go.m_destroyed = true;
+			foreach (Component c in go.m_components)
+			{
+				c.m_destroyed = true;
+			}
+		}
+
+		static void Teardown(Behaviour b)
+		{
+			if (b.m_enableSent)
+			{
+				b.m_enableSent = false;
+				b.Message("OnDisable");
+			}
+			Coroutines.StopAll(b);
+			if (b.m_awoken)
+			{
+				b.Message("OnDestroy");
+			}
+		}
+
+		// Within a frame the level loads at its end.
+		internal static void LoadLevel(string name)
+		{
+			s_pendingLevel = name;
+			if (!s_inFrame)
+			{
+				LoadPendingLevel();
+			}
+		}
+
+		static void LoadPendingLevel()
+		{
+			string name = s_pendingLevel;
+			s_pendingLevel = null;
+			foreach (GameObject go in s_objects.ToArray())
+			{
+				if (!go.m_destroyed && (object)go.transform.m_parent == null && !go.m_dontDestroyOnLoad)
+				{
+					DestroyNow(go);
+				}
+			}
+			s_levelName = name;
+			int index = s_levels.IndexOf(name);
+			if (index < 0)
+			{
+				s_levels.Add(name);
+				index = s_levels.Count - 1;
+			}
+			LoadScene?.Invoke(name);
+			foreach (MonoBehaviour b in s_behaviours.ToArray())
+			{
+				if (Running(b))
+				{
+					b.Send("OnLevelWasLoaded", index, true);
+				}
+			}
+		}
+
+		// A prefab: outside the scene, no messages; Instantiate makes live copies.
+		internal static GameObject NewPrefab(string name)
+		{
+			return new GameObject(name, true);
+		}
+
+		// The editor's wiring: each null public or [SerializeField] field typed as a component, GameObject or asset gets a
+		// blank placeholder (a child named after the field, its components wired in turn), collections of them empty ones.
+		public static void Wire(Component c)
+		{
+			Wire(c, 3);
+		}
+
+		static void Wire(Component c, int depth)
+		{
+			if ((object)c == null || depth <= 0)
+			{
+				return;
+			}
+			// Fields of the game's own classes only: the stand-ins' (NGUI's UIButtonMessage.target...) mean "this object" when null.
+			for (Type t = c.GetType(); t != null && t.Assembly != typeof(Host).Assembly; t = t.BaseType)
+			{
+				foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+				{
+					Type ft = f.FieldType;
+					if (!Object.IsSerialized(f) || f.GetValue(c) != null)
+					{
+						continue;
+					}
+					if (ft.IsArray && Wireable(ft.GetElementType()))
+					{
+						f.SetValue(c, Array.CreateInstance(ft.GetElementType(), 0));
+					}
+					else if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>) && Wireable(ft.GetGenericArguments()[0]))
+					{
+						f.SetValue(c, Activator.CreateInstance(ft));
+					}
+					else if (Wireable(ft) && !ft.IsAbstract)
+					{
+						f.SetValue(c, Placeholder(c, f.Name, ft, depth));
+					}
+				}
+			}
+		}
+
+		static bool Wireable(Type t)
+		{
+			return typeof(Object).IsAssignableFrom(t) && t != typeof(Object);
+		}
+
+		static Object Placeholder(Component owner, string name, Type type, int depth)
+		{
+			if (type != typeof(GameObject) && !typeof(Component).IsAssignableFrom(type))
+			{
+				if (type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) == null)
+				{
+					return null;
+				}
+				var asset = (Object)Activator.CreateInstance(type, true);
+				asset.name = name;
+				return asset;
+			}
+			// Made inactive so that its components wake up wired. A field named for a prefab points at one outside the scene.
+			bool prefab = name.IndexOf("prefab", StringComparison.OrdinalIgnoreCase) >= 0;
+			var go = new GameObject(name, prefab || owner.m_gameObject.m_prefab);
+			go.SetActive(false);
+			if (!prefab)
+			{
+				go.transform.SetParent(owner.transform, false);
+			}
+			Object result = go;
+			if (type == typeof(Transform))
+			{
+				result = go.transform;
+			}
+			else if (type != typeof(GameObject))
+			{
+				Component comp = go.AddComponent(type);
+				Wire(comp, depth - 1);
+				result = comp;
+			}
+			go.SetActive(true);
+			return result;
+		}
+	}
+}
