@@ -10,6 +10,18 @@ public static class Game
 		new[] { "GlobalVariables", "BridafenGlobalVariables" },
 		new[] { "WWWManager", "WWWManager" },
 		new[] { "GameFlow", "BridafenGameFlow" },
+		new[] { "GameState", "BridafenState" },
+		new[] { "TickManager", "TickManager" },
+		new[] { "SpriteSorter", "IMSpriteSorter" },
+		new[] { "ParticleManager", "ParticleManager" },
+		new[] { "ParticleSystem2DManager", "ParticleSystem2DManager" },
+		new[] { "VoxelManager", "VoxelManager" },
+		new[] { "HeroAssetManager", "HeroAssetManager" },
+		new[] { "HeroIconManager", "HeroIconManager" },
+		new[] { "HeroUiSheetManager", "HeroUiSheetManager" },
+		new[] { "MinionAssetManager", "MinionAssetManager" },
+		new[] { "MinionIconManager", "MinionIconManager" },
+		new[] { "MinionUiSheetManager", "MinionUiSheetManager" },
 	};
 
 	public static string ServerUrl { get; private set; }
@@ -24,6 +36,7 @@ public static class Game
 			Environment.SetEnvironmentVariable("BRIDAFEN_SERVER", ServerUrl);
 		}
 		Host.Reset();
+		SingletonManager.ShutdownAll();   // a previous run's, when booted again in one process
 		Host.LoadScene = LoadScene;
 		BuildFirstScene();
 	}

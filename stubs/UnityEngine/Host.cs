@@ -349,6 +349,11 @@ namespace UnityEngine
 				Wire(comp, depth - 1);
 				result = comp;
 			}
+			string[] more = Resources.PrefabTypes(owner.GetType().Name + "." + name);
+			if (more != null)
+			{
+				Resources.AddComponents(go, more, name, false);
+			}
 			go.SetActive(true);
 			return result;
 		}

@@ -93,6 +93,38 @@ namespace UnityEngine
 		// Lines of Data/Prefabs.txt: "<path> = TypeName[, TypeName...]" ('#' starts a comment line).
 		static GameObject LoadPrefab(string path)
 		{
+			string[] typeNames = PrefabTypes(path);
+			if (typeNames == null)
+			{
+				return null;
+			}
+			// A prefab asset: not part of the scene, no messages; Instantiate makes live copies.
+			var go = Host.NewPrefab(path.Substring(path.LastIndexOf('/') + 1));
+			AddComponents(go, typeNames, path, true);
+			return go;
+		}
+
+		// The components the editor put on an object: a prefab's, or "Class.m_field" for the object a field points at.
+		internal static void AddComponents(GameObject go, string[] typeNames, string path, bool wire)
+		{
+			foreach (string typeName in typeNames)
+			{
+				Type t = FindType(typeName.Trim());
+				if (t == null)
+				{
+					Debug.LogError("Prefabs.txt: no type " + typeName.Trim() + " for " + path);
+					continue;
+				}
+				Component c = go.GetComponent(t) ?? go.AddComponent(t);
+				if (wire)
+				{
+					Host.Wire(c);
+				}
+			}
+		}
+
+		internal static string[] PrefabTypes(string path)
+		{
 			if (s_prefabs == null || s_prefabsDataPath != Host.DataPath)
 			{
 				s_prefabsDataPath = Host.DataPath;
@@ -107,23 +139,7 @@ namespace UnityEngine
 					}
 				}
 			}
-			if (!s_prefabs.TryGetValue(path, out string[] typeNames))
-			{
-				return null;
-			}
-			// A prefab asset: not part of the scene, no messages; Instantiate makes live copies.
-			var go = Host.NewPrefab(path.Substring(path.LastIndexOf('/') + 1));
-			foreach (string typeName in typeNames)
-			{
-				Type t = FindType(typeName.Trim());
-				if (t == null)
-				{
-					Debug.LogError("Prefabs.txt: no type " + typeName.Trim() + " for " + path);
-					continue;
-				}
-				Host.Wire(go.GetComponent(t) ?? go.AddComponent(t));
-			}
-			return go;
+			return s_prefabs.TryGetValue(path, out string[] typeNames) ? typeNames : null;
 		}
 
 		static Type FindType(string name)
