@@ -13,7 +13,6 @@ namespace UnityEngine
 
 	public static class Application
 	{
-		static string s_persistentDataPath;
 
 		public static bool isEditor
 		{
@@ -50,17 +49,15 @@ namespace UnityEngine
 			Debug.Log("OpenURL " + url);
 		}
 
-		// A folder under the temp directory.
+		// The device's storage: the folder BRIDAFEN_DEVICE names, else one under the temp directory.
 		public static string persistentDataPath
 		{
 			get
 			{
-				if (s_persistentDataPath == null)
-				{
-					s_persistentDataPath = Path.Combine(Path.GetTempPath(), "Bridafen");
-					Directory.CreateDirectory(s_persistentDataPath);
-				}
-				return s_persistentDataPath;
+				string path = Environment.GetEnvironmentVariable("BRIDAFEN_DEVICE");
+				path = string.IsNullOrEmpty(path) ? Path.Combine(Path.GetTempPath(), "Bridafen") : path;
+				Directory.CreateDirectory(path);
+				return path;
 			}
 		}
 

@@ -1,4 +1,4 @@
-// Stands in for Unity's PlayerPrefs: kept in memory and in a JSON file (BRIDAFEN_PREFS, else bridafen/playerprefs.json in the temp folder).
+// Stands in for Unity's PlayerPrefs: kept in memory and in a JSON file in the device's storage (Application.persistentDataPath).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -17,13 +17,13 @@ namespace UnityEngine
 
 		static readonly object s_lock = new object();
 		static Store s_store;
+		static string s_storeFile;
 
 		static string FilePath
 		{
 			get
 			{
-				string file = Environment.GetEnvironmentVariable("BRIDAFEN_PREFS");
-				return string.IsNullOrEmpty(file) ? Path.Combine(Path.GetTempPath(), "bridafen", "playerprefs.json") : file;
+				return Path.Combine(Application.persistentDataPath, "playerprefs.json");
 			}
 		}
 
@@ -31,9 +31,10 @@ namespace UnityEngine
 		{
 			get
 			{
-				if (s_store == null)
+				string file = FilePath;
+				if (s_store == null || s_storeFile != file)
 				{
-					string file = FilePath;
+					s_storeFile = file;
 					s_store = File.Exists(file) ? JsonSerializer.Deserialize<Store>(File.ReadAllText(file)) : new Store();
 				}
 				return s_store;
