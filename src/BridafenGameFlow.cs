@@ -471,7 +471,6 @@ public partial class BridafenGameFlow : MonoBehaviour {
 
         WWWManager.WWWRequestInstance ri = WWWManager.Singleton.GetWebRequestInstance();
         StartCoroutine(WWWManager.Singleton.CR_WWWRequest(URL, form,ri));
-
         while (!ri.m_finished)
         {
             yield return null;

@@ -37,6 +37,7 @@ public static class Game
 		}
 		Host.Reset();
 		SingletonManager.ShutdownAll();   // a previous run's, when booted again in one process
+		CAssetLoader.Singleton.Restart();
 		Host.LoadScene = LoadScene;
 		BuildFirstScene();
 	}

@@ -3,7 +3,7 @@ using System;
 using UnityEngine;
 
 Game.Boot();
-Host.Run(1f);
+Host.Step();
 string line;
 while (!Host.QuitRequested && (line = Console.ReadLine()) != null)
 {

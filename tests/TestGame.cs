@@ -16,6 +16,18 @@ public static class TestGame
 		Game.Boot();
 	}
 
+	// Boots, logs in as this device's Mobage guest (the server gives it the first seeded account, past the
+	// tutorial), and runs until the board the game opens after login shows (the GameBoard window with the town
+	// and world map, the CommonUI counters over it).
+	public static void LogIn()
+	{
+		Boot();
+		WaitFor("LoginWindow");
+		Tap("LoginWindow", "GuestClicked");
+		Assert.True(Host.RunUntil(() => CWindowManager.Singleton.IsWindowOpen("GameBoard"), 30f), "no board after login\n" + Device.Screen());
+		Host.Run(1f);
+	}
+
 	// Runs frames until the screen shows the text.
 	public static void WaitFor(string text, float seconds = 20f)
 	{

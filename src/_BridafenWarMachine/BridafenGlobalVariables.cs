@@ -97,7 +97,20 @@ public class BridafenGlobalVariables : GeneralGlobalVariables
 	public void LoadData()
 	{
 		m_dataLoaded = false;
+		m_skuList = Skus("StoreSkus");
+		m_gachaList = Skus("GachaSkus");
 		CAssetManager.Singleton.LoadProject("GlobalData", GlobalDataLoaded, ref m_globalDataProject, transform, null);
+	}
+
+	/** The Mobage bank item ids of a sku table: the store's items, the recruiter's gacha. */
+	static List<string> Skus(string table)
+	{
+		List<string> skus = new List<string>();
+		foreach (DatabaseObject row in StaticDatatableManager.Singleton.GetTable(table))
+		{
+			skus.Add(((CSkuData)row).m_sku);
+		}
+		return skus;
 	}
 
 	void GlobalDataLoaded(DataEditor.ProjectObject po, object param)
@@ -116,6 +129,8 @@ public class BridafenGlobalVariables : GeneralGlobalVariables
 			m_achievementDict[System.Convert.ToInt32(m_achievementList[i].m_achievementTableEntry.ID)] = m_achievementList[i];
 		}
 		m_dataLoaded = true;
+		CWindowManager.Singleton.CacheWindow("CommonUI");
+		CWindowManager.Singleton.CacheWindow("GameBoard");
 	}
 
 	public void SaveCreepQuestFlags()

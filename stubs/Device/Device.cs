@@ -11,7 +11,7 @@ public static class Device
 	const int kSettleFrames = 5;
 	const int kDragSteps = 5;
 
-	// `tap PATH [Message]`, `drag PATH dx dy`, `key escape`, `wait SECONDS`, `screen [PATH]`, `quit`.
+	// `tap PATH [Message]`, `drag PATH dx dy`, `type PATH "TEXT"`, `key escape`, `wait SECONDS`, `screen [PATH]`, `quit`.
 	public static string Execute(string commandLine)
 	{
 		string line = (commandLine ?? "").Trim();
@@ -34,6 +34,12 @@ public static class Device
 					return "usage: drag PATH dx dy";
 				return Drag(string.Join(" ", a, 0, a.Length - 2).Trim(), dx, dy);
 			}
+			case "type":
+			{
+				int at = rest.LastIndexOf(" \"");
+				if (at < 0 || !rest.EndsWith("\"")) return "usage: type PATH \"TEXT\"";
+				return Type(rest.Substring(0, at).Trim(), rest.Substring(at + 2, rest.Length - at - 3));
+			}
 			case "key":
 				if (rest.ToLowerInvariant() != "escape") return "unknown key: " + rest;
 				Input.SetKeyDown(KeyCode.Escape);
@@ -46,6 +52,12 @@ public static class Device
 				Host.Run(s);
 				return "ok";
 			}
+			case "pause":
+			case "resume":
+				// The app sent to the background and brought back, as the home button does.
+				Host.SendToAll("OnApplicationPause", cmd == "pause", true);
+				Settle();
+				return "ok";
 			case "screen":
 				return Screen(rest.Length > 0 ? rest : null);
 			case "quit":
@@ -91,6 +103,17 @@ public static class Device
 		UICamera.Press(go, pos, false);
 		go.SendMessage(message, go, SendMessageOptions.DontRequireReceiver);
 		UICamera.Release();
+		Settle();
+		return "ok";
+	}
+
+	// The keyboard: the text into the input field at path, as typed.
+	public static string Type(string path, string text)
+	{
+		GameObject go = Find(path);
+		UIInput input = go != null ? go.GetComponent<UIInput>() : null;
+		if (input == null) return "no input field at " + path;
+		input.value = text;
 		Settle();
 		return "ok";
 	}

@@ -150,7 +150,8 @@ public static class Player
 			new { HeroDecks = heroDecks },
 			new { MinionDecks = minionDecks },
 			new { GotchaTable = gotchas },
-			new { RewardTable = rewards }
+			new { RewardTable = rewards },
+			new { QuestFlags = new object[] { a.QuestFlags } }
 		};
 	}
 
@@ -206,7 +207,8 @@ public static class Player
 			currentMap = a.CurrentMap,
 			collection = a.Collection,
 			minioncollection = a.MinionCollection,
-			achievements = a.Achievements
+			achievements = a.Achievements,
+			news = a.NewsRead.ToString(c_time)
 		};
 	}
 
@@ -222,7 +224,7 @@ public static class Player
 	}
 
 	// Another player as a friend or inviter (CSocialItem): his lent hero, friendID the friendship or invitation.
-	static object SocialRow(Account other, Ally link)
+	public static object SocialRow(Account other, Ally link)
 	{
 		Item hero = other.Heroes.Find(h => h.Id == other.SocialHero) ?? (other.Heroes.Count > 0 ? other.Heroes[0] : new Item());
 		return new

@@ -1,4 +1,4 @@
-// Stands in for the Mobage SDK (sign-in and billing): the signed-in user is the BRIDAFEN_MOBAGE_USER setting; bank data comes from the game server stand-in; purchases answer cancelled.
+// Stands in for the Mobage SDK (sign-in and billing): the signed-in user is the BRIDAFEN_MOBAGE_USER setting, or the device's own guest; bank data comes from the game server stand-in; purchases answer cancelled.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -162,21 +162,29 @@ namespace Mobage
 
 		internal static User s_user;
 
-		// LOGIN_TYPE "guest" signs in a guest (grade 1); others a registered user (grade 2). No user set: cancelled.
+		// LOGIN_TYPE "guest" signs in this device's guest (grade 1, its id kept in PlayerPrefs); others the user of
+		// the setting (grade 2), cancelled when none is set.
 		public static void executeLoginWithParams(List<string> keys, List<string> values, executeLoginWithParams_onCompleteCallback callback)
 		{
-			string id = (Environment.GetEnvironmentVariable("BRIDAFEN_MOBAGE_USER") ?? string.Empty).Trim();
+			int i = keys.IndexOf("LOGIN_TYPE");
+			bool guest = i >= 0 && i < values.Count && values[i] == "guest";
+			string id = guest ? PlayerPrefs.GetString("MobageGuestId") : (Environment.GetEnvironmentVariable("BRIDAFEN_MOBAGE_USER") ?? string.Empty).Trim();
+			if (guest && id.Length == 0)
+			{
+				id = "guest" + Guid.NewGuid().ToString("N").Substring(0, 12);
+				PlayerPrefs.SetString("MobageGuestId", id);
+				PlayerPrefs.Save();
+			}
 			if (id.Length == 0)
 			{
 				SdkRunner.Later(() => callback(CancelableAPIStatus.CancelableAPIStatusCancel, null));
 				return;
 			}
-			int i = keys.IndexOf("LOGIN_TYPE");
 			s_user = new User();
 			s_user.uid = id;
 			s_user.nickname = id;
 			s_user.thumbnailUrl = "https://images.example/mobage/" + id + ".png";
-			s_user.grade = i >= 0 && i < values.Count && values[i] == "guest" ? 1 : 2;
+			s_user.grade = guest ? 1 : 2;
 			SdkRunner.Later(() => callback(CancelableAPIStatus.CancelableAPIStatusSuccess, null));
 		}
 

@@ -278,7 +278,7 @@ namespace UnityEngine
 		// blank placeholder (a child named after the field, its components wired in turn), collections of them empty ones.
 		public static void Wire(Component c)
 		{
-			Wire(c, 3);
+			Wire(c, 5);
 		}
 
 		static void Wire(Component c, int depth)
@@ -288,16 +288,86 @@ namespace UnityEngine
 				return;
 			}
 			// Fields of the game's own classes only: the stand-ins' (NGUI's UIButtonMessage.target...) mean "this object" when null.
+			// Base classes first, so that a field placed "in" another (below) finds that one wired.
+			var types = new List<Type>();
 			for (Type t = c.GetType(); t != null && t.Assembly != typeof(Host).Assembly; t = t.BaseType)
+			{
+				types.Insert(0, t);
+			}
+			foreach (Type t in types)
 			{
 				foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
 				{
 					Type ft = f.FieldType;
-					if (!Object.IsSerialized(f) || f.GetValue(c) != null)
+					if (!Object.IsSerialized(f))
 					{
 						continue;
 					}
-					if (ft.IsArray && Wireable(ft.GetElementType()))
+					// "Class.m_field =" with nothing after it: the editor pointed it at a parent carrying it, else left it empty.
+					string[] named = Nested(c, f.Name) ?? Resources.PrefabTypes(t.Name + "." + f.Name);
+					if (named != null && named.Length == 0)
+					{
+						if (typeof(Component).IsAssignableFrom(ft) && f.GetValue(c) == null)
+						{
+							f.SetValue(c, Carrier(c.transform, ft));
+						}
+						continue;
+					}
+					// "Class.m_field = ^Type": the editor pointed it at the parent object carrying that type.
+					if (named != null && named.Length == 1 && named[0].Trim().StartsWith("^"))
+					{
+						Component carrier = Carrier(c.transform, Resources.FindType(named[0].Trim().Substring(1)));
+						f.SetValue(c, ft == typeof(GameObject) ? (object)carrier?.gameObject : carrier);
+						continue;
+					}
+					// "Class.m_value = V" for a number or flag: the value the editor set.
+					if (named != null && named.Length == 1 && (ft.IsPrimitive || ft == typeof(string)))
+					{
+						f.SetValue(c, Convert.ChangeType(named[0].Trim(), ft, System.Globalization.CultureInfo.InvariantCulture));
+						continue;
+					}
+					// "Class.m_array = N": the editor gave the array N slots, each filled.
+					int slots;
+					if (named != null && named.Length == 1 && int.TryParse(named[0].Trim(), out slots) && ft.IsArray)
+					{
+						f.SetValue(c, Array.CreateInstance(ft.GetElementType(), slots));
+					}
+					// An array named in Prefabs.txt: the editor filled each slot of a sized one, else one slot per type named.
+					var sized = f.GetValue(c) as Array;
+					if (named != null && ft.IsArray && (sized == null || sized.Length == 0) && named.Length > 0 && !int.TryParse(named[0].Trim(), out slots))
+					{
+						sized = Array.CreateInstance(ft.GetElementType(), named.Length);
+						for (int i = 0; i < named.Length; i++)
+						{
+							Object slot = Placeholder(c, f.Name + i, Resources.FindType(named[i].Trim()), depth);
+							sized.SetValue(ft.GetElementType() == typeof(Transform) ? ((Component)slot).transform : slot, i);
+						}
+						f.SetValue(c, sized);
+						continue;
+					}
+					sized = f.GetValue(c) as Array;
+					if (named != null && sized != null && Wireable(ft.GetElementType()))
+					{
+						for (int i = 0; i < sized.Length; i++)
+						{
+							if (sized.GetValue(i) == null)
+							{
+								sized.SetValue(Placeholder(c, f.Name + i, ft.GetElementType(), depth), i);
+							}
+						}
+						continue;
+					}
+					if (f.GetValue(c) != null)
+					{
+						continue;
+					}
+					// A game class the object or one of its parents carries: the editor pointed back at it.
+					Component up = ft.Assembly != typeof(Host).Assembly && typeof(Component).IsAssignableFrom(ft) ? Carrier(c.transform, ft) : null;
+					if ((object)up != null)
+					{
+						f.SetValue(c, up);
+					}
+					else if (ft.IsArray && Wireable(ft.GetElementType()))
 					{
 						f.SetValue(c, Array.CreateInstance(ft.GetElementType(), 0));
 					}
@@ -311,6 +381,30 @@ namespace UnityEngine
 					}
 				}
 			}
+		}
+
+		// "Class.m_field.m_sub": the line for m_sub of the object that Class's m_field (on the parent) points at.
+		static string[] Nested(Component c, string field)
+		{
+			string[] found = null;
+			foreach (Component pc in (object)c.transform.parent != null ? c.transform.parent.gameObject.GetComponents<Component>() : new Component[0])
+			{
+				found = found ?? Resources.PrefabTypes(pc.GetType().Name + "." + c.name + "." + field);
+			}
+			return found;
+		}
+
+		static Component Carrier(Transform t, Type type)
+		{
+			for (; (object)t != null; t = t.parent)
+			{
+				Component found = t.gameObject.GetComponent(type);
+				if ((object)found != null)
+				{
+					return found;
+				}
+			}
+			return null;
 		}
 
 		static bool Wireable(Type t)
@@ -349,10 +443,38 @@ namespace UnityEngine
 				Wire(comp, depth - 1);
 				result = comp;
 			}
-			string[] more = Resources.PrefabTypes(owner.GetType().Name + "." + name);
+			// "Class.m_field.m_sub" (Class on the owner's parent) before "OwnerClass.m_sub": one prefab's part differs.
+			string[] more = Nested(owner, name);
+			for (Type t = owner.GetType(); more == null && t != null; t = t.BaseType)
+			{
+				more = Resources.PrefabTypes(t.Name + "." + name);
+			}
+			// "Class.m_field = Type, in m_other": the editor made it a child of the object m_other points at.
+			string inField = more == null ? null : Array.Find(more, m => m.Trim().StartsWith("in "));
+			if (inField != null && !prefab)
+			{
+				FieldInfo hf = owner.GetType().GetField(inField.Trim().Substring(3).Trim(), BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+				object holder = hf?.GetValue(owner);
+				if (holder == null && hf != null && Wireable(hf.FieldType))
+				{
+					// m_other comes later in the class: the editor made it first.
+					holder = Placeholder(owner, hf.Name, hf.FieldType, depth);
+					hf.SetValue(owner, holder);
+				}
+				Transform parent = holder is GameObject hg ? hg.transform : (holder as Component)?.transform;
+				if ((object)parent != null)
+				{
+					go.transform.SetParent(parent, false);
+				}
+				more = Array.FindAll(more, m => m != inField);
+			}
 			if (more != null)
 			{
 				Resources.AddComponents(go, more, name, false);
+				foreach (Component other in go.GetComponents<Component>())
+				{
+					Wire(other, depth - 1);
+				}
 			}
 			go.SetActive(true);
 			return result;

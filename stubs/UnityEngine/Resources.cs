@@ -142,7 +142,7 @@ namespace UnityEngine
 			return s_prefabs.TryGetValue(path, out string[] typeNames) ? typeNames : null;
 		}
 
-		static Type FindType(string name)
+		internal static Type FindType(string name)
 		{
 			if (s_types.TryGetValue(name, out Type found))
 			{

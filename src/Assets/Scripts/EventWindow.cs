@@ -125,6 +125,7 @@ public class EventWindow : CWindow
     /// </summary>
 	public override void Awake()
 	{
+		base.Awake();
 		if (s_eventWindow == null)
 		{
 			s_eventWindow = this;

@@ -178,6 +178,7 @@ public class StoreWindow : CWindow
 				                 "\ncurrency " + item.currency);
 			}
 			m_inventoryItemDataList = items;
+			Refresh();
 		}
 	}
 	

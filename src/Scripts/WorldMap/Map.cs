@@ -27,6 +27,7 @@ public class Map : MonoBehaviour
 	{
 		m_mapSpot = spot;
 		m_label = label;
+		name = spot.m_nodeName;
 		transform.localPosition = BridafenGameBoard.s_gameBoard.FixedToWorld(spot.m_position, -1f);
 		if (m_label != null)
 		{

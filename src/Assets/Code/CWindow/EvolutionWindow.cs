@@ -356,7 +356,7 @@ public class EvolutionWindow : CWindow
 		m_item[0] = BridafenState.Singleton.m_currentSelectedHero;
 		m_item[1] = BridafenState.Singleton.m_selectedEvolveHero;
 		m_heroImage[0].HeroItem = m_item[0];
-		m_heroImage[1].HeroItem = m_item[0];
+		m_heroImage[1].HeroItem = m_item[1];
 		m_heroImage[0].Depth = 100;
 		m_heroImage[1].Depth = 90;
 		m_evoHeroData = (HeroData)StaticDatatableManager.Singleton.GeTableObjPtr("HeroDefs", m_item[0].m_data.m_nextEvolution);
@@ -369,6 +369,13 @@ public class EvolutionWindow : CWindow
 		m_heroImage[2].DefID = Convert.ToInt32(m_evoPreviewData.m_heroData.key);
 		m_heroImage[2].color = m_hiddenColor;
 		
+		RefreshItem();
+	}
+
+	public override void Reset()
+	{
+		m_item[1] = BridafenState.Singleton.m_selectedEvolveHero;
+		m_heroImage[1].HeroItem = m_item[1];
 		RefreshItem();
 	}
 

@@ -4,7 +4,7 @@ using DataEditor;
 namespace EngineData
 {
 	// One of the player's progress flags (a tutorial step done, a building's level, a high score...):
-	// a number kept on the device under the flag's name, written when SaveData is called.
+	// a number kept on the device under the flag's name (until first saved: the player's value from the server, else the value its data gives), written when SaveData is called.
 	public class QuestFlagData : EditableDataObject
 	{
 		const string c_prefsPrefix = "QuestFlag.";
@@ -17,7 +17,7 @@ namespace EngineData
 
 		public override void PostLoad(Transform parent)
 		{
-			m_value = PlayerPrefs.GetInt(c_prefsPrefix + m_nodeName, 0);
+			m_value = PlayerPrefs.GetInt(c_prefsPrefix + m_nodeName, PlayerDatatableManager.Singleton.GetQuestFlag(m_nodeName, m_value));
 			base.PostLoad(parent);
 		}
 

@@ -95,6 +95,14 @@ public class PlayerDatatableManager
 		return found;
 	}
 
+	// The player's progress flag as the server keeps it ({"QuestFlags": [{name: value, ...}]}), else the given value.
+	public int GetQuestFlag(string name, int otherwise)
+	{
+		ArrayList rows;
+		Hashtable flags = m_tables.TryGetValue("QuestFlags", out rows) && rows.Count > 0 ? rows[0] as Hashtable : null;
+		return flags != null && flags.ContainsKey(name) ? Convert.ToInt32(flags[name]) : otherwise;
+	}
+
 	// The table's objects; the same list until the table is loaded again (empty when the server sent none).
 	public List<T> GetPersistenceList<T>(string name)
 	{

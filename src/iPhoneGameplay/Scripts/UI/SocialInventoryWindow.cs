@@ -234,6 +234,7 @@ public class SocialInventoryWindow : InventoryWindow {
 	public void ConfirmDelete() {
 		switch(m_socialState) {
 			case SocialWindowState.kSelect:
+			case SocialWindowState.kSearch:
 				StartCoroutine(BridafenGameFlow.Singleton.CR_DeleteFriend(m_currentItem, CallbackFunc));
 				break;
 			case SocialWindowState.kInvitation:
@@ -386,13 +387,9 @@ public class SocialInventoryWindow : InventoryWindow {
 
 	public void RejectAllConfirmed() {
 		CUIManager.Singleton.EnableWaitingDialog();
-		if(BridafenGlobalVariables.s_globalVariables.Player.m_friends.Count >= BridafenGlobalVariables.s_globalVariables.Player.m_playerDBData.m_numFriends) {
-			CUIManager.Singleton.EnableDialog(IdolLanguage.Get("sw.accept.title"), IdolLanguage.Get("sw.accept.msg"), IdolLanguage.Get("sw.search.ok"));
-		} else {
-			m_acceptAllButton.isEnabled = false;
-			m_rejectAllButton.isEnabled = false;
-			StartCoroutine(BridafenGameFlow.Singleton.CR_DeleteAllInvitations(m_inventoryList, InviteCallbackFunc));
-		}
+		m_acceptAllButton.isEnabled = false;
+		m_rejectAllButton.isEnabled = false;
+		StartCoroutine(BridafenGameFlow.Singleton.CR_DeleteAllInvitations(m_inventoryList, InviteCallbackFunc));
 	}
 
 	public void OpenFBInvitePopup() {

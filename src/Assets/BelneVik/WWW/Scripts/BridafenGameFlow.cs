@@ -427,12 +427,15 @@ public partial class BridafenGameFlow : MonoBehaviour
 					}
 					List<FBFriendScore> sorted = fbScores.OrderByDescending(a => a.m_score).ToList();
 					// recache lb
+					if (lb == null)
+						lb = new FBLevelLB();
 					BridafenGlobalVariables.s_globalVariables.m_cacheLBs.Remove(lb);
 					BridafenGlobalVariables.s_globalVariables.m_cacheLBs.Add(lb);
 					
 					lb.m_scores = sorted;
 					int lvl = ms.m_provinceNumber * 15 + ms.m_stageNumber;
 					lb.m_level = lvl;
+					lb.m_time = System.DateTime.Now;
 				}
 			}
 			if (cb != null)

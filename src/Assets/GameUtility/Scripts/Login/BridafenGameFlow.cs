@@ -589,7 +589,7 @@ public partial class BridafenGameFlow : MonoBehaviour
         IMGameFaceAuthenticate.m_uniqueID = uniqueName;
         switch (authType)
         {
-            case IMGameFaceAuthenticate.authMethod.USER_NAME:
+            case IMGameFaceAuthenticate.authMethod.kDebug:
                 StartCoroutine(IMGameFaceAuthenticate.CR_DebugLogin(LoggedIn));
                 break;
         }

@@ -366,7 +366,7 @@ public static class EditableDataObjectFactory
 				object value = Activator.CreateInstance(type);
 				FieldInfo[] fields = type.GetFields(BindingFlags.Public | BindingFlags.Instance);
 				for (int i = 0; i < list.Count && i < fields.Length; ++i)
-					fields[i].SetValue(value, Convert.ChangeType(list[i], fields[i].FieldType, CultureInfo.InvariantCulture));
+					fields[i].SetValue(value, ConvertValue(fields[i].FieldType, list[i], root));
 				return value;
 			}
 		}

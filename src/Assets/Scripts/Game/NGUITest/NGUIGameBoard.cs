@@ -349,6 +349,7 @@ public partial class BridafenGameBoard : CWindow
 			CWindowManager.Singleton.CacheWindow("MinionWaveSelection");
 			CWindowManager.Singleton.CacheWindow("MinionDeckSelection");
 			CWindowManager.Singleton.CacheWindow("LevelInfoWindow");
+			CWindowManager.Singleton.CacheWindow("LevelSelectWindow");
 			CWindowManager.Singleton.CacheWindow("RecruiterWindowNew");
 			CWindowManager.Singleton.CacheWindow("EventWindow");
 			CWindowManager.Singleton.CacheWindow("HeroModificationWindow");
@@ -758,7 +759,7 @@ public partial class BridafenGameBoard : CWindow
 		else
 		{
 			//	build the chooser
-			m_charSelectMenu = CWindowManager.Singleton.GetWindow("CharacterSelectMenu") as CharacterSelectMenu;
+			m_charSelectMenu = CWindowManager.Singleton.CacheWindow("CharacterSelectMenu") as CharacterSelectMenu;
 			
 			if(BridafenGameBoard.s_gameBoard.m_levelMode == eLevelMode.kMultiplayer)
 			{

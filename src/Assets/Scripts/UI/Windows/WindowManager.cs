@@ -98,12 +98,12 @@ public class CWindowManager : MonoBehaviour {
 		return null;
 	}
 
-	/** Loads the window, closed, so that it opens at once when asked. */
+	/** Loads the window, closed (unless it was opened while it loaded), so that it opens at once when asked. */
 	public CWindow CacheWindow(string windowName) {
 		CWindow window = GetWindow(windowName);
 		if(window == null) {
 			window = LoadWindow(windowName);
-			if(window != null) {
+			if(window != null && !m_openWindows.Contains(window)) {
 				window.gameObject.SetActive(false);
 			}
 		}
@@ -189,6 +189,10 @@ public class CWindowManager : MonoBehaviour {
 			m_closingWindow = window;
 			window.Close();
 			m_closingWindow = closing;
+		}
+		// A full window gone, the one it covered shows what changed meanwhile.
+		if(wasOpen && window.WindowType == eWindowType.kBase && CurrentWindow != null) {
+			CurrentWindow.Reset();
 		}
 		UpdateBackground();
 	}

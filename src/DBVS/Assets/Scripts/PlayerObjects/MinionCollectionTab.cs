@@ -126,6 +126,9 @@ public class MinionCollectionTab : CollectionWindowTab
         for (int i = 0; i < m_collectionDisplays.Length; ++i)
         {
             m_collectionDisplays[i].gameObject.SetActive(false);
+        }
+        for (int i = 0; i < m_unownedCollectionDisplays.Length; ++i)
+        {
             m_unownedCollectionDisplays[i].gameObject.SetActive(false);
         }
         m_currentCollectionData.Clear();

@@ -8,7 +8,7 @@ public partial class BridafenGameBoard : CWindow
 {
     private void GameUpdateTick(int totalElapsedTicks)
     {
-        if (m_boardMode == GameBoardMode.kMapEditor)
+        if (m_boardMode == GameBoardMode.kMapEditor || m_gamePortion == GamePortion.kOnWorldMap)
         {
             ParticleSystem2DManager.s_particleSystem2DManager.UpdateTick(Time.deltaTime);
             return;

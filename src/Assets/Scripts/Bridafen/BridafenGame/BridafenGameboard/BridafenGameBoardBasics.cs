@@ -529,6 +529,7 @@ public partial class BridafenGameBoard : CWindow
             RalveZo.Building building = m_buildings[i];
             BuildingUI buildingUI = m_buildingManager.GetNextObject(m_buildingPrefab.gameObject, true).GetComponent<BuildingUI>();
             buildingUI.m_building = building;
+            buildingUI.name = building.m_nodeName;
             building.m_buildingUI = buildingUI;
             buildingUI.m_dragPanel = m_boardDragPanel;
             damagedBuildings = damagedBuildings || (buildingUI.m_building.GetLevel() == 0 && building.m_buildingType != RalveZo.Building.BuildingType.kRecruiter);
@@ -542,7 +543,9 @@ public partial class BridafenGameBoard : CWindow
             {
                 foreach (RalveZo.CampSpot cs in campSpots)
                 {
-                    cs.m_campType = building.m_buildingType == RalveZo.Building.BuildingType.kSocialCamp ? RalveZo.CampSpot.CampType.kSocialCamp : RalveZo.CampSpot.CampType.kRecruiter;
+                    cs.m_campType = building.m_buildingType == RalveZo.Building.BuildingType.kSocialCamp ? RalveZo.CampSpot.CampType.kSocialCamp
+                        : building.m_buildingType == RalveZo.Building.BuildingType.kRecruiter ? RalveZo.CampSpot.CampType.kRecruiter
+                        : building.m_buildingType == RalveZo.Building.BuildingType.kEventTower ? RalveZo.CampSpot.CampType.kEventTower : RalveZo.CampSpot.CampType.kBattle;
                 }
 
                 if (m_campSpots == null)
@@ -589,8 +592,27 @@ public partial class BridafenGameBoard : CWindow
                 }
             }
             BridafenGlobalVariables.s_globalVariables.Player.m_heroDecks.Add(deck);
+
+            // the camps on the board; the first one not yet won is the one to attack next
+            Camp activeCamp = null;
+            for (int i = 0; i < m_campSpots.Count; i++)
+            {
+                RalveZo.CampSpot cs = m_campSpots[i];
+                cs.m_camp = m_campManager.GetNextObject(m_campPrefab.gameObject, true).GetComponent<Camp>();
+                cs.m_camp.name = cs.m_nodeName;
+                cs.m_camp.DragPanel = m_boardDragPanel;
+                cs.m_camp.Place(cs, null);
+                cs.m_camp.PostLoadInit();
+                if (activeCamp == null && !cs.m_playerOwned)
+                {
+                    activeCamp = cs.m_camp;
+                }
+            }
+            if (activeCamp != null)
+            {
+                activeCamp.SetActiveCamp(true);
+            }
         }
-        m_campSpots = null;
 
         if (m_gamePortion == GamePortion.kOnWorldMap)
         {

@@ -367,7 +367,7 @@ public class MinionEvolutionWindow : CWindow {
         m_item[1] = BridafenState.Singleton.m_selectedEvolveMinion;
 
         m_minionImage[0].MinionItem = m_item[0];
-        m_minionImage[1].MinionItem = m_item[0];
+        m_minionImage[1].MinionItem = m_item[1];
 
         m_minionImage[0].Depth = 100;
         m_minionImage[1].Depth = 90;
@@ -383,6 +383,13 @@ public class MinionEvolutionWindow : CWindow {
         m_minionImage[2].DefID = Convert.ToInt32(m_evoPreviewData.m_minionData.key);
         m_minionImage[2].color = m_hiddenColor;
 
+        RefreshItem();
+    }
+
+    public override void Reset()
+    {
+        m_item[1] = BridafenState.Singleton.m_selectedEvolveMinion;
+        m_minionImage[1].MinionItem = m_item[1];
         RefreshItem();
     }
 

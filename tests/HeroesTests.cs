@@ -1,0 +1,159 @@
+using System;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+// Jobs 10, 11, 12, 16: heroes, minions, teams and the collection book, from the town's barracks button.
+public class HeroesTests : IDisposable
+{
+	public void Dispose()
+	{
+		Environment.SetEnvironmentVariable("BRIDAFEN_SERVER", null);
+		GameServerHost.Stop();
+	}
+
+	static void OpenHeroes()
+	{
+		TestGame.LogIn();
+		TestGame.Tap("CommonUI", "BarracksClicked");
+		TestGame.WaitFor("InventoryWindow/m_inventoryCount  \"3 / 50\"");
+	}
+
+	// The names of the cards on the slide display, in their order.
+	static string Cards(string window)
+	{
+		return string.Join(",", Device.Screen(window + "/m_slideDisplay").Split('\n')
+			.Where(l => l.Contains("/m_name  ")).Select(l => l.Substring(l.IndexOf('"')).Trim('"')));
+	}
+
+	static Deck ServerHeroDeck()
+	{
+		return Accounts.Find(1).HeroDecks[0];
+	}
+
+	[Fact]
+	public void InventoryListsTheHeroesAndTheDetailsShowTheirStats()
+	{
+		OpenHeroes();
+		Assert.Equal("Frost Mage,Archer,Squire", Cards("InventoryWindow"));
+
+		TestGame.Tap("0Frost Mage", "Select");
+		string details = Device.Screen("HeroModificationWindow");
+		Assert.Contains("m_name  \"Frost Mage\"", details);
+		Assert.Contains("m_stats0  \"22/\"", details);
+		Assert.Contains("m_stats1  \"60/\"", details);
+		Assert.Contains("m_level  \"0/5\"", details);
+
+		TestGame.Tap("HeroModificationWindow", "ToggleClicked");
+		Assert.True(Host.RunUntil(() => Accounts.Find(1).SocialHero == 3, 5f));
+
+		Assert.Equal("ok", Device.Execute("drag HeroModificationWindow -200 0"));
+		Host.Run(1f);
+		Assert.Contains("m_name  \"Archer\"", Device.Screen("HeroModificationWindow"));
+	}
+
+	[Fact]
+	public void SortByNameAndFilterToRanged()
+	{
+		OpenHeroes();
+		TestGame.Tap("InventoryWindow", "OpenFilterPopup");
+		TestGame.Tap("InventoryWindow/m_filterPopup/m_sortToggles6");
+		TestGame.Tap("InventoryWindow/m_filterPopup", "NameSelected");
+		TestGame.Tap("InventoryWindow", "ClosePopupLists");
+		Assert.Equal("Archer,Frost Mage,Squire", Cards("InventoryWindow"));
+
+		TestGame.Tap("InventoryWindow", "OpenFilterPopup");
+		TestGame.Tap("InventoryWindow/m_filterPopup/m_filterToggles0");
+		TestGame.Tap("InventoryWindow/m_filterPopup", "TypeMeleePressed");
+		TestGame.Tap("InventoryWindow/m_filterPopup/m_filterToggles2");
+		TestGame.Tap("InventoryWindow/m_filterPopup", "TypeSupportPressed");
+		TestGame.Tap("InventoryWindow", "ClosePopupLists");
+		Assert.Equal("Archer", Cards("InventoryWindow"));
+	}
+
+	[Fact]
+	public void MinionInventoryAndDetails()
+	{
+		OpenHeroes();
+		TestGame.Tap("InventoryWindow", "OpenMinionInventory");
+		TestGame.WaitFor("MinionInventoryWindow/m_inventoryCount  \"2 / 50\"");
+		Assert.Equal("Skeleton Archer,Goblin Runt", Cards("MinionInventoryWindow"));
+
+		TestGame.Tap("1Goblin Runt", "Select");
+		Assert.Contains("m_name  \"Goblin Runt\"", Device.Screen("MinionModificationWindow"));
+	}
+
+	[Fact]
+	public void DeckChangeIsSavedAndKeptAfterARestart()
+	{
+		OpenHeroes();
+		TestGame.Tap("m_teamSelection/02Squire", "RemoveClicked");
+		Assert.Equal("ok", Device.Execute("type m_teamSelection/m_teamName \"Vanguard\""));
+		TestGame.Tap("InventoryWindow/m_teamSelection", "TeamNameChanged");
+		TestGame.Tap("InventoryWindow", "ExitInventory");
+		Assert.True(Host.RunUntil(() => ServerHeroDeck().Name == "Vanguard", 5f));
+		Assert.Equal(new[] { 2, 3 }, ServerHeroDeck().List.OrderBy(i => i));
+
+		// A restart on the same device and server: the login's auto-camp fills the empty camp again.
+		Game.Boot();
+		TestGame.WaitFor("LoginWindow");
+		TestGame.Tap("LoginWindow", "GuestClicked");
+		Assert.True(Host.RunUntil(() => Host.Log.Any(l => l.Contains("Loaded account 1")), 30f));
+		Host.Run(3f);
+		TestGame.Tap("CommonUI", "BarracksClicked");
+		Assert.Contains("m_teamItem/m_name  \"Vanguard\"", Device.Screen("InventoryWindow/m_teamSelection"));
+		Assert.Equal(new[] { 1, 2, 3 }, ServerHeroDeck().List.OrderBy(i => i));
+	}
+
+	[Fact]
+	public void AnEmptySlotTakesTheChosenHeroOnlyOnce()
+	{
+		OpenHeroes();
+		CDeck deck = BridafenGlobalVariables.s_globalVariables.Player.m_heroDecks[0];
+		TestGame.Tap("m_teamSelection/02Squire", "RemoveClicked");
+		TestGame.Tap("m_teamSelection/99Empty", "EmptyClicked");
+		TestGame.Tap("1Archer", "Select");
+		Assert.Equal(new[] { 2, 3 }, deck.m_deckIDs);
+		Assert.False(CWindowManager.Singleton.IsWindowOpen("HeroModificationWindow"));
+
+		TestGame.Tap("m_teamSelection/99Empty", "EmptyClicked");
+		TestGame.Tap("2Squire", "Select");
+		Assert.Equal(new[] { 2, 3, 1 }, deck.m_deckIDs);
+		Assert.Contains("m_teamSelection/02Squire/m_name  \"Squire\"", Device.Screen("InventoryWindow"));
+	}
+
+	[Fact]
+	public void ServerRefusesADeckOfHeroesThePlayerDoesNotOwn()
+	{
+		OpenHeroes();
+		CDeck deck = BridafenGlobalVariables.s_globalVariables.Player.m_heroDecks[0];
+		deck.AddToDeck(99);
+		BridafenGameFlow.Singleton.SaveDeck(deck);
+		Host.Run(2f);
+		Assert.True(deck.m_needsSave);
+		Assert.Equal(new[] { 1, 2, 3 }, ServerHeroDeck().List.OrderBy(i => i));
+	}
+
+	[Fact]
+	public void CollectionBookCountsWhatTheAccountOwns()
+	{
+		// The town's collection building, built (its flag at level 1) on this device.
+		TestGame.Boot();
+		TestGame.WaitFor("LoginWindow");
+		PlayerPrefs.SetInt("QuestFlag.TutorialStep", 255);
+		PlayerPrefs.SetInt("QuestFlag.Town_Collection", 1);
+		TestGame.Tap("LoginWindow", "GuestClicked");
+		Assert.True(Host.RunUntil(() => BridafenGameBoard.s_gameBoard != null, 30f));
+		Host.Run(2f);
+		TestGame.Tap("m_campsContainer/Collection");
+		string book = Device.Screen("CollectionWindow");
+		Assert.Contains("Collection_0/m_title  \"Knights of the Vale\"", book);
+		Assert.Contains("Collection_0/m_numFound  \"1 of 3\"", book);
+		Assert.Contains("Collection_1/m_numFound  \"1 of 2\"", book);
+
+		TestGame.Tap("CollectionWindow", "MinionsTabClicked");
+		book = Device.Screen("CollectionWindow");
+		Assert.Contains("Collection_1/m_numFound  \"1 of 2\"", book);
+		Assert.Contains("Collection_2/m_numFound  \"1 of 1\"", book);
+	}
+}

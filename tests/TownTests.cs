@@ -1,0 +1,90 @@
+using UnityEngine;
+using Xunit;
+
+// Job 5: the town's buildings and camps, the castle and the vault.
+public class TownTests
+{
+	static Camp FindCamp(string name)
+	{
+		return BridafenGameBoard.s_gameBoard.m_campSpots.Find(cs => cs.m_nodeName == name).m_camp;
+	}
+
+	static EngineData.QuestFlagData TownFlag(string name)
+	{
+		return BridafenGameBoard.s_gameBoard.m_buildings.Find(b => b.m_nodeName == name).m_buildingFlag;
+	}
+
+	static void LogInToTown()
+	{
+		TestGame.LogIn();
+		TestGame.WaitFor("m_campsContainer/Camp1");
+	}
+
+	[Fact]
+	public void TheTownShowsItsBuildingsAndCampsAndACampTapOpensTheHeroes()
+	{
+		LogInToTown();
+		string screen = Device.Screen("m_campsContainer");
+		foreach (string name in new[] { "Castle", "Barracks", "Vault", "Recruiter", "Collection  [Collection_Destroyed]", "EnemyCamp3", "AllyCamp" })
+			Assert.Contains("m_campsContainer/" + name, screen);
+		Assert.Contains("News/m_exclamationSprite  [Exclamation]", screen);
+
+		TestGame.Tap("Camp1", "CampClicked");
+		TestGame.WaitFor("InventoryWindow/m_slideDisplay/2Squire");
+		Assert.Same(FindCamp("Camp1"), BridafenState.Singleton.m_lastSelectedCamp);
+	}
+
+	[Fact]
+	public void ABuildingOpensFromLevelOneOnAndOtherwiseSaysItIsLocked()
+	{
+		LogInToTown();
+		TestGame.Tap("m_campsContainer/Collection");
+		Assert.Contains("The collection unlocks as you play.", Device.Screen("BuildingClosedWindow"));
+		TestGame.Tap("BuildingClosedWindow", "CloseWindow");
+
+		TownFlag("Castle").SetByte(0x80);   // an alert, but level 0
+		TestGame.Tap("m_campsContainer/Castle");
+		Assert.Contains("The castle unlocks as you play.", Device.Screen("BuildingClosedWindow"));
+		Assert.DoesNotContain("CastleWindow", Device.Screen());
+		TestGame.Tap("BuildingClosedWindow", "CloseWindow");
+
+		TownFlag("Castle").SetByte(0x81);
+		TestGame.Tap("m_campsContainer/Castle");
+		string castle = Device.Screen("CastleWindow");
+		Assert.Contains("m_playerLevel  \"1\"", castle);
+		Assert.Contains("m_xp  \"0 / 100\"", castle);
+		Assert.Contains("m_numHeroes  \"3/50\"", castle);
+		Assert.Contains("m_numCubes  \"2,000\"", castle);
+		TestGame.Tap("CastleWindow", "CloseWindow");
+
+		TestGame.Tap("m_campsContainer/Vault");
+		string vault = Device.Screen("VaultPopup");
+		Assert.Contains("m_currentCubes  \"500 / 2,000\"", vault);
+		Assert.Contains("m_nextUpgrade  \"Level 2\"", vault);
+		Assert.Contains("m_nextMax  \"3,000\"", vault);
+	}
+
+	[Fact]
+	public void AHeroPutInACampStaysThereAfterARestartUntilTakenOut()
+	{
+		LogInToTown();
+		TestGame.Tap("Camp1", "CampClicked");
+		TestGame.Tap("2Squire", "Clicked");
+		TestGame.Tap("HeroModificationWindow", "CampClicked");
+		Assert.True(Host.RunUntil(() => FindCamp("Camp1").Hero != null, 5f));
+		Assert.Contains("[Squire_Idle]", Device.Screen("m_deckContainer"));
+
+		BridafenGameFlow.Singleton.Restart();
+		TestGame.WaitFor("LoginWindow");
+		TestGame.Tap("LoginWindow", "GuestClicked");
+		TestGame.WaitFor("m_campsContainer/Camp1");
+		Assert.True(Host.RunUntil(() => FindCamp("Camp1").Hero != null, 5f));
+		Assert.Equal("Squire", FindCamp("Camp1").Hero.m_data.m_name);
+		Assert.Null(FindCamp("Camp2").Hero);
+
+		TestGame.Tap("Camp1", "RemoveClicked");
+		Assert.Null(FindCamp("Camp1").Hero);
+		Assert.Equal(-1, FindCamp("Camp1").GetHeroId());
+		Assert.Equal(0, PlayerPrefs.GetInt("QuestFlag.Town_Camp1Hero", -1));
+	}
+}

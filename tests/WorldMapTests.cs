@@ -1,0 +1,101 @@
+using System;
+using UnityEngine;
+using Xunit;
+
+// Jobs 6 and 7: the world map's stage spots and locks, the level info window, starting a level.
+public class WorldMapTests
+{
+	static Account Account()
+	{
+		return Accounts.Find(IMGameFace.m_account.PlayerID);
+	}
+
+	// First stage's level info → Easy → the first ally offered.
+	static void StartFirstStageOnEasy()
+	{
+		TestGame.Tap("Stage1_1/m_button");
+		TestGame.WaitFor("52,000");
+		TestGame.Tap("LevelInfoWindow", "EasyClicked");
+		TestGame.WaitFor("SocialWindow/m_slideDisplay/0");
+		TestGame.Tap("m_slideDisplay/0Frost Mage", "Clicked");
+	}
+
+	[Fact]
+	public void TappingAStageAndAnAllyStartsTheLevel()
+	{
+		TestGame.LogIn();
+		string map = Device.Screen();
+		Assert.Contains("GameBoard/m_deckContainer/Stage1_1", map);
+		Assert.DoesNotContain("Stage1_2", map);
+
+		StartFirstStageOnEasy();
+		TestGame.WaitFor("LoadingScreen");
+		Assert.True(Host.RunUntil(() => CWindowManager.Singleton.IsWindowOpen("BridafenGameBoardUi"), 20f), Device.Screen());
+		Assert.Equal("Map_01_01", BridafenGlobalVariables.s_globalVariables.Player.m_playerDBData.m_currentMap);
+		Assert.Equal(17, Account().Energy);
+	}
+
+	// Back on the map after winning spot on Easy, as the end-battle menu leaves the board after a first win.
+	static void ReturnAfterFirstEasyWin(RalveZo.MapSpot spot)
+	{
+		BridafenGameBoard gb = BridafenGameBoard.s_gameBoard;
+		gb.m_currentMapSpot = spot;
+		gb.m_levelID = 0;
+		gb.m_positioningMode = eWorldMapPositioning.kPlayNext;
+		BridafenGameboardUi.Singleton().m_wonLastFight = true;
+		gb.LoadNewBoard("WorldMap");
+	}
+
+	static void WinEasy(RalveZo.MapSpot spot)
+	{
+		spot.m_winEasyFlag.SetBool(true);
+		spot.m_winEasyFlag.SaveData();
+	}
+
+	[Fact]
+	public void AfterAWinTheHeroWalksToTheNextStage()
+	{
+		TestGame.LogIn();
+		BridafenGameBoard gb = BridafenGameBoard.s_gameBoard;
+		WinEasy(gb.m_mapSpots[0]);
+		ReturnAfterFirstEasyWin(gb.m_mapSpots[0]);
+		Assert.DoesNotContain("Stage1_2", Device.Screen());
+
+		Assert.True(Host.RunUntil(() => gb.m_currentMapSpot.m_nodeName == "Stage1_2", 20f), "still at " + gb.m_currentMapSpot.m_nodeName);
+		string map = Device.Screen("m_deckContainer");
+		Assert.Contains("Stage1_1/m_button", map);
+		Assert.Contains("Stage1_2/m_button", map);
+		Assert.DoesNotContain("Stage1_3", map);
+	}
+
+	[Fact]
+	public void WinningTheProvincesLastEasyStageUnlocksMedium()
+	{
+		TestGame.LogIn();
+		BridafenGameBoard gb = BridafenGameBoard.s_gameBoard;
+		gb.m_mapSpots.ForEach(WinEasy);
+		ReturnAfterFirstEasyWin(gb.m_mapSpots[2]);
+		TestGame.WaitFor("Medium Unlocked!");
+		TestGame.Tap("ModalDialog", "OnButton1");
+
+		TestGame.Tap("Stage1_1/m_button");
+		TestGame.WaitFor("LevelInfoWindow");
+		string info = Device.Screen("LevelInfoWindow");
+		Assert.Contains("m_difficulties1/m_button  (button)", info);
+		Assert.Contains("m_difficulties2/m_button  (button, disabled)", info);
+	}
+
+	[Fact]
+	public void NoEnergyOnTheServerRefusesTheStartAndOffersTheStore()
+	{
+		TestGame.LogIn();
+		Account().Energy = 0;
+
+		StartFirstStageOnEasy();
+		TestGame.WaitFor("Out of Energy");
+		Assert.Equal(0, Account().Energy);
+		Assert.False(CWindowManager.Singleton.IsWindowOpen("BridafenGameBoardUi"));
+		TestGame.Tap("ModalDialog", "OnButton2");
+		Assert.True(Host.RunUntil(() => CWindowManager.Singleton.IsWindowOpen("StoreWindow"), 5f), Device.Screen());
+	}
+}
