@@ -143,6 +143,7 @@ public partial class BridafenGameFlow : MonoBehaviour {
                     List<CMinionItem> minions = BridafenGlobalVariables.s_globalVariables.Player.m_minions;
                     foreach (CMinionItem mi in minionList) {
                         minions.Remove(mi);
+                        BridafenGameBoard.s_gameBoard.RemoveFromMinionCamps(mi.m_id);
                     }
                     BridafenState.Singleton.m_currentSelectedMinion = null;
                     BridafenGlobalVariables.s_globalVariables.Player.CheckMinionEvolution();

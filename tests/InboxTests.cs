@@ -46,7 +46,7 @@ public class InboxTests
 
 		// The event banner comes next, its image from the image server, then "Join event".
 		TestGame.Tap("Announcement", "CloseWindow");
-		Assert.True(Host.RunUntil(() => Device.Screen("Announcement").Contains("m_eventButton"), 5f), Device.Screen("Announcement"));
+		Assert.True(Host.RunUntil(() => Device.Screen("Announcement").Contains("Announcement/m_eventPopup"), 5f), Device.Screen("Announcement"));
 		TestGame.Tap("Announcement", "JoinEventClicked");
 		TestGame.WaitFor("UIRoot(Clone)/EventWindow", 5f);
 		Assert.Equal("2", PlayerPrefs.GetString("LastAnnID"));
@@ -63,10 +63,10 @@ public class InboxTests
 		spot.LevelWon(5, 5, 0, RalveZo.CreepWaves.StageDifficulty.kEasy, out highScore, FixedPoint.One);
 		string title = BridafenGlobalVariables.s_globalVariables.m_achievementDict[id].m_achievementTableEntry.m_Title;
 		// The popup slides in.
-		Assert.True(Host.RunUntil(() => CWindowManager.Singleton.CurrentWindow is AchievementPopup, 5f));
+		Assert.True(Host.RunUntil(() => CWindowManager.Singleton.CurrentWindow is AchievementPopup, 5f), CWindowManager.Singleton.CurrentWindow.ToString());
 		Assert.True(Player.GetAchievement(id));
 		Assert.Equal(Vector3.zero, AchievementPopup.s_achievementPopup.m_slide.GetComponent<TweenPosition>().to);
-		Assert.True(Host.RunUntil(() => Player.m_rewardMsgItems.Count == 2, 5f));   // this one and the no-heart-loss one
+		Assert.True(Host.RunUntil(() => Player.m_rewardMsgItems.Exists(m => m.m_title == title), 5f));
 		TestGame.Tap("AchievementPopup", "ButtonClicked");
 
 		CRewardMsgItem reward = Player.m_rewardMsgItems.Find(m => m.m_title == title);

@@ -24,19 +24,20 @@ public class StoreTests
 		return a;
 	}
 
-	static void OpenStore(string tab)
+	// Opens the store from its building in town, on a tab, until that tab's first item shows.
+	static void OpenStore(string tab, string firstItem)
 	{
 		TestGame.Tap("m_campsContainer/Store");
-		Assert.True(Host.RunUntil(() => Device.Screen("StoreWindow").Contains("Energy Refill") || Device.Screen("StoreWindow").Contains("Gold Cubes"), 10f), Device.Screen("StoreWindow"));
+		TestGame.WaitFor("StoreWindow");
 		TestGame.Tap("StoreWindow", tab);
-		Host.Run(0.5f);
+		TestGame.WaitFor("m_currentItems0/m_title  \"" + firstItem);
 	}
 
 	[Fact]
 	public void BuyingEnergyWithPremiumCurrencyRefillsItAndSpendsTheBalance()
 	{
 		Account a = LogIn(25, 5);
-		OpenStore("ItemsTabClicked");
+		OpenStore("ItemsTabClicked", "Energy Refill");
 		TestGame.Tap("m_gridEx/m_currentItems0");
 		TestGame.WaitFor("Buy Energy Refill for 10 gold?");
 		TestGame.Tap("ModalDialog", "OnButton2");
@@ -53,7 +54,7 @@ public class StoreTests
 	public void AnItemCostingMoreThanTheBalanceOffersGoldAndSpendsNothing()
 	{
 		Account a = LogIn(5, 5);
-		OpenStore("ItemsTabClicked");
+		OpenStore("ItemsTabClicked", "Energy Refill");
 		TestGame.Tap("m_gridEx/m_currentItems0");
 		TestGame.WaitFor("You have 5 gold; this costs 10. Buy more gold?");
 		TestGame.Tap("ModalDialog", "OnButton1");
@@ -76,7 +77,7 @@ public class StoreTests
 	public void BuyingPremiumCurrencyForMoneyIsCancelledByTheBilling()
 	{
 		Account a = LogIn(25, 20);
-		OpenStore("USCTabClicked");
+		OpenStore("USCTabClicked", "100 Gold Cubes");
 		TestGame.Tap("m_gridEx/m_currentItems0");
 		TestGame.WaitFor("Your purchase was cancelled.");
 		Assert.Equal(25, a.PremiumCurrency);

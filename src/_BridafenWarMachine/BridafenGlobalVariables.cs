@@ -177,6 +177,29 @@ public class BridafenGlobalVariables : GeneralGlobalVariables
 		{
 			PhotonNetwork.Instantiate(m_messagePumpPrefab.gameObject.name, Vector3.zero, Quaternion.identity, 0);
 		}
+		// Both boards number the camped heroes and minions alike, player 0's first, as the battle messages name them.
+		if (BridafenGameBoard.s_gameBoard.m_levelMode != eLevelMode.kMultiplayer || m_opponent == null)
+		{
+			return;
+		}
+		for (int p = 0; p < 2; p++)
+		{
+			bool local = p == m_localPlayerIndex;
+			foreach (CActiveHeroItem h in local ? m_player.m_campedHeroes : m_opponent.m_campedHeroes)
+			{
+				if (h != null && h.Hero != null && h.m_ID < 0)
+				{
+					Debug.LogError("RegisterMultiplayerObjects: no id for hero " + h.Hero.m_defID);
+				}
+			}
+			foreach (CActiveMinionItem m in local ? m_player.m_campedMinions : m_opponent.m_campedMinions)
+			{
+				if (m != null && m.MinionItem != null && m.m_ID < 0)
+				{
+					Debug.LogError("RegisterMultiplayerObjects: no id for minion " + m.MinionItem.m_defID);
+				}
+			}
+		}
 	}
 
 	public string CalcPlayerLevel(int xp)
@@ -191,7 +214,7 @@ public class BridafenGlobalVariables : GeneralGlobalVariables
 	public int TutorialStep
 	{
 		get { return m_globalAnimData.m_tutorialStepFlag.GetByte(); }
-		set { m_globalAnimData.m_tutorialStepFlag.SetByte((byte)value); }
+		set { m_globalAnimData.m_tutorialStepFlag.SetByte((byte)value); m_globalAnimData.m_tutorialStepFlag.SaveData(); }
 	}
 
 	public bool TutorialEvoDone

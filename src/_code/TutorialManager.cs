@@ -48,6 +48,7 @@ public class TutorialManager : MonoBehaviour
 		s_tutorialManager = this;
 		m_idolytics = BridafenGlobalVariables.s_globalVariables.m_idolytics;
 		TutorialData.CreateTutorialData(ref m_tutorialEntries);
+		CWindowManager.Singleton.OpenWindow("TutorialWindow");
 		GameStarted();
 	}
 
@@ -294,6 +295,10 @@ public class TutorialManager : MonoBehaviour
 	private void _ShowTutorial(int id)
 	{
 		int num = FindEntry(id);
+		if (num == -1)
+		{
+			return;
+		}
 		TutorialEntry tutorialEntry = m_tutorialEntries[num];
 		if (!(tutorialEntry.m_canStartQuestFlag != null) || tutorialEntry.m_canStartQuestFlag.GetBool() == tutorialEntry.m_startWhenTrue)
 		{
@@ -799,7 +804,7 @@ public class TutorialManager : MonoBehaviour
 			if (m_tutorialEntries[m_activeEntryIndices[i]].m_id == mid)
 			{
 				m_tutorialEntries[m_activeEntryIndices[i]].ForceClose();
-				m_activeEntryIndices.Remove(m_activeEntryIndices[i]);
+				m_activeEntryIndices.RemoveAt(i--);
 			}
 		}
 	}

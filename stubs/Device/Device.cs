@@ -88,6 +88,8 @@ public static class Device
 	{
 		GameObject go = Find(path);
 		if (go == null) return "no active object at " + path;
+		GameObject front = Front(go);
+		if (front != null) return path + " is behind " + PathOf(front.transform);
 		if (message == null) return TapObject(go, path);
 
 		foreach (UIButtonMessage bm in UnityEngine.Object.FindObjectsOfType<UIButtonMessage>())
@@ -172,6 +174,24 @@ public static class Device
 				foreach (MethodInfo m in t.GetMethods(flags | BindingFlags.DeclaredOnly))
 					if (m.Name == message && m.GetParameters().Length <= 1) return true;
 		return false;
+	}
+
+	// NGUI's raycast: the front-most collider under the finger takes the touch. A widget with a collider that covers the
+	// screen (an input blocker) lies under every finger: it takes the touches meant for objects outside its panel whose
+	// panel is not above its own.
+	static GameObject Front(GameObject go)
+	{
+		UIPanel own = NGUITools.FindInParents<UIPanel>(go);
+		foreach (Collider c in UnityEngine.Object.FindObjectsOfType<Collider>())
+		{
+			UIWidget w = c.GetComponent<UIWidget>();
+			if (!c.enabled || w == null || w.width < UnityEngine.Screen.width || w.height < UnityEngine.Screen.height) continue;
+			UIPanel panel = NGUITools.FindInParents<UIPanel>(c.gameObject);
+			bool inside = false;
+			for (Transform t = go.transform; t != null && panel != null && !inside; t = t.parent) inside = t == panel.transform;
+			if (!inside && (panel != null ? panel.depth : 0) >= (own != null ? own.depth : 0)) return c.gameObject;
+		}
+		return null;
 	}
 
 	static Vector2 ScreenPoint(GameObject go)

@@ -87,6 +87,18 @@ public static class Accounts
 		return a != null && a.m_token != 0 && a.m_token == r.IntField("tk", -1) ? a : null;
 	}
 
+	// A handler's answer for the account of a logged-in request; status -5 without one.
+	public static object Session(Request r, Func<Request, Account, object> handler)
+	{
+		Account a = Session(r);
+		return a == null ? Server.Fail(-5) : handler(r, a);
+	}
+
+	public static object Session(Request r, Func<Account, object> handler)
+	{
+		return Session(r, (q, a) => handler(a));
+	}
+
 	// An unknown login takes the first seeded account not yet bound to that kind of login, else a new account.
 	static Account Claim(Func<Account, string> key, Action<Account> bind)
 	{
@@ -119,7 +131,8 @@ public static class Accounts
 			displayName = a.DisplayName,
 			login = a.m_login.ToString("yyyy-MM-dd HH:mm:ss")
 		};
-		return Server.Ok(new { account = new object[] { new { player = player } } });
+		// The live event comes with the login as with each check-in (IGameFace reads it there).
+		return Server.Ok(new { account = new object[] { new { player = player } } }, new { @event = Inbox.EventId }, new { eventTime = Inbox.EventEnd.ToString("yyyy-MM-dd HH:mm:ss") });
 	}
 
 	static object DebugLogin(Request r)

@@ -23,11 +23,7 @@ public static class DebugCommands
 
 	static void Route(string name, Func<Request, Account, object> handler)
 	{
-		Server.Route(name, r =>
-		{
-			Account a = Accounts.Session(r);
-			return a == null ? Server.Fail(-5) : handler(r, a);
-		});
+		Server.Route(name, r => Accounts.Session(r, handler));
 	}
 
 	static List<int> Keys(string table)

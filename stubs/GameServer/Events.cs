@@ -39,9 +39,7 @@ public static class Events
 				All.Add(row);
 			}
 		}
-		Server.Route("GetEventInfo.php", GetEventInfo);
-		// An event level's end; a FinishLevel.php route by name takes precedence and hands event levels to FinishLevel below.
-		Server.Route("/FinishLevel.php", r => r.IntField("eventID", -1) > 0 ? FinishLevel(r) : null);
+		Server.Route("GetEventInfo.php", r => Accounts.Session(r, GetEventInfo));
 	}
 
 	// The running event, else null.
@@ -84,13 +82,8 @@ public static class Events
 	}
 
 	// {eventInfo}, {eventPoints}, {eventRewards: the prize tiers with their stock}; no event: status 1 alone.
-	static object GetEventInfo(Request r)
+	static object GetEventInfo(Account a)
 	{
-		Account a = Accounts.Session(r);
-		if (a == null)
-		{
-			return Server.Fail(-5);
-		}
 		Dictionary<string, JsonElement> e = Running();
 		if (e == null)
 		{
@@ -115,7 +108,7 @@ public static class Events
 		return Server.Ok(new { eventInfo = info }, new { eventPoints = new { playerID = a.Id, eventid = id, points = s.Points, level = s.Level } }, new { eventRewards = tiers });
 	}
 
-	// LevelID (an event level), eventID, status (1 won): a win adds the level's event points and moves the player's
+	// FinishLevel.php for an event level (Finish.cs hands it on). LevelID (an event level), eventID, status (1 won): a win adds the level's event points and moves the player's
 	// furthest level on; -2000 once the event is over.
 	public static object FinishLevel(Request r)
 	{

@@ -12,19 +12,13 @@ public static class Fusion
 
 	public static void Register()
 	{
-		Server.Route("Shred.php", r => Session(r, (q, a) => Shred(a, q.Field("HeroID"), a.Heroes, a.HeroDecks, true)));
-		Server.Route("ShredMinion.php", r => Session(r, (q, a) => Shred(a, q.Field("MinionID"), a.Minions, a.MinionDecks, false)));
-		Server.Route("Fuse.php", r => Session(r, (q, a) => Fuse(a, a.Heroes, "HeroDefs", q.IntField("HeroID", -1), -1, "hero")));
-		Server.Route("Fuse2.php", r => Session(r, (q, a) => Fuse(a, a.Heroes, "HeroDefs", q.IntField("HeroID", -1), q.IntField("lvl", -1), "hero")));
-		Server.Route("FuseMinion.php", r => Session(r, (q, a) => Fuse(a, a.Minions, "MinionDefs", q.IntField("MinionID", -1), q.IntField("lvl", -1), "minion")));
-		Server.Route("Evolve2.php", r => Session(r, (q, a) => Evolve(a, q.IntField("HeroID1", -1), q.IntField("HeroID2", -1), true)));
-		Server.Route("EvolveMinion.php", r => Session(r, (q, a) => Evolve(a, q.IntField("MinionID1", -1), q.IntField("MinionID2", -1), false)));
-	}
-
-	static object Session(Request r, Func<Request, Account, object> handler)
-	{
-		Account a = Accounts.Session(r);
-		return a == null ? Server.Fail(-5) : handler(r, a);
+		Server.Route("Shred.php", r => Accounts.Session(r, (q, a) => Shred(a, q.Field("HeroID"), a.Heroes, a.HeroDecks, true)));
+		Server.Route("ShredMinion.php", r => Accounts.Session(r, (q, a) => Shred(a, q.Field("MinionID"), a.Minions, a.MinionDecks, false)));
+		Server.Route("Fuse.php", r => Accounts.Session(r, (q, a) => Fuse(a, a.Heroes, "HeroDefs", q.IntField("HeroID", -1), -1, "hero")));
+		Server.Route("Fuse2.php", r => Accounts.Session(r, (q, a) => Fuse(a, a.Heroes, "HeroDefs", q.IntField("HeroID", -1), q.IntField("lvl", -1), "hero")));
+		Server.Route("FuseMinion.php", r => Accounts.Session(r, (q, a) => Fuse(a, a.Minions, "MinionDefs", q.IntField("MinionID", -1), q.IntField("lvl", -1), "minion")));
+		Server.Route("Evolve2.php", r => Accounts.Session(r, (q, a) => Evolve(a, q.IntField("HeroID1", -1), q.IntField("HeroID2", -1), true)));
+		Server.Route("EvolveMinion.php", r => Accounts.Session(r, (q, a) => Evolve(a, q.IntField("MinionID1", -1), q.IntField("MinionID2", -1), false)));
 	}
 
 	// Removes the listed units (none may be the hero lent to friends, one must stay) and pays their worth, up to the vault's size.
@@ -110,6 +104,7 @@ public static class Fusion
 			return Server.Fail(-200);
 		}
 		a.Currency1 -= cost;
+		Item evolved = heroes ? a.AddHero(next) : a.AddMinion(next);	// before the parents go, so that it takes a new id
 		items.Remove(one);
 		items.Remove(two);
 		foreach (Deck d in heroes ? a.HeroDecks : a.MinionDecks)
@@ -117,17 +112,15 @@ public static class Fusion
 			d.List.Remove(one.Id);
 			d.List.Remove(two.Id);
 		}
-		if (heroes)
+		if (!heroes)
 		{
-			Item hero = a.AddHero(next);
-			if (a.SocialHero == one.Id || a.SocialHero == two.Id)
-			{
-				a.SocialHero = hero.Id;
-			}
-			return Server.Ok(new { hero = Player.ItemRow(hero) }, new { collection = a.Collection }, new { balance = a.Currency1 }, new { socialHero = a.SocialHero });
+			return Server.Ok(new { minion = Player.ItemRow(evolved) }, new { collection = a.MinionCollection }, new { balance = a.Currency1 });
 		}
-		Item minion = a.AddMinion(next);
-		return Server.Ok(new { minion = Player.ItemRow(minion) }, new { collection = a.MinionCollection }, new { balance = a.Currency1 });
+		if (a.SocialHero == one.Id || a.SocialHero == two.Id)
+		{
+			a.SocialHero = evolved.Id;
+		}
+		return Server.Ok(new { hero = Player.ItemRow(evolved) }, new { collection = a.Collection }, new { balance = a.Currency1 }, new { socialHero = a.SocialHero });
 	}
 
 	static JsonElement Table(string name)

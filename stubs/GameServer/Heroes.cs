@@ -6,20 +6,15 @@ public static class Heroes
 {
 	public static void Register()
 	{
-		Server.Route("SetMyHero.php", SetMyHero);
-		Server.Route("SaveDeck.php", r => SaveDeck(r, a => a.HeroDecks, a => a.Heroes));
-		Server.Route("SaveMinionDeck.php", r => SaveDeck(r, a => a.MinionDecks, a => a.Minions));
-		Server.Route("GetCollection.php", GetCollection);
+		Server.Route("SetMyHero.php", r => Accounts.Session(r, SetMyHero));
+		Server.Route("SaveDeck.php", r => Accounts.Session(r, (q, a) => SaveDeck(q, a, a.HeroDecks, a.Heroes)));
+		Server.Route("SaveMinionDeck.php", r => Accounts.Session(r, (q, a) => SaveDeck(q, a, a.MinionDecks, a.Minions)));
+		Server.Route("GetCollection.php", r => Accounts.Session(r, GetCollection));
 	}
 
 	// The hero lent to friends: one the player owns.
-	static object SetMyHero(Request r)
+	static object SetMyHero(Request r, Account a)
 	{
-		Account a = Accounts.Session(r);
-		if (a == null)
-		{
-			return Server.Fail(-5);
-		}
 		int hero = r.IntField("hero", -1);
 		if (!a.Heroes.Exists(h => h.Id == hero))
 		{
@@ -30,13 +25,8 @@ public static class Heroes
 	}
 
 	// Saves a deck (deckID -1: a new one, within the player's deck count) of items the player owns; answers its DeckID.
-	static object SaveDeck(Request r, Func<Account, List<Deck>> decksOf, Func<Account, List<Item>> itemsOf)
+	static object SaveDeck(Request r, Account a, List<Deck> decks, List<Item> items)
 	{
-		Account a = Accounts.Session(r);
-		if (a == null)
-		{
-			return Server.Fail(-5);
-		}
 		List<int> list = new List<int>();
 		foreach (string id in r.Field("list").Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries))
 		{
@@ -45,13 +35,12 @@ public static class Heroes
 			{
 				return Server.Fail(-1000);
 			}
-			if (!itemsOf(a).Exists(i => i.Id == itemId))
+			if (!items.Exists(i => i.Id == itemId))
 			{
 				return Server.Fail(-91);
 			}
 			list.Add(itemId);
 		}
-		List<Deck> decks = decksOf(a);
 		int deckId = r.IntField("deckID", -1);
 		Deck deck = decks.Find(d => d.Id == deckId);
 		if (deck == null)
@@ -69,13 +58,8 @@ public static class Heroes
 		return Server.Ok(new { DeckID = deck.Id });
 	}
 
-	static object GetCollection(Request r)
+	static object GetCollection(Account a)
 	{
-		Account a = Accounts.Session(r);
-		if (a == null)
-		{
-			return Server.Fail(-5);
-		}
 		foreach (Item i in a.Heroes)
 		{
 			a.Collection = Player.SetBit(a.Collection, i.DefId);

@@ -32,14 +32,14 @@ public static class Inbox
 			News = Rows(root.GetProperty("news"));
 			Announcements = Rows(root.GetProperty("announcements"));
 		}
-		Server.Route("Checkin.php", r => WithAccount(r, Checkin));
-		Server.Route("GetNews.php", r => WithAccount(r, a => Server.Ok(new { news = News.FindAll(n => Running(n, "startDate", "endDate")) })));
-		Server.Route("NewsUpdate.php", r => WithAccount(r, a => { a.NewsRead = DateTime.Now; return Server.Ok(); }));
-		Server.Route("GetAnnouncements.php", r => WithAccount(r, a => GetAnnouncements(r)));
-		Server.Route("EarnAchievement.php", r => WithAccount(r, a => EarnAchievement(a, r.IntField("idx"))));
-		Server.Route("ClaimAchievement.php", r => WithAccount(r, a => ClaimAchievement(a, r.IntField("rewardID"))));
-		Server.Route("collectSocial.php", r => WithAccount(r, CollectSocial));
-		Server.Route("AwardRefBonus.php", r => WithAccount(r, a => AwardRefBonus(a, r.IntField("awardID"))));
+		Server.Route("Checkin.php", r => Accounts.Session(r, Checkin));
+		Server.Route("GetNews.php", r => Accounts.Session(r, a => Server.Ok(new { news = News.FindAll(n => Running(n, "startDate", "endDate")) })));
+		Server.Route("NewsUpdate.php", r => Accounts.Session(r, a => { a.NewsRead = DateTime.Now; return Server.Ok(); }));
+		Server.Route("GetAnnouncements.php", r => Accounts.Session(r, a => GetAnnouncements(r)));
+		Server.Route("EarnAchievement.php", r => Accounts.Session(r, a => EarnAchievement(a, r.IntField("idx"))));
+		Server.Route("ClaimAchievement.php", r => Accounts.Session(r, a => ClaimAchievement(a, r.IntField("rewardID"))));
+		Server.Route("collectSocial.php", r => Accounts.Session(r, CollectSocial));
+		Server.Route("AwardRefBonus.php", r => Accounts.Session(r, a => AwardRefBonus(a, r.IntField("awardID"))));
 		foreach (string images in new[] { "/announcements/", "/news/", "/achieveImages/" })
 		{
 			Server.Route(images, r => s_png);
@@ -49,12 +49,6 @@ public static class Inbox
 	static List<Dictionary<string, JsonElement>> Rows(JsonElement array)
 	{
 		return array.EnumerateArray().Select(e => e.EnumerateObject().ToDictionary(p => p.Name, p => p.Value.Clone())).ToList();
-	}
-
-	static object WithAccount(Request r, Func<Account, object> answer)
-	{
-		Account a = Accounts.Session(r);
-		return a == null ? Server.Fail(-5) : answer(a);
 	}
 
 	static bool Running(Dictionary<string, JsonElement> row, string start, string end)

@@ -13,17 +13,11 @@ public static class Levels
 {
 	public static void Register()
 	{
-		Server.Route("StartLevel.php", StartLevel);
-		Server.Route("HighScore.php", r => Session(r, HighScore));
-		Server.Route("IntegrateHighScores.php", r => Session(r, IntegrateHighScores));
-		Server.Route("GetLevelLB.php", r => Session(r, GetLevelLB));
-		Server.Route("GetSuggestedHero.php", r => Session(r, GetSuggestedHero));
-	}
-
-	static object Session(Request r, Func<Request, Account, object> handler)
-	{
-		Account a = Accounts.Session(r);
-		return a == null ? Server.Fail(-5) : handler(r, a);
+		Server.Route("StartLevel.php", r => Accounts.Session(r, StartLevel));
+		Server.Route("HighScore.php", r => Accounts.Session(r, HighScore));
+		Server.Route("IntegrateHighScores.php", r => Accounts.Session(r, IntegrateHighScores));
+		Server.Route("GetLevelLB.php", r => Accounts.Session(r, GetLevelLB));
+		Server.Route("GetSuggestedHero.php", r => Accounts.Session(r, GetSuggestedHero));
 	}
 
 	// The energy a level costs: the m_energy of its row in the LevelRewards table.
@@ -45,13 +39,8 @@ public static class Levels
 	}
 
 	// LevelID, map, friendID (the friendship whose hero is used; -1 suggested, -2 mercenary), eventID (an event level: -2000 once the event is over).
-	static object StartLevel(Request r)
+	static object StartLevel(Request r, Account a)
 	{
-		Account a = Accounts.Session(r);
-		if (a == null)
-		{
-			return Server.Fail(-5);
-		}
 		string level = r.Field("LevelID");
 		int cost = r.IntField("eventID", -1) > 0 ? Events.EnergyCost(level) : EnergyCost(level);
 		if (cost < 0)

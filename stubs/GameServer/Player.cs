@@ -119,14 +119,8 @@ public static class Player
 
 	public static void Register()
 	{
-		Server.Route("GetPlayer.php", r => Answer(r, PlayerTables));
-		Server.Route("GetSocial.php", r => Answer(r, SocialTables));
-	}
-
-	static object Answer(Request r, Func<Account, object[]> tables)
-	{
-		Account a = Accounts.Session(r);
-		return a == null ? Server.Fail(-5) : Server.Ok(tables(a));
+		Server.Route("GetPlayer.php", r => Accounts.Session(r, a => Server.Ok(PlayerTables(a))));
+		Server.Route("GetSocial.php", r => Accounts.Session(r, a => Server.Ok(SocialTables(a))));
 	}
 
 	// The player's own tables, as PlayerDatatableManager reads them: {"PlayerData": [row]}, {"Heroes": [...]}, ...

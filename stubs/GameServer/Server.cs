@@ -153,6 +153,7 @@ public static class GameServerHost
 
 	public static void Stop()
 	{
+		Relay.Stop();
 		if (s_listener == null)
 		{
 			return;

@@ -15,21 +15,15 @@ public static class Social
 
 	public static void Register()
 	{
-		Server.Route("SearchUsers.php", r => Session(r, SearchUsers));
-		Server.Route("InviteUser.php", r => Session(r, InviteUser));
-		Server.Route("AcceptRejectInvitation.php", r => Session(r, AcceptRejectInvitation));
-		Server.Route("DeleteFriend.php", r => Session(r, DeleteFriend));
-		Server.Route("GetFriendProgress.php", r => Session(r, GetFriendProgress));
-		Server.Route("RecordFBInvite.php", r => Session(r, RecordFBInvite));
-		Server.Route("SelectFBFriends.php", r => Session(r, SelectFBFriends));
-		Server.Route("GetReferrals.php", r => Session(r, GetReferrals));
-		Server.Route("AwardReferral.php", r => Session(r, AwardReferral));
-	}
-
-	static object Session(Request r, Func<Request, Account, object> handler)
-	{
-		Account a = Accounts.Session(r);
-		return a == null ? Server.Fail(-5) : handler(r, a);
+		Server.Route("SearchUsers.php", r => Accounts.Session(r, SearchUsers));
+		Server.Route("InviteUser.php", r => Accounts.Session(r, InviteUser));
+		Server.Route("AcceptRejectInvitation.php", r => Accounts.Session(r, AcceptRejectInvitation));
+		Server.Route("DeleteFriend.php", r => Accounts.Session(r, DeleteFriend));
+		Server.Route("GetFriendProgress.php", r => Accounts.Session(r, GetFriendProgress));
+		Server.Route("RecordFBInvite.php", r => Accounts.Session(r, RecordFBInvite));
+		Server.Route("SelectFBFriends.php", r => Accounts.Session(r, SelectFBFriends));
+		Server.Route("GetReferrals.php", r => Accounts.Session(r, GetReferrals));
+		Server.Route("AwardReferral.php", r => Accounts.Session(r, AwardReferral));
 	}
 
 	// A new id for a friendship or an invitation, unique among all players.

@@ -72,29 +72,20 @@ public static class Store
 	};
 
 	static readonly Dictionary<string, Txn> s_transactions = new Dictionary<string, Txn>();
-	static readonly Dictionary<string, int> s_gifts = new Dictionary<string, int>();
 	static Random s_random;
 
 	public static void Register()
 	{
 		s_transactions.Clear();
-		s_gifts.Clear();
 		s_random = new Random(1);
 		Server.Route("MobageBalance.php", r => Bank(r, a => new { balance = a.PremiumCurrency }));
 		Server.Route("MobageItems.php", r => Bank(r, a => new { items = Items(r.Field("ids")) }));
 		Server.Route("MobageTransaction.php", r => Bank(r, a => MoveTransaction(a, r.Field("id"), r.Field("state"))));
-		Server.Route("MobageGift.php", r => Bank(r, a => Gift(a, r.Field("code"))));
-		Server.Route("NewTransaction.php", r => WithAccount(r, a => NewTransaction(a, r.Field("transID"))));
-		Server.Route("Transaction.php", r => WithAccount(r, a => CloseTransaction(a, r.Field("transID"))));
-		Server.Route("ClaimRecruiter.php", r => WithAccount(r, a => ClaimRecruiter(a, r.Field("recruiterID"))));
+		Server.Route("NewTransaction.php", r => Accounts.Session(r, a => NewTransaction(a, r.Field("transID"))));
+		Server.Route("Transaction.php", r => Accounts.Session(r, a => CloseTransaction(a, r.Field("transID"))));
+		Server.Route("ClaimRecruiter.php", r => Accounts.Session(r, a => ClaimRecruiter(a, r.Field("recruiterID"))));
 		Server.Route("/store/", r => s_png);
 		Server.Route("/recruiter/", r => s_png);
-	}
-
-	static object WithAccount(Request r, Func<Account, object> handler)
-	{
-		Account a = Accounts.Session(r);
-		return a == null ? Server.Fail(-5) : handler(a);
 	}
 
 	// The bank answers plain JSON for the Mobage user of "mid", or {"error": ...}.
@@ -230,26 +221,6 @@ public static class Store
 		List<object> answer = new List<object>(t.Item.Reward(a));
 		answer.Add(new { premiumBal = a.PremiumCurrency });
 		return Server.Ok(answer.ToArray());
-	}
-
-	// A gift code of the bank adds its amount to the balance, once.
-	public static string IssueGift(int amount)
-	{
-		string code = "G" + s_random.Next(100000, 999999) + s_gifts.Count;
-		s_gifts[code] = amount;
-		return code;
-	}
-
-	static object Gift(Account a, string code)
-	{
-		int amount;
-		if (!s_gifts.TryGetValue(code, out amount))
-		{
-			return Error("Unknown gift code " + code);
-		}
-		s_gifts.Remove(code);
-		a.PremiumCurrency += amount;
-		return new { amount = amount };
 	}
 
 	// A recruiter of the RecruiterTable: its cost in social, summon or premium cubes buys a hero of its rarities.

@@ -13,7 +13,6 @@ public abstract class UITweener : MonoBehaviour
 	public Style style = Style.Once;
 	public float delay;
 	public float duration = 1f;
-	public bool ignoreTimeScale = true;
 	public List<EventDelegate> onFinished = new List<EventDelegate>();
 	public GameObject eventReceiver;
 	public string callWhenFinished;
@@ -28,8 +27,8 @@ public abstract class UITweener : MonoBehaviour
 
 	protected virtual void Update()
 	{
-		float delta = ignoreTimeScale ? RealTime.deltaTime : Time.deltaTime;
-		float now = ignoreTimeScale ? RealTime.time : Time.time;
+		float delta = Time.deltaTime;
+		float now = Time.time;
 		if (!mStarted)
 		{
 			mStarted = true;
@@ -94,7 +93,6 @@ public abstract class UITweener : MonoBehaviour
 	}
 
 	public void Play() { Play(true); }
-	public void PlayForward() { Play(true); }
 	public void PlayReverse() { Play(false); }
 
 	public void Play(bool forward)

@@ -100,6 +100,25 @@ public class UICamera : MonoBehaviour
 
 public class UIWidgetContainer : MonoBehaviour
 {
+	// The children a grid or table lays out: the active ones (every one with hideInactive off), by name when sorted.
+	protected List<Transform> LayoutChildren(bool sorted, bool hideInactive)
+	{
+		List<Transform> list = new List<Transform>();
+		for (int i = 0; i < transform.childCount; ++i)
+		{
+			Transform t = transform.GetChild(i);
+			if (!hideInactive || t.gameObject.activeSelf) list.Add(t);
+		}
+		if (sorted) list.Sort((a, b) => string.CompareOrdinal(a.name, b.name));
+		return list;
+	}
+
+	// The scroll view around laid-out content fits its bars to it.
+	protected void UpdateScrollView()
+	{
+		UIScrollView sv = NGUITools.FindInParents<UIScrollView>(gameObject);
+		if (sv != null) sv.UpdateScrollbars(true);
+	}
 }
 
 public class UIButton : UIWidgetContainer
@@ -266,7 +285,6 @@ public class UIInput : MonoBehaviour
 	public static UIInput current;
 
 	public UILabel label;
-	public List<EventDelegate> onSubmit = new List<EventDelegate>();
 	public List<EventDelegate> onChange = new List<EventDelegate>();
 	[SerializeField] string mValue = "";
 
@@ -287,14 +305,6 @@ public class UIInput : MonoBehaviour
 	}
 
 	public string text { get { return value; } set { this.value = value; } }
-
-	public void Submit()
-	{
-		UIInput prev = current;
-		current = this;
-		EventDelegate.Execute(onSubmit);
-		current = prev;
-	}
 }
 
 public class UIPopupList : UIWidgetContainer
@@ -506,9 +516,6 @@ public class UICenterOnChild : MonoBehaviour
 {
 	public float springStrength = 8f;
 	public SpringPanel.OnFinished onFinished;
-	GameObject mCenteredObject;
-
-	public GameObject centeredObject { get { return mCenteredObject; } }
 
 	// Springs the scroll view so that target sits in the middle of its window.
 	public void CenterOn(Transform target)
@@ -522,7 +529,6 @@ public class UICenterOnChild : MonoBehaviour
 		if (sv.movement == UIScrollView.Movement.Horizontal) offset.y = 0f;
 		if (sv.movement == UIScrollView.Movement.Vertical) offset.x = 0f;
 		offset.z = 0f;
-		mCenteredObject = target.gameObject;
 		SpringPanel.Begin(p.cachedGameObject, pt.localPosition - offset, springStrength).onFinished = onFinished;
 	}
 }
@@ -543,13 +549,7 @@ public class UIGrid : UIWidgetContainer
 	// Lays the children out in cells, line by line.
 	public void Reposition()
 	{
-		List<Transform> list = new List<Transform>();
-		for (int i = 0; i < transform.childCount; ++i)
-		{
-			Transform t = transform.GetChild(i);
-			if (!hideInactive || t.gameObject.activeSelf) list.Add(t);
-		}
-		if (sorted) list.Sort((a, b) => string.CompareOrdinal(a.name, b.name));
+		List<Transform> list = LayoutChildren(sorted, hideInactive);
 		int x = 0, y = 0;
 		foreach (Transform t in list)
 		{
@@ -557,8 +557,7 @@ public class UIGrid : UIWidgetContainer
 			t.localPosition = arrangement == Arrangement.Horizontal ? new Vector3(cellWidth * x, -cellHeight * y, z) : new Vector3(cellWidth * y, -cellHeight * x, z);
 			if (++x >= maxPerLine && maxPerLine > 0) { x = 0; ++y; }
 		}
-		UIScrollView sv = NGUITools.FindInParents<UIScrollView>(gameObject);
-		if (sv != null) sv.UpdateScrollbars(true);
+		UpdateScrollView();
 	}
 }
 
@@ -574,13 +573,7 @@ public class UITable : UIWidgetContainer
 	// Lays the children out by the size of their widgets: columns wide as their widest, rows tall as their tallest.
 	public void Reposition()
 	{
-		List<Transform> list = new List<Transform>();
-		for (int i = 0; i < transform.childCount; ++i)
-		{
-			Transform t = transform.GetChild(i);
-			if (!hideInactive || t.gameObject.activeSelf) list.Add(t);
-		}
-		if (sorted) list.Sort((a, b) => string.CompareOrdinal(a.name, b.name));
+		List<Transform> list = LayoutChildren(sorted, hideInactive);
 		int cols = columns > 0 ? columns : Mathf.Max(1, list.Count);
 		int rows = (list.Count + cols - 1) / cols;
 		Bounds[] bounds = new Bounds[list.Count];
@@ -606,7 +599,6 @@ public class UITable : UIWidgetContainer
 			}
 			y -= rowHeight[r] + padding.y * 2f;
 		}
-		UIScrollView sv = NGUITools.FindInParents<UIScrollView>(gameObject);
-		if (sv != null) sv.UpdateScrollbars(true);
+		UpdateScrollView();
 	}
 }

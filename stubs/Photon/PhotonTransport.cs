@@ -1,6 +1,13 @@
-// Stands in for Photon's servers: the relay that keeps lobbies, rooms and players and forwards RPCs; for now in this process.
+// Stands in for Photon's client connection: talks to the relay beside the game server stand-in (its address from the server's PhotonRelay page).
 using System;
+using System.Collections;
 using System.Collections.Generic;
+using System.IO;
+using System.Net.Http;
+using System.Net.Sockets;
+using System.Text;
+using System.Text.Json.Nodes;
+using System.Threading;
 using UnityEngine;
 using Hashtable = ExitGames.Client.Photon.Hashtable;
 
@@ -9,56 +16,31 @@ internal class RelayPlayer
 	public int Id;
 	public string Name;
 	public Hashtable Properties;
-	public PhotonTransport Client;
-
-	public RelayPlayer Copy()
-	{
-		return new RelayPlayer { Id = Id, Name = Name, Properties = new Hashtable(Properties) };
-	}
 }
 
 internal class RelayRoom
 {
 	public string Name;
-	public string Version;
 	public bool Open;
 	public bool Visible;
 	public int MaxPlayers;
 	public Hashtable Properties;
-	public string[] LobbyProperties;
-	public List<RelayPlayer> Players = new List<RelayPlayer>();
-	public int LastActor;
-	// Instantiations and buffered RPCs with the actor who sent them, replayed to whoever joins later.
-	public List<(int owner, Action a)> Buffer = new List<(int, Action)>();
 }
 
 // One client's connection. Everything it receives waits in its inbox until PhotonNetwork dispatches it on the main thread.
 internal class PhotonTransport
 {
-	static readonly List<RelayRoom> s_rooms = new List<RelayRoom>();
-
 	readonly Queue<Action> m_inbox = new Queue<Action>();
-	string m_version;
-	RelayRoom m_room;
-	RelayPlayer m_me;
+	TcpClient m_tcp;
+	StreamWriter m_out;
 	bool m_closed;
+	RoomInfo[] m_rooms = new RoomInfo[0];
 
 	void Post(Action a)
 	{
 		lock (m_inbox)
 		{
 			m_inbox.Enqueue(a);
-		}
-	}
-
-	void PostOthers(Action a)
-	{
-		foreach (RelayPlayer p in m_room.Players)
-		{
-			if (p != m_me)
-			{
-				p.Client.Post(a);
-			}
 		}
 	}
 
@@ -79,135 +61,257 @@ internal class PhotonTransport
 		}
 	}
 
+	// The relay's address comes from the game server named by BRIDAFEN_SERVER.
 	public void Connect(string version)
 	{
-		m_version = version ?? string.Empty;
-		Post(PhotonNetwork.OnConnected);
+		try
+		{
+			string server = Environment.GetEnvironmentVariable("BRIDAFEN_SERVER") ?? string.Empty;
+			string address;
+			using (HttpClient http = new HttpClient { Timeout = TimeSpan.FromSeconds(5) })
+			{
+				address = http.GetStringAsync(server.TrimEnd('/') + "/PhotonRelay").Result.Trim();
+			}
+			int colon = address.LastIndexOf(':');
+			m_tcp = new TcpClient(address.Substring(0, colon), int.Parse(address.Substring(colon + 1))) { NoDelay = true };
+			m_out = new StreamWriter(m_tcp.GetStream(), new UTF8Encoding(false)) { AutoFlush = true, NewLine = "\n" };
+		}
+		catch (Exception e)
+		{
+			Debug.LogWarning("Photon relay: " + e.Message);
+			Post(PhotonNetwork.OnConnectFailed);
+			return;
+		}
+		new Thread(Read) { IsBackground = true, Name = "PhotonClient" }.Start();
+		Send(new JsonObject { ["op"] = "connect", ["version"] = version ?? string.Empty });
 	}
 
 	public void Disconnect()
 	{
-		Leave();
 		m_closed = true;
+		if (m_tcp != null)
+		{
+			m_tcp.Close();
+		}
+	}
+
+	void Read()
+	{
+		try
+		{
+			StreamReader reader = new StreamReader(m_tcp.GetStream(), Encoding.UTF8);
+			string line;
+			while ((line = reader.ReadLine()) != null)
+			{
+				Receive(JsonNode.Parse(line).AsObject());
+			}
+		}
+		catch (Exception)
+		{
+		}
+		if (!m_closed)
+		{
+			Post(PhotonNetwork.OnConnectionLost);
+		}
+	}
+
+	void Receive(JsonObject m)
+	{
+		switch ((string)m["op"])
+		{
+		case "connected":
+			Post(PhotonNetwork.OnConnected);
+			break;
+		case "rooms":
+			List<RoomInfo> list = new List<RoomInfo>();
+			foreach (JsonNode r in m["rooms"].AsArray())
+			{
+				list.Add(new RoomInfo((string)r["name"], (bool)r["open"], (bool)r["visible"], (int)r["max"], (int)r["count"], ToHashtable(r["props"])));
+			}
+			m_rooms = list.ToArray();
+			break;
+		case "joined":
+			JsonNode room = m["room"];
+			RelayRoom snapshot = new RelayRoom { Name = (string)room["name"], Open = (bool)room["open"], Visible = (bool)room["visible"], MaxPlayers = (int)room["max"], Properties = ToHashtable(room["props"]) };
+			List<RelayPlayer> others = new List<RelayPlayer>();
+			foreach (JsonNode p in m["others"].AsArray())
+			{
+				others.Add(ToPlayer(p));
+			}
+			bool created = (bool)m["created"];
+			int id = (int)m["id"];
+			Post(() => PhotonNetwork.OnJoinedRoom(created, snapshot, id, others));
+			break;
+		case "joinfailed":
+			bool create = (bool)m["create"];
+			Post(() => PhotonNetwork.OnJoinFailed(create));
+			break;
+		case "left":
+			Post(PhotonNetwork.OnLeftRoom);
+			break;
+		case "pjoin":
+			RelayPlayer joined = ToPlayer(m["player"]);
+			Post(() => PhotonNetwork.OnPlayerJoined(joined));
+			break;
+		case "pchanged":
+			RelayPlayer changed = ToPlayer(m["player"]);
+			Post(() => PhotonNetwork.OnPlayerChanged(changed));
+			break;
+		case "pleft":
+			int left = (int)m["id"];
+			Post(() => PhotonNetwork.OnPlayerLeft(left));
+			break;
+		case "roomchanged":
+			bool open = (bool)m["open"], visible = (bool)m["visible"];
+			Post(() => PhotonNetwork.OnRoomChanged(open, visible));
+			break;
+		case "rpc":
+			int view = (int)m["view"];
+			string method = (string)m["method"];
+			JsonArray args = m["args"].AsArray();
+			object[] parameters = new object[args.Count];
+			for (int i = 0; i < args.Count; i++)
+			{
+				parameters[i] = FromJson(args[i]);
+			}
+			Post(() => PhotonNetwork.OnRpc(view, method, parameters));
+			break;
+		case "inst":
+			JsonArray pos = m["pos"].AsArray(), rot = m["rot"].AsArray();
+			string prefab = (string)m["prefab"];
+			int viewID = (int)m["view"], owner = (int)m["owner"];
+			Vector3 position = new Vector3((float)pos[0], (float)pos[1], (float)pos[2]);
+			Quaternion rotation = new Quaternion((float)rot[0], (float)rot[1], (float)rot[2], (float)rot[3]);
+			Post(() => PhotonNetwork.OnInstantiate(prefab, viewID, owner, position, rotation));
+			break;
+		}
+	}
+
+	void Send(JsonObject m)
+	{
+		try
+		{
+			m_out.WriteLine(m.ToJsonString());
+		}
+		catch (Exception)
+		{
+			m_tcp.Close();
+		}
 	}
 
 	public void CreateRoom(string name, bool visible, bool open, int maxPlayers, Hashtable properties, string[] lobbyProperties, string playerName, Hashtable playerProperties)
 	{
-		if (s_rooms.Exists(r => r.Name == name))
+		JsonArray lobby = new JsonArray();
+		foreach (string key in lobbyProperties)
 		{
-			Post(() => PhotonNetwork.OnJoinFailed(true));
-			return;
+			lobby.Add(key);
 		}
-		RelayRoom room = new RelayRoom { Name = name, Version = m_version, Open = open, Visible = visible, MaxPlayers = maxPlayers, Properties = new Hashtable(properties), LobbyProperties = lobbyProperties };
-		s_rooms.Add(room);
-		Enter(room, true, playerName, playerProperties);
+		Send(new JsonObject { ["op"] = "create", ["name"] = name, ["visible"] = visible, ["open"] = open, ["max"] = maxPlayers, ["props"] = ToJson(properties), ["lobby"] = lobby, ["pname"] = playerName, ["pprops"] = ToJson(playerProperties) });
 	}
 
 	public void JoinRoom(string name, string playerName, Hashtable playerProperties)
 	{
-		RelayRoom room = s_rooms.Find(r => r.Name == name && r.Version == m_version);
-		if (room == null || !room.Open || (room.MaxPlayers > 0 && room.Players.Count >= room.MaxPlayers))
-		{
-			Post(() => PhotonNetwork.OnJoinFailed(false));
-			return;
-		}
-		Enter(room, false, playerName, playerProperties);
-	}
-
-	void Enter(RelayRoom room, bool created, string playerName, Hashtable playerProperties)
-	{
-		m_room = room;
-		m_me = new RelayPlayer { Id = ++room.LastActor, Name = playerName, Properties = new Hashtable(playerProperties), Client = this };
-		List<RelayPlayer> others = room.Players.ConvertAll(p => p.Copy());
-		room.Players.Add(m_me);
-		RelayRoom snapshot = new RelayRoom { Name = room.Name, Open = room.Open, Visible = room.Visible, MaxPlayers = room.MaxPlayers, Properties = new Hashtable(room.Properties) };
-		int id = m_me.Id;
-		Post(() => PhotonNetwork.OnJoinedRoom(created, snapshot, id, others));
-		room.Buffer.ForEach(b => Post(b.a));
-		RelayPlayer me = m_me.Copy();
-		PostOthers(() => PhotonNetwork.OnPlayerJoined(me));
+		Send(new JsonObject { ["op"] = "join", ["name"] = name, ["pname"] = playerName, ["pprops"] = ToJson(playerProperties) });
 	}
 
 	public void LeaveRoom()
 	{
-		if (m_room != null)
-		{
-			Leave();
-			Post(PhotonNetwork.OnLeftRoom);
-		}
+		Send(new JsonObject { ["op"] = "leave" });
 	}
 
-	void Leave()
-	{
-		if (m_room == null)
-		{
-			return;
-		}
-		int id = m_me.Id;
-		m_room.Players.Remove(m_me);
-		m_room.Buffer.RemoveAll(b => b.owner == id);
-		PostOthers(() => PhotonNetwork.OnPlayerLeft(id));
-		if (m_room.Players.Count == 0)
-		{
-			s_rooms.Remove(m_room);
-		}
-		m_room = null;
-		m_me = null;
-	}
-
-	// The lobby's list: visible rooms of this version, with only the properties listed for the lobby.
+	// The lobby's list as the relay last sent it: visible rooms of this version, with the properties listed for the lobby.
 	public RoomInfo[] RoomList()
 	{
-		List<RoomInfo> list = new List<RoomInfo>();
-		foreach (RelayRoom r in s_rooms)
-		{
-			if (r.Version == m_version && r.Visible)
-			{
-				Hashtable props = new Hashtable();
-				foreach (string key in r.LobbyProperties)
-				{
-					if (r.Properties.ContainsKey(key))
-					{
-						props[key] = r.Properties[key];
-					}
-				}
-				list.Add(new RoomInfo(r.Name, r.Open, r.Visible, r.MaxPlayers, r.Players.Count, props));
-			}
-		}
-		return list.ToArray();
+		return m_rooms;
 	}
 
 	public void SetPlayer(string name, Hashtable properties)
 	{
-		m_me.Name = name;
-		m_me.Properties = new Hashtable(properties);
-		RelayPlayer me = m_me.Copy();
-		PostOthers(() => PhotonNetwork.OnPlayerChanged(me));
+		Send(new JsonObject { ["op"] = "player", ["pname"] = name, ["pprops"] = ToJson(properties) });
 	}
 
 	public void SetRoom(bool open, bool visible)
 	{
-		m_room.Open = open;
-		m_room.Visible = visible;
-		PostOthers(() => PhotonNetwork.OnRoomChanged(open, visible));
+		Send(new JsonObject { ["op"] = "room", ["open"] = open, ["visible"] = visible });
 	}
 
 	public void SendRpc(int viewID, string methodName, object[] parameters, bool buffered)
 	{
-		object[] args = (object[])parameters.Clone();
-		Action a = () => PhotonNetwork.OnRpc(viewID, methodName, args);
-		PostOthers(a);
-		if (buffered)
+		JsonArray args = new JsonArray();
+		foreach (object p in parameters)
 		{
-			m_room.Buffer.Add((m_me.Id, a));
+			args.Add(ToJson(p));
 		}
+		Send(new JsonObject { ["op"] = "rpc", ["view"] = viewID, ["method"] = methodName, ["args"] = args, ["buffered"] = buffered });
 	}
 
 	public void Instantiate(string prefabName, int viewID, Vector3 position, Quaternion rotation)
 	{
-		int owner = m_me.Id;
-		Action a = () => PhotonNetwork.OnInstantiate(prefabName, viewID, owner, position, rotation);
-		PostOthers(a);
-		m_room.Buffer.Add((owner, a));
+		Send(new JsonObject { ["op"] = "inst", ["prefab"] = prefabName, ["view"] = viewID, ["pos"] = new JsonArray(position.x, position.y, position.z), ["rot"] = new JsonArray(rotation.x, rotation.y, rotation.z, rotation.w) });
+	}
+
+	static RelayPlayer ToPlayer(JsonNode p)
+	{
+		return new RelayPlayer { Id = (int)p["id"], Name = (string)p["name"], Properties = ToHashtable(p["props"]) };
+	}
+
+	// What crosses the wire keeps its type: ints and strings and bools as JSON has them, floats as {"f": x}.
+	internal static JsonNode ToJson(object value)
+	{
+		switch (value)
+		{
+		case null:
+			return null;
+		case IDictionary d:
+			JsonObject o = new JsonObject();
+			foreach (DictionaryEntry e in d)
+			{
+				o[e.Key.ToString()] = ToJson(e.Value);
+			}
+			return o;
+		case bool b:
+			return JsonValue.Create(b);
+		case string s:
+			return JsonValue.Create(s);
+		case float or double:
+			return new JsonObject { ["f"] = Convert.ToDouble(value) };
+		default:
+			return JsonValue.Create(Convert.ToInt32(value));
+		}
+	}
+
+	internal static object FromJson(JsonNode node)
+	{
+		if (node == null)
+		{
+			return null;
+		}
+		if (node is JsonObject o)
+		{
+			return o.ContainsKey("f") ? (object)(float)o["f"] : ToHashtable(o);
+		}
+		JsonValue v = node.AsValue();
+		bool b;
+		int i;
+		string s;
+		if (v.TryGetValue(out b))
+		{
+			return b;
+		}
+		if (v.TryGetValue(out s))
+		{
+			return s;
+		}
+		return v.TryGetValue(out i) ? i : (object)(float)v;
+	}
+
+	static Hashtable ToHashtable(JsonNode node)
+	{
+		Hashtable h = new Hashtable();
+		foreach (KeyValuePair<string, JsonNode> e in node.AsObject())
+		{
+			h[e.Key] = FromJson(e.Value);
+		}
+		return h;
 	}
 }

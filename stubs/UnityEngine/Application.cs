@@ -30,11 +30,6 @@ namespace UnityEngine
 			Host.LoadLevel(name);
 		}
 
-		public static string loadedLevelName
-		{
-			get { return Host.s_levelName; }
-		}
-
 		public static void Quit()
 		{
 			if (!Host.QuitRequested)

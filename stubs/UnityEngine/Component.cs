@@ -63,39 +63,19 @@ namespace UnityEngine
 			return m_gameObject.GetComponentInParent<T>();
 		}
 
-		public void SendMessage(string methodName)
-		{
-			m_gameObject.SendMessage(methodName);
-		}
-
-		public void SendMessage(string methodName, object value)
-		{
-			m_gameObject.SendMessage(methodName, value);
-		}
-
 		public void SendMessage(string methodName, SendMessageOptions options)
 		{
 			m_gameObject.SendMessage(methodName, options);
 		}
 
-		public void SendMessage(string methodName, object value, SendMessageOptions options)
+		public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
 		{
 			m_gameObject.SendMessage(methodName, value, options);
-		}
-
-		public void BroadcastMessage(string methodName, object parameter = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-		{
-			m_gameObject.BroadcastMessage(methodName, parameter, options);
 		}
 
 		public ParticleSystem particleSystem
 		{
 			get { return GetComponent<ParticleSystem>(); }
-		}
-
-		public NetworkView networkView
-		{
-			get { return GetComponent<NetworkView>(); }
 		}
 
 		public Renderer renderer

@@ -181,10 +181,6 @@ namespace UnityEngine
 	{
 	}
 
-	public class NetworkView : Behaviour
-	{
-	}
-
 	// Plays from the moment it is made (play on awake) for its duration; emitted particles live for their lifetime.
 	public class ParticleSystem : Component
 	{
@@ -293,12 +289,6 @@ namespace UnityEngine
 			get { return clip.length; }
 		}
 
-		public float normalizedTime
-		{
-			get { return length > 0f ? time / length : 1f; }
-			set { time = value * length; }
-		}
-
 		internal void Start()
 		{
 			enabled = true;
@@ -366,23 +356,12 @@ namespace UnityEngine
 			return clip != null && Play(clip.name);
 		}
 
-		public void CrossFade(string animation)
-		{
-			Play(animation);
-		}
-
 		public void Stop()
 		{
 			foreach (AnimationState s in m_states)
 			{
 				s.enabled = false;
 			}
-		}
-
-		public bool IsPlaying(string name)
-		{
-			AnimationState s = this[name];
-			return s != null && s.Playing;
 		}
 
 		public bool isPlaying

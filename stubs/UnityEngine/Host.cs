@@ -18,10 +18,8 @@ namespace UnityEngine
 		internal static readonly List<MonoBehaviour> s_behaviours = new List<MonoBehaviour>();
 		internal static readonly List<KeyValuePair<Object, double>> s_pendingDestroy = new List<KeyValuePair<Object, double>>();
 		internal static double s_time;
-		internal static double s_realtime;
+		internal static double s_fixedTime;
 		internal static int s_frameCount;
-		internal static float s_timeScale = 1f;
-		internal static string s_levelName = "";
 		static readonly List<string> s_levels = new List<string> { "" };
 		static string s_pendingLevel;
 		static bool s_inFrame;
@@ -41,10 +39,9 @@ namespace UnityEngine
 			s_behaviours.Clear();
 			s_pendingDestroy.Clear();
 			Coroutines.Clear();
-			s_time = s_realtime = 0;
+			s_time = 0;
+			s_fixedTime = 0;
 			s_frameCount = 0;
-			s_timeScale = 1f;
-			s_levelName = "";
 			s_levels.RemoveRange(1, s_levels.Count - 1);
 			s_pendingLevel = null;
 			QuitRequested = false;
@@ -54,15 +51,14 @@ namespace UnityEngine
 			}
 		}
 
-		// One frame: Start, FixedUpdate, Update, coroutines, LateUpdate, end-of-frame coroutines, destruction, level load.
+		// One frame: Start, the fixed steps (FixedUpdate), Update, coroutines, LateUpdate, end-of-frame coroutines, destruction, level load.
 		public static void Step()
 		{
 			s_inFrame = true;
 			try
 			{
 				s_frameCount++;
-				s_time += FixedDeltaTime * s_timeScale;
-				s_realtime += FixedDeltaTime;
+				s_time += FixedDeltaTime;
 				s_behaviours.RemoveAll(b => b.m_destroyed);
 				s_objects.RemoveAll(go => go.m_destroyed);
 				MonoBehaviour[] all = s_behaviours.ToArray();
@@ -74,7 +70,12 @@ namespace UnityEngine
 						b.Message("Start");
 					}
 				}
-				Pass(all, "FixedUpdate");
+				// As many fixed steps as the frame's time holds.
+				while (s_fixedTime + Time.fixedDeltaTime <= s_time + 1e-6)
+				{
+					s_fixedTime += Time.fixedDeltaTime;
+					Pass(all, "FixedUpdate");
+				}
 				Pass(all, "Update");
 				Coroutines.Resume(false);
 				Pass(all, "LateUpdate");
@@ -251,7 +252,6 @@ namespace UnityEngine
 					DestroyNow(go);
 				}
 			}
-			s_levelName = name;
 			int index = s_levels.IndexOf(name);
 			if (index < 0)
 			{

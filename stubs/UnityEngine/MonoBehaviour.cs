@@ -141,11 +141,6 @@ namespace UnityEngine
 			Coroutines.Stop(this, c => c == routine);
 		}
 
-		public void StopAllCoroutines()
-		{
-			Coroutines.StopAll(this);
-		}
-
 		public static void print(object message)
 		{
 			Debug.Log(message);

@@ -31,11 +31,6 @@ namespace UnityEngine
 			}
 		}
 
-		public int GetInstanceID()
-		{
-			return m_id;
-		}
-
 		public override string ToString()
 		{
 			return name + " (" + GetType().FullName + ")";
@@ -267,11 +262,6 @@ namespace UnityEngine
 			{
 				Host.s_pendingDestroy.Add(new KeyValuePair<Object, double>(obj, Host.s_time + t));
 			}
-		}
-
-		public static void DestroyImmediate(Object obj)
-		{
-			Host.DestroyNow(obj);
 		}
 
 		public static void DontDestroyOnLoad(Object target)

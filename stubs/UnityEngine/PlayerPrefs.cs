@@ -51,6 +51,13 @@ namespace UnityEngine
 			}
 		}
 
+		static void Remove(string key)
+		{
+			Prefs.Ints.Remove(key);
+			Prefs.Floats.Remove(key);
+			Prefs.Strings.Remove(key);
+		}
+
 		static T Get<T>(Dictionary<string, T> values, string key, T defaultValue)
 		{
 			lock (s_lock)
@@ -65,39 +72,6 @@ namespace UnityEngine
 		public static int GetInt(string key, int defaultValue = 0) { return Get(Prefs.Ints, key, defaultValue); }
 		public static float GetFloat(string key, float defaultValue = 0f) { return Get(Prefs.Floats, key, defaultValue); }
 		public static string GetString(string key, string defaultValue = "") { return Get(Prefs.Strings, key, defaultValue); }
-
-		public static bool HasKey(string key)
-		{
-			lock (s_lock)
-			{
-				return Prefs.Ints.ContainsKey(key) || Prefs.Floats.ContainsKey(key) || Prefs.Strings.ContainsKey(key);
-			}
-		}
-
-		public static void DeleteKey(string key)
-		{
-			lock (s_lock)
-			{
-				if (Remove(key))
-				{
-					Save();
-				}
-			}
-		}
-
-		static bool Remove(string key)
-		{
-			return Prefs.Ints.Remove(key) | Prefs.Floats.Remove(key) | Prefs.Strings.Remove(key);
-		}
-
-		public static void DeleteAll()
-		{
-			lock (s_lock)
-			{
-				s_store = new Store();
-				Save();
-			}
-		}
 
 		// Written through a file of this process's own, then moved over the prefs file.
 		public static void Save()

@@ -76,11 +76,6 @@ namespace UnityEngine
 			return s_held[button];
 		}
 
-		public static bool GetMouseButtonDown(int button)
-		{
-			return s_down[button].Active;
-		}
-
 		public static bool GetMouseButtonUp(int button)
 		{
 			return s_up[button].Active;

@@ -6,11 +6,6 @@ namespace UnityEngine
 	public class LocalUser
 	{
 		public bool authenticated { get; private set; }
-
-		public void Authenticate(Action<bool> callback)
-		{
-			callback(authenticated);
-		}
 	}
 
 	public static class Social

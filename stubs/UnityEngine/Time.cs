@@ -10,18 +10,12 @@ namespace UnityEngine
 
 		public static float deltaTime
 		{
-			get { return Host.FixedDeltaTime * Host.s_timeScale; }
-		}
-
-		public static float timeScale
-		{
-			get { return Host.s_timeScale; }
-			set { Host.s_timeScale = value < 0f ? 0f : value; }
+			get { return Host.FixedDeltaTime; }
 		}
 
 		public static float realtimeSinceStartup
 		{
-			get { return (float)Host.s_realtime; }
+			get { return (float)Host.s_time; }
 		}
 
 		public static int frameCount
@@ -29,15 +23,12 @@ namespace UnityEngine
 			get { return Host.s_frameCount; }
 		}
 
-		// One fixed step per frame.
-		public static float fixedDeltaTime
-		{
-			get { return Host.FixedDeltaTime; }
-		}
+		// The game's physics step: 60 a second, as its TickManager's ticks imply.
+		public static float fixedDeltaTime = 1f / 60f;
 
 		public static float fixedTime
 		{
-			get { return (float)Host.s_time; }
+			get { return (float)Host.s_fixedTime; }
 		}
 	}
 }

@@ -72,18 +72,6 @@ namespace UnityEngine
 			}
 		}
 
-		public bool IsChildOf(Transform parent)
-		{
-			for (Transform t = this; (object)t != null; t = t.m_parent)
-			{
-				if (t == parent)
-				{
-					return true;
-				}
-			}
-			return false;
-		}
-
 		public int childCount
 		{
 			get { return m_children.Count; }

@@ -11,8 +11,6 @@ namespace UnityEngine
 	public class WWWForm
 	{
 		readonly List<KeyValuePair<string, string>> m_fields = new List<KeyValuePair<string, string>>();
-		readonly List<(string name, byte[] data, string file, string mime)> m_files = new List<(string, byte[], string, string)>();
-		readonly string m_boundary = "----bridafen" + Guid.NewGuid().ToString("N");
 
 		public void AddField(string fieldName, string value)
 		{
@@ -24,49 +22,17 @@ namespace UnityEngine
 			AddField(fieldName, i.ToString());
 		}
 
-		public void AddBinaryData(string fieldName, byte[] contents, string fileName = null, string mimeType = null)
-		{
-			m_files.Add((fieldName, contents, fileName ?? fieldName + ".dat", mimeType ?? "application/octet-stream"));
-		}
-
-		public Dictionary<string, string> headers
-		{
-			get
-			{
-				var h = new Dictionary<string, string>();
-				h["Content-Type"] = m_files.Count == 0 ? "application/x-www-form-urlencoded" : "multipart/form-data; boundary=\"" + m_boundary + "\"";
-				return h;
-			}
-		}
-
 		public byte[] data
 		{
 			get
 			{
-				if (m_files.Count == 0)
-				{
-					var sb = new StringBuilder();
-					foreach (var f in m_fields)
-					{
-						if (sb.Length > 0) sb.Append('&');
-						sb.Append(Uri.EscapeDataString(f.Key)).Append('=').Append(Uri.EscapeDataString(f.Value));
-					}
-					return Encoding.UTF8.GetBytes(sb.ToString());
-				}
-				var ms = new MemoryStream();
-				void Write(string s) { var b = Encoding.UTF8.GetBytes(s); ms.Write(b, 0, b.Length); }
+				var sb = new StringBuilder();
 				foreach (var f in m_fields)
 				{
-					Write("--" + m_boundary + "\r\nContent-Disposition: form-data; name=\"" + f.Key + "\"\r\nContent-Type: text/plain; charset=\"utf-8\"\r\n\r\n" + f.Value + "\r\n");
+					if (sb.Length > 0) sb.Append('&');
+					sb.Append(Uri.EscapeDataString(f.Key)).Append('=').Append(Uri.EscapeDataString(f.Value));
 				}
-				foreach (var f in m_files)
-				{
-					Write("--" + m_boundary + "\r\nContent-Disposition: form-data; name=\"" + f.name + "\"; filename=\"" + f.file + "\"\r\nContent-Type: " + f.mime + "\r\n\r\n");
-					ms.Write(f.data, 0, f.data.Length);
-					Write("\r\n");
-				}
-				Write("--" + m_boundary + "--\r\n");
-				return ms.ToArray();
+				return Encoding.UTF8.GetBytes(sb.ToString());
 			}
 		}
 	}
@@ -89,7 +55,7 @@ namespace UnityEngine
 		public WWW(string url, WWWForm form)
 		{
 			this.url = url;
-			m_task = Send(Address(url), form == null ? null : form.data, form == null ? null : form.headers["Content-Type"]);
+			m_task = Send(Address(url), form == null ? null : form.data);
 		}
 
 		// BRIDAFEN_SERVER, when set, receives every http(s) request, keeping path and query.
@@ -104,7 +70,7 @@ namespace UnityEngine
 		}
 
 		// A GET, or a POST of the form's data.
-		async Task Send(string address, byte[] postData, string contentType)
+		async Task Send(string address, byte[] postData)
 		{
 			try
 			{
@@ -112,7 +78,7 @@ namespace UnityEngine
 				if (postData != null)
 				{
 					request.Content = new ByteArrayContent(postData);
-					request.Content.Headers.TryAddWithoutValidation("Content-Type", contentType);
+					request.Content.Headers.TryAddWithoutValidation("Content-Type", "application/x-www-form-urlencoded");
 				}
 				using (HttpResponseMessage response = await s_client.SendAsync(request).ConfigureAwait(false))
 				{

@@ -89,7 +89,5 @@ namespace UnityEngine
 			}
 			return i;
 		}
-
-		public static string LayerToName(int layer) { return layer >= 0 && layer < s_names.Count ? s_names[layer] : ""; }
 	}
 }

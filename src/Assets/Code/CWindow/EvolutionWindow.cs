@@ -416,7 +416,7 @@ public class EvolutionWindow : CWindow
 
 	private void MoveOn()
 	{
-		CWindowManager.Singleton.CloseLastWindow();
+		CloseWindow();
 		DescriptionWindow window = (DescriptionWindow)CWindowManager.Singleton.GetWindow("HeroModificationWindow");
 		window.m_fromEvolve = true;
 		window.m_fromEvoleBG.gameObject.SetActive (true);

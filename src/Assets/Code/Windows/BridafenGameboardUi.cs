@@ -534,6 +534,7 @@ public class BridafenGameboardUi : CWindow
 
     public void ShowWinner(bool won, int disconnect = 0)
     {
+        BridafenGameBoard.s_gameBoard.m_gameOverTickMode = false;
 	 	if (BridafenGlobalVariables.s_globalVariables.m_inTutorial)
 		{
 			TutorialManager.Singleton().m_userWonLastBattle = won;

@@ -4,7 +4,8 @@ using DataEditor;
 namespace EngineData
 {
 	// One of the player's progress flags (a tutorial step done, a building's level, a high score...):
-	// a number kept on the device under the flag's name (until first saved: the player's value from the server, else the value its data gives), written when SaveData is called.
+	// a number kept on the device under the flag's name (until first saved: the player's value from the server, else the value its data gives),
+	// written when SaveData is called, on the device and on the player's account (SaveQuestFlag.php) when logged in.
 	public class QuestFlagData : EditableDataObject
 	{
 		const string c_prefsPrefix = "QuestFlag.";
@@ -34,6 +35,13 @@ namespace EngineData
 		{
 			PlayerPrefs.SetInt(c_prefsPrefix + m_nodeName, m_value);
 			PlayerPrefs.Save();
+			if (IMGameFace.Online && WWWManager.Singleton != null)
+			{
+				WWWForm form = new WWWForm();
+				form.AddField("name", m_nodeName);
+				form.AddField("value", m_value);
+				WWWManager.Singleton.StartCoroutine(WWWManager.Singleton.CR_WWWRequest(IMGameFace.m_gameServerURL + "SaveQuestFlag.php", form, WWWManager.Singleton.GetWebRequestInstance()));
+			}
 		}
 	}
 

@@ -4,7 +4,7 @@ using DataEditor;
 
 // The data projects (hero and minion previews, maps, atlases...), read from the data folder's Projects/<name>
 // file, shared while loaded and counted by their users.
-public class CAssetManager
+public class CAssetManager : IManagedSingleton
 {
 	static CAssetManager s_instance = null;
 	public static CAssetManager Singleton
@@ -12,9 +12,18 @@ public class CAssetManager
 		get
 		{
 			if (s_instance == null)
+			{
 				s_instance = new CAssetManager();
+				SingletonManager.RegisterSingleton(s_instance);
+			}
 			return s_instance;
 		}
+	}
+
+	// A restart reads the projects (and the player's flags in them) afresh.
+	void IManagedSingleton.Shutdown()
+	{
+		s_instance = null;
 	}
 
 	Dictionary<string, ProjectObject> m_projects = new Dictionary<string, ProjectObject>();

@@ -453,7 +453,7 @@ public class MessagePump : Photon.MonoBehaviour
 	{
 		if( m_networkActive )
 		{
-			networkView.RPC( "Downloading", PhotonTargets.AllBuffered );
+			photonView.RPC( "Downloading", PhotonTargets.AllBuffered );
 		}
 	}
 	
@@ -472,7 +472,7 @@ public class MessagePump : Photon.MonoBehaviour
 	{
 		if( m_networkActive )
 		{
-			networkView.RPC( "ReadyToStart", PhotonTargets.AllBuffered );
+			photonView.RPC( "ReadyToStart", PhotonTargets.AllBuffered );
 		}
 		else
 		{

@@ -321,7 +321,7 @@ public partial class BridafenGameBoard : CWindow
 				m_wmSequencePlayed = true;
 				WorldMap_MapSpotFinished();
 			}
-			else if (m_positioningMode == eWorldMapPositioning.kPlayNext || m_positioningMode == eWorldMapPositioning.kNone)
+			else if (m_positioningMode == eWorldMapPositioning.kPlayNext || m_positioningMode == eWorldMapPositioning.kNone || m_positioningMode == eWorldMapPositioning.kPlayAndOpenNext)
 			{
 				WorldMap_MoveHero();
 			}				
@@ -454,7 +454,7 @@ public partial class BridafenGameBoard : CWindow
 			return;
 		}
 		
-		if(m_positioningMode == eWorldMapPositioning.kNone || m_positioningMode == eWorldMapPositioning.kPlayNext)
+		if(m_positioningMode == eWorldMapPositioning.kNone || m_positioningMode == eWorldMapPositioning.kPlayNext || m_positioningMode == eWorldMapPositioning.kPlayAndOpenNext)
 		{
 			m_wmHero.Place(m_currentMapSpot, HeroesLoaded);
 		}
@@ -477,7 +477,7 @@ public partial class BridafenGameBoard : CWindow
 			return;
 		}
 		
-		if(m_positioningMode == eWorldMapPositioning.kNone || m_positioningMode == eWorldMapPositioning.kPlayNext)
+		if(m_positioningMode == eWorldMapPositioning.kNone || m_positioningMode == eWorldMapPositioning.kPlayNext || m_positioningMode == eWorldMapPositioning.kPlayAndOpenNext)
 		{
 			if(m_currentMapSpot.m_connectedCurve != null)
 			{
@@ -579,7 +579,7 @@ public partial class BridafenGameBoard : CWindow
 	{
 		if(!m_wmSequencePlayed && !CWindowManager.Singleton.GetWindow("LevelInfoWindow").gameObject.activeSelf)
 		{
-			if(m_positioningMode == eWorldMapPositioning.kNone || m_positioningMode == eWorldMapPositioning.kOpenNext)
+			if(m_positioningMode == eWorldMapPositioning.kNone || m_positioningMode == eWorldMapPositioning.kOpenNext || m_positioningMode == eWorldMapPositioning.kPlayAndOpenNext)
 			{
 				m_currentMapSpot = m_currentMapSpot.m_nextMapSpot;
 				LevelInfoWindow.s_mapSpot = m_currentMapSpot;

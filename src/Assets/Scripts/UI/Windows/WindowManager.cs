@@ -190,9 +190,10 @@ public class CWindowManager : MonoBehaviour {
 			window.Close();
 			m_closingWindow = closing;
 		}
-		// A full window gone, the one it covered shows what changed meanwhile.
-		if(wasOpen && window.WindowType == eWindowType.kBase && CurrentWindow != null) {
-			CurrentWindow.Reset();
+		// A full window gone, the one it covered (under any timed popup) shows what changed meanwhile.
+		CWindow covered = wasOpen && window.WindowType == eWindowType.kBase ? m_openWindows.FindLast(w => w != null && w.gameObject.activeSelf && w.WindowType != eWindowType.KTimed) : null;
+		if(covered != null) {
+			covered.Reset();
 		}
 		UpdateBackground();
 	}

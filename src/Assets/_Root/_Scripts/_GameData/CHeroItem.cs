@@ -78,15 +78,7 @@ public class CHeroItem : PersistentDataObject
 
 	public static HeroData FindHeroData(int defID)
 	{
-		List<DatabaseObject> heroes = StaticDatatableManager.Singleton.GetTable("HeroDefs");
-		for (int i = 0; heroes != null && i < heroes.Count; i++)
-		{
-			if (heroes[i].key == defID)
-			{
-				return heroes[i] as HeroData;
-			}
-		}
-		return null;
+		return StaticDatatableManager.Singleton.GeTableObjPtrByKey("HeroDefs", defID) as HeroData;
 	}
 
 	// Stats at the hero's level: each of the c_maxLevel levels adds a fifth of the data's spread.

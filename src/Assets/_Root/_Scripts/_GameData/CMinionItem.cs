@@ -73,15 +73,7 @@ public class CMinionItem : PersistentDataObject
 
 	public void SetupData()
 	{
-		m_data = null;
-		List<DatabaseObject> minions = StaticDatatableManager.Singleton.GetTable("MinionDefs");
-		for (int i = 0; minions != null && i < minions.Count; i++)
-		{
-			if (minions[i].key == m_defID)
-			{
-				m_data = minions[i] as MinionStatData;
-			}
-		}
+		m_data = StaticDatatableManager.Singleton.GeTableObjPtrByKey("MinionDefs", m_defID) as MinionStatData;
 		if (m_data == null)
 		{
 			Debug.LogError("CMinionItem " + m_id + ": no minion " + m_defID);

@@ -1,0 +1,154 @@
+// Stand-in for the game server's level-end script (FinishLevel.php): the rewards of a story level from its LevelRewards row and the account.
+using System;
+using System.Collections.Generic;
+using System.Text.Json;
+
+public static class Finish
+{
+	const string c_time = "yyyy-MM-dd HH:mm:ss";
+	const int c_xpPerEnergy = 10;		// a won level gives this much experience for each energy it cost
+	const int c_friendPoints = 10;		// social points for fighting beside an ally's hero
+	const int c_strangerPoints = 5;		// ... beside a suggested player's hero
+
+	public static void Register()
+	{
+		Server.Route("FinishLevel.php", FinishLevel);
+	}
+
+	static JsonElement? Row(string table, string field, string value)
+	{
+		foreach (JsonElement row in Inbox.Table(table))
+		{
+			if (row.GetProperty(field).ToString() == value)
+			{
+				return row;
+			}
+		}
+		return null;
+	}
+
+	static int Int(JsonElement row, string name)
+	{
+		JsonElement e;
+		return row.TryGetProperty(name, out e) && e.ValueKind == JsonValueKind.Number ? e.GetInt32() : 0;
+	}
+
+	// The XP table's row of the level that xp reaches.
+	static JsonElement LevelRow(int xp)
+	{
+		JsonElement[] rows = Inbox.Table("XP");
+		JsonElement reached = rows[0];
+		foreach (JsonElement row in rows)
+		{
+			if (Int(row, "m_xp") <= xp && Int(row, "m_level") > Int(reached, "m_level"))
+			{
+				reached = row;
+			}
+		}
+		return reached;
+	}
+
+	// LevelID (level reward ID), eventID (an event level goes to Events), status 1 won, numWin 1 first win of the
+	// stage on that difficulty (2 again), friendID the friendship whose hero fought (-1 a suggested player's, -2 none).
+	// A win gives the level's blue cubes (up to the vault's size), experience for its energy with a level-up and its
+	// new limits, and on the first win its reward (m_reward1 in RewardDesc); an ally's hero gives social points.
+	static object FinishLevel(Request r)
+	{
+		if (r.IntField("eventID", -1) > 0)
+		{
+			return Events.FinishLevel(r);
+		}
+		Account a = Accounts.Session(r);
+		if (a == null)
+		{
+			return Server.Fail(-5);
+		}
+		JsonElement? level = Row("LevelRewards", "ID", r.Field("LevelID"));
+		if (!level.HasValue)
+		{
+			return Server.Fail(-1);
+		}
+		List<object> rewards = new List<object>();
+		List<object> entries = new List<object> { new { rewards = rewards } };
+		if (r.IntField("status") != 1)
+		{
+			rewards.Add(new { EarnedXP = 0 });
+			rewards.Add(new { XP = a.Xp });
+			return Server.Ok(entries.ToArray());
+		}
+		JsonElement lr = level.Value;
+		int earned = Int(lr, "m_energy") * c_xpPerEnergy;
+		JsonElement before = LevelRow(a.Xp);
+		a.Xp += earned;
+		JsonElement after = LevelRow(a.Xp);
+		rewards.Add(new { EarnedXP = earned });
+		rewards.Add(new { XP = a.Xp });
+
+		int cubes = Math.Max(0, Math.Min(Int(lr, "m_blueCubes"), a.NumCurrency - a.Currency1));
+		if (r.IntField("numWin") == 1)
+		{
+			a.MapProgress = Math.Max(a.MapProgress, int.Parse(r.Field("LevelID")));
+			JsonElement? desc = Row("RewardDesc", "m_RewardID", Int(lr, "m_reward1").ToString());
+			if (desc.HasValue)
+			{
+				int num = Int(desc.Value, "m_num");
+				switch (desc.Value.GetProperty("m_RewardType").GetString())
+				{
+					case "C":
+						JsonElement? loot = Row("CubeLootTable", "ID", Int(desc.Value, "m_TableID").ToString());
+						cubes = Math.Max(0, Math.Min(cubes + (loot.HasValue ? Int(loot.Value, "m_min") * num : 0), a.NumCurrency - a.Currency1));
+						break;
+					case "S":
+						a.SummoningCurrency += num;
+						rewards.Add(new { Summon = num });
+						rewards.Add(new { summonBal = a.SummoningCurrency });
+						break;
+					case "E":
+						a.Energy += num;
+						rewards.Add(new { eb = a.Energy });
+						break;
+				}
+			}
+		}
+		a.Currency1 += cubes;
+		rewards.Add(new { Cubes = cubes });
+		rewards.Add(new { balance = a.Currency1 });
+
+		if (Int(after, "m_level") > Int(before, "m_level"))
+		{
+			int heroes = Int(after, "m_numHeroes") - Int(before, "m_numHeroes");
+			int vault = Int(after, "m_numCubes") - Int(before, "m_numCubes");
+			int friends = Int(after, "m_numFriends") - Int(before, "m_numFriends");
+			int energy = Int(after, "m_energy") - Int(before, "m_energy");
+			int social = Int(after, "m_numSocialCubes") - Int(before, "m_numSocialCubes");
+			a.NumHeroes += heroes;
+			a.NumMinions += heroes;
+			a.NumCurrency += vault;
+			a.NumFriends += friends;
+			a.NumSocialCurrency += social;
+			a.NumEnergy += energy;
+			a.Energy = Math.Max(a.Energy, a.NumEnergy);	// a new level fills the energy
+			a.RechargeTime = DateTime.Now;
+			rewards.Add(new
+			{
+				LevelUp = new object[]
+				{
+					new { NewLevel = Int(after, "m_level") }, new { nh = heroes }, new { nm = heroes }, new { nc = vault },
+					new { nf = friends }, new { ne = energy }, new { ns = social }
+				}
+			});
+			rewards.Add(new { eb = a.Energy });
+			rewards.Add(new { Time = a.RechargeTime.ToString(c_time) });
+		}
+
+		int friendId = r.IntField("friendID", -2);
+		if (friendId != -2)
+		{
+			int points = Math.Max(0, Math.Min(friendId > 0 ? c_friendPoints : c_strangerPoints, a.NumSocialCurrency - a.Currency2));
+			a.Currency2 += points;
+			rewards.Add(new { socialCurrency = a.Currency2 });
+			entries.Add(new { social = new object[] { new { earned = points } } });
+		}
+		return Server.Ok(entries.ToArray());
+	}
+}

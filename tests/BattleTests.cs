@@ -1,0 +1,130 @@
+using System;
+using UnityEngine;
+using Xunit;
+
+// Job 8: the battle on the first level's map (Data/Projects/Map_01_01.json: two paths, two melee and two ranged spots, two waves).
+public class BattleTests
+{
+	// From the start: guest login, the first stage on Easy beside the suggested ally; the battle board loads Map_01_01.
+	static BridafenGameBoard StartBattle()
+	{
+		for (int i = 0; i < 4; i++)
+			CAssetManager.Singleton.UnloadProject("Map_01_01", null);	// a previous test's board, left loaded
+		TestGame.LogIn();
+		BridafenGameBoard b = BridafenGameBoard.s_gameBoard;
+		TestGame.Tap("Stage1_1/m_button");
+		TestGame.WaitFor("52,000");
+		TestGame.Tap("LevelInfoWindow", "EasyClicked");
+		TestGame.WaitFor("SocialWindow/m_slideDisplay/0");
+		TestGame.Tap("m_slideDisplay/0Frost Mage", "Clicked");
+		Assert.True(Host.RunUntil(() => CWindowManager.Singleton.IsWindowOpen("BridafenGameBoardUi"), 60f), Device.Screen());
+		Assert.Equal("Map_01_01", BridafenGlobalVariables.s_globalVariables.Player.m_playerDBData.m_currentMap);
+		return b;
+	}
+
+	// Taps a spot, then a hero of the menu twice (select, confirm).
+	static void Place(BridafenGameBoard b, string spot, string entry, int heroes)
+	{
+		TestGame.Tap(spot);
+		TestGame.Tap("CharacterSelectMenu/" + entry);
+		TestGame.Tap("CharacterSelectMenu/" + entry);
+		Assert.True(Host.RunUntil(() => b.m_activeHeroes.Count == heroes, 5f));
+	}
+
+	// Calls the first wave and plays until the board has shown its winner (the level's end goes to the server: FinishLevel);
+	// answers the run of per-frame sync hashes (the lock-step hash of every hero and creep, which only PvP checks).
+	static ulong ReleaseAndPlayOut(BridafenGameBoard b)
+	{
+		TestGame.Tap("m_earlyReleases0", "ReleaseClicked");
+		ulong hashes = 0;
+		Assert.True(Host.RunUntil(() =>
+		{
+			P31.IdolCrc32 frame = new P31.IdolCrc32();
+			b.m_activeHeroes.ForEach(h => h.Hash(frame));
+			b.m_activeCreeps.ForEach(c => c.Hash(frame));
+			hashes = hashes * 31 + frame.CrcValue;
+			return Host.Log.Exists(l => l.Contains("Level Lost")) || (b.m_waves.WavesDone() && b.m_activeCreeps.Count == 0);
+		}, 150f));
+		Host.Run(1f);
+		return hashes;
+	}
+
+	static string PlayOut(BridafenGameBoard b)
+	{
+		Place(b, "m_debugContainer/MeleeSpot", "Entry0000", 1);
+		Assert.Equal(50, b.m_players[0].m_gold);		// the first camp costs 0
+		b.m_waves.m_rangedSpots[0].m_spot.PlaceHero(b.m_heroDeck[1]);	// the Archer, as the menu's confirm does
+		Assert.True(Host.RunUntil(() => b.m_activeHeroes.Count == 2, 5f));
+		Assert.Equal(0, b.m_players[0].m_gold);		// the second 50
+		ulong hashes = ReleaseAndPlayOut(b);
+		Console.WriteLine("sync hashes " + hashes);
+		Assert.NotEqual(0UL, hashes);
+		return b.m_players[0].m_health + "/" + b.m_players[0].m_gold + "/" + b.m_monsterScore;
+	}
+
+	[Fact]
+	public void BattleFromTheBoardToItsEndRepeats()
+	{
+		BridafenGameBoard b = StartBattle();
+		Assert.Equal(10, b.m_players[0].m_health);
+		string first = PlayOut(b);
+		Assert.True(b.m_monsterScore > 0 && b.m_players[0].m_gold > 0, first);	// creeps were killed and their coins collected
+		Assert.True(BridafenGameboardUi.Singleton().m_wonLastFight);
+		Assert.Equal(first, PlayOut(StartBattle()));
+	}
+
+	[Fact]
+	public void UpgradeAndSellFromTheRadialMenu()
+	{
+		BridafenGameBoard b = StartBattle();
+		Place(b, "m_debugContainer/MeleeSpot", "Entry0000", 1);
+		b.m_players[0].AddMoney(100);
+		BridafenHero hero = b.m_activeHeroes[0];
+		FixedPoint damage = hero.m_damage;
+		TestGame.Tap("m_debugContainer/MeleeSpot");
+		TestGame.Tap("m_radialItems1");
+		Assert.True(Host.RunUntil(() => hero.m_damage > damage, 2f));
+		Assert.Equal(50, b.m_players[0].m_gold);		// the first upgrade costs 100
+		TestGame.Tap("m_debugContainer/MeleeSpot");
+		TestGame.Tap("m_radialItems3");
+		Assert.True(Host.RunUntil(() => b.m_activeHeroes.Count == 0, 2f));
+		Assert.Equal(50, b.m_players[0].m_gold);		// a camp that cost 0 refunds 0
+	}
+
+	[Fact]
+	public void CreepsThatGetThroughTakeTheHeartsAndLose()
+	{
+		BridafenGameBoard b = StartBattle();
+		b.m_players[0].SetBaseHealth(2);
+		ReleaseAndPlayOut(b);
+		Assert.Equal(0, b.m_players[0].m_health);
+		Assert.False(BridafenGameboardUi.Singleton().m_wonLastFight);
+		Assert.Contains(Host.Log, l => l.Contains("Level Lost"));
+	}
+
+	[Fact]
+	public void CallingTheNextWaveEarlyPaysItsBonus()
+	{
+		BridafenGameBoard b = StartBattle();
+		TestGame.Tap("m_earlyReleases0", "ReleaseClicked");
+		Assert.True(Host.RunUntil(() => b.m_waves.m_waveNumber == 1 && b.m_waves.WaitingForNextWave(b.GameClock), 60f));
+		int gold = b.m_players[0].m_gold;
+		int bonus = FixedPoint.RoundToInt(b.m_waves.TimeUntilNextWave(b.GameClock)) + 10;
+		TestGame.Tap("m_earlyReleases0", "ReleaseClicked");
+		Assert.True(Host.RunUntil(() => b.m_players[0].m_gold > gold, 5f));
+		Assert.InRange(b.m_players[0].m_gold - gold, bonus - 1, bonus);	// the coin flies out before it counts
+		Assert.False(b.m_waves.WaitingForNextWave(b.GameClock));
+	}
+
+	[Fact]
+	public void FixedPointRules()
+	{
+		FixedPoint half = FixedPoint.FromThousandths(500);
+		Assert.Equal(3, (FixedPoint.FromInt(7) * half).ToInt());
+		Assert.Equal(4, FixedPoint.RoundToInt(FixedPoint.FromInt(7) * half));
+		Assert.Equal(14, (FixedPoint.FromInt(7) / half).ToInt());
+		Assert.Equal(5, FixedPoint.Sqrt(FixedPoint.FromInt(25)).ToInt());
+		Assert.Equal(5, Fixed2.Distance(new Fixed2(FixedPoint.FromInt(0), FixedPoint.FromInt(0)), new Fixed2(FixedPoint.FromInt(3), FixedPoint.FromInt(4))).ToInt());
+		Assert.Throws<DivideByZeroException>(() => FixedPoint.One / FixedPoint.Zero);
+	}
+}

@@ -1,0 +1,145 @@
+using System;
+using UnityEngine;
+using Xunit;
+
+// Job 9: a level's end: FinishLevel.php, the rewards popup, the end-battle menu, back to the world map.
+public class FinishTests
+{
+	static Account Account()
+	{
+		return Accounts.Find(IMGameFace.m_account.PlayerID);
+	}
+
+	// From the map: the first stage on Easy beside the suggested player's Frost Mage (Alex Sample's).
+	static BridafenGameBoard StartFirstLevel()
+	{
+		TestGame.LogIn();
+		TestGame.Tap("Stage1_1/m_button");
+		TestGame.WaitFor("52,000");
+		TestGame.Tap("LevelInfoWindow", "EasyClicked");
+		TestGame.WaitFor("SocialWindow/m_slideDisplay/0");
+		TestGame.Tap("m_slideDisplay/0Frost Mage", "Clicked");
+		Assert.True(Host.RunUntil(() => CWindowManager.Singleton.IsWindowOpen("BridafenGameBoardUi"), 30f), Device.Screen());
+		Host.Run(1f);
+		return BridafenGameBoard.s_gameBoard;
+	}
+
+	// Camps the Squire (tapping the spot and the menu) and the Archer and calls the first wave: the board plays to its end.
+	static void PlayToTheEnd(BridafenGameBoard b)
+	{
+		TestGame.Tap("m_debugContainer/MeleeSpot");
+		TestGame.Tap("CharacterSelectMenu/Entry0000");
+		TestGame.Tap("CharacterSelectMenu/Entry0000");
+		b.m_waves.m_rangedSpots[0].m_spot.PlaceHero(b.m_heroDeck[1]);
+		Assert.True(Host.RunUntil(() => b.m_activeHeroes.Count == 2, 5f));
+		TestGame.Tap("m_earlyReleases0", "ReleaseClicked");
+	}
+
+	// The board's end (played out, or the win the board forces, or no hearts left), then the result's Continue;
+	// answers the result shown.
+	static string EndBoard(BridafenGameBoard b, bool win, bool play = false)
+	{
+		if (play)
+			PlayToTheEnd(b);
+		else if (win)
+			b.ForceWin();
+		else
+			b.m_players[0].RemoveHealth(b.m_players[0].m_health);
+		TestGame.WaitFor("BridafenGameBoardUi/m_continueButton", 150f);
+		string result = Device.Screen("BridafenGameBoardUi");
+		TestGame.Tap("BridafenGameBoardUi", "GameOverContinueClicked");
+		TestGame.WaitFor("RewardsPopup/m_XPDisplay");
+		return result;
+	}
+
+	static void ContinueToMenu()
+	{
+		for (int i = 0; i < 8 && !CWindowManager.Singleton.IsWindowOpen("EndBattleUi"); i++)
+		{
+			TestGame.Tap("RewardsPopup", "ContinueClicked");
+			Host.Run(0.5f);
+		}
+		Assert.True(CWindowManager.Singleton.IsWindowOpen("EndBattleUi"), Device.Screen());
+	}
+
+	static void Continue(string next)
+	{
+		TestGame.Tap("RewardsPopup", "ContinueClicked");
+		TestGame.WaitFor(next);
+	}
+
+	[Fact]
+	public void WinningTheFirstLevelGivesTheServersRewardsAndTheHeroWalksOn()
+	{
+		BridafenGameBoard b = StartFirstLevel();
+		Assert.Equal(9, b.NumUnlockedCamps());
+		Assert.Contains("m_resultsMsg0", EndBoard(b, true, true));		// won, hearts lost
+		Assert.Equal(10, b.NumUnlockedCamps());			// the level's camp unlock
+		string xp = Device.Screen("RewardsPopup/m_XPDisplay");
+		Assert.Contains("m_earnedXP  \"+30\"", xp);
+		Assert.Contains("m_xp  \"30 / 100\"", xp);
+
+		Continue("m_socialDisplay/m_friend/m_friendName  \"Alex Sample\"");
+		Assert.Contains("m_socialPoints  \"5\"", Device.Screen("RewardsPopup/m_socialDisplay"));
+		TestGame.Tap("RewardsPopup", "SendFriendRequest");
+		Assert.True(Host.RunUntil(() => Accounts.Find(2).Invitations.Exists(i => i.PlayerId == Account().Id), 5f));
+		TestGame.WaitFor("m_requestLabel  \"Sent!\"");
+
+		Continue("RewardsPopup/m_numItems  \"50\"");
+		TestGame.Tap("RewardsPopup", "ContinueClicked");
+		Assert.True(Host.RunUntil(() => CWindowManager.Singleton.IsWindowOpen("EndBattleUi"), 5f), Device.Screen());
+		Assert.Contains("EndBattleUi/m_nextButton", Device.Screen("EndBattleUi"));
+		Assert.Equal(30, Account().Xp);
+		Assert.Equal(550, Account().Currency1);
+		Assert.Equal(105, Account().Currency2);
+		Assert.Equal(550, BridafenGlobalVariables.s_globalVariables.Player.m_playerDBData.Currency1);
+
+		TestGame.Tap("EndBattleUi", "TownClicked");
+		Assert.True(Host.RunUntil(() => b.m_currentMapSpot != null && b.m_currentMapSpot.m_nodeName == "Stage1_2", 30f), Device.Screen());
+		Assert.Contains("Stage1_2/m_button", Device.Screen("m_deckContainer"));
+	}
+
+	[Fact]
+	public void LosingShowsTheLossAndGivesNothing()
+	{
+		BridafenGameBoard b = StartFirstLevel();
+		Assert.Contains("m_resultsMsg1", EndBoard(b, false));
+		Assert.Contains("m_earnedXP  \"+0\"", Device.Screen("RewardsPopup/m_XPDisplay"));
+		Continue("m_socialDisplay/m_socialPoints  \"0\"");
+		TestGame.Tap("RewardsPopup", "ContinueClicked");
+		Assert.True(Host.RunUntil(() => CWindowManager.Singleton.IsWindowOpen("EndBattleUi"), 5f), Device.Screen());
+		Assert.Contains("EndBattleUi/m_mapButton", Device.Screen("EndBattleUi"));
+		Assert.Equal(0, Account().Xp);
+		Assert.Equal(500, Account().Currency1);
+		Assert.Equal(9, b.NumUnlockedCamps());
+		Assert.False(b.m_mapSpots.Count > 0 && b.m_mapSpots[0].m_winEasyFlag.GetBool());
+	}
+
+	[Fact]
+	public void ExperiencePastALevelShowsTheLevelUpWithItsNewLimits()
+	{
+		BridafenGameBoard b = StartFirstLevel();
+		Account().Xp = 90;
+		EndBoard(b, true);
+		Assert.Contains("m_xp  \"120 / 400\"", Device.Screen("RewardsPopup/m_XPDisplay"));
+		Continue("m_levelUpDisplay/m_level");
+		string up = Device.Screen("RewardsPopup/m_levelUpDisplay");
+		Assert.Contains("+5 Hero Limit", up);
+		Assert.Contains("+1 Ally Limit", up);
+		Assert.Equal(21, Account().NumEnergy);
+		Assert.Equal(21, Account().Energy);
+		Assert.Equal(55, Account().NumHeroes);
+	}
+
+	[Fact]
+	public void NextAfterAFirstWinWalksOnAndOpensTheNextStage()
+	{
+		BridafenGameBoard b = StartFirstLevel();
+		EndBoard(b, true);
+		ContinueToMenu();
+		TestGame.Tap("EndBattleUi", "NextClicked");
+		TestGame.WaitFor("LevelInfoWindow/m_levelName", 30f);
+		Assert.Equal("Stage1_2", b.m_currentMapSpot.m_nodeName);
+		Assert.Equal("Stage1_2", LevelInfoWindow.s_mapSpot.m_nodeName);
+	}
+}

@@ -1,0 +1,113 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+using Xunit;
+
+// Job 23: the scripted tutorial of a new account.
+public class TutorialTests
+{
+	// A fresh login of the first seeded account with these quest flags on the server (none: at the tutorial's start).
+	static void LogInWithFlags(Dictionary<string, int> flags)
+	{
+		TestGame.Boot();
+		TestGame.WaitFor("LoginWindow");
+		Accounts.Find(1).QuestFlags = flags;
+		TestGame.Tap("LoginWindow", "GuestClicked");
+		Assert.True(Host.RunUntil(() => TutorialWindow.s_tutorialWindow != null && TutorialWindow.s_tutorialWindow.m_rootObject.activeInHierarchy, 30f), Device.Screen());
+	}
+
+	// The player reads the wizard's message, then taps the tutorial's button.
+	static void Next()
+	{
+		Host.Run(1f);
+		TestGame.Tap("TutorialWindow", "AcceptClicked");
+	}
+
+	// Through the wizard's three opening messages to the step that points at a hero spot.
+	static void ToTheFirstPointer()
+	{
+		for (int i = 0; i < 3; i++) Next();
+		TestGame.WaitFor("TutorialWindow/m_rootObject/m_handsprite");
+	}
+
+	[Fact]
+	public void NewAccountIsLedThroughTheFirstBattlesOpeningSteps()
+	{
+		LogInWithFlags(new Dictionary<string, int>());
+		Assert.Equal("Map_00_00", BridafenGlobalVariables.s_globalVariables.Player.m_playerDBData.m_currentMap);
+		TestGame.WaitFor("m_speechText  \"Welcome, commander!");
+
+		// while the wizard talks, the battle's own buttons are behind the tutorial
+		Host.Run(1f);
+		Assert.Contains("is behind", Device.Tap("BridafenGameBoardUi", "PauseClicked"));
+		Assert.False(CWindowManager.Singleton.IsWindowOpen("PauseMenu"));
+
+		TestGame.Tap("TutorialWindow", "AcceptClicked");
+		TestGame.WaitFor("m_speechText  \"They come from the ice island");
+		Next();
+		TestGame.WaitFor("m_speechText  \"Our headquarters");
+		Next();
+
+		// the wizard points at a hero spot; a tap on it opens the heroes and moves the tutorial on
+		TestGame.WaitFor("TutorialWindow/m_rootObject/m_handsprite");
+		Assert.Contains("m_instructionsText  \"Tap the glowing spot.\"", Device.Screen("TutorialWindow"));
+		Assert.Equal(10, TutorialManager.Singleton().m_activeEntry.m_id);
+		TestGame.Tap("m_debugContainer/RangedSpot");
+		Assert.True(Host.RunUntil(() => TutorialManager.Singleton().m_activeEntry != null && TutorialManager.Singleton().m_activeEntry.m_id == 11, 5f));
+	}
+
+	[Fact]
+	public void AnAccountThatWonTheFirstBattleResumesAtTheSecondAndItsStepIsSaved()
+	{
+		LogInWithFlags(new Dictionary<string, int> { { "WinFlag_00_00_Easy", 1 } });
+		Assert.Equal("Map_00_01", BridafenGlobalVariables.s_globalVariables.Player.m_playerDBData.m_currentMap);
+		Assert.Equal(35, TutorialManager.Singleton().m_activeEntry.m_id);
+		Assert.True(Host.RunUntil(() => Accounts.Find(1).QuestFlags.GetValueOrDefault("TutorialStep") == 1, 5f));
+	}
+
+	[Fact]
+	public void SkipTutorialEndsItAndSavesTheUnlocksOnTheAccount()
+	{
+		LogInWithFlags(new Dictionary<string, int>());
+		ToTheFirstPointer();
+		CWindowManager.Singleton.OpenWindow("OptionsWindow");
+		TestGame.Tap("OptionsWindow", "SkipTutorial");
+
+		Assert.Null(TutorialManager.Singleton());
+		Assert.False(BridafenGlobalVariables.s_globalVariables.m_inTutorial);
+		Assert.DoesNotContain("m_speechText", Device.Screen("TutorialWindow"));
+		Dictionary<string, int> saved = Accounts.Find(1).QuestFlags;
+		Assert.True(Host.RunUntil(() => saved.GetValueOrDefault("TutorialStep") == 255, 5f));
+		Assert.Equal(1, saved["EvolutionUnlocked"]);
+		Assert.Equal(1, saved["SellMenuUnlocked"]);
+		Assert.Equal(1, saved["PvpTutorialDone"]);
+	}
+
+	[Fact]
+	public void AnEntryShownTwiceIsClearedWholeAndAnUnknownOneIsRefused()
+	{
+		LogInWithFlags(new Dictionary<string, int>());
+		TutorialManager manager = TutorialManager.Singleton();
+		TutorialManager.ShowTutorial(15);
+		TutorialManager.ShowTutorial(15);
+		manager.ClearTutorialEntry(15);
+		Assert.DoesNotContain(manager.FindEntry(15), manager.m_activeEntryIndices);
+
+		int active = manager.m_activeEntryIndices.Count;
+		TutorialManager.ShowTutorial(9999);
+		Assert.Equal(active, manager.m_activeEntryIndices.Count);
+		Assert.Contains(Host.Log, l => l.Contains("Requested tutorial entry not found - ID: 9999"));
+	}
+
+	[Fact]
+	public void HelpInTheTutorialBattleShowsTheMapsHelpPoints()
+	{
+		LogInWithFlags(new Dictionary<string, int>());
+		ToTheFirstPointer();
+		TestGame.Tap("BridafenGameBoardUi", "HelpClicked");
+		TestGame.WaitFor("HelpWindow/m_helpDisplayPrefab(Clone)/m_uiButton");
+		TestGame.Tap("HelpWindow/m_helpDisplayPrefab(Clone)", "Clicked");
+		TestGame.WaitFor("HelpWindow/m_helpTextDisplay");
+		Assert.Contains("m_text  \"Tap a glowing spot", Device.Screen("HelpWindow"));
+	}
+}
