@@ -37,6 +37,7 @@ public static class Game
 		}
 		Host.Reset();
 		SingletonManager.ShutdownAll();   // a previous run's, when booted again in one process
+		SyncedRandom.SetSeeds(0, 0);      // the battle's random numbers as at a fresh start
 		CAssetLoader.Singleton.Restart();
 		Host.LoadScene = LoadScene;
 		BuildFirstScene();

@@ -57,16 +57,15 @@ public class BattleTests
 		Assert.True(Host.RunUntil(() => b.m_activeHeroes.Count == 2, 5f));
 		Assert.Equal(0, b.m_players[0].m_gold);		// the second 50
 		ulong hashes = ReleaseAndPlayOut(b);
-		Console.WriteLine("sync hashes " + hashes);
 		Assert.NotEqual(0UL, hashes);
-		return b.m_players[0].m_health + "/" + b.m_players[0].m_gold + "/" + b.m_monsterScore;
+		return b.m_players[0].m_health + "/" + b.m_players[0].m_gold + "/" + b.m_monsterScore + "/" + hashes;
 	}
 
 	[Fact]
 	public void BattleFromTheBoardToItsEndRepeats()
 	{
 		BridafenGameBoard b = StartBattle();
-		Assert.Equal(10, b.m_players[0].m_health);
+		Assert.Contains("m_healthLabel0  \"10\"", Device.Screen());
 		string first = PlayOut(b);
 		Assert.True(b.m_monsterScore > 0 && b.m_players[0].m_gold > 0, first);	// creeps were killed and their coins collected
 		Assert.True(BridafenGameboardUi.Singleton().m_wonLastFight);
@@ -97,7 +96,7 @@ public class BattleTests
 		BridafenGameBoard b = StartBattle();
 		b.m_players[0].SetBaseHealth(2);
 		ReleaseAndPlayOut(b);
-		Assert.Equal(0, b.m_players[0].m_health);
+		Assert.Contains("m_healthLabel0  \"0\"", Device.Screen());
 		Assert.False(BridafenGameboardUi.Singleton().m_wonLastFight);
 		Assert.Contains(Host.Log, l => l.Contains("Level Lost"));
 	}

@@ -142,4 +142,35 @@ public class FinishTests
 		Assert.Equal("Stage1_2", b.m_currentMapSpot.m_nodeName);
 		Assert.Equal("Stage1_2", LevelInfoWindow.s_mapSpot.m_nodeName);
 	}
+
+	// The first stage's Medium reward is a hero (RewardDesc 'H', HeroLootTable 1: the Cleric): shown on the level's
+	// info, given by the first win and revealed by the rewards popup.
+	[Fact]
+	public void AFirstWinOnMediumRevealsItsNewHero()
+	{
+		TestGame.LogIn();
+		BridafenGlobalVariables.s_globalVariables.m_cheat_unlockLvls = true;
+		TestGame.Tap("Stage1_1/m_button");
+		TestGame.WaitFor("m_difficulties1/m_rewardName  \"Cleric\"");
+		TestGame.Tap("LevelInfoWindow", "MedClicked");
+		TestGame.WaitFor("SocialWindow/m_slideDisplay/0");
+		TestGame.Tap("m_slideDisplay/0Frost Mage", "Clicked");
+		Assert.True(Host.RunUntil(() => CWindowManager.Singleton.IsWindowOpen("BridafenGameBoardUi"), 30f), Device.Screen());
+		Host.Run(1f);
+		EndBoard(BridafenGameBoard.s_gameBoard, true);
+		for (int i = 0; i < 4 && !Device.Screen().Contains("m_newHeroDisplay/m_newItem/m_name  \"Cleric\""); i++)
+		{
+			TestGame.Tap("RewardsPopup", "ContinueClicked");
+			Host.Run(1f);
+		}
+		Assert.Contains("m_gotALabel  \"You got a Questor!\"", Device.Screen("RewardsPopup"));
+		Assert.Contains(Account().Heroes, h => h.DefId == 106);
+		Assert.Contains(BridafenGlobalVariables.s_globalVariables.Player.m_heroes, h => h.m_defID == 106);
+
+		Host.Run(1f);
+		TestGame.Tap("RewardsPopup/m_newHeroDisplay");
+		Assert.True(Host.RunUntil(() => !Device.Screen().Contains("m_newHeroDisplay/m_newItem"), 5f), Device.Screen());
+		Assert.Contains("RewardsPopup/Entry0000/m_name  \"Cleric\"", Device.Screen());
+		ContinueToMenu();
+	}
 }

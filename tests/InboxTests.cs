@@ -86,4 +86,48 @@ public class InboxTests
 		Assert.True(Host.RunUntil(() => Host.Log.Exists(l => l.Contains("Claim Achievement Failed")), 5f));
 		Assert.Equal(cubes + 50, Accounts.Find(IMGameFace.m_account.PlayerID).Currency1);
 	}
+
+	// An inbox reward of a gotcha pack (RewardDesc 'G': GotchaLootTable 1, 3 packs), as the player's RewardTable
+	// brings it: claimed, the account holds the pack and the rewards popup shows it.
+	[Fact]
+	public void ClaimingAGotchaRewardGivesItsPack()
+	{
+		TestGame.LogIn();
+		Account a = Accounts.Find(IMGameFace.m_account.PlayerID);
+		RewardMsg m = new RewardMsg { Id = a.NewId(), Title = "Cube pack", Length = 60, RewardId = 6, Num = 1 };
+		a.Rewards.Add(m);
+		CRewardMsgItem reward = new CRewardMsgItem { m_id = m.Id, m_title = m.Title, m_time = m.Time, m_length = m.Length, m_rewardID = m.RewardId, m_num = m.Num };
+		Player.m_rewardMsgItems.Add(reward);
+
+		TestGame.Tap("m_campsContainer/News");
+		InfoMsgItem item = Array.Find(InfoMsgWindow.s_infoMsgWindow.GetComponentsInChildren<InfoMsgItem>(), i => i.RewardItem == reward);
+		TestGame.Tap("m_gridEx/" + item.name, "ClaimReward");
+		Assert.True(Host.RunUntil(() => CWindowManager.Singleton.CurrentWindow is RewardPopup, 5f));
+		Assert.Contains("RewardsPopup/m_numItems  \"3\"", Device.Screen("RewardsPopup"));
+		Gotcha pack = Assert.Single(a.Gotchas);
+		Assert.Equal(3, pack.Num);
+		Assert.Contains(Player.m_gotchaItems, g => g.ID == pack.Id && g.m_num == 3);
+		Assert.DoesNotContain(reward, Player.m_rewardMsgItems);
+	}
+
+	// Social cubes others earned the player (the account's temporary balance, brought by the check-in): the inbox's
+	// social row collects them into the balance (up to its size) and the rewards popup shows them.
+	[Fact]
+	public void CollectingSocialCubesFromTheInboxAddsThemToTheBalance()
+	{
+		TestGame.LogIn();
+		Account a = Accounts.Find(IMGameFace.m_account.PlayerID);
+		a.TempCurrency2 = 20;
+		WaitForCheckin(() => Player.m_playerDBData.m_tempCurrency2 == 20);
+
+		TestGame.Tap("m_campsContainer/News");
+		InfoMsgItem item = Array.Find(InfoMsgWindow.s_infoMsgWindow.GetComponentsInChildren<InfoMsgItem>(), i => i.RewardItem == InfoMsgWindow.s_infoMsgWindow.m_socialAward);
+		Assert.Contains(item.name + "/m_awardCount  \"20\"", Device.Screen("InfoMsgWindow"));
+		TestGame.Tap("m_gridEx/" + item.name, "ClaimReward");
+		Assert.True(Host.RunUntil(() => CWindowManager.Singleton.CurrentWindow is RewardPopup, 5f));
+		Assert.Contains("RewardsPopup/m_numItems  \"20\"", Device.Screen("RewardsPopup"));
+		Assert.Equal(120, a.Currency2);
+		Assert.Equal(0, a.TempCurrency2);
+		Assert.Equal(120, Player.m_playerDBData.Currency2);
+	}
 }

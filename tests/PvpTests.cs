@@ -111,7 +111,7 @@ public class PvpTests : IDisposable
 			// Decks exchanged, both boards start together in lock step.
 			const string started = "Starting Game from ReadyToStart, network active: True";
 			RunBoth(a, b, () => a.Output.Contains(started) && b.Output.Contains(started), 90, "both boards started");
-			Assert.Contains("Get opponent (2)  questor deck 4", a.Output);
+			Assert.Contains("Get opponent (2)  questor deck 14", a.Output);
 			Assert.Contains("Get opponent (1)  questor deck 1", b.Output);
 			b.Send("screen MPGameBoardUI/m_playerInfos1");
 			RunBoth(a, b, () => b.Output.Contains("m_playerInfos1/m_rank  \"Rank 5\""), 10, "opponent shown");

@@ -1,3 +1,4 @@
+using System;
 using UnityEngine;
 using Xunit;
 
@@ -32,6 +33,21 @@ public class TownTests
 		TestGame.Tap("Camp1", "CampClicked");
 		TestGame.WaitFor("InventoryWindow/m_slideDisplay/2Squire");
 		Assert.Same(FindCamp("Camp1"), BridafenState.Singleton.m_lastSelectedCamp);
+		Assert.DoesNotContain(Host.Log, l => l.Contains("{\"status\":-91}"));   // empty camps put no hero -1 in a deck
+	}
+
+	[Fact]
+	public void TheNextEnemyCampOpensItsLevelsAndTheOnesBeyondItStayShut()
+	{
+		LogInToTown();
+		TestGame.Tap("EnemyCamp4", "CampClicked");
+		Assert.DoesNotContain("LevelSelectWindow", Device.Screen());
+
+		TestGame.Tap("EnemyCamp3", "CampClicked");
+		string levels = Device.Screen("LevelSelectWindow");
+		Assert.Contains("m_selectedGlows0", levels);
+		Assert.Contains("m_livesLabel  \"5\"", levels);
+		Assert.Same(FindCamp("EnemyCamp3").m_campSpot.GetChildrenOfType<RalveZo.CreepWaves>()[0], BridafenGameBoard.s_gameBoard.m_waves);
 	}
 
 	[Fact]
@@ -65,7 +81,7 @@ public class TownTests
 	}
 
 	[Fact]
-	public void AHeroPutInACampStaysThereAfterARestartUntilTakenOut()
+	public void AHeroPutInACampComesBackOnAnotherPhoneUntilTakenOut()
 	{
 		LogInToTown();
 		TestGame.Tap("Camp1", "CampClicked");
@@ -74,8 +90,12 @@ public class TownTests
 		Assert.True(Host.RunUntil(() => FindCamp("Camp1").Hero != null, 5f));
 		Assert.Contains("[Squire_Idle]", Device.Screen("m_deckContainer"));
 
-		BridafenGameFlow.Singleton.Restart();
+		// the same player on another phone: the camp comes back from his account
+		string guest = PlayerPrefs.GetString("MobageGuestId");
+		Environment.SetEnvironmentVariable("BRIDAFEN_DEVICE", Environment.GetEnvironmentVariable("BRIDAFEN_DEVICE") + "-2");
+		Game.Boot();
 		TestGame.WaitFor("LoginWindow");
+		PlayerPrefs.SetString("MobageGuestId", guest);
 		TestGame.Tap("LoginWindow", "GuestClicked");
 		TestGame.WaitFor("m_campsContainer/Camp1");
 		Assert.True(Host.RunUntil(() => FindCamp("Camp1").Hero != null, 5f));
@@ -84,7 +104,6 @@ public class TownTests
 
 		TestGame.Tap("Camp1", "RemoveClicked");
 		Assert.Null(FindCamp("Camp1").Hero);
-		Assert.Equal(-1, FindCamp("Camp1").GetHeroId());
-		Assert.Equal(0, PlayerPrefs.GetInt("QuestFlag.Town_Camp1Hero", -1));
+		Assert.True(Host.RunUntil(() => Accounts.Find(1).QuestFlags["Town_Camp1Hero"] == 0, 5f));
 	}
 }

@@ -11,7 +11,10 @@ public class TutorialTests
 	{
 		TestGame.Boot();
 		TestGame.WaitFor("LoginWindow");
-		Accounts.Find(1).QuestFlags = flags;
+		Account a = Accounts.Find(1);
+		a.QuestFlags = flags;
+		a.Heroes = new List<Item> { new Item { Id = 1, DefId = 1 }, new Item { Id = 2, DefId = 17 } };	// a new account's heroes, none camped
+		a.HeroDecks[0].List.Clear();
 		TestGame.Tap("LoginWindow", "GuestClicked");
 		Assert.True(Host.RunUntil(() => TutorialWindow.s_tutorialWindow != null && TutorialWindow.s_tutorialWindow.m_rootObject.activeInHierarchy, 30f), Device.Screen());
 	}
@@ -54,6 +57,53 @@ public class TutorialTests
 		Assert.Equal(10, TutorialManager.Singleton().m_activeEntry.m_id);
 		TestGame.Tap("m_debugContainer/RangedSpot");
 		Assert.True(Host.RunUntil(() => TutorialManager.Singleton().m_activeEntry != null && TutorialManager.Singleton().m_activeEntry.m_id == 11, 5f));
+
+		// the menu offers the tutorial's hero; select and confirm him, start the wave, then the second hero on the melee spot
+		Host.Run(1f);
+		Assert.Contains("Entry0000/m_characterSprite  [Nagan_Idle]", Device.Screen("CharacterSelectMenu"));
+		TestGame.Tap("CharacterSelectMenu/Entry0000");
+		Assert.True(Host.RunUntil(() => Entry() == 12, 5f));
+		TestGame.Tap("CharacterSelectMenu/Entry0000");
+		Assert.True(Host.RunUntil(() => BridafenGameBoard.s_gameBoard.m_activeHeroes.Count == 1, 5f));
+		TestGame.Tap("m_earlyReleases0", "ReleaseClicked");
+		Assert.True(Host.RunUntil(() => Entry() == 22, 30f));
+		TestGame.Tap("m_debugContainer/MeleeSpot");
+		Assert.True(Host.RunUntil(() => Entry() == 23, 5f));
+		TestGame.Tap("CharacterSelectMenu/Entry0000");
+		TestGame.Tap("CharacterSelectMenu/Entry0000");
+		Assert.True(Host.RunUntil(() => BridafenGameBoard.s_gameBoard.m_activeHeroes.Count == 2, 5f));
+
+		// the two heroes hold the road; the victory step takes only the results' continue button (its own click is the message)
+		Assert.True(Host.RunUntil(() => Entry() == 24, 150f), Device.Screen());
+		TestGame.Tap("m_continueButton");
+		Assert.True(Host.RunUntil(() => Entry() != 24, 2f));
+		TestGame.Tap("BridafenGameBoardUi", "GameOverContinueClicked");
+		for (int i = 0; i < 10 && Entry() != 30; i++)
+		{
+			Host.Run(1f);
+			Device.Tap("RewardsPopup", "ContinueClicked");
+		}
+
+		// the end window's tutorial Continue (the prefab's m_tutorialButtons/<row>/<cell>/ContinueButton, which Prefabs.txt
+		// cannot place): the step is saved and the second tutorial battle loads
+		EndBattleUi end = (EndBattleUi)CWindowManager.Singleton.GetWindow("EndBattleUi");
+		GameObject button = new GameObject("ContinueButton");
+		button.transform.parent = new GameObject("Cell").transform;
+		button.transform.parent.parent = new GameObject("Row").transform;
+		button.transform.parent.parent.parent = end.m_tutorialButtons.transform;
+		button.AddComponent<UISprite>();
+		button.AddComponent<UIButton>().onClick.Add(new EventDelegate(end, "TutorialButtonClicked"));
+		Assert.True(Host.RunUntil(() => Entry() == 30 && Device.Tap("ContinueButton") == "ok", 5f));
+		Assert.True(Host.RunUntil(() => Entry() == 35, 20f), Device.Screen());
+		Assert.Equal("Map_00_01", BridafenGlobalVariables.s_globalVariables.Player.m_playerDBData.m_currentMap);
+		Assert.Equal(1, Accounts.Find(1).QuestFlags["TutorialStep"]);
+		Assert.Equal(1, Accounts.Find(1).QuestFlags["WinFlag_00_00_Easy"]);
+	}
+
+	static int Entry()
+	{
+		TutorialEntry e = TutorialManager.Singleton() == null ? null : TutorialManager.Singleton().m_activeEntry;
+		return e == null ? -1 : e.m_id;
 	}
 
 	[Fact]

@@ -187,16 +187,16 @@ public class BridafenGlobalVariables : GeneralGlobalVariables
 			bool local = p == m_localPlayerIndex;
 			foreach (CActiveHeroItem h in local ? m_player.m_campedHeroes : m_opponent.m_campedHeroes)
 			{
-				if (h != null && h.Hero != null && h.m_ID < 0)
+				if (h != null && h.Hero != null)
 				{
-					Debug.LogError("RegisterMultiplayerObjects: no id for hero " + h.Hero.m_defID);
+					Debug.Log("Player " + p + " hero " + h.Hero.m_defID + ": id " + h.m_ID);
 				}
 			}
 			foreach (CActiveMinionItem m in local ? m_player.m_campedMinions : m_opponent.m_campedMinions)
 			{
-				if (m != null && m.MinionItem != null && m.m_ID < 0)
+				if (m != null && m.MinionItem != null)
 				{
-					Debug.LogError("RegisterMultiplayerObjects: no id for minion " + m.MinionItem.m_defID);
+					Debug.Log("Player " + p + " minion " + m.MinionItem.m_defID + ": id " + m.m_ID);
 				}
 			}
 		}

@@ -99,12 +99,10 @@ public static class Device
 				return TapObject(bm.gameObject, path + " " + message);
 		}
 		if (!Receives(go, message)) return path + " has no " + message;
-		Vector2 pos = ScreenPoint(go);
-		UICamera.Press(go, pos, true);
+		UICamera.Press(go, true);
 		Host.Step();
-		UICamera.Press(go, pos, false);
+		UICamera.Press(go, false);
 		go.SendMessage(message, go, SendMessageOptions.DontRequireReceiver);
-		UICamera.Release();
 		Settle();
 		return "ok";
 	}
@@ -127,7 +125,7 @@ public static class Device
 		Vector2 pos = ScreenPoint(go);
 		Input.mousePosition = pos;
 		Input.SetMouseButton(0, true);
-		UICamera.Press(go, pos, true);
+		UICamera.Press(go, true);
 		Host.Step();
 		Vector2 step = new Vector2(dx / kDragSteps, dy / kDragSteps);
 		for (int i = 0; i < kDragSteps; ++i)
@@ -138,8 +136,7 @@ public static class Device
 			Host.Step();
 		}
 		Input.SetMouseButton(0, false);
-		UICamera.Press(go, pos, false);
-		UICamera.Release();
+		UICamera.Press(go, false);
 		Settle();
 		return "ok";
 	}
@@ -151,12 +148,11 @@ public static class Device
 		Vector2 pos = ScreenPoint(go);
 		Input.mousePosition = pos;
 		Input.SetMouseButton(0, true);
-		UICamera.Press(go, pos, true);
+		UICamera.Press(go, true);
 		Host.Step();
 		Input.SetMouseButton(0, false);
-		UICamera.Press(go, pos, false);
+		UICamera.Press(go, false);
 		UICamera.Click(go);
-		UICamera.Release();
 		Settle();
 		return "ok";
 	}

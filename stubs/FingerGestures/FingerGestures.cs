@@ -7,11 +7,6 @@ public class FingerGestures
 	public class Finger
 	{
 		public Vector2 Position;
-
-		public Finger(Vector2 position)
-		{
-			Position = position;
-		}
 	}
 }
 
@@ -30,25 +25,10 @@ public class Gesture
 
 public class TapGesture : Gesture
 {
-	public TapGesture(Vector2 position)
-	{
-		Position = position;
-		Fingers.Add(new FingerGestures.Finger(position));
-	}
 }
 
 public class PinchGesture : Gesture
 {
 	public ContinuousGesturePhase Phase;
-	public float Delta;
-
-	// Two fingers; Delta is how much closer (negative) or further apart they moved since the last event.
-	public PinchGesture(Vector2 fingerOne, Vector2 fingerTwo, float delta, ContinuousGesturePhase phase)
-	{
-		Fingers.Add(new FingerGestures.Finger(fingerOne));
-		Fingers.Add(new FingerGestures.Finger(fingerTwo));
-		Position = (fingerOne + fingerTwo) * 0.5f;
-		Delta = delta;
-		Phase = phase;
-	}
+	public float Delta;			// how much closer (negative) or further apart the two fingers moved since the last event
 }

@@ -129,10 +129,10 @@ public static class Accounts
 			fbid = a.FbId,
 			mobageID = a.MobageId,
 			displayName = a.DisplayName,
-			login = a.m_login.ToString("yyyy-MM-dd HH:mm:ss")
+			login = a.m_login.ToString(Server.TimeFormat)
 		};
 		// The live event comes with the login as with each check-in (IGameFace reads it there).
-		return Server.Ok(new { account = new object[] { new { player = player } } }, new { @event = Inbox.EventId }, new { eventTime = Inbox.EventEnd.ToString("yyyy-MM-dd HH:mm:ss") });
+		return Server.Ok(new { account = new object[] { new { player = player } } }, new { @event = Inbox.EventId }, new { eventTime = Inbox.EventEnd.ToString(Server.TimeFormat) });
 	}
 
 	static object DebugLogin(Request r)

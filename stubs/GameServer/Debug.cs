@@ -29,7 +29,7 @@ public static class DebugCommands
 	static List<int> Keys(string table)
 	{
 		List<int> keys = new List<int>();
-		foreach (JsonElement row in Inbox.Table(table))
+		foreach (JsonElement row in StaticData.Table(table))
 		{
 			keys.Add(row.GetProperty("key").GetInt32());
 		}

@@ -18,8 +18,6 @@ public partial class Account
 
 public static class Events
 {
-	const string c_time = "yyyy-MM-dd HH:mm:ss";
-
 	// The events and their prize tiers, from Data/Server/events.json; which one runs and until when is the check-in's
 	// event (Inbox.EventId, Inbox.EventEnd).
 	public static List<Dictionary<string, JsonElement>> All = new List<Dictionary<string, JsonElement>>();
@@ -28,16 +26,7 @@ public static class Events
 	{
 		using (JsonDocument doc = JsonDocument.Parse(File.ReadAllText(Path.Combine(GameServerHost.DataPath, "Server", "events.json"))))
 		{
-			All = new List<Dictionary<string, JsonElement>>();
-			foreach (JsonElement e in doc.RootElement.GetProperty("events").EnumerateArray())
-			{
-				Dictionary<string, JsonElement> row = new Dictionary<string, JsonElement>();
-				foreach (JsonProperty p in e.EnumerateObject())
-				{
-					row[p.Name] = p.Value.Clone();
-				}
-				All.Add(row);
-			}
+			All = Inbox.Rows(doc.RootElement.GetProperty("events"));
 		}
 		Server.Route("GetEventInfo.php", r => Accounts.Session(r, GetEventInfo));
 	}
@@ -53,7 +42,7 @@ public static class Events
 	// The event level's row (Data/StaticData/EventEndlessDungeonTable.json), else null.
 	public static JsonElement? Level(string levelId)
 	{
-		foreach (JsonElement row in Inbox.Table("EventEndlessDungeonTable"))
+		foreach (JsonElement row in StaticData.Table("EventEndlessDungeonTable"))
 		{
 			if (row.GetProperty("ID").GetString() == levelId)
 			{
@@ -98,7 +87,7 @@ public static class Events
 				info[p.Key] = p.Value;
 			}
 		}
-		info["end"] = Inbox.EventEnd.ToString(c_time);
+		info["end"] = Inbox.EventEnd.ToString(Server.TimeFormat);
 		List<object> tiers = new List<object>();
 		foreach (JsonElement t in e["tiers"].EnumerateArray())
 		{

@@ -5,26 +5,14 @@ using System.Text.Json;
 
 public static class Finish
 {
-	const string c_time = "yyyy-MM-dd HH:mm:ss";
 	const int c_xpPerEnergy = 10;		// a won level gives this much experience for each energy it cost
 	const int c_friendPoints = 10;		// social points for fighting beside an ally's hero
 	const int c_strangerPoints = 5;		// ... beside a suggested player's hero
+	static readonly Random s_random = new Random();
 
 	public static void Register()
 	{
 		Server.Route("FinishLevel.php", FinishLevel);
-	}
-
-	static JsonElement? Row(string table, string field, string value)
-	{
-		foreach (JsonElement row in Inbox.Table(table))
-		{
-			if (row.GetProperty(field).ToString() == value)
-			{
-				return row;
-			}
-		}
-		return null;
 	}
 
 	static int Int(JsonElement row, string name)
@@ -36,7 +24,7 @@ public static class Finish
 	// The XP table's row of the level that xp reaches.
 	static JsonElement LevelRow(int xp)
 	{
-		JsonElement[] rows = Inbox.Table("XP");
+		JsonElement[] rows = StaticData.Table("XP");
 		JsonElement reached = rows[0];
 		foreach (JsonElement row in rows)
 		{
@@ -46,6 +34,49 @@ public static class Finish
 			}
 		}
 		return reached;
+	}
+
+	// A reward of heroes or minions ('H': one drawn from the HeroLootTable rows of its table, a minion when the key is
+	// a MinionDefs key), gotcha packs ('G': its GotchaLootTable row) or summon cubes ('S': its SummonLootTable row), num times.
+	public static void Loot(Account a, JsonElement desc, int num, List<object> rewards)
+	{
+		int table = Int(desc, "m_TableID");
+		switch (desc.GetProperty("m_RewardType").GetString())
+		{
+			case "H":
+				List<object> heroes = new List<object>();
+				List<object> minions = new List<object>();
+				JsonElement[] rows = Array.FindAll(StaticData.Table("HeroLootTable"), x => Int(x, "m_heroLootID") == table);
+				for (int i = 0; i < num && rows.Length > 0; i++)
+				{
+					int key = Int(rows[s_random.Next(rows.Length)], "m_heroKey");
+					if (StaticData.Row("MinionDefs", "key", key).HasValue)
+						minions.Add(Player.ItemRow(a.AddMinion(key)));
+					else
+						heroes.Add(Player.ItemRow(a.AddHero(key)));
+				}
+				if (heroes.Count > 0)
+					rewards.Add(new { Heroes = heroes });
+				if (minions.Count > 0)
+					rewards.Add(new { Minions = minions });
+				break;
+			case "G":
+				JsonElement? gotcha = StaticData.Row("GotchaLootTable", "ID", table);
+				if (gotcha.HasValue)
+				{
+					Gotcha g = new Gotcha { Id = a.NewId(), Num = Int(gotcha.Value, "m_num") * num, HeroLootId = Int(gotcha.Value, "m_type"), DisplayId = Int(gotcha.Value, "m_displayID") };
+					a.Gotchas.Add(g);
+					rewards.Add(new { Gotcha = new object[] { new { m_id = g.Id, ID = g.Id, num = g.Num, heroLootID = g.HeroLootId, displayID = g.DisplayId } } });
+				}
+				break;
+			case "S":
+				JsonElement? summon = StaticData.Row("SummonLootTable", "ID", table);
+				int cubes = summon.HasValue ? Int(summon.Value, "m_num") * num : 0;
+				a.SummoningCurrency += cubes;
+				rewards.Add(new { Summon = cubes });
+				rewards.Add(new { summonBal = a.SummoningCurrency });
+				break;
+		}
 	}
 
 	// LevelID (level reward ID), eventID (an event level goes to Events), status 1 won, numWin 1 first win of the
@@ -63,7 +94,7 @@ public static class Finish
 		{
 			return Server.Fail(-5);
 		}
-		JsonElement? level = Row("LevelRewards", "ID", r.Field("LevelID"));
+		JsonElement? level = StaticData.Row("LevelRewards", "ID", r.Field("LevelID"));
 		if (!level.HasValue)
 		{
 			return Server.Fail(-1);
@@ -88,24 +119,22 @@ public static class Finish
 		if (r.IntField("numWin") == 1)
 		{
 			a.MapProgress = Math.Max(a.MapProgress, int.Parse(r.Field("LevelID")));
-			JsonElement? desc = Row("RewardDesc", "m_RewardID", Int(lr, "m_reward1").ToString());
+			JsonElement? desc = StaticData.Row("RewardDesc", "m_RewardID", Int(lr, "m_reward1"));
 			if (desc.HasValue)
 			{
 				int num = Int(desc.Value, "m_num");
 				switch (desc.Value.GetProperty("m_RewardType").GetString())
 				{
 					case "C":
-						JsonElement? loot = Row("CubeLootTable", "ID", Int(desc.Value, "m_TableID").ToString());
+						JsonElement? loot = StaticData.Row("CubeLootTable", "ID", Int(desc.Value, "m_TableID"));
 						cubes = Math.Max(0, Math.Min(cubes + (loot.HasValue ? Int(loot.Value, "m_min") * num : 0), a.NumCurrency - a.Currency1));
-						break;
-					case "S":
-						a.SummoningCurrency += num;
-						rewards.Add(new { Summon = num });
-						rewards.Add(new { summonBal = a.SummoningCurrency });
 						break;
 					case "E":
 						a.Energy += num;
 						rewards.Add(new { eb = a.Energy });
+						break;
+					default:
+						Loot(a, desc.Value, num, rewards);
 						break;
 				}
 			}
@@ -122,7 +151,6 @@ public static class Finish
 			int energy = Int(after, "m_energy") - Int(before, "m_energy");
 			int social = Int(after, "m_numSocialCubes") - Int(before, "m_numSocialCubes");
 			a.NumHeroes += heroes;
-			a.NumMinions += heroes;
 			a.NumCurrency += vault;
 			a.NumFriends += friends;
 			a.NumSocialCurrency += social;
@@ -133,12 +161,12 @@ public static class Finish
 			{
 				LevelUp = new object[]
 				{
-					new { NewLevel = Int(after, "m_level") }, new { nh = heroes }, new { nm = heroes }, new { nc = vault },
+					new { NewLevel = Int(after, "m_level") }, new { nh = heroes }, new { nc = vault },
 					new { nf = friends }, new { ne = energy }, new { ns = social }
 				}
 			});
 			rewards.Add(new { eb = a.Energy });
-			rewards.Add(new { Time = a.RechargeTime.ToString(c_time) });
+			rewards.Add(new { Time = a.RechargeTime.ToString(Server.TimeFormat) });
 		}
 
 		int friendId = r.IntField("friendID", -2);

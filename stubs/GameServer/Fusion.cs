@@ -45,7 +45,7 @@ public static class Fusion
 		foreach (Item item in shred)
 		{
 			JsonElement def = Def(heroes ? "HeroDefs" : "MinionDefs", item.DefId);
-			cubes += Eval("m_shredFormula", "R", Int(def, "m_rarity"), "E", Int(def, "m_evolution"), "LVL", Math.Min(item.Level, c_maxLevel));
+			cubes += Eval("m_shredFormula", "R", StaticData.Int(def, "m_rarity"), "E", StaticData.Int(def, "m_evolution"), "LVL", Math.Min(item.Level, c_maxLevel));
 			items.Remove(item);
 			foreach (Deck d in decks) d.List.Remove(item.Id);
 		}
@@ -70,7 +70,7 @@ public static class Fusion
 			return Server.Fail(-1000);
 		}
 		JsonElement def = Def(table, item.DefId);
-		int dist = Eval("m_rarityEvoXPFormula", "R", Int(def, "m_rarity"), "E", Int(def, "m_evolution"));
+		int dist = Eval("m_rarityEvoXPFormula", "R", StaticData.Int(def, "m_rarity"), "E", StaticData.Int(def, "m_evolution"));
 		int cost = Eval("m_fuseInvFormula", "val", lvl, "DIST", dist, "LVL", c_maxLevel) - Eval("m_fuseInvFormula", "val", item.Level, "DIST", dist, "LVL", c_maxLevel);
 		if (a.Currency1 < cost)
 		{
@@ -98,7 +98,7 @@ public static class Fusion
 		{
 			return Server.Fail(-80);
 		}
-		int cost = Eval("m_evolutionCost", "R", Int(def, "m_rarity"), "E", Int(def, "m_evolution"));
+		int cost = Eval("m_evolutionCost", "R", StaticData.Int(def, "m_rarity"), "E", StaticData.Int(def, "m_evolution"));
 		if (a.Currency1 < cost)
 		{
 			return Server.Fail(-200);
@@ -123,30 +123,14 @@ public static class Fusion
 		return Server.Ok(new { hero = Player.ItemRow(evolved) }, new { collection = a.Collection }, new { balance = a.Currency1 }, new { socialHero = a.SocialHero });
 	}
 
-	static JsonElement Table(string name)
-	{
-		using (JsonDocument doc = JsonDocument.Parse(File.ReadAllText(Path.Combine(GameServerHost.DataPath, "StaticData", name + ".json"))))
-		{
-			return doc.RootElement.Clone();
-		}
-	}
-
 	static JsonElement Def(string table, int key)
 	{
-		foreach (JsonElement row in Table(table).EnumerateArray())
+		JsonElement? row = StaticData.Row(table, "key", key);
+		if (!row.HasValue)
 		{
-			if (Int(row, "key") == key)
-			{
-				return row;
-			}
+			throw new InvalidDataException(table + " has no " + key);
 		}
-		throw new InvalidDataException(table + " has no " + key);
-	}
-
-	static int Int(JsonElement row, string name)
-	{
-		JsonElement v;
-		return row.TryGetProperty(name, out v) ? (v.ValueKind == JsonValueKind.String ? int.Parse(v.GetString()) : v.GetInt32()) : 0;
+		return row.Value;
 	}
 
 	static string Str(JsonElement row, string name)
@@ -158,7 +142,7 @@ public static class Fusion
 	// A GameSettings formula with its variables (name, value, ...) put in, as a whole number.
 	static int Eval(string formula, params object[] vars)
 	{
-		string expr = Str(Table("GameSettings")[0], formula);
+		string expr = Str(StaticData.Table("GameSettings")[0], formula);
 		for (int i = 0; i < vars.Length; i += 2)
 		{
 			expr = Regex.Replace(expr, "\\b" + vars[i] + "\\b", vars[i + 1].ToString());

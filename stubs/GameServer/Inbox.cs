@@ -12,7 +12,6 @@ public partial class Account
 
 public static class Inbox
 {
-	const string c_time = "yyyy-MM-dd HH:mm:ss";
 	const int c_rewardMinutes = 7 * 24 * 60;			// how long an earned reward waits in the inbox
 	static readonly byte[] s_png = Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mNkYPhfDwAChwGA60e6kgAAAABJRU5ErkJggg==");
 
@@ -46,7 +45,8 @@ public static class Inbox
 		}
 	}
 
-	static List<Dictionary<string, JsonElement>> Rows(JsonElement array)
+	// A JSON array of objects as rows of named values.
+	public static List<Dictionary<string, JsonElement>> Rows(JsonElement array)
 	{
 		return array.EnumerateArray().Select(e => e.EnumerateObject().ToDictionary(p => p.Name, p => p.Value.Clone())).ToList();
 	}
@@ -55,32 +55,6 @@ public static class Inbox
 	{
 		DateTime now = DateTime.Now;
 		return DateTime.Parse(row[start].GetString()) <= now && now < DateTime.Parse(row[end].GetString());
-	}
-
-	// The rows of a static data table (Data/StaticData/NAME.json).
-	public static JsonElement[] Table(string name)
-	{
-		using (JsonDocument doc = JsonDocument.Parse(File.ReadAllText(Path.Combine(GameServerHost.DataPath, "StaticData", name + ".json"))))
-		{
-			return doc.RootElement.Clone().EnumerateArray().ToArray();
-		}
-	}
-
-	static JsonElement? Row(string table, string field, int value)
-	{
-		foreach (JsonElement row in Table(table))
-		{
-			if (row.GetProperty(field).ToString() == value.ToString())
-			{
-				return row;
-			}
-		}
-		return null;
-	}
-
-	static int Setting(string name)
-	{
-		return Table("GameSettings")[0].GetProperty(name).GetInt32();
 	}
 
 	// Counts the energy come back since it was last counted (energy is counted at its recharge time).
@@ -101,8 +75,8 @@ public static class Inbox
 	{
 		int energy = a.Energy, pvpEnergy = a.PvpEnergy;
 		DateTime time = a.RechargeTime, pvpTime = a.PvpRechargeTime;
-		Recount(ref energy, a.NumEnergy, ref time, Setting("m_energyRefilRateInSec"));
-		Recount(ref pvpEnergy, a.NumPVPEnergy, ref pvpTime, Setting("m_pvpEnergyRefilRateInSec"));
+		Recount(ref energy, a.NumEnergy, ref time, StaticData.Setting("m_energyRefilRateInSec"));
+		Recount(ref pvpEnergy, a.NumPVPEnergy, ref pvpTime, StaticData.Setting("m_pvpEnergyRefilRateInSec"));
 		a.Energy = energy;
 		a.RechargeTime = time;
 		a.PvpEnergy = pvpEnergy;
@@ -111,9 +85,9 @@ public static class Inbox
 		var checkin = new
 		{
 			energy = a.Energy,
-			rechargeTime = a.RechargeTime.ToString(c_time),
+			rechargeTime = a.RechargeTime.ToString(Server.TimeFormat),
 			pvpEnergy = a.PvpEnergy,
-			pvpRechargeTime = a.PvpRechargeTime.ToString(c_time),
+			pvpRechargeTime = a.PvpRechargeTime.ToString(Server.TimeFormat),
 			tempCurrency2 = a.TempCurrency2
 		};
 		List<object> answer = new List<object> { new { checkin = checkin } };
@@ -130,7 +104,7 @@ public static class Inbox
 			anns.Add(new { ID = ann["ID"], annType = ann["annType"] });
 		}
 		bool news = News.Exists(n => Running(n, "startDate", "endDate") && DateTime.Parse(n["startDate"].GetString()) > a.NewsRead);
-		return new object[] { new { @event = EventId }, new { eventTime = EventEnd.ToString(c_time) }, new { ann = anns }, new { news = news } };
+		return new object[] { new { @event = EventId }, new { eventTime = EventEnd.ToString(Server.TimeFormat) }, new { ann = anns }, new { news = news } };
 	}
 
 	// ids=1,2,...: {"announcements": [[announcement, ...]]}
@@ -142,13 +116,13 @@ public static class Inbox
 
 	static object MsgRow(RewardMsg m)
 	{
-		return new { id = m.Id, title = m.Title, description = m.Description, time = m.Time.ToString(c_time), length = m.Length, rewardID = m.RewardId, num = m.Num };
+		return new { id = m.Id, title = m.Title, description = m.Description, time = m.Time.ToString(Server.TimeFormat), length = m.Length, rewardID = m.RewardId, num = m.Num };
 	}
 
 	// Sets the achievement's bit (two bits each, as CPlayer.GetAchievement reads them); the first time, its reward waits in the inbox.
 	static object EarnAchievement(Account a, int idx)
 	{
-		JsonElement? ach = Row("Achievements", "ID", idx);
+		JsonElement? ach = StaticData.Row("Achievements", "ID", idx);
 		if (idx <= 0 || ach == null)
 		{
 			return Server.Fail(-1000);
@@ -178,11 +152,11 @@ public static class Inbox
 		return Server.Ok(new { rewards = MsgRow(m) }, new { achievements = a.Achievements });
 	}
 
-	// Gives the reward of an inbox message: cubes (up to the vault's size) or energy.
+	// Gives the reward of an inbox message: cubes (up to the vault's size), energy, or heroes, gotcha packs, summon cubes (Finish.Loot).
 	static object ClaimAchievement(Account a, int id)
 	{
 		RewardMsg m = a.Rewards.Find(x => x.Id == id && x.RewardId > 0);
-		JsonElement? desc = m == null ? null : Row("RewardDesc", "m_RewardID", m.RewardId);
+		JsonElement? desc = m == null ? null : StaticData.Row("RewardDesc", "m_RewardID", m.RewardId);
 		if (desc == null || m.Time.AddMinutes(m.Length) < DateTime.Now)
 		{
 			return Server.Fail(-65);
@@ -193,7 +167,7 @@ public static class Inbox
 		switch (desc.Value.GetProperty("m_RewardType").GetString())
 		{
 			case "C":
-				int cubes = Math.Max(0, Math.Min(Row("CubeLootTable", "ID", table).Value.GetProperty("m_min").GetInt32() * m.Num, a.NumCurrency - a.Currency1));
+				int cubes = Math.Max(0, Math.Min(StaticData.Row("CubeLootTable", "ID", table).Value.GetProperty("m_min").GetInt32() * m.Num, a.NumCurrency - a.Currency1));
 				a.Currency1 += cubes;
 				rewards.Add(new { Cubes = cubes });
 				rewards.Add(new { balance = a.Currency1 });
@@ -201,11 +175,14 @@ public static class Inbox
 			case "E":
 				int energy = a.Energy;
 				DateTime time = a.RechargeTime;
-				Recount(ref energy, a.NumEnergy, ref time, Setting("m_energyRefilRateInSec"));
+				Recount(ref energy, a.NumEnergy, ref time, StaticData.Setting("m_energyRefilRateInSec"));
 				a.Energy = energy + desc.Value.GetProperty("m_num").GetInt32() * m.Num;
 				a.RechargeTime = time;
 				rewards.Add(new { eb = a.Energy });
-				rewards.Add(new { Time = a.RechargeTime.ToString(c_time) });
+				rewards.Add(new { Time = a.RechargeTime.ToString(Server.TimeFormat) });
+				break;
+			default:
+				Finish.Loot(a, desc.Value, m.Num, rewards);
 				break;
 		}
 		return Server.Ok(new { rewards = rewards });
@@ -229,7 +206,7 @@ public static class Inbox
 			return Server.Fail(-65);
 		}
 		a.Rewards.Remove(m);
-		int bonus = Setting("m_referralBonus");
+		int bonus = StaticData.Setting("m_referralBonus");
 		a.Currency2 += bonus;
 		return Server.Ok(new { reward = bonus }, new { socialCurrency = a.Currency2 });
 	}

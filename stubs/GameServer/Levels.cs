@@ -23,19 +23,8 @@ public static class Levels
 	// The energy a level costs: the m_energy of its row in the LevelRewards table.
 	public static int EnergyCost(string levelId)
 	{
-		string path = Path.Combine(GameServerHost.DataPath, "StaticData", "LevelRewards.json");
-		using (JsonDocument doc = JsonDocument.Parse(File.ReadAllText(path)))
-		{
-			foreach (JsonElement row in doc.RootElement.EnumerateArray())
-			{
-				if (row.GetProperty("ID").GetString() == levelId)
-				{
-					JsonElement e;
-					return row.TryGetProperty("m_energy", out e) ? e.GetInt32() : 0;
-				}
-			}
-		}
-		return -1;
+		JsonElement? row = StaticData.Row("LevelRewards", "ID", levelId);
+		return row.HasValue ? StaticData.Int(row.Value, "m_energy") : -1;
 	}
 
 	// LevelID, map, friendID (the friendship whose hero is used; -1 suggested, -2 mercenary), eventID (an event level: -2000 once the event is over).
@@ -54,7 +43,7 @@ public static class Levels
 		}
 		if (a.Energy < cost)
 		{
-			return new { data = new object[] { new { status = -20 }, new { Energy = a.Energy }, new { Time = a.RechargeTime.ToString("yyyy-MM-dd HH:mm:ss") } } };
+			return new { data = new object[] { new { status = -20 }, new { Energy = a.Energy }, new { Time = a.RechargeTime.ToString(Server.TimeFormat) } } };
 		}
 		int friendId = r.IntField("friendID", -2);
 		Ally ally = friendId > 0 ? a.Allies.Find(x => x.Id == friendId) : null;

@@ -83,16 +83,19 @@ public partial class Account
 	public List<Ally> Allies { get; set; } = new List<Ally>();
 	public List<Ally> Invitations { get; set; } = new List<Ally>();
 
-	// A new id for a hero, minion, deck, gotcha or message of this account.
+	// A new id for a hero, minion, deck, gotcha or message: ids are the database's, one series for all accounts.
 	public int NewId()
 	{
 		int id = 0;
-		foreach (Item i in Heroes) id = Math.Max(id, i.Id);
-		foreach (Item i in Minions) id = Math.Max(id, i.Id);
-		foreach (Deck d in HeroDecks) id = Math.Max(id, d.Id);
-		foreach (Deck d in MinionDecks) id = Math.Max(id, d.Id);
-		foreach (Gotcha g in Gotchas) id = Math.Max(id, g.Id);
-		foreach (RewardMsg m in Rewards) id = Math.Max(id, m.Id);
+		foreach (Account a in Accounts.All)
+		{
+			foreach (Item i in a.Heroes) id = Math.Max(id, i.Id);
+			foreach (Item i in a.Minions) id = Math.Max(id, i.Id);
+			foreach (Deck d in a.HeroDecks) id = Math.Max(id, d.Id);
+			foreach (Deck d in a.MinionDecks) id = Math.Max(id, d.Id);
+			foreach (Gotcha g in a.Gotchas) id = Math.Max(id, g.Id);
+			foreach (RewardMsg m in a.Rewards) id = Math.Max(id, m.Id);
+		}
 		return id + 1;
 	}
 
@@ -115,8 +118,6 @@ public partial class Account
 
 public static class Player
 {
-	const string c_time = "yyyy-MM-dd HH:mm:ss";
-
 	public static void Register()
 	{
 		Server.Route("GetPlayer.php", r => Accounts.Session(r, a => Server.Ok(PlayerTables(a))));
@@ -135,7 +136,7 @@ public static class Player
 		foreach (Deck d in a.HeroDecks) heroDecks.Add(DeckRow(a, d));
 		foreach (Deck d in a.MinionDecks) minionDecks.Add(DeckRow(a, d));
 		foreach (Gotcha g in a.Gotchas) gotchas.Add(new { m_id = g.Id, ID = g.Id, num = g.Num, heroLootID = g.HeroLootId, displayID = g.DisplayId });
-		foreach (RewardMsg m in a.Rewards) rewards.Add(new { id = m.Id, title = m.Title, description = m.Description, time = m.Time.ToString(c_time), length = m.Length, rewardID = m.RewardId, num = m.Num });
+		foreach (RewardMsg m in a.Rewards) rewards.Add(new { id = m.Id, title = m.Title, description = m.Description, time = m.Time.ToString(Server.TimeFormat), length = m.Length, rewardID = m.RewardId, num = m.Num });
 		return new object[]
 		{
 			new { PlayerData = new object[] { PlayerRow(a) } },
@@ -191,9 +192,9 @@ public static class Player
 			numEnergy = a.NumEnergy,
 			numPVPEnergy = a.NumPVPEnergy,
 			energy = a.Energy,
-			rechargeTime = a.RechargeTime.ToString(c_time),
+			rechargeTime = a.RechargeTime.ToString(Server.TimeFormat),
 			pvpEnergy = a.PvpEnergy,
-			pvpRechargeTime = a.PvpRechargeTime.ToString(c_time),
+			pvpRechargeTime = a.PvpRechargeTime.ToString(Server.TimeFormat),
 			xp = a.Xp,
 			hero = a.SocialHero,
 			deckCnt = a.DeckCount,
@@ -202,7 +203,7 @@ public static class Player
 			collection = a.Collection,
 			minioncollection = a.MinionCollection,
 			achievements = a.Achievements,
-			news = a.NewsRead.ToString(c_time)
+			news = a.NewsRead.ToString(Server.TimeFormat)
 		};
 	}
 
@@ -230,8 +231,8 @@ public static class Player
 			friendID = link.Id,
 			displayName = other.DisplayName,
 			playerxp = other.Xp,
-			login = other.m_login.ToString(c_time),
-			lastUsed = link.LastUsed.HasValue ? link.LastUsed.Value.ToString(c_time) : null
+			login = other.m_login.ToString(Server.TimeFormat),
+			lastUsed = link.LastUsed.HasValue ? link.LastUsed.Value.ToString(Server.TimeFormat) : null
 		};
 	}
 

@@ -16,8 +16,7 @@ public partial class Account
 
 public static class Pvp
 {
-	const string c_map = "Map_01_01";
-	const int c_cost = 1;
+	const string c_map = "Map_PvP_01";
 
 	class Match
 	{
@@ -48,7 +47,7 @@ public static class Pvp
 		return new { playerID = a.Id, games = a.PvpGames, points = a.PvpPoints, cheats = 0, dc = a.PvpDc, winStreak = a.PvpWinStreak };
 	}
 
-	// The host starts the match for both players (pid, oid: their player ids); each spends one PvP energy.
+	// The host starts the match for both players (pid, oid: their player ids); each spends the PvP energy a match costs.
 	static object Start(Request r)
 	{
 		Account host = Accounts.Find(r.IntField("pid", -1));
@@ -57,7 +56,7 @@ public static class Pvp
 		{
 			return Server.Fail(-100);
 		}
-		if (PvpEnergy(host) < c_cost || PvpEnergy(guest) < c_cost)
+		if (PvpEnergy(host) < Cost || PvpEnergy(guest) < Cost)
 		{
 			return Server.Fail(-20);
 		}
@@ -69,18 +68,23 @@ public static class Pvp
 		return Server.Ok(new { map = c_map }, new { receipt = m.Receipt }, new { game = game });
 	}
 
+	// What a match costs each player in PvP energy.
+	static int Cost
+	{
+		get { return StaticData.Setting("m_pvpCost"); }
+	}
+
 	// PvP energy refills one per refill period since the recharge time, up to the maximum.
 	static int PvpEnergy(Account a)
 	{
-		string path = Path.Combine(GameServerHost.DataPath, "StaticData", "GameSettings.json");
-		int refill = Math.Max(1, JsonDocument.Parse(File.ReadAllText(path)).RootElement[0].GetProperty("m_pvpEnergyRefilRateInSec").GetInt32());
+		int refill = Math.Max(1, StaticData.Setting("m_pvpEnergyRefilRateInSec"));
 		int gained = (int)Math.Max(0, (DateTime.Now - a.PvpRechargeTime).TotalSeconds / refill);
 		return Math.Min(a.NumPVPEnergy, a.PvpEnergy + gained);
 	}
 
 	static void SpendPvpEnergy(Account a)
 	{
-		a.PvpEnergy = PvpEnergy(a) - c_cost;
+		a.PvpEnergy = PvpEnergy(a) - Cost;
 		a.PvpRechargeTime = DateTime.Now;
 	}
 
@@ -160,6 +164,6 @@ public static class Pvp
 				a.PvpDc++;
 			}
 		}
-		return Server.Ok(new { pvpData = Data(a) }, new { pvpEnergy = a.PvpEnergy }, new { pvptime = a.PvpRechargeTime.ToString("yyyy-MM-dd HH:mm:ss") });
+		return Server.Ok(new { pvpData = Data(a) }, new { pvpEnergy = a.PvpEnergy }, new { pvptime = a.PvpRechargeTime.ToString(Server.TimeFormat) });
 	}
 }

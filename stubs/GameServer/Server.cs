@@ -31,6 +31,9 @@ public class Request
 
 public static class Server
 {
+	// How the game reads the server's times.
+	public const string TimeFormat = "yyyy-MM-dd HH:mm:ss";
+
 	static readonly Dictionary<string, Func<Request, object>> s_names = new Dictionary<string, Func<Request, object>>(StringComparer.OrdinalIgnoreCase);
 	static readonly List<KeyValuePair<string, Func<Request, object>>> s_prefixes = new List<KeyValuePair<string, Func<Request, object>>>();
 

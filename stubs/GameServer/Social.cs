@@ -9,10 +9,8 @@ public partial class Account
 	public bool SocialChanged { get; set; }				// another player changed his allies or invitations
 }
 
-public static class Social
+public static class Allies
 {
-	const int c_referralBonus = 50;
-
 	public static void Register()
 	{
 		Server.Route("SearchUsers.php", r => Accounts.Session(r, SearchUsers));
@@ -143,7 +141,7 @@ public static class Social
 			Account other = Accounts.FindByFbId(fbId.Trim());
 			if (other != null)
 			{
-				progress.Add(new { fbid = other.FbId, playerID = other.Id, mapProgress = other.MapProgress, login = other.m_login.ToString("yyyy-MM-dd HH:mm:ss") });
+				progress.Add(new { fbid = other.FbId, playerID = other.Id, mapProgress = other.MapProgress, login = other.m_login.ToString(Server.TimeFormat) });
 			}
 		}
 		return Server.Ok(new { progress = progress });
@@ -193,7 +191,7 @@ public static class Social
 		}
 		a.Referred = true;
 		string name = r.Field("playerName", a.DisplayName);
-		other.Rewards.Add(new RewardMsg { Id = other.NewId(), Title = "Referral", Description = name + " joined the game.", Length = 7, RewardId = 0, Num = c_referralBonus });
+		other.Rewards.Add(new RewardMsg { Id = other.NewId(), Title = "Referral", Description = name + " joined the game.", Length = 7, RewardId = 0, Num = StaticData.Setting("m_referralBonus") });
 		return Server.Ok();
 	}
 }

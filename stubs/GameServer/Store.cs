@@ -27,7 +27,6 @@ public static class Store
 		public string State = "new";
 	}
 
-	const string c_time = "yyyy-MM-dd HH:mm:ss";
 	const string c_images = "https://images.example/store/";
 	static readonly byte[] s_png = Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mP8/5+hHgAHggJ/PchI7wAAAABJRU5ErkJggg==");
 
@@ -66,7 +65,7 @@ public static class Store
 		new BankItem { Id = "store.4x", Name = "4x Speed, 30 days", Description = "Battles at 4x speed", Image = "speed4x", Price = 50, Reward = a =>
 			{
 				a.FourX = (a.FourX > DateTime.Now ? a.FourX : DateTime.Now).AddDays(30);
-				return new object[] { new Dictionary<string, object> { { "4x", a.FourX.ToString(c_time) } } };
+				return new object[] { new Dictionary<string, object> { { "4x", a.FourX.ToString(Server.TimeFormat) } } };
 			} },
 		new BankItem { Id = "gacha.gold", Name = "Gold Recruit", Description = "{\"desc\":\"A hero of the highest rarity\",\"minR\":2,\"maxR\":2}", Image = "goldrecruit", Price = 30, Reward = a => new object[] { new { rewards = new object[] { Recruit(a, 2, 2) } }, new { collection = a.Collection } } },
 	};
@@ -227,7 +226,7 @@ public static class Store
 	static object ClaimRecruiter(Account a, string recruiterId)
 	{
 		JsonElement? row = null;
-		foreach (JsonElement r in Inbox.Table("RecruiterTable"))
+		foreach (JsonElement r in StaticData.Table("RecruiterTable"))
 		{
 			if (r.GetProperty("ID").GetString() == recruiterId)
 			{
@@ -270,7 +269,7 @@ public static class Store
 	static object Recruit(Account a, int minR, int maxR)
 	{
 		List<int> keys = new List<int>();
-		foreach (JsonElement hero in Inbox.Table("HeroDefs"))
+		foreach (JsonElement hero in StaticData.Table("HeroDefs"))
 		{
 			int rarity = hero.GetProperty("m_rarity").GetInt32();
 			if (rarity >= minR && rarity <= maxR && hero.GetProperty("m_evolution").GetInt32() == 1)

@@ -5,22 +5,10 @@ using UnityEngine;
 // Touch input: the device hands its taps and drags to UICamera, which sends NGUI's messages to the touched object.
 public class UICamera : MonoBehaviour
 {
-	public class MouseOrTouch
-	{
-		public Vector2 pos, lastPos, delta, totalDelta;
-		public GameObject current, pressed;
-		public float pressTime;
-		public bool dragStarted;
-	}
-
 	static List<UICamera> sList = new List<UICamera>();
 	static Camera sCamera;
-
-	public static MouseOrTouch currentTouch;
-	public static GameObject hoveredObject;
-	public static GameObject selectedObject;
-	public static Vector2 lastTouchPosition;
-	public static int touchCount;
+	static GameObject sSelected;		// the object last pressed (OnSelect)
+	static bool sDragStarted;			// the finger down has moved (OnDragStart sent)
 
 	public static Camera currentCamera
 	{
@@ -46,28 +34,17 @@ public class UICamera : MonoBehaviour
 	}
 
 	// A finger comes down on go (OnPress(true), selecting it), or lifts (OnPress(false)).
-	public static void Press(GameObject go, Vector2 pos, bool pressed)
+	public static void Press(GameObject go, bool pressed)
 	{
-		if (pressed)
+		if (pressed && sSelected != go)
 		{
-			currentTouch = new MouseOrTouch { pos = pos, lastPos = pos, current = go, pressed = go, pressTime = RealTime.time };
-			touchCount = 1;
-			hoveredObject = go;
-			if (selectedObject != go)
-			{
-				Notify(selectedObject, "OnSelect", false);
-				selectedObject = go;
-				Notify(go, "OnSelect", true);
-			}
+			Notify(sSelected, "OnSelect", false);
+			sSelected = go;
+			Notify(go, "OnSelect", true);
 		}
-		if (currentTouch == null) currentTouch = new MouseOrTouch { pos = pos, lastPos = pos, current = go, pressed = go };
-		lastTouchPosition = pos;
 		Notify(go, "OnPress", pressed);
-		if (!pressed)
-		{
-			if (currentTouch.dragStarted) Notify(go, "OnDragEnd", null);
-			touchCount = 0;
-		}
+		if (!pressed && sDragStarted) Notify(go, "OnDragEnd", null);
+		sDragStarted = false;
 	}
 
 	public static void Click(GameObject go)
@@ -77,24 +54,12 @@ public class UICamera : MonoBehaviour
 
 	public static void Drag(GameObject go, Vector2 delta)
 	{
-		MouseOrTouch t = currentTouch;
-		t.lastPos = t.pos;
-		t.pos += delta;
-		t.delta = delta;
-		t.totalDelta += delta;
-		lastTouchPosition = t.pos;
-		if (!t.dragStarted)
+		if (!sDragStarted)
 		{
-			t.dragStarted = true;
+			sDragStarted = true;
 			Notify(go, "OnDragStart", null);
 		}
 		Notify(go, "OnDrag", delta);
-	}
-
-	public static void Release()
-	{
-		currentTouch = null;
-		hoveredObject = null;
 	}
 }
 

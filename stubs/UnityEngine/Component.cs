@@ -78,11 +78,6 @@ namespace UnityEngine
 			get { return GetComponent<ParticleSystem>(); }
 		}
 
-		public Renderer renderer
-		{
-			get { return GetComponent<Renderer>(); }
-		}
-
 		public Collider collider
 		{
 			get { return GetComponent<Collider>(); }

@@ -280,11 +280,6 @@ namespace UnityEngine
 			return default(T);
 		}
 
-		public ParticleSystem particleSystem
-		{
-			get { return GetComponent<ParticleSystem>(); }
-		}
-
 		public Renderer renderer
 		{
 			get { return GetComponent<Renderer>(); }
@@ -293,11 +288,6 @@ namespace UnityEngine
 		public Collider collider
 		{
 			get { return GetComponent<Collider>(); }
-		}
-
-		public Camera camera
-		{
-			get { return GetComponent<Camera>(); }
 		}
 
 		// An active object by name, or by path from a root object ("Root/Child").

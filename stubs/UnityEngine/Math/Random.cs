@@ -3,7 +3,8 @@ namespace UnityEngine
 {
 	public static class Random
 	{
-		static int s_seed = 12345;
+		internal const int k_startSeed = 12345;
+		static int s_seed = k_startSeed;
 		static System.Random s_rand = new System.Random(s_seed);
 
 		public static int seed

@@ -5,11 +5,12 @@ namespace EngineData
 {
 	// One of the player's progress flags (a tutorial step done, a building's level, a high score...):
 	// a number kept on the device under the flag's name (until first saved: the player's value from the server, else the value its data gives),
-	// written when SaveData is called, on the device and on the player's account (SaveQuestFlag.php) when logged in.
+	// written when SaveData is called, on the device and, when it changed, on the player's account (SaveQuestFlag.php).
 	public class QuestFlagData : EditableDataObject
 	{
 		const string c_prefsPrefix = "QuestFlag.";
 		int m_value = 0;
+		int m_savedValue = 0;
 
 		public override bool Registerable
 		{
@@ -19,6 +20,7 @@ namespace EngineData
 		public override void PostLoad(Transform parent)
 		{
 			m_value = PlayerPrefs.GetInt(c_prefsPrefix + m_nodeName, PlayerDatatableManager.Singleton.GetQuestFlag(m_nodeName, m_value));
+			m_savedValue = m_value;
 			base.PostLoad(parent);
 		}
 
@@ -35,8 +37,9 @@ namespace EngineData
 		{
 			PlayerPrefs.SetInt(c_prefsPrefix + m_nodeName, m_value);
 			PlayerPrefs.Save();
-			if (IMGameFace.Online && WWWManager.Singleton != null)
+			if (m_value != m_savedValue && IMGameFace.Online && WWWManager.Singleton != null)
 			{
+				m_savedValue = m_value;
 				WWWForm form = new WWWForm();
 				form.AddField("name", m_nodeName);
 				form.AddField("value", m_value);

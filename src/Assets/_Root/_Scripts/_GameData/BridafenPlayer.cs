@@ -18,17 +18,33 @@ public class PlayerData
 		{
 			m_scoreGold += amount;
 		}
+		BridafenGameboardUi ui = BridafenGameboardUi.Singleton();
+		if (ui != null)
+		{
+			ui.UpdateMoney(m_gold, m_playerIndex);
+		}
 	}
 
 	public void SetBaseHealth(int health)
 	{
 		m_health = health;
 		m_startHealth = health;
+		ShowHealth();
 	}
 
 	public void RemoveHealth(int amount)
 	{
 		m_health = Mathf.Max(0, m_health - amount);
+		ShowHealth();
+	}
+
+	void ShowHealth()
+	{
+		BridafenGameboardUi ui = BridafenGameboardUi.Singleton();
+		if (ui != null)
+		{
+			ui.UpdateHealth(m_health, m_playerIndex);
+		}
 	}
 }
 

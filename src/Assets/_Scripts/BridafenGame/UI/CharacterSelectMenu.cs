@@ -366,6 +366,7 @@ public class CharacterSelectMenu : SelectMenu {
       m_radialItems[i].Clear();
     }
     m_selectedRadialItem = null;
+    CWindowManager.Singleton.RemoveWindow(this);
     if (m_shouldUnpause) {
       if (TutorialManager.Singleton() == null || TutorialManager.Singleton().m_activeEntry == null || !TutorialManager.Singleton().m_activeEntry.CurrentStateIsPaused()) {
         BridafenGameBoard.s_gameBoard.UiPause = false;

@@ -585,7 +585,7 @@ public partial class BridafenGameBoard : CWindow
             for (int i = 0; i < m_campSpots.Count; i++)
             {
                 RalveZo.CampSpot cs = m_campSpots[i];
-                if (cs.m_placedHeroIdFlag != null)
+                if (cs.m_placedHeroIdFlag != null && cs.m_placedHeroIdFlag.GetInt() > 0)
                 {
                     int campHeroDatabaseID = cs.m_placedHeroIdFlag.GetInt() - 1;
                     deck.AddToDeck(campHeroDatabaseID);
