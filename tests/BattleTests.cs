@@ -6,11 +6,21 @@ using Xunit;
 public class BattleTests
 {
 	// From the start: guest login, the first stage on Easy beside the suggested ally; the battle board loads Map_01_01.
-	static BridafenGameBoard StartBattle()
+	static BridafenGameBoard StartBattle(Action<Account> seed = null)
 	{
 		for (int i = 0; i < 4; i++)
 			CAssetManager.Singleton.UnloadProject("Map_01_01", null);	// a previous test's board, left loaded
-		TestGame.LogIn();
+		if (seed == null)
+			TestGame.LogIn();
+		else
+		{
+			TestGame.Boot();
+			seed(Accounts.Find(1));
+			TestGame.WaitFor("LoginWindow");
+			TestGame.Tap("LoginWindow", "GuestClicked");
+			Assert.True(Host.RunUntil(() => CWindowManager.Singleton.IsWindowOpen("GameBoard"), 30f));
+			Host.Run(1f);
+		}
 		BridafenGameBoard b = BridafenGameBoard.s_gameBoard;
 		TestGame.Tap("Stage1_1/m_button");
 		TestGame.WaitFor("52,000");
@@ -113,6 +123,43 @@ public class BattleTests
 		Assert.True(Host.RunUntil(() => b.m_players[0].m_gold > gold, 5f));
 		Assert.InRange(b.m_players[0].m_gold - gold, bonus - 1, bonus);	// the coin flies out before it counts
 		Assert.False(b.m_waves.WaitingForNextWave(b.GameClock));
+	}
+
+	// The map's trap (an area effect on the south path, active from the start) slows the creeps that walk through it.
+	[Fact]
+	public void TheMapsTrapSlowsTheCreepsOnItsPath()
+	{
+		BridafenGameBoard b = StartBattle();
+		RalveZo.MapAreaEffect trap = (RalveZo.MapAreaEffect)b.m_mapData.m_activeWaves.m_passiveEvents[0];
+		TestGame.Tap("m_earlyReleases0", "ReleaseClicked");
+		Assert.True(Host.RunUntil(() => b.m_activeCreeps.Exists(c => c.ContainsStatusEffect(trap.m_statusEffect)), 60f));
+		BridafenCreep slowed = b.m_activeCreeps.Find(c => c.ContainsStatusEffect(trap.m_statusEffect));
+		BridafenCreep other = b.m_activeCreeps.Find(c => c.m_path != trap.m_path);
+		Assert.Same(trap.m_path, slowed.m_path);
+		Assert.False(other.ContainsStatusEffect(trap.m_statusEffect));
+		Assert.True(slowed.m_walkSpeed < other.m_walkSpeed);	// the same bat, slowed
+	}
+
+	// The Cleric on the support spot heals the hero picked with the radial menu's support item, not the most hurt one.
+	[Fact]
+	public void TheHealerHealsTheSupportTargetPickedFromTheRadialMenu()
+	{
+		BridafenGameBoard b = StartBattle(a => a.HeroDecks[0].List[2] = a.AddHero(106).Id);	// the Cleric for the Frost Mage
+		Place(b, "m_debugContainer/MeleeSpot", "Entry0000", 1);
+		b.m_players[0].AddMoney(100);
+		b.m_waves.m_rangedSpots[0].m_spot.PlaceHero(b.m_heroDeck[1]);
+		b.m_waves.m_rangedSpots[2].m_spot.PlaceHero(b.m_heroDeck[2]);
+		Assert.True(Host.RunUntil(() => b.m_activeHeroes.Count == 3, 5f));
+		Host.Run(3f);
+		BridafenHero squire = b.m_waves.m_meleeSpots[1].m_occupied, archer = b.m_waves.m_rangedSpots[0].m_occupied;
+		TestGame.Tap("m_debugContainer/RangedSpot");		// the support spot
+		TestGame.Tap("m_radialItems0/m_icon");				// the support target item
+		TestGame.Tap("m_debugContainer/MeleeSpot");			// the Squire
+		Assert.True(Host.RunUntil(() => Host.Log.Exists(l => l.Contains("Support Target Selected")), 2f));
+		squire.m_health = squire.m_baseHealth - 20;
+		archer.m_health = (FixedPoint)5;					// the one it would pick by itself
+		Assert.True(Host.RunUntil(() => squire.m_health > squire.m_baseHealth - 20, 10f));
+		Assert.Equal((FixedPoint)5, archer.m_health);
 	}
 
 	[Fact]

@@ -6,17 +6,17 @@ using Xunit;
 // Job 23: the scripted tutorial of a new account.
 public class TutorialTests
 {
-	// A fresh login of the first seeded account with these quest flags on the server (none: at the tutorial's start).
-	static void LogInWithFlags(Dictionary<string, int> flags)
+	// A fresh login on a phone whose guest gets a new account (the seeded ones are other phones'); with flags, one that
+	// already has these quest flags.
+	static Account LogInWithFlags(Dictionary<string, int> flags)
 	{
 		TestGame.Boot();
 		TestGame.WaitFor("LoginWindow");
-		Account a = Accounts.Find(1);
-		a.QuestFlags = flags;
-		a.Heroes = new List<Item> { new Item { Id = 1, DefId = 1 }, new Item { Id = 2, DefId = 17 } };	// a new account's heroes, none camped
-		a.HeroDecks[0].List.Clear();
+		foreach (Account x in Accounts.All) x.MobageId = x.MobageId == "" ? "phone" + x.Id : x.MobageId;
+		if (flags.Count > 0) Accounts.All.Add(new Account { Id = 9, QuestFlags = flags });
 		TestGame.Tap("LoginWindow", "GuestClicked");
 		Assert.True(Host.RunUntil(() => TutorialWindow.s_tutorialWindow != null && TutorialWindow.s_tutorialWindow.m_rootObject.activeInHierarchy, 30f), Device.Screen());
+		return Accounts.All[Accounts.All.Count - 1];
 	}
 
 	// The player reads the wizard's message, then taps the tutorial's button.
@@ -36,7 +36,7 @@ public class TutorialTests
 	[Fact]
 	public void NewAccountIsLedThroughTheFirstBattlesOpeningSteps()
 	{
-		LogInWithFlags(new Dictionary<string, int>());
+		Account a = LogInWithFlags(new Dictionary<string, int>());
 		Assert.Equal("Map_00_00", BridafenGlobalVariables.s_globalVariables.Player.m_playerDBData.m_currentMap);
 		TestGame.WaitFor("m_speechText  \"Welcome, commander!");
 
@@ -84,20 +84,12 @@ public class TutorialTests
 			Device.Tap("RewardsPopup", "ContinueClicked");
 		}
 
-		// the end window's tutorial Continue (the prefab's m_tutorialButtons/<row>/<cell>/ContinueButton, which Prefabs.txt
-		// cannot place): the step is saved and the second tutorial battle loads
-		EndBattleUi end = (EndBattleUi)CWindowManager.Singleton.GetWindow("EndBattleUi");
-		GameObject button = new GameObject("ContinueButton");
-		button.transform.parent = new GameObject("Cell").transform;
-		button.transform.parent.parent = new GameObject("Row").transform;
-		button.transform.parent.parent.parent = end.m_tutorialButtons.transform;
-		button.AddComponent<UISprite>();
-		button.AddComponent<UIButton>().onClick.Add(new EventDelegate(end, "TutorialButtonClicked"));
+		// the end window's tutorial Continue: the step is saved and the second tutorial battle loads
 		Assert.True(Host.RunUntil(() => Entry() == 30 && Device.Tap("ContinueButton") == "ok", 5f));
 		Assert.True(Host.RunUntil(() => Entry() == 35, 20f), Device.Screen());
 		Assert.Equal("Map_00_01", BridafenGlobalVariables.s_globalVariables.Player.m_playerDBData.m_currentMap);
-		Assert.Equal(1, Accounts.Find(1).QuestFlags["TutorialStep"]);
-		Assert.Equal(1, Accounts.Find(1).QuestFlags["WinFlag_00_00_Easy"]);
+		Assert.Equal(1, a.QuestFlags["TutorialStep"]);
+		Assert.Equal(1, a.QuestFlags["WinFlag_00_00_Easy"]);
 	}
 
 	static int Entry()
@@ -109,16 +101,16 @@ public class TutorialTests
 	[Fact]
 	public void AnAccountThatWonTheFirstBattleResumesAtTheSecondAndItsStepIsSaved()
 	{
-		LogInWithFlags(new Dictionary<string, int> { { "WinFlag_00_00_Easy", 1 } });
+		Account a = LogInWithFlags(new Dictionary<string, int> { { "WinFlag_00_00_Easy", 1 } });
 		Assert.Equal("Map_00_01", BridafenGlobalVariables.s_globalVariables.Player.m_playerDBData.m_currentMap);
 		Assert.Equal(35, TutorialManager.Singleton().m_activeEntry.m_id);
-		Assert.True(Host.RunUntil(() => Accounts.Find(1).QuestFlags.GetValueOrDefault("TutorialStep") == 1, 5f));
+		Assert.True(Host.RunUntil(() => a.QuestFlags.GetValueOrDefault("TutorialStep") == 1, 5f));
 	}
 
 	[Fact]
 	public void SkipTutorialEndsItAndSavesTheUnlocksOnTheAccount()
 	{
-		LogInWithFlags(new Dictionary<string, int>());
+		Account a = LogInWithFlags(new Dictionary<string, int>());
 		ToTheFirstPointer();
 		CWindowManager.Singleton.OpenWindow("OptionsWindow");
 		TestGame.Tap("OptionsWindow", "SkipTutorial");
@@ -126,7 +118,7 @@ public class TutorialTests
 		Assert.Null(TutorialManager.Singleton());
 		Assert.False(BridafenGlobalVariables.s_globalVariables.m_inTutorial);
 		Assert.DoesNotContain("m_speechText", Device.Screen("TutorialWindow"));
-		Dictionary<string, int> saved = Accounts.Find(1).QuestFlags;
+		Dictionary<string, int> saved = a.QuestFlags;
 		Assert.True(Host.RunUntil(() => saved.GetValueOrDefault("TutorialStep") == 255, 5f));
 		Assert.Equal(1, saved["EvolutionUnlocked"]);
 		Assert.Equal(1, saved["SellMenuUnlocked"]);

@@ -74,9 +74,9 @@ public partial class Account
 	public string Collection { get; set; } = string.Empty;			// hex, bit key-1 for each hero ever owned
 	public string MinionCollection { get; set; } = string.Empty;
 	public string Achievements { get; set; } = string.Empty;
-	public List<Item> Heroes { get; set; } = new List<Item> { new Item { Id = 1, DefId = 101 }, new Item { Id = 2, DefId = 103 }, new Item { Id = 3, DefId = 105 } };
+	public List<Item> Heroes { get; set; } = new List<Item> { new Item { Id = 1, DefId = 1 }, new Item { Id = 2, DefId = 17 } };	// the tutorial's heroes
 	public List<Item> Minions { get; set; } = new List<Item> { new Item { Id = 4, DefId = 201 }, new Item { Id = 5, DefId = 203 } };
-	public List<Deck> HeroDecks { get; set; } = new List<Deck> { new Deck { Id = 1, List = new List<int> { 1, 2, 3 } } };
+	public List<Deck> HeroDecks { get; set; } = new List<Deck> { new Deck { Id = 1, List = new List<int>() } };
 	public List<Deck> MinionDecks { get; set; } = new List<Deck> { new Deck { Id = 2, List = new List<int> { 4, 5 } } };
 	public List<Gotcha> Gotchas { get; set; } = new List<Gotcha>();
 	public List<RewardMsg> Rewards { get; set; } = new List<RewardMsg>();

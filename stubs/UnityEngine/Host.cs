@@ -395,6 +395,49 @@ namespace UnityEngine
 			return found;
 		}
 
+		// "Class.m_field/Row/Cell/Name = Types": unnamed children the editor made under the object m_field points at, each
+		// the first child of its parent; "Class.m_field/Row/Cell/Name.field = V" a value the editor set on one of their
+		// components (^Type: the parent carrying that type; for an event list, ^Type.Method: a call of its method).
+		static void Children(GameObject go, string prefix)
+		{
+			foreach (string path in Resources.PrefabPaths(prefix))
+			{
+				Transform t = go.transform;
+				foreach (string part in path.Substring(prefix.Length).Split('/'))
+				{
+					Transform child = t.FindChild(part);
+					if ((object)child == null)
+					{
+						child = new GameObject(part, go.m_prefab).transform;
+						child.SetParent(t, false);
+					}
+					t = child;
+				}
+				Resources.AddComponents(t.gameObject, Resources.PrefabTypes(path), path, false);
+				foreach (Component c in t.gameObject.GetComponents<Component>())
+				{
+					foreach (FieldInfo f in c.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public))
+					{
+						string[] v = Resources.PrefabTypes(path + "." + f.Name);
+						string value = v == null ? null : string.Join(",", v).Trim();
+						if (value == null)
+						{
+							continue;
+						}
+						string[] call = value.Split('.');
+						Component carrier = value.StartsWith("^") ? Carrier(t, Resources.FindType(call[0].Substring(1))) : null;
+						if (f.GetValue(c) is List<EventDelegate> calls)
+						{
+							calls.Add(new EventDelegate(carrier as MonoBehaviour, call[1]));
+							continue;
+						}
+						f.SetValue(c, value.StartsWith("^") ? (f.FieldType == typeof(GameObject) ? (object)carrier?.gameObject : carrier)
+							: Convert.ChangeType(value, f.FieldType, System.Globalization.CultureInfo.InvariantCulture));
+					}
+				}
+			}
+		}
+
 		static Component Carrier(Transform t, Type type)
 		{
 			for (; (object)t != null; t = t.parent)
@@ -476,6 +519,10 @@ namespace UnityEngine
 				{
 					Wire(other, depth - 1);
 				}
+			}
+			for (Type t = owner.GetType(); t != null && t.Assembly != typeof(Host).Assembly; t = t.BaseType)
+			{
+				Children(go, t.Name + "." + name + "/");
 			}
 			go.SetActive(true);
 			return result;

@@ -142,6 +142,13 @@ namespace UnityEngine
 			return s_prefabs.TryGetValue(path, out string[] typeNames) ? typeNames : null;
 		}
 
+		// The lines' paths that start with prefix and name an object ("<prefix>a/b"), not a field of one ("<prefix>a/b.field").
+		internal static List<string> PrefabPaths(string prefix)
+		{
+			PrefabTypes(prefix);
+			return new List<string>(s_prefabs.Keys).FindAll(k => k.StartsWith(prefix, StringComparison.OrdinalIgnoreCase) && k.IndexOf('.', prefix.Length) < 0);
+		}
+
 		internal static Type FindType(string name)
 		{
 			if (s_types.TryGetValue(name, out Type found))

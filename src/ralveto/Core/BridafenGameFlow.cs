@@ -54,6 +54,7 @@ public partial class BridafenGameFlow : MonoBehaviour
 	void Awake ()
 	{
 		s_instance = this;
+		achievementLock = false;   // a request still holding it died with the previous game flow
 	}
 	
 	void Start()
