@@ -125,6 +125,30 @@ public class BattleTests
 		Assert.False(b.m_waves.WaitingForNextWave(b.GameClock));
 	}
 
+	// The pause button's menu stops the board and closing it (a tap beside it) lets it go on; a return from the background
+	// in battle opens it again.
+	[Fact]
+	public void PauseMenuStopsTheBoardUntilItIsClosed()
+	{
+		BridafenGameBoard b = StartBattle();
+		TestGame.Tap("m_earlyReleases0", "ReleaseClicked");
+		TestGame.Tap("BridafenGameBoardUi", "PauseClicked");
+		Assert.True(CWindowManager.Singleton.IsWindowOpen("PauseMenu"));
+		FixedPoint clock = b.GameClock;
+		Host.Run(2f);
+		Assert.Equal(clock, b.GameClock);
+		TestGame.Tap("m_fallthroughCollider");
+		Assert.False(CWindowManager.Singleton.IsWindowOpen("PauseMenu"));
+		Assert.True(Host.RunUntil(() => b.GameClock > clock, 2f));
+
+		Assert.Equal("ok", Device.Execute("pause"));
+		Assert.Equal("ok", Device.Execute("resume"));
+		Assert.True(CWindowManager.Singleton.IsWindowOpen("PauseMenu"));
+		clock = b.GameClock;
+		Host.Run(1f);
+		Assert.Equal(clock, b.GameClock);
+	}
+
 	// The map's trap (an area effect on the south path, active from the start) slows the creeps that walk through it.
 	[Fact]
 	public void TheMapsTrapSlowsTheCreepsOnItsPath()
