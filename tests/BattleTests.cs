@@ -63,8 +63,7 @@ public class BattleTests
 	{
 		Place(b, "m_debugContainer/MeleeSpot", "Entry0000", 1);
 		Assert.Equal(50, b.m_players[0].m_gold);		// the first camp costs 0
-		b.m_waves.m_rangedSpots[0].m_spot.PlaceHero(b.m_heroDeck[1]);	// the Archer, as the menu's confirm does
-		Assert.True(Host.RunUntil(() => b.m_activeHeroes.Count == 2, 5f));
+		Place(b, "m_debugContainer/RangedSpot#0", "Entry0001", 2);		// the Archer
 		Assert.Equal(0, b.m_players[0].m_gold);		// the second 50
 		ulong hashes = ReleaseAndPlayOut(b);
 		Assert.NotEqual(0UL, hashes);
@@ -75,11 +74,21 @@ public class BattleTests
 	public void BattleFromTheBoardToItsEndRepeats()
 	{
 		BridafenGameBoard b = StartBattle();
-		Assert.Contains("m_healthLabel0  \"10\"", Device.Screen());
+		Assert.Contains("m_healthLabel0  \"5\"", Device.Screen());
 		string first = PlayOut(b);
 		Assert.True(b.m_monsterScore > 0 && b.m_players[0].m_gold > 0, first);	// creeps were killed and their coins collected
 		Assert.True(BridafenGameboardUi.Singleton().m_wonLastFight);
 		Assert.Equal(first, PlayOut(StartBattle()));
+	}
+
+	// The Squire fights the creep that reaches it and hits it on its attack's seventh frame.
+	[Fact]
+	public void TheMeleeHeroHitsTheCreepItFights()
+	{
+		BridafenGameBoard b = StartBattle();
+		Place(b, "m_debugContainer/MeleeSpot", "Entry0000", 1);
+		TestGame.Tap("m_earlyReleases0", "ReleaseClicked");
+		Assert.True(Host.RunUntil(() => b.m_activeCreeps.Exists(c => c.m_health < c.m_baseHealth), 60f));
 	}
 
 	[Fact]
@@ -100,11 +109,11 @@ public class BattleTests
 		Assert.Equal(50, b.m_players[0].m_gold);		// a camp that cost 0 refunds 0
 	}
 
+	// An empty board: each of the five creeps takes one of the five hearts.
 	[Fact]
 	public void CreepsThatGetThroughTakeTheHeartsAndLose()
 	{
 		BridafenGameBoard b = StartBattle();
-		b.m_players[0].SetBaseHealth(2);
 		ReleaseAndPlayOut(b);
 		Assert.Contains("m_healthLabel0  \"0\"", Device.Screen());
 		Assert.False(BridafenGameboardUi.Singleton().m_wonLastFight);

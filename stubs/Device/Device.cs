@@ -197,22 +197,27 @@ public static class Device
 		return new Vector2(p.x, p.y);
 	}
 
-	// The active object whose path ends with path; the latest of several.
+	// The active object whose path ends with path; the latest of several, or with "PATH#N" the Nth (from 0, in
+	// `screen` order).
 	static GameObject Find(string path)
 	{
 		path = path.Trim().Trim('/');
-		GameObject found = null;
-		foreach (Transform root in Roots()) Search(root, root.name, path, ref found);
-		return found;
+		int n = -1;
+		int hash = path.LastIndexOf('#');
+		if (hash > 0 && int.TryParse(path.Substring(hash + 1), NumberStyles.None, CultureInfo.InvariantCulture, out n)) path = path.Substring(0, hash);
+		List<GameObject> found = new List<GameObject>();
+		foreach (Transform root in Roots()) Search(root, root.name, path, found);
+		if (n < 0) n = found.Count - 1;
+		return n >= 0 && n < found.Count ? found[n] : null;
 	}
 
-	static void Search(Transform t, string full, string path, ref GameObject found)
+	static void Search(Transform t, string full, string path, List<GameObject> found)
 	{
-		if (full == path || full.EndsWith("/" + path, StringComparison.Ordinal)) found = t.gameObject;
+		if (full == path || full.EndsWith("/" + path, StringComparison.Ordinal)) found.Add(t.gameObject);
 		for (int i = 0; i < t.childCount; ++i)
 		{
 			Transform c = t.GetChild(i);
-			if (c.gameObject.activeSelf) Search(c, full + "/" + c.name, path, ref found);
+			if (c.gameObject.activeSelf) Search(c, full + "/" + c.name, path, found);
 		}
 	}
 
