@@ -56,6 +56,7 @@ public class FusionTests : IDisposable
 		Assert.Equal(520, Server.Currency1);
 		Assert.Equal(10, BridafenGlobalVariables.s_globalVariables.Player.m_heroes.Count);
 		Assert.Contains("InventoryWindow/m_inventoryCount  \"10 / 50\"", Device.Screen());
+		Assert.Contains("m_blueCubes  \"520\"", Device.Screen("CommonUI"));
 	}
 
 	[Fact]

@@ -80,7 +80,9 @@ public class HeroesTests : IDisposable
 		Assert.Equal("Skeleton Archer,Goblin Runt", Cards("MinionInventoryWindow"));
 
 		TestGame.Tap("1Goblin Runt", "Select");
-		Assert.Contains("m_name  \"Goblin Runt\"", Device.Screen("MinionModificationWindow"));
+		string details = Device.Screen("MinionModificationWindow");
+		Assert.Contains("m_name  \"Goblin Runt\"", details);
+		Assert.Contains("m_stats1  \"40/\"", details);		// its health
 	}
 
 	[Fact]

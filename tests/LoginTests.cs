@@ -57,7 +57,7 @@ public class LoginTests
 	}
 
 	[Fact]
-	public void SignedInMobageUserLogsInAtStartAsHisAccount()
+	public void SignedInMobageUserLogsInAtStartAsHisAccountUntilLoggedOut()
 	{
 		Environment.SetEnvironmentVariable("BRIDAFEN_MOBAGE_USER", "casey");
 		try
@@ -66,6 +66,12 @@ public class LoginTests
 			Assert.True(Host.RunUntil(() => BridafenGlobalVariables.s_globalVariables.Player != null, 30f), Device.Screen());
 			Assert.Equal(3, IMGameFace.m_account.PlayerID);
 			Assert.Equal("casey", IMGameFace.m_account.MobageID);
+
+			// logged out (as the expired session's OK does): the restarted game waits at the login window
+			BridafenGameFlow.Singleton.Logout();
+			TestGame.WaitFor("LoginWindow");
+			Host.Run(3f);
+			Assert.Null(BridafenGlobalVariables.s_globalVariables.Player);
 		}
 		finally
 		{

@@ -101,6 +101,10 @@ public class TownTests
 		Assert.True(Host.RunUntil(() => FindCamp("Camp1").Hero != null, 5f));
 		Assert.Equal("Squire", FindCamp("Camp1").Hero.m_data.m_name);
 		Assert.Null(FindCamp("Camp2").Hero);
+		TestGame.Tap("Camp1", "CampClicked");		// its details, camped in the deck the camps fill
+		Assert.Contains("m_uncampButton", Device.Screen("HeroModificationWindow"));
+		Assert.DoesNotContain("m_campButton", Device.Screen("HeroModificationWindow"));
+		TestGame.Tap("HeroModificationWindow", "CloseWindow");
 
 		TestGame.Tap("Camp1", "RemoveClicked");
 		Assert.Null(FindCamp("Camp1").Hero);

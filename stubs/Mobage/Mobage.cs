@@ -163,12 +163,22 @@ namespace Mobage
 		internal static User s_user;
 
 		// LOGIN_TYPE "guest" signs in this device's guest (grade 1, its id kept in PlayerPrefs); others the user of
-		// the setting (grade 2), cancelled when none is set.
+		// the setting (grade 2), cancelled when none is set. After a logout, "establish_session" (the start's silent
+		// sign-in) is cancelled until the player signs in again.
 		public static void executeLoginWithParams(List<string> keys, List<string> values, executeLoginWithParams_onCompleteCallback callback)
 		{
 			int i = keys.IndexOf("LOGIN_TYPE");
 			bool guest = i >= 0 && i < values.Count && values[i] == "guest";
+			bool silent = i >= 0 && i < values.Count && values[i] == "establish_session";
 			string id = guest ? PlayerPrefs.GetString("MobageGuestId") : (Environment.GetEnvironmentVariable("BRIDAFEN_MOBAGE_USER") ?? string.Empty).Trim();
+			if (silent && PlayerPrefs.GetInt("MobageLoggedOut") == 1)
+			{
+				id = string.Empty;
+			}
+			else if (!silent)
+			{
+				PlayerPrefs.SetInt("MobageLoggedOut", 0);
+			}
 			if (guest && id.Length == 0)
 			{
 				id = "guest" + Guid.NewGuid().ToString("N").Substring(0, 12);
@@ -191,6 +201,8 @@ namespace Mobage
 		public static void executeLogout(executeLogout_onCompleteCallback callback)
 		{
 			s_user = null;
+			PlayerPrefs.SetInt("MobageLoggedOut", 1);
+			PlayerPrefs.Save();
 			SdkRunner.Later(() => callback(SimpleAPIStatus.SimpleAPIStatusSuccess, null));
 		}
 

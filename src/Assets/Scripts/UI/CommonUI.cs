@@ -62,9 +62,19 @@ public class CommonUI : CWindow {
 
 	public void UpdateCurrency() {
 		CPlayer player = BridafenGlobalVariables.s_globalVariables.Player;
+		UpdateCubes();
+		m_energy.text = player.m_playerDBData.CurrentEnergy + " / " + player.m_playerDBData.m_numEnergy;
+	}
+
+	/** The cube counters follow the balances as rewards, fusions and shreds change them (the energy is the RefillTimer's). */
+	void Update() {
+		UpdateCubes();
+	}
+
+	void UpdateCubes() {
+		CPlayer player = BridafenGlobalVariables.s_globalVariables.Player;
 		m_blueCubes.text = string.Format("{0:n0}", player.GetCurrency(eCurrencyType.kBlueCubes));
 		m_premiumCubes.text = string.Format("{0:n0}", player.GetCurrency(eCurrencyType.kPremium));
-		m_energy.text = player.m_playerDBData.CurrentEnergy + " / " + player.m_playerDBData.m_numEnergy;
 	}
 
 	public void SetPlayerName() {
@@ -102,6 +112,7 @@ public class CommonUI : CWindow {
 		BridafenState.Singleton.m_lastSelectedCamp = camp;
 		BridafenState.Singleton.m_currentSelectedHero = hero;
 		BridafenState.Singleton.m_currentUIHeroState = BridafenState.UIHeroState.Info;
+		((InventoryWindow)CWindowManager.Singleton.CacheWindow("InventoryWindow")).m_teamSelection.SetupHeroes();	// the deck the details camp into
 		CWindowManager.Singleton.OpenWindow("HeroModificationWindow");
 	}
 
