@@ -59,6 +59,7 @@ public class AlliesTests : IDisposable
 		Assert.Equal(1, IMGameFace.m_account.PlayerID);
 		OpenAllies("Friends");
 		Assert.Equal(2, BridafenGlobalVariables.s_globalVariables.Player.m_friends[0].m_playerid);
+		Assert.Contains("m_friendName  \"Alex Sample\"", Device.Screen("SocialWindow/m_slideDisplay"));	// his name kept over his phone's guest nickname
 		TestGame.Tap("SocialWindow/m_slideDisplay/0Frost Mage", "DeleteClicked");
 		TestGame.Tap("ModalDialog", "OnButton2");
 		Assert.True(Host.RunUntil(() => Device.Screen("SocialWindow/m_numFriends").Contains("\"0 / 20\""), 5f));

@@ -116,6 +116,12 @@ public class PvpTests : IDisposable
 			b.Send("screen MPGameBoardUI/m_playerInfos1");
 			RunBoth(a, b, () => b.Output.Contains("m_playerInfos1/m_rank  \"Rank 5\""), 10, "opponent shown");
 
+			// B places a hero on its own side's spot: both boards add it for player 1.
+			b.Send("tap m_debugContainer/MeleeSpot");
+			b.Send("tap CharacterSelectMenu/Entry0000");
+			b.Send("tap CharacterSelectMenu/Entry0000");
+			RunBoth(a, b, () => a.Output.Contains("Added Tower Triggered 1 ") && b.Output.Contains("Added Tower Triggered 1 "), 20, "B's hero on both boards");
+
 			// A surrenders: both games end, B the winner; each reports the match to the server once.
 			a.Send("tap GameBoard ForceQuit");
 			RunBoth(a, b, () => a.Output.Contains("Game finished - got results") && b.Output.Contains("Game finished - got results"), 60, "both finished");

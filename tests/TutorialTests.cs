@@ -88,6 +88,7 @@ public class TutorialTests
 		Assert.True(Host.RunUntil(() => Entry() == 30 && Device.Tap("ContinueButton") == "ok", 5f));
 		Assert.True(Host.RunUntil(() => Entry() == 35, 20f), Device.Screen());
 		Assert.Equal("Map_00_01", BridafenGlobalVariables.s_globalVariables.Player.m_playerDBData.m_currentMap);
+		Assert.True(Host.RunUntil(() => a.CurrentMap == "Map_00_01", 5f));		// started on the server (StartLevel.php)
 		Assert.Equal(1, a.QuestFlags["TutorialStep"]);
 		Assert.Equal(1, a.QuestFlags["WinFlag_00_00_Easy"]);
 	}

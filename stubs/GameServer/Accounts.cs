@@ -154,7 +154,8 @@ public static class Accounts
 			return Server.Fail(-100);
 		}
 		Account a = FindByMobageId(mid) ?? Claim(x => x.MobageId, x => x.MobageId = mid);
-		if (r.Field("displayName").Length > 0)
+		// A new account takes the Mobage nickname; a seeded one keeps the name it has.
+		if (r.Field("displayName").Length > 0 && (a.DisplayName.Length == 0 || a.DisplayName == "Player " + a.Id))
 		{
 			a.DisplayName = r.Field("displayName");
 		}
