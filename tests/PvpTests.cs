@@ -130,6 +130,7 @@ public class PvpTests : IDisposable
 			Assert.Equal(new[] { 1, 0, 0 }, new[] { loser.PvpGames, loser.PvpPoints, loser.PvpWinStreak });
 			Assert.Equal(new[] { 1, 1, 1 }, new[] { winner.PvpGames, winner.PvpPoints, winner.PvpWinStreak });
 			Assert.Equal(4, loser.PvpEnergy);
+			Assert.Equal(20, loser.Energy);		// a PvP match costs PvP energy only
 			b.Send("screen RewardsPopup/m_pvp");
 			RunBoth(a, b, () => b.Output.Contains("m_pvp/m_starDiff  \"+1\""), 10, "rank change on the result screen");
 		}
