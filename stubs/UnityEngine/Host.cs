@@ -314,17 +314,11 @@ namespace UnityEngine
 						}
 						continue;
 					}
-					// "Class.m_field = ^Type": the editor pointed it at the parent object carrying that type.
-					if (named != null && named.Length == 1 && named[0].Trim().StartsWith("^"))
-					{
-						Component carrier = Carrier(c.transform, Resources.FindType(named[0].Trim().Substring(1)));
-						f.SetValue(c, ft == typeof(GameObject) ? (object)carrier?.gameObject : carrier);
-						continue;
-					}
+					// "Class.m_field = ^Type" (the editor pointed it at the parent object carrying that type), or
 					// "Class.m_value = V" for a number or flag: the value the editor set.
-					if (named != null && named.Length == 1 && (ft.IsPrimitive || ft == typeof(string)))
+					if (named != null && named.Length == 1 && (named[0].Trim().StartsWith("^") || ft.IsPrimitive || ft == typeof(string)))
 					{
-						f.SetValue(c, Convert.ChangeType(named[0].Trim(), ft, System.Globalization.CultureInfo.InvariantCulture));
+						f.SetValue(c, EditorValue(c.transform, named[0].Trim(), ft));
 						continue;
 					}
 					// "Class.m_array = N": the editor gave the array N slots, each filled.
@@ -424,18 +418,28 @@ namespace UnityEngine
 						{
 							continue;
 						}
-						string[] call = value.Split('.');
-						Component carrier = value.StartsWith("^") ? Carrier(t, Resources.FindType(call[0].Substring(1))) : null;
 						if (f.GetValue(c) is List<EventDelegate> calls)
 						{
-							calls.Add(new EventDelegate(carrier as MonoBehaviour, call[1]));
+							string[] call = value.Split('.');
+							calls.Add(new EventDelegate(Carrier(t, Resources.FindType(call[0].Substring(1))) as MonoBehaviour, call[1]));
 							continue;
 						}
-						f.SetValue(c, value.StartsWith("^") ? (f.FieldType == typeof(GameObject) ? (object)carrier?.gameObject : carrier)
-							: Convert.ChangeType(value, f.FieldType, System.Globalization.CultureInfo.InvariantCulture));
+						f.SetValue(c, EditorValue(t, value, f.FieldType));
 					}
 				}
 			}
+		}
+
+		// A value the editor set on a field: "^Type" the object t or a parent carrying that type (its GameObject for a
+		// GameObject field), else the text as the field's type.
+		static object EditorValue(Transform t, string value, Type fieldType)
+		{
+			if (!value.StartsWith("^"))
+			{
+				return Convert.ChangeType(value, fieldType, System.Globalization.CultureInfo.InvariantCulture);
+			}
+			Component carrier = Carrier(t, Resources.FindType(value.Substring(1)));
+			return fieldType == typeof(GameObject) ? (object)carrier?.gameObject : carrier;
 		}
 
 		static Component Carrier(Transform t, Type type)

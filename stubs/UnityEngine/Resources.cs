@@ -125,6 +125,26 @@ namespace UnityEngine
 
 		internal static string[] PrefabTypes(string path)
 		{
+			return Prefabs().TryGetValue(path, out string[] typeNames) ? typeNames : null;
+		}
+
+		// The lines' paths that start with prefix and name an object ("<prefix>a/b"), not a field of one ("<prefix>a/b.field").
+		internal static List<string> PrefabPaths(string prefix)
+		{
+			List<string> paths = new List<string>();
+			foreach (string k in Prefabs().Keys)
+			{
+				if (k.StartsWith(prefix, StringComparison.OrdinalIgnoreCase) && k.IndexOf('.', prefix.Length) < 0)
+				{
+					paths.Add(k);
+				}
+			}
+			return paths;
+		}
+
+		// Prefabs.txt of the data folder, read once.
+		static Dictionary<string, string[]> Prefabs()
+		{
 			if (s_prefabs == null || s_prefabsDataPath != Host.DataPath)
 			{
 				s_prefabsDataPath = Host.DataPath;
@@ -139,14 +159,7 @@ namespace UnityEngine
 					}
 				}
 			}
-			return s_prefabs.TryGetValue(path, out string[] typeNames) ? typeNames : null;
-		}
-
-		// The lines' paths that start with prefix and name an object ("<prefix>a/b"), not a field of one ("<prefix>a/b.field").
-		internal static List<string> PrefabPaths(string prefix)
-		{
-			PrefabTypes(prefix);
-			return new List<string>(s_prefabs.Keys).FindAll(k => k.StartsWith(prefix, StringComparison.OrdinalIgnoreCase) && k.IndexOf('.', prefix.Length) < 0);
+			return s_prefabs;
 		}
 
 		internal static Type FindType(string name)

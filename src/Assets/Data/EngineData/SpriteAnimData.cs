@@ -189,18 +189,27 @@ namespace EngineData
 		{
 			if (m_times.Length == 0)
 				return 1f;
-			if (t <= m_times[0])
-				return m_values[0];
-			for (int i = 1; i < m_times.Length; ++i)
+			float f;
+			int i = Key(m_times, t, out f);
+			return Mathf.Lerp(m_values[i], m_values[Mathf.Min(i + 1, m_values.Length - 1)], f);
+		}
+
+		// The key t is at or past (0 before the first) and how far t is on to the next key.
+		public static int Key(float[] times, float t, out float f)
+		{
+			f = 0f;
+			if (t <= times[0])
+				return 0;
+			for (int i = 1; i < times.Length; ++i)
 			{
-				if (t <= m_times[i])
+				if (t <= times[i])
 				{
-					float span = m_times[i] - m_times[i - 1];
-					float f = span > 0f ? (t - m_times[i - 1]) / span : 1f;
-					return Mathf.Lerp(m_values[i - 1], m_values[i], f);
+					float span = times[i] - times[i - 1];
+					f = span > 0f ? (t - times[i - 1]) / span : 1f;
+					return i - 1;
 				}
 			}
-			return m_values[m_values.Length - 1];
+			return times.Length - 1;
 		}
 	}
 
@@ -240,18 +249,9 @@ namespace EngineData
 		{
 			if (m_times.Length == 0)
 				return Color.white;
-			if (t <= m_times[0])
-				return m_colors[0];
-			for (int i = 1; i < m_times.Length; ++i)
-			{
-				if (t <= m_times[i])
-				{
-					float span = m_times[i] - m_times[i - 1];
-					float f = span > 0f ? (t - m_times[i - 1]) / span : 1f;
-					return Color.Lerp(m_colors[i - 1], m_colors[i], f);
-				}
-			}
-			return m_colors[m_colors.Length - 1];
+			float f;
+			int i = AnimCurveData.Key(m_times, t, out f);
+			return Color.Lerp(m_colors[i], m_colors[Mathf.Min(i + 1, m_colors.Length - 1)], f);
 		}
 	}
 
