@@ -22,11 +22,7 @@ public class BattleTests
 			Host.Run(1f);
 		}
 		BridafenGameBoard b = BridafenGameBoard.s_gameBoard;
-		TestGame.Tap("Stage1_1/m_button");
-		TestGame.WaitFor("52,000");
-		TestGame.Tap("LevelInfoWindow", "EasyClicked");
-		TestGame.WaitFor("SocialWindow/m_slideDisplay/0");
-		TestGame.Tap("m_slideDisplay/0Frost Mage", "Clicked");
+		TestGame.StartFirstStage();
 		Assert.True(Host.RunUntil(() => CWindowManager.Singleton.IsWindowOpen("BridafenGameBoardUi"), 60f), Device.Screen());
 		Assert.Equal("Map_01_01", BridafenGlobalVariables.s_globalVariables.Player.m_playerDBData.m_currentMap);
 		return b;

@@ -14,11 +14,7 @@ public class FinishTests
 	static BridafenGameBoard StartFirstLevel()
 	{
 		TestGame.LogIn();
-		TestGame.Tap("Stage1_1/m_button");
-		TestGame.WaitFor("52,000");
-		TestGame.Tap("LevelInfoWindow", "EasyClicked");
-		TestGame.WaitFor("SocialWindow/m_slideDisplay/0");
-		TestGame.Tap("m_slideDisplay/0Frost Mage", "Clicked");
+		TestGame.StartFirstStage();
 		Assert.True(Host.RunUntil(() => CWindowManager.Singleton.IsWindowOpen("BridafenGameBoardUi"), 30f), Device.Screen());
 		Host.Run(1f);
 		return BridafenGameBoard.s_gameBoard;
@@ -150,11 +146,7 @@ public class FinishTests
 	{
 		TestGame.LogIn();
 		BridafenGlobalVariables.s_globalVariables.m_cheat_unlockLvls = true;
-		TestGame.Tap("Stage1_1/m_button");
-		TestGame.WaitFor("m_difficulties1/m_rewardName  \"Cleric\"");
-		TestGame.Tap("LevelInfoWindow", "MedClicked");
-		TestGame.WaitFor("SocialWindow/m_slideDisplay/0");
-		TestGame.Tap("m_slideDisplay/0Frost Mage", "Clicked");
+		TestGame.StartFirstStage("MedClicked", "m_difficulties1/m_rewardName  \"Cleric\"");
 		Assert.True(Host.RunUntil(() => CWindowManager.Singleton.IsWindowOpen("BridafenGameBoardUi"), 30f), Device.Screen());
 		Host.Run(1f);
 		EndBoard(BridafenGameBoard.s_gameBoard, true);

@@ -34,6 +34,16 @@ public static class TestGame
 		Assert.True(Host.RunUntil(() => Device.Screen().Contains(text), seconds), "not shown: " + text + "\n" + Device.Screen());
 	}
 
+	// From the world map: the first stage's level info (once it shows `shown`), a difficulty, the first ally offered.
+	public static void StartFirstStage(string difficulty = "EasyClicked", string shown = "52,000")
+	{
+		Tap("Stage1_1/m_button");
+		WaitFor(shown);
+		Tap("LevelInfoWindow", difficulty);
+		WaitFor("SocialWindow/m_slideDisplay/0");
+		Tap("m_slideDisplay/0Frost Mage", "Clicked");
+	}
+
 	public static string Tap(string path, string message = null)
 	{
 		string result = Device.Tap(path, message);

@@ -10,16 +10,6 @@ public class WorldMapTests
 		return Accounts.Find(IMGameFace.m_account.PlayerID);
 	}
 
-	// First stage's level info → Easy → the first ally offered.
-	static void StartFirstStageOnEasy()
-	{
-		TestGame.Tap("Stage1_1/m_button");
-		TestGame.WaitFor("52,000");
-		TestGame.Tap("LevelInfoWindow", "EasyClicked");
-		TestGame.WaitFor("SocialWindow/m_slideDisplay/0");
-		TestGame.Tap("m_slideDisplay/0Frost Mage", "Clicked");
-	}
-
 	[Fact]
 	public void TappingAStageAndAnAllyStartsTheLevel()
 	{
@@ -28,7 +18,7 @@ public class WorldMapTests
 		Assert.Contains("GameBoard/m_deckContainer/Stage1_1", map);
 		Assert.DoesNotContain("Stage1_2", map);
 
-		StartFirstStageOnEasy();
+		TestGame.StartFirstStage();
 		TestGame.WaitFor("LoadingScreen");
 		Assert.True(Host.RunUntil(() => CWindowManager.Singleton.IsWindowOpen("BridafenGameBoardUi"), 20f), Device.Screen());
 		Assert.Equal("Map_01_01", BridafenGlobalVariables.s_globalVariables.Player.m_playerDBData.m_currentMap);
@@ -91,7 +81,7 @@ public class WorldMapTests
 		TestGame.LogIn();
 		Account().Energy = 0;
 
-		StartFirstStageOnEasy();
+		TestGame.StartFirstStage();
 		TestGame.WaitFor("Out of Energy");
 		Assert.Equal(0, Account().Energy);
 		Assert.False(CWindowManager.Singleton.IsWindowOpen("BridafenGameBoardUi"));
