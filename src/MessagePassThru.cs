@@ -10,10 +10,10 @@ public class MessagePassThru : MonoBehaviour
 
 	public enum Trigger { OnClick, OnPress }
 
-	/** Pass on the clicks only, or the presses only. */
+	/** Pass on the presses too (OnPress), or the clicks only (OnClick). */
 	public Trigger trigger {
-		get { return Click ? Trigger.OnClick : Trigger.OnPress; }
-		set { Click = value == Trigger.OnClick; Press = value == Trigger.OnPress; }
+		get { return Press ? Trigger.OnPress : Trigger.OnClick; }
+		set { Press = value == Trigger.OnPress; }
 	}
 	
 	void OnClick()

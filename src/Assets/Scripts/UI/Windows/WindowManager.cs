@@ -270,7 +270,8 @@ public class CWindowManager : MonoBehaviour {
 			m_colliderCallback();
 			return;
 		}
-		CModalWindow modal = CurrentWindow as CModalWindow;
+		// The last open modal window: an overlay (the character select over the board) may be above it.
+		CModalWindow modal = m_openWindows.FindLast(w => w != null && w.gameObject.activeSelf && w.WindowType != eWindowType.kOverlay) as CModalWindow;
 		if(modal != null && modal.m_closeOnBGClicked) {
 			if(modal.MessageOnClick.Length > 0) {
 				modal.SendMessage(modal.MessageOnClick, SendMessageOptions.DontRequireReceiver);
