@@ -83,7 +83,8 @@ public static class Device
 	}
 
 	// A finger on the object: OnPress(true), OnPress(false), OnClick through UICamera. With a message: a tap on
-	// the button wired to send it to the object, or the message itself when no such button is on screen.
+	// the button wired to send it to the object (which a disabled button refuses), or the message itself when no
+	// such button is on screen.
 	public static string Tap(string path, string message = null)
 	{
 		GameObject go = Find(path);
@@ -92,12 +93,14 @@ public static class Device
 		if (front != null) return path + " is behind " + PathOf(front.transform);
 		if (message == null) return TapObject(go, path);
 
+		UIButtonMessage wired = null;
 		foreach (UIButtonMessage bm in UnityEngine.Object.FindObjectsOfType<UIButtonMessage>())
 		{
 			GameObject target = bm.target != null ? bm.target : bm.gameObject;
-			if (target == go && bm.functionName == message && bm.enabled && bm.gameObject.activeInHierarchy)
-				return TapObject(bm.gameObject, path + " " + message);
+			if (target == go && bm.functionName == message && (wired == null || !wired.enabled))
+				wired = bm;
 		}
+		if (wired != null) return TapObject(wired.gameObject, path + " " + message);
 		if (!Receives(go, message)) return path + " has no " + message;
 		UICamera.Press(go, true);
 		Host.Step();
