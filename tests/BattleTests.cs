@@ -92,17 +92,16 @@ public class BattleTests
 	{
 		BridafenGameBoard b = StartBattle();
 		Place(b, "m_debugContainer/MeleeSpot", "Entry0000", 1);
-		b.m_players[0].AddMoney(100);
 		BridafenHero hero = b.m_activeHeroes[0];
 		FixedPoint damage = hero.m_damage;
 		TestGame.Tap("m_debugContainer/MeleeSpot");
 		TestGame.Tap("m_radialItems1");
 		Assert.True(Host.RunUntil(() => hero.m_damage > damage, 2f));
-		Assert.Equal(50, b.m_players[0].m_gold);		// the first upgrade costs 100
+		Assert.Equal(25, b.m_players[0].m_gold);		// the first upgrade costs 25 of the level's 50
 		TestGame.Tap("m_debugContainer/MeleeSpot");
 		TestGame.Tap("m_radialItems3");
 		Assert.True(Host.RunUntil(() => b.m_activeHeroes.Count == 0, 2f));
-		Assert.Equal(50, b.m_players[0].m_gold);		// a camp that cost 0 refunds 0
+		Assert.Equal(25, b.m_players[0].m_gold);		// a camp that cost 0 refunds 0
 	}
 
 	// An empty board: each of the five creeps takes one of the five hearts.
@@ -130,14 +129,18 @@ public class BattleTests
 		Assert.False(b.m_waves.WaitingForNextWave(b.GameClock));
 	}
 
-	// The pause button's menu stops the board and closing it (a tap beside it) lets it go on; a return from the background
-	// in battle opens it again.
+	// A tap beside a placed hero's menu closes it; the pause button's menu then stops the board and closing it (a tap
+	// beside it) lets it go on; a return from the background in battle opens it again. The help shows the map's entries.
 	[Fact]
 	public void PauseMenuStopsTheBoardUntilItIsClosed()
 	{
 		BridafenGameBoard b = StartBattle();
+		Place(b, "m_debugContainer/MeleeSpot", "Entry0000", 1);
+		TestGame.Tap("m_debugContainer/MeleeSpot");
+		TestGame.Tap("m_fallthroughCollider");
+		Assert.False(CWindowManager.Singleton.IsWindowOpen("CharacterSellMenu"));
 		TestGame.Tap("m_earlyReleases0", "ReleaseClicked");
-		TestGame.Tap("BridafenGameBoardUi", "PauseClicked");
+		TestGame.Tap("m_pauseButton");
 		Assert.True(CWindowManager.Singleton.IsWindowOpen("PauseMenu"));
 		FixedPoint clock = b.GameClock;
 		Host.Run(2f);
@@ -152,6 +155,14 @@ public class BattleTests
 		clock = b.GameClock;
 		Host.Run(1f);
 		Assert.Equal(clock, b.GameClock);
+		TestGame.Tap("m_fallthroughCollider");
+
+		TestGame.Tap("BridafenGameBoardUi", "HelpClicked");
+		TestGame.Tap("m_helpDisplayPrefab(Clone)#0", "Clicked");
+		Assert.Contains("HelpWindow/m_title  \"The Road\"", Device.Screen());
+		TestGame.Tap("m_fallthroughCollider");
+		TestGame.Tap("m_fallthroughCollider");
+		Assert.False(CWindowManager.Singleton.IsWindowOpen("HelpWindow"));
 	}
 
 	// The map's trap (an area effect on the south path, active from the start) slows the creeps that walk through it.
@@ -182,6 +193,7 @@ public class BattleTests
 		Host.Run(3f);
 		BridafenHero squire = b.m_waves.m_meleeSpots[1].m_occupied, archer = b.m_waves.m_rangedSpots[0].m_occupied;
 		TestGame.Tap("m_debugContainer/RangedSpot");		// the support spot
+		Assert.Contains("m_radialItems1/m_icon  [icon_help_sec]", Device.Screen());	// its upgrade heals more
 		TestGame.Tap("m_radialItems0/m_icon");				// the support target item
 		TestGame.Tap("m_debugContainer/MeleeSpot");			// the Squire
 		Assert.True(Host.RunUntil(() => Host.Log.Exists(l => l.Contains("Support Target Selected")), 2f));

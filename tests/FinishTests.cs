@@ -125,6 +125,7 @@ public class FinishTests
 		Assert.Equal(21, Account().NumEnergy);
 		Assert.Equal(21, Account().Energy);
 		Assert.Equal(55, Account().NumHeroes);
+		Assert.DoesNotContain(Host.Log, l => l.StartsWith("Exception"));
 	}
 
 	[Fact]

@@ -48,6 +48,8 @@ public class TownTests
 		Assert.Contains("m_selectedGlows0", levels);
 		Assert.Contains("m_livesLabel  \"5\"", levels);
 		Assert.Same(FindCamp("EnemyCamp3").m_campSpot.GetChildrenOfType<RalveZo.CreepWaves>()[0], BridafenGameBoard.s_gameBoard.m_waves);
+		TestGame.Tap("LevelSelectWindow", "BattleCLicked");
+		Assert.True(Host.RunUntil(() => Accounts.Find(1).Energy == 17, 5f));	// the camp level's start on the server
 	}
 
 	[Fact]

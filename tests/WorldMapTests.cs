@@ -73,6 +73,7 @@ public class WorldMapTests
 		string info = Device.Screen("LevelInfoWindow");
 		Assert.Contains("m_difficulties1/m_button  (button)", info);
 		Assert.Contains("m_difficulties2/m_button  (button, disabled)", info);
+		Assert.Equal("LevelInfoWindow HardClicked is disabled", Device.Tap("LevelInfoWindow", "HardClicked"));
 	}
 
 	[Fact]
