@@ -472,6 +472,7 @@ public partial class BridafenGameFlow : MonoBehaviour {
 
         WWWManager.WWWRequestInstance ri = WWWManager.Singleton.GetWebRequestInstance();
         StartCoroutine(WWWManager.Singleton.CR_WWWRequest(URL, form,ri));
+
         while (!ri.m_finished)
         {
             yield return null;

@@ -36,7 +36,7 @@ public class EventsTests
 		string main = Device.Screen("EventWindow");
 		Assert.Contains("m_timerLabels0  \"", main);
 		Assert.Contains("TierEntry0000/m_remainingText  \"0 Remaining\"", main);
-		Assert.Contains("TierEntry0001/m_reward  \"50+ Blue Cubes\"", main);
+		Assert.Contains("TierEntry0001/m_reward  \"Tier 2\"", main);
 		Assert.Contains("TierEntry0001/m_remainingText  \"38 Remaining\"", main);
 		Assert.Contains("m_nextReward/m_rewardName  \"50 Blue Cubes\"", main);
 		TestGame.Tap("EventWindow", "LevelSelectClicked");

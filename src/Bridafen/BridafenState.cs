@@ -49,7 +49,7 @@ public class BridafenState : MonoBehaviour
 	public DateTime m_eventEndTime;
 	
 	public RalveZo.CharacterData m_currentSelectedCharacterData;
-	[System.NonSerialized] public Camp m_lastSelectedCamp;
+	public Camp m_lastSelectedCamp;
 	public EventInfo m_currentEventInfo;
 	public string m_currentEventInfoWorldMapImageProjName;
 	

@@ -130,6 +130,9 @@ public class BridafenGlobalVariables : GeneralGlobalVariables
 		}
 		m_dataLoaded = true;
 		CWindowManager.Singleton.CacheWindow("CommonUI");
+		CWindowManager.Singleton.CacheWindow("CharacterSelectMenu");
+		CWindowManager.Singleton.CacheWindow("CharacterSellMenu");
+		CWindowManager.Singleton.CacheWindow("ActiveCharacterSelectUI");
 		CWindowManager.Singleton.CacheWindow("GameBoard");
 	}
 

@@ -450,7 +450,8 @@ public static class IMGameFaceAuthenticate
                 IMGameFace.m_account.DebugID = JsonString(decodedHash, "account", "player", "debugid", string.Empty);
                 IMGameFace.m_account.FacebookID = JsonString(decodedHash, "account", "player", "fbid", string.Empty);
                 string mid = JsonString(decodedHash, "account", "player", "mobageID", string.Empty);
-                IMGameFace.m_account.MobageID = mid.Length == 0 ? "debug" : mid;
+                if (mid.Length == 0)
+                    IMGameFace.m_account.MobageID = "debug";
 
                 string date = JsonString(decodedHash, "account", "player", "login", string.Empty);
                 IMGameFace.m_account.Login = System.DateTime.Parse(date);

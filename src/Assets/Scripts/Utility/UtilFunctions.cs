@@ -59,7 +59,7 @@ public static class CUtilFunctions
 		return copy;
 	}
 
-	public static void ParentAndZeroTransforms(GameObject child, GameObject parent)
+	public static void ParentAndZeroTransforms(this GameObject child, GameObject parent)
 	{
 		ParentAndZeroTransforms(child, parent.transform);
 	}

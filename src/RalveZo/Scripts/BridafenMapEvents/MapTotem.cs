@@ -72,7 +72,7 @@ namespace RalveZo {
       CUtilFunctions.ParentAndZeroTransforms(m_deviceObject, parent.gameObject);
       device_pos.z = 900;
       m_deviceSprite.transform.localPosition = device_pos;
-      m_deviceSprite.PlayAnim(m_deviceAnim);
+      m_deviceSprite.PlayAnim(m_deviceAnim, FixedPoint.Zero);
       m_deviceSprite.m_sortDepth = BridafenGameBoard.BoardYtoZ(device_pos.y) + c_objSortFudge;
       m_deviceSprite.Depth = -1;          // So it actually uses sort depth
 

@@ -759,7 +759,7 @@ public partial class BridafenGameBoard : CWindow
 		else
 		{
 			//	build the chooser
-			m_charSelectMenu = CWindowManager.Singleton.CacheWindow("CharacterSelectMenu") as CharacterSelectMenu;
+			m_charSelectMenu = CWindowManager.Singleton.GetWindow("CharacterSelectMenu") as CharacterSelectMenu;
 			
 			if(BridafenGameBoard.s_gameBoard.m_levelMode == eLevelMode.kMultiplayer)
 			{

@@ -120,7 +120,7 @@ public class EventTierUI : MonoBehaviour
 					lootDesc = string.Format(IdolLanguage.Get("evw.ui.tier.prize.energy"),rewardDesc.m_num);
 				}
 
-				m_reward.text = lootDesc;
+				m_reward.text = IdolLanguage.Get("evw.ui.tier") + " " + m_loot.m_tier;
 					m_remainingText.text = Mathf.Max(m_loot.m_total - m_loot.m_current,0) + " " + IdolLanguage.Get("evw.ui.remaining");
 					if(m_loot.m_total - m_loot.m_current > 0)
 					{

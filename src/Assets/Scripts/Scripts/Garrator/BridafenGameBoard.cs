@@ -528,7 +528,7 @@ public partial class BridafenGameBoard : CWindow
 				while(!ri.m_finished) {
 					yield return null;
 				}
-				if(ri.m_status != 1) {
+				if(ri.m_status != WWWManager.SUCCESS) {
 					DebugConsole.Log("Error - "+ri.m_json);
 					continue;
 				}
@@ -765,7 +765,7 @@ public partial class BridafenGameBoard : CWindow
 		float dpi = Screen.dpi;
 		float scale = 1f;
 		
-		m_charSelectMenu = CWindowManager.Singleton.CacheWindow("CharacterSelectMenu") as CharacterSelectMenu;
+		m_charSelectMenu = CWindowManager.Singleton.GetWindow("CharacterSelectMenu") as CharacterSelectMenu;
 		if(s_gameBoard.m_levelMode == eLevelMode.kMultiplayer) {
 			m_charSelectMenu.transform.parent = BridafenGameboardUi.s_mpGameboardUI.transform;
 		} else {
@@ -792,7 +792,7 @@ public partial class BridafenGameBoard : CWindow
 		DebugConsole.Log("Radial Size = " + scale);
 		
 		
-		m_characterSellMenu = CWindowManager.Singleton.CacheWindow("CharacterSellMenu") as DetailRadialMenu;
+		m_characterSellMenu = CWindowManager.Singleton.GetWindow("CharacterSellMenu") as DetailRadialMenu;
 		
 		
 		
@@ -807,7 +807,7 @@ public partial class BridafenGameBoard : CWindow
 		
 		m_sellText = radialItems[3].m_label;
 		
-		m_heroDetails = (CampSelectWindow)CWindowManager.s_windowManager.CacheWindow("ActiveCharacterSelectUI");
+		m_heroDetails = (CampSelectWindow)CWindowManager.s_windowManager.GetWindow("ActiveCharacterSelectUI");
 		m_heroDetails.transform.parent = gameObject.transform;
 		m_heroDetails.transform.localScale = Vector3.one;
 		m_heroDetails.transform.localPosition = Vector3.zero;

@@ -35,7 +35,7 @@ namespace RalveZo
 			m_deviceObject = new GameObject();
 			m_deviceObject.name = "SwitchObject_" + index;
 			m_deviceSprite = m_deviceObject.AddComponent<IMAnimatedSprite>();
-			CUtilFunctions.ParentAndZeroTransforms(m_deviceObject, parent.gameObject);
+			m_deviceObject.ParentAndZeroTransforms(parent.gameObject);
 			pos.z = 900f;
 			m_handler = m_deviceObject.AddComponent<MapFlameThrowerHandler>();
 			m_handler.m_flameThrower = this;

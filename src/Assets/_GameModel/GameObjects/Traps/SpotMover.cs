@@ -34,7 +34,7 @@ namespace RalveZo
 			m_originObject = new GameObject();
 			m_originObject.name = "SpotMoverOrigin_" + index;
 			m_originSprite = m_originObject.AddComponent<IMAnimatedSprite>();
-			CUtilFunctions.ParentAndZeroTransforms(m_originObject, parent.gameObject);
+			m_originObject.ParentAndZeroTransforms(parent.gameObject);
 			pos.z = 900f;
 			m_originSprite.transform.localPosition = pos;
 			m_originSprite.PlayAnim(m_coverAnim);
@@ -44,7 +44,7 @@ namespace RalveZo
 			m_newObject = new GameObject();
 			m_newObject.name = "SpotMoverTarget_" + index;
 			m_newSprite = m_newObject.AddComponent<IMAnimatedSprite>();
-			CUtilFunctions.ParentAndZeroTransforms(m_newObject, parent.gameObject);
+			m_newObject.ParentAndZeroTransforms(parent.gameObject);
 			pos.z = 900f;
 			m_newSprite.transform.localPosition = pos;
 			m_newSprite.PlayAnim(m_coverAnim);

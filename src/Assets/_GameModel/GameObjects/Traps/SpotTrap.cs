@@ -27,7 +27,7 @@ namespace RalveZo
 			m_attachedObject = new GameObject();
 			m_attachedObject.name = "SwitchObject_" + index;
 			m_attachedSprite = m_attachedObject.AddComponent<IMAnimatedSprite>();
-			CUtilFunctions.ParentAndZeroTransforms(m_attachedObject, parent.gameObject);
+			m_attachedObject.ParentAndZeroTransforms(parent.gameObject);
 			pos.z = 900f;
 			m_attachedSprite.transform.localPosition = pos;
 			m_attachedSprite.PlayAnim(m_trapAnim);
