@@ -2,7 +2,7 @@ using System.Collections.Generic;
 
 /**
  * Evaluates the formulas of the game settings ("(LVL + 1) * DIST ^ 2") in fixed point, with named variables:
- * + - * / % ^, parentheses, unary minus, and the functions min, max, floor, ceil, round, sqrt, abs, pow.
+ * + - * / ^, parentheses, and the functions floor and sqrt.
  * */
 public class CExpressionEvaluator
 {
@@ -61,26 +61,18 @@ public class CExpressionEvaluator
 		{
 			if (Accept('*')) value = value * ParsePower();
 			else if (Accept('/')) value = value / ParsePower();
-			else if (Accept('%')) value = value % ParsePower();
 			else return value;
 		}
 	}
 
 	Fixed32 ParsePower()
 	{
-		Fixed32 value = ParseUnary();
+		Fixed32 value = ParseAtom();
 		if (Accept('^'))
 		{
 			return Pow(value, ParsePower());
 		}
 		return value;
-	}
-
-	Fixed32 ParseUnary()
-	{
-		if (Accept('-')) return -ParseUnary();
-		if (Accept('+')) return ParseUnary();
-		return ParseAtom();
 	}
 
 	Fixed32 ParseAtom()
@@ -115,13 +107,9 @@ public class CExpressionEvaluator
 
 		if (Accept('('))
 		{
-			List<Fixed32> args = new List<Fixed32>();
-			if (!Accept(')'))
-			{
-				do { args.Add(ParseSum()); } while (Accept(','));
-				Expect(')');
-			}
-			return Call(name.ToLowerInvariant(), args);
+			Fixed32 arg = ParseSum();
+			Expect(')');
+			return Call(name, arg);
 		}
 
 		Fixed32 var;
@@ -140,18 +128,12 @@ public class CExpressionEvaluator
 		}
 	}
 
-	Fixed32 Call(string name, List<Fixed32> args)
+	Fixed32 Call(string name, Fixed32 arg)
 	{
 		switch (name)
 		{
-			case "min": return FixedPoint.Min(args[0], args[1]);
-			case "max": return FixedPoint.Max(args[0], args[1]);
-			case "floor": return FixedPoint.FromInt(args[0].ToInt());
-			case "ceil": return -FixedPoint.FromInt((-args[0]).ToInt());
-			case "round": return FixedPoint.Round(args[0]);
-			case "sqrt": return FixedPoint.Sqrt(args[0]);
-			case "abs": return FixedPoint.Abs(args[0]);
-			case "pow": return Pow(args[0], args[1]);
+			case "floor": return FixedPoint.FromInt(arg.ToInt());
+			case "sqrt": return FixedPoint.Sqrt(arg);
 		}
 		throw new System.FormatException("Unknown function " + name + " in formula " + m_text);
 	}

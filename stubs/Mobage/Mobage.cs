@@ -137,9 +137,6 @@ namespace Mobage
 		{
 			Debug.Log("Mobage initialised: " + environment + " app " + appId + " version " + version);
 		}
-
-		// For a test that purchases: only a test's own code sets this; no start or setting does.
-		public static bool PurchasesSucceedForTests;
 	}
 
 	public class SocialService
@@ -242,26 +239,11 @@ namespace Mobage
 			Bank.GetItems(string.Empty, callback.Invoke);
 		}
 
-		// Billing: answers cancelled (unpaid) unless a test set Mobage.PurchasesSucceedForTests.
+		// Billing: answers cancelled (unpaid).
 		public static void purchaseASCItem(ItemData item, purchaseASCItem_onCompleteCallback callback)
 		{
 			Error error = Bank.SignedIn();
-			if (error != null)
-			{
-				SdkRunner.Later(() => callback(CancelableAPIStatus.CancelableAPIStatusError, error));
-			}
-			else if (!Mobage.PurchasesSucceedForTests)
-			{
-				SdkRunner.Later(() => callback(CancelableAPIStatus.CancelableAPIStatusCancel, null));
-			}
-			else
-			{
-				SdkRunner.Later(() =>
-				{
-					callback(CancelableAPIStatus.CancelableAPIStatusSuccess, null);
-					RaiseBalanceUpdate();
-				});
-			}
+			SdkRunner.Later(() => callback(error != null ? CancelableAPIStatus.CancelableAPIStatusError : CancelableAPIStatus.CancelableAPIStatusCancel, error));
 		}
 
 		public static void giftASC(string giftCode, giftASC_onCompleteCallback callback)
@@ -352,8 +334,6 @@ namespace Mobage
 		public delegate void cancelTransaction_onCompleteCallback(SimpleAPIStatus status, Error error, Transaction transaction);
 		public delegate void createTransaction_onCompleteCallback(CancelableAPIStatus status, Error error, Transaction transaction);
 
-		static int s_created;
-
 		// A transaction the game server opened (NewTransaction.php).
 		public static void getTransaction(string id, getTransaction_onCompleteCallback callback)
 		{
@@ -371,24 +351,11 @@ namespace Mobage
 			Bank.GetTransaction(transaction.uid, "canceled", callback.Invoke);
 		}
 
-		// Billing: answers cancelled (unpaid) unless a test set Mobage.PurchasesSucceedForTests.
+		// Billing: answers cancelled (unpaid).
 		public static void createTransactionForItem(ItemData item, int quantity, string comment, createTransaction_onCompleteCallback callback)
 		{
 			Error error = Bank.SignedIn();
-			if (error != null || !Mobage.PurchasesSucceedForTests)
-			{
-				SdkRunner.Later(() => callback(error != null ? CancelableAPIStatus.CancelableAPIStatusError : CancelableAPIStatus.CancelableAPIStatusCancel, error, null));
-				return;
-			}
-			Transaction t = new Transaction();
-			t.uid = "local" + (++s_created);
-			t.state = "authorized";
-			t.comment = comment;
-			ItemQuantity iq = new ItemQuantity();
-			iq.item = item;
-			iq.quantity = quantity;
-			t.items.Add(iq);
-			SdkRunner.Later(() => callback(CancelableAPIStatus.CancelableAPIStatusSuccess, null, t));
+			SdkRunner.Later(() => callback(error != null ? CancelableAPIStatus.CancelableAPIStatusError : CancelableAPIStatus.CancelableAPIStatusCancel, error, null));
 		}
 	}
 
