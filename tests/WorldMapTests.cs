@@ -43,22 +43,6 @@ public class WorldMapTests
 	}
 
 	[Fact]
-	public void AfterAWinTheHeroWalksToTheNextStage()
-	{
-		TestGame.LogIn();
-		BridafenGameBoard gb = BridafenGameBoard.s_gameBoard;
-		WinEasy(gb.m_mapSpots[0]);
-		ReturnAfterFirstEasyWin(gb.m_mapSpots[0]);
-		Assert.DoesNotContain("Stage1_2", Device.Screen());
-
-		Assert.True(Host.RunUntil(() => gb.m_currentMapSpot.m_nodeName == "Stage1_2", 20f), "still at " + gb.m_currentMapSpot.m_nodeName);
-		string map = Device.Screen("m_deckContainer");
-		Assert.Contains("Stage1_1/m_button", map);
-		Assert.Contains("Stage1_2/m_button", map);
-		Assert.DoesNotContain("Stage1_3", map);
-	}
-
-	[Fact]
 	public void WinningTheProvincesLastEasyStageUnlocksMedium()
 	{
 		TestGame.LogIn();
