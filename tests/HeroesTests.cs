@@ -53,22 +53,19 @@ public class HeroesTests : IDisposable
 	}
 
 	[Fact]
-	public void SortByNameAndFilterToRanged()
+	public void SortByNameAndFilterOutMeleeAndFlyers()
 	{
 		OpenHeroes();
 		TestGame.Tap("InventoryWindow", "OpenFilterPopup");
 		TestGame.Tap("InventoryWindow/m_filterPopup/m_sortToggles6");
-		TestGame.Tap("InventoryWindow/m_filterPopup", "NameSelected");
 		TestGame.Tap("InventoryWindow", "ClosePopupLists");
 		Assert.Equal("Archer,Frost Mage,Squire", Cards("InventoryWindow"));
 
 		TestGame.Tap("InventoryWindow", "OpenFilterPopup");
 		TestGame.Tap("InventoryWindow/m_filterPopup/m_filterToggles0");
-		TestGame.Tap("InventoryWindow/m_filterPopup", "TypeMeleePressed");
 		TestGame.Tap("InventoryWindow/m_filterPopup/m_filterToggles2");
-		TestGame.Tap("InventoryWindow/m_filterPopup", "TypeSupportPressed");
 		TestGame.Tap("InventoryWindow", "ClosePopupLists");
-		Assert.Equal("Archer", Cards("InventoryWindow"));
+		Assert.Equal("Archer,Frost Mage", Cards("InventoryWindow"));
 	}
 
 	[Fact]

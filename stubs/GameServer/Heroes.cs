@@ -24,7 +24,7 @@ public static class Heroes
 		return Server.Ok();
 	}
 
-	// Saves a deck (deckID -1: a new one, within the player's deck count) of items the player owns; answers its DeckID.
+	// Saves a deck (deckID -1 or 0: a new one, within the player's deck count) of items the player owns; answers its DeckID.
 	static object SaveDeck(Request r, Account a, List<Deck> decks, List<Item> items)
 	{
 		List<int> list = new List<int>();
@@ -45,7 +45,7 @@ public static class Heroes
 		Deck deck = decks.Find(d => d.Id == deckId);
 		if (deck == null)
 		{
-			if (deckId != -1 || decks.Count >= a.DeckCount)
+			if (deckId > 0 || decks.Count >= a.DeckCount)
 			{
 				return Server.Fail(-1000);
 			}

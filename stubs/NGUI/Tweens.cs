@@ -130,7 +130,6 @@ public abstract class UITweener : MonoBehaviour
 		comp.delay = 0f;
 		comp.eventReceiver = null;
 		comp.callWhenFinished = null;
-		comp.onFinished.Clear();
 		comp.enabled = true;
 		if (duration <= 0f)
 		{

@@ -408,24 +408,35 @@ namespace UnityEngine
 					t = child;
 				}
 				Resources.AddComponents(t.gameObject, Resources.PrefabTypes(path), path, false);
-				foreach (Component c in t.gameObject.GetComponents<Component>())
+				Values(t, path, false);
+			}
+		}
+
+		// "path.field = V": values the editor set on the components of t (with stubsOnly, on the stand-ins' components,
+		// whose fields Wire leaves alone).
+		static void Values(Transform t, string path, bool stubsOnly)
+		{
+			foreach (Component c in t.gameObject.GetComponents<Component>())
+			{
+				if (stubsOnly && c.GetType().Assembly != typeof(Host).Assembly)
 				{
-					foreach (FieldInfo f in c.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public))
+					continue;
+				}
+				foreach (FieldInfo f in c.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public))
+				{
+					string[] v = Resources.PrefabTypes(path + "." + f.Name);
+					string value = v == null ? null : string.Join(",", v).Trim();
+					if (value == null)
 					{
-						string[] v = Resources.PrefabTypes(path + "." + f.Name);
-						string value = v == null ? null : string.Join(",", v).Trim();
-						if (value == null)
-						{
-							continue;
-						}
-						if (f.GetValue(c) is List<EventDelegate> calls)
-						{
-							string[] call = value.Split('.');
-							calls.Add(new EventDelegate(Carrier(t, Resources.FindType(call[0].Substring(1))) as MonoBehaviour, call[1]));
-							continue;
-						}
-						f.SetValue(c, EditorValue(t, value, f.FieldType));
+						continue;
 					}
+					if (f.GetValue(c) is List<EventDelegate> calls)
+					{
+						string[] call = value.Split('.');
+						calls.Add(new EventDelegate(Carrier(t, Resources.FindType(call[0].Substring(1))) as MonoBehaviour, call[1]));
+						continue;
+					}
+					f.SetValue(c, EditorValue(t, value, f.FieldType));
 				}
 			}
 		}
@@ -527,6 +538,7 @@ namespace UnityEngine
 			for (Type t = owner.GetType(); t != null && t.Assembly != typeof(Host).Assembly; t = t.BaseType)
 			{
 				Children(go, t.Name + "." + name + "/");
+				Values(go.transform, t.Name + "." + name, true);
 			}
 			go.SetActive(true);
 			return result;

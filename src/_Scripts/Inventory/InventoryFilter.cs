@@ -268,7 +268,7 @@ public class InventoryFilter : MonoBehaviour
 		int i = 0;
 		for (i = 0; i < heroes.Count; i++)
 		{
-			if (!m_allTypes && ((heroes[i].m_data.m_charType != 1 || !m_filterToggles[0].value) && (heroes[i].m_data.m_charType != 2 || !m_filterToggles[1].value) && (heroes[i].m_data.m_charType != 4 || !m_filterToggles[2].value)))
+			if (!m_allTypes && ((heroes[i].m_data.m_charType != 1 || !m_filterToggles[0].value) && (heroes[i].m_data.m_charType != 2 || !m_filterToggles[1].value) && (heroes[i].m_data.m_charType != 3 || !m_filterToggles[11].value) && (heroes[i].m_data.m_charType != 4 || !m_filterToggles[2].value)))
 			{
 				continue;
 			}

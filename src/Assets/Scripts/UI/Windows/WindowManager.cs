@@ -155,14 +155,11 @@ public class CWindowManager : MonoBehaviour {
 	}
 
 	public void OpenWindow(CWindow window) {
-		bool wasOpen = m_openWindows.Contains(window) && window.gameObject.activeSelf;
 		if(!window.gameObject.activeSelf) {
 			window.gameObject.SetActive(true);
 		}
 		BringToFront(window);
-		if(!wasOpen) {
-			window.OnOpen();
-		}
+		window.OnOpen();
 		UpdateBackground();
 	}
 

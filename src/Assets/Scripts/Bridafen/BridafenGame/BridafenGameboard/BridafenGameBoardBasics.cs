@@ -580,7 +580,7 @@ public partial class BridafenGameBoard : CWindow
 
         if (m_campSpots != null && m_campSpots.Count > 0)
         {
-            CDeck deck = new CDeck();
+            CDeck deck = BridafenGlobalVariables.s_globalVariables.Player.m_heroDecks.Count > 1 ? BridafenGlobalVariables.s_globalVariables.Player.m_heroDecks[1] : new CDeck();
             string defaultDecks = string.Empty;
             for (int i = 0; i < m_campSpots.Count; i++)
             {
@@ -591,7 +591,10 @@ public partial class BridafenGameBoard : CWindow
                     deck.AddToDeck(campHeroDatabaseID);
                 }
             }
-            BridafenGlobalVariables.s_globalVariables.Player.m_heroDecks.Add(deck);
+            if (!BridafenGlobalVariables.s_globalVariables.Player.m_heroDecks.Contains(deck))
+            {
+                BridafenGlobalVariables.s_globalVariables.Player.m_heroDecks.Add(deck);
+            }
 
             // the camps on the board; the first one not yet won is the one to attack next
             Camp activeCamp = null;
