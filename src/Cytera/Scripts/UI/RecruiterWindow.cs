@@ -835,6 +835,8 @@ public class RecruiterWindow : CModalWindow
 				recruiterItem.itemData = item;
 				m_recruiterList.Add( recruiterItem );
 			}
+			m_gridEx.currentNumChildren = m_recruiterList.Count;
+			m_gridEx.Reposition();
 			LoadImage();
 			m_scrollPanel.ResetPosition();
 		}
