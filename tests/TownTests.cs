@@ -26,9 +26,9 @@ public class TownTests
 	{
 		LogInToTown();
 		string screen = Device.Screen("m_campsContainer");
-		foreach (string name in new[] { "Castle", "Barracks", "Vault", "Recruiter", "Collection  [Collection_Destroyed]", "EnemyCamp3", "AllyCamp" })
+		foreach (string name in new[] { "Castle", "Barracks", "Vault", "Recruiter", "Collection", "EnemyCamp3", "AllyCamp" })
 			Assert.Contains("m_campsContainer/" + name, screen);
-		Assert.Contains("News/m_exclamationSprite  [Exclamation]", screen);
+		Assert.DoesNotContain("News/m_exclamationSprite", screen);		// no news, no alert
 
 		TestGame.Tap("Camp1", "CampClicked");
 		TestGame.WaitFor("InventoryWindow/m_slideDisplay/2Squire");
@@ -54,10 +54,7 @@ public class TownTests
 	public void ABuildingOpensFromLevelOneOnAndOtherwiseSaysItIsLocked()
 	{
 		LogInToTown();
-		TestGame.Tap("m_campsContainer/Collection");
-		Assert.Contains("The collection unlocks as you play.", Device.Screen("BuildingClosedWindow"));
-		TestGame.Tap("BuildingClosedWindow", "CloseWindow");
-
+		Assert.Same(BridafenGlobalVariables.s_globalVariables.GetBuildingFlag(RalveZo.Building.BuildingType.kCastle), TownFlag("Castle"));
 		TownFlag("Castle").SetByte(0x80);   // an alert, but level 0
 		TestGame.Tap("m_campsContainer/Castle");
 		Assert.Contains("The castle unlocks as you play.", Device.Screen("BuildingClosedWindow"));

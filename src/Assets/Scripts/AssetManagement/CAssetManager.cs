@@ -59,6 +59,18 @@ public class CAssetManager : IManagedSingleton
 			cb(project, param);
 	}
 
+	// The node of that name in a loaded project (the editor's pointers reach across projects).
+	public EditableDataObject FindNode(string name)
+	{
+		foreach (ProjectObject project in m_projects.Values)
+		{
+			EditableDataObject found = project.FindDescendent(name);
+			if (found != null)
+				return found;
+		}
+		return null;
+	}
+
 	public void UnloadProject(string name, ProjectObject project)
 	{
 		if (project == null && !m_projects.TryGetValue(name, out project))

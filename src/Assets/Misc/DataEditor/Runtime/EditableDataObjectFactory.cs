@@ -8,7 +8,7 @@ using DataEditor;
 
 // Builds the game's data objects from JSON (a table row, a player record, a data project's node), member by member name.
 // A project node is {"type": "Namespace.Class", "m_nodeName": "...", <member>: value..., "children": [node...]};
-// a member holding another node is written as a node, or as the name of a node of the same project;
+// a member holding another node is written as a node, or as the name of a node of the same project or of one loaded before;
 // a member holding a table row (DatabaseObject) is written as that row's ID.
 public static class EditableDataObjectFactory
 {
@@ -181,6 +181,8 @@ public static class EditableDataObjectFactory
 			EditableDataObject target = null;
 			if (p.m_root != null)
 				target = p.m_root.m_nodeName == p.m_name ? p.m_root : p.m_root.FindDescendent(p.m_name);
+			if (target == null)
+				target = CAssetManager.Singleton.FindNode(p.m_name);
 			Type memberType = p.m_member is FieldInfo ? ((FieldInfo)p.m_member).FieldType : ((PropertyInfo)p.m_member).PropertyType;
 			if (target == null || !memberType.IsInstanceOfType(target))
 				Debug.LogError("EditableDataObjectFactory: no " + memberType.Name + " " + p.m_name + " for " + p.m_owner.GetType().Name + "." + p.m_member.Name);
