@@ -91,6 +91,7 @@ public class FusionTests : IDisposable
 		PickTwoSquires();
 		Assert.Equal("ok", Device.Execute("drag EvolutionResultsWindow/m_slideDet 0 300"));
 		TestGame.WaitFor("HeroModificationWindow/m_name  \"Knight\"");
+		Assert.Contains("m_stats1  \"271/\"", Device.Screen("HeroModificationWindow"));	// as the evolution window promised
 		Assert.False(CWindowManager.Singleton.IsWindowOpen("EvolutionResultsWindow"));
 		Assert.Equal(0, Server.Currency1);
 		Assert.Equal(new[] { 101, 103, 105, 101, 101, 101, 101, 101, 101, 101, 102 }, Server.Heroes.Select(h => h.DefId));

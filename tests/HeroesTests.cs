@@ -136,14 +136,7 @@ public class HeroesTests : IDisposable
 	[Fact]
 	public void CollectionBookCountsWhatTheAccountOwns()
 	{
-		// The town's collection building, built (its flag at level 1) on this device.
-		TestGame.Boot();
-		TestGame.WaitFor("LoginWindow");
-		PlayerPrefs.SetInt("QuestFlag.TutorialStep", 255);
-		PlayerPrefs.SetInt("QuestFlag.Town_Collection", 1);
-		TestGame.Tap("LoginWindow", "GuestClicked");
-		Assert.True(Host.RunUntil(() => BridafenGameBoard.s_gameBoard != null, 30f));
-		Host.Run(2f);
+		TestGame.LogIn();
 		TestGame.Tap("m_campsContainer/Collection");
 		string book = Device.Screen("CollectionWindow");
 		Assert.Contains("Collection_0/m_title  \"Knights of the Vale\"", book);

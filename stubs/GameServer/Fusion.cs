@@ -105,6 +105,17 @@ public static class Fusion
 		}
 		a.Currency1 -= cost;
 		Item evolved = heroes ? a.AddHero(next) : a.AddMinion(next);	// before the parents go, so that it takes a new id
+		if (heroes)
+		{
+			// Each parent passes on 5% of its stats, 10% at the top level.
+			foreach (Item p in new[] { one, two })
+			{
+				int pct = p.Level >= c_maxLevel ? 10 : 5;
+				evolved.BonusAttack += Stat(def, "m_baseAttack", p.Level, p.BonusAttack) * pct;
+				evolved.BonusHealth += Stat(def, "m_baseHealth", p.Level, p.BonusHealth) * pct;
+				evolved.BonusSpeed += Stat(def, "m_baseAttSpeed", p.Level, p.BonusSpeed) * pct;
+			}
+		}
 		items.Remove(one);
 		items.Remove(two);
 		foreach (Deck d in heroes ? a.HeroDecks : a.MinionDecks)
@@ -121,6 +132,12 @@ public static class Fusion
 			a.SocialHero = evolved.Id;
 		}
 		return Server.Ok(new { hero = Player.ItemRow(evolved) }, new { collection = a.Collection }, new { balance = a.Currency1 }, new { socialHero = a.SocialHero });
+	}
+
+	// A hero's stat at its level (each level adds a fifth of the stat's spread), with its own parents' share.
+	static double Stat(JsonElement def, string stat, int level, double bonus)
+	{
+		return def.GetProperty(stat).GetDouble() + def.GetProperty(stat + "Diff").GetDouble() * Math.Min(level, c_maxLevel) / c_maxLevel + bonus / 100;
 	}
 
 	static JsonElement Def(string table, int key)

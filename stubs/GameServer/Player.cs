@@ -9,6 +9,10 @@ public class Item
 	public int DefId { get; set; }
 	public int Level { get; set; }
 	public bool New { get; set; }
+	// An evolved hero's share of its parents' stats, in hundredths of a point: each parent's stat times its percentage.
+	public double BonusAttack { get; set; }
+	public double BonusHealth { get; set; }
+	public double BonusSpeed { get; set; }
 }
 
 public class Deck
@@ -210,7 +214,7 @@ public static class Player
 	// A hero or minion row (CHeroItem, CMinionItem).
 	public static object ItemRow(Item i)
 	{
-		return new { id = i.Id, defID = i.DefId, level = i.Level, newHero = i.New, newMinion = i.New };
+		return new { id = i.Id, defID = i.DefId, level = i.Level, newHero = i.New, newMinion = i.New, bonusAttack = i.BonusAttack, bonusHealth = i.BonusHealth, bonusSpeed = i.BonusSpeed };
 	}
 
 	static object DeckRow(Account a, Deck d)

@@ -12,6 +12,10 @@ public class CHeroItem : PersistentDataObject
 	public int m_defID;
 	public int m_level;
 	public bool m_newHero;
+	// an evolved hero's share of its parents' stats, in hundredths of a point
+	public Fixed32 m_bonusAttack;
+	public Fixed32 m_bonusHealth;
+	public FixedPoint m_bonusSpeed;
 
 	public bool m_evolvable;
 	public HeroData m_data;
@@ -81,7 +85,7 @@ public class CHeroItem : PersistentDataObject
 		return StaticDatatableManager.Singleton.GeTableObjPtrByKey("HeroDefs", defID) as HeroData;
 	}
 
-	// Stats at the hero's level: each of the c_maxLevel levels adds a fifth of the data's spread.
+	// Stats at the hero's level: each of the c_maxLevel levels adds a fifth of the data's spread; an evolved hero adds its parents' share.
 	public void CalcHeroValues()
 	{
 		if (m_data == null)
@@ -92,9 +96,9 @@ public class CHeroItem : PersistentDataObject
 		m_baseAttack = m_data.m_baseAttack;
 		m_baseHealth = m_data.m_baseHealth;
 		m_baseSpeed = m_data.m_baseAttSpeed;
-		m_attack = m_baseAttack + m_data.m_baseAttackDiff * level / c_maxLevel;
-		m_health = m_baseHealth + m_data.m_baseHealthDiff * level / c_maxLevel;
-		m_attSpeed = m_baseSpeed + m_data.m_baseAttSpeedDiff * level / c_maxLevel;
+		m_attack = m_baseAttack + m_data.m_baseAttackDiff * level / c_maxLevel + m_bonusAttack * FixedPoint.FromHundreths(1);
+		m_health = m_baseHealth + m_data.m_baseHealthDiff * level / c_maxLevel + m_bonusHealth * FixedPoint.FromHundreths(1);
+		m_attSpeed = m_baseSpeed + m_data.m_baseAttSpeedDiff * level / c_maxLevel + m_bonusSpeed * FixedPoint.FromHundreths(1);
 	}
 
 	// Blue cubes the hero is worth when shredded: the settings' formula of rarity, evolution and level.
