@@ -134,18 +134,19 @@ public class HeroesTests : IDisposable
 	}
 
 	[Fact]
-	public void CollectionBookCountsWhatTheAccountOwns()
+	public void CollectionBookCountsAndShowsTheLinesTheAccountOwns()
 	{
 		TestGame.LogIn();
 		TestGame.Tap("m_campsContainer/Collection");
 		string book = Device.Screen("CollectionWindow");
 		Assert.Contains("Collection_0/m_title  \"Knights of the Vale\"", book);
-		Assert.Contains("Collection_0/m_numFound  \"1 of 3\"", book);
-		Assert.Contains("Collection_1/m_numFound  \"1 of 2\"", book);
+		Assert.Contains("Collection_0/m_numFound  \"1 of 8\"", book);
+		Assert.Contains("Collection_1/m_numFound  \"1 of 4\"", book);
+		Assert.Contains("m_ownedGrid/OwnedSquire/m_firstEvo/m_heroIcon  [Squire_Icon]", book);
 
 		TestGame.Tap("CollectionWindow", "MinionsTabClicked");
 		book = Device.Screen("CollectionWindow");
-		Assert.Contains("Collection_1/m_numFound  \"1 of 2\"", book);
-		Assert.Contains("Collection_2/m_numFound  \"1 of 1\"", book);
+		Assert.Contains("Collection_1/m_numFound  \"1 of 4\"", book);
+		Assert.Contains("Collection_2/m_numFound  \"1 of 4\"", book);
 	}
 }
