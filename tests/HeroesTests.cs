@@ -53,22 +53,19 @@ public class HeroesTests : IDisposable
 	}
 
 	[Fact]
-	public void SortByNameAndFilterToRanged()
+	public void SortByNameAndFilterOutMeleeAndFlyers()
 	{
 		OpenHeroes();
 		TestGame.Tap("InventoryWindow", "OpenFilterPopup");
 		TestGame.Tap("InventoryWindow/m_filterPopup/m_sortToggles6");
-		TestGame.Tap("InventoryWindow/m_filterPopup", "NameSelected");
 		TestGame.Tap("InventoryWindow", "ClosePopupLists");
 		Assert.Equal("Archer,Frost Mage,Squire", Cards("InventoryWindow"));
 
 		TestGame.Tap("InventoryWindow", "OpenFilterPopup");
 		TestGame.Tap("InventoryWindow/m_filterPopup/m_filterToggles0");
-		TestGame.Tap("InventoryWindow/m_filterPopup", "TypeMeleePressed");
 		TestGame.Tap("InventoryWindow/m_filterPopup/m_filterToggles2");
-		TestGame.Tap("InventoryWindow/m_filterPopup", "TypeSupportPressed");
 		TestGame.Tap("InventoryWindow", "ClosePopupLists");
-		Assert.Equal("Archer", Cards("InventoryWindow"));
+		Assert.Equal("Archer,Frost Mage", Cards("InventoryWindow"));
 	}
 
 	[Fact]
@@ -137,25 +134,19 @@ public class HeroesTests : IDisposable
 	}
 
 	[Fact]
-	public void CollectionBookCountsWhatTheAccountOwns()
+	public void CollectionBookCountsAndShowsTheLinesTheAccountOwns()
 	{
-		// The town's collection building, built (its flag at level 1) on this device.
-		TestGame.Boot();
-		TestGame.WaitFor("LoginWindow");
-		PlayerPrefs.SetInt("QuestFlag.TutorialStep", 255);
-		PlayerPrefs.SetInt("QuestFlag.Town_Collection", 1);
-		TestGame.Tap("LoginWindow", "GuestClicked");
-		Assert.True(Host.RunUntil(() => BridafenGameBoard.s_gameBoard != null, 30f));
-		Host.Run(2f);
+		TestGame.LogIn();
 		TestGame.Tap("m_campsContainer/Collection");
 		string book = Device.Screen("CollectionWindow");
 		Assert.Contains("Collection_0/m_title  \"Knights of the Vale\"", book);
-		Assert.Contains("Collection_0/m_numFound  \"1 of 3\"", book);
-		Assert.Contains("Collection_1/m_numFound  \"1 of 2\"", book);
+		Assert.Contains("Collection_0/m_numFound  \"1 of 8\"", book);
+		Assert.Contains("Collection_1/m_numFound  \"1 of 4\"", book);
+		Assert.Contains("m_ownedGrid/OwnedSquire/m_firstEvo/m_heroIcon  [Squire_Icon]", book);
 
 		TestGame.Tap("CollectionWindow", "MinionsTabClicked");
 		book = Device.Screen("CollectionWindow");
-		Assert.Contains("Collection_1/m_numFound  \"1 of 2\"", book);
-		Assert.Contains("Collection_2/m_numFound  \"1 of 1\"", book);
+		Assert.Contains("Collection_1/m_numFound  \"1 of 4\"", book);
+		Assert.Contains("Collection_2/m_numFound  \"1 of 4\"", book);
 	}
 }
