@@ -180,6 +180,7 @@ public class PVPWindow : CModalWindow
         BridafenGameBoard.s_gameBoard.m_minionWavesEnabled = true;
         BridafenGameBoard.s_gameBoard.m_creepsEnabled = false;
         BridafenGameBoard.s_gameBoard.m_levelMode = eLevelMode.kMultiplayer;
+        BridafenGameBoard.s_gameBoard.m_creepsStarted = false;
 
         ExitGames.Client.Photon.Hashtable customProps = new ExitGames.Client.Photon.Hashtable();
 
@@ -411,7 +412,7 @@ public class PVPWindow : CModalWindow
             m_timeoutCount = 0;
             m_attempts = 0;
             
-            ExitGames.Client.Photon.Hashtable customProps = PhotonNetwork.otherPlayers[0].customProperties;
+            ExitGames.Client.Photon.Hashtable customProps = PhotonNetwork.playerList[1].customProperties;
             int oppID = -1;
             int deckID1 = -1;
             int deckID2 = -1;

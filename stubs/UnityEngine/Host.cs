@@ -392,8 +392,10 @@ namespace UnityEngine
 		// "Class.m_field/Row/Cell/Name = Types": unnamed children the editor made under the object m_field points at, each
 		// the first child of its parent; "Class.m_field/Row/Cell/Name.field = V" a value the editor set on one of their
 		// components (^Type: the parent carrying that type; for an event list, ^Type.Method: a call of its method).
+		// "Class.m_field.field = V": such a value on a stand-in's component (a button's) of the object m_field points at.
 		static void Children(GameObject go, string prefix)
 		{
+			Values(go.transform, prefix.TrimEnd('/'), typeof(Host).Assembly);
 			foreach (string path in Resources.PrefabPaths(prefix))
 			{
 				Transform t = go.transform;
@@ -408,24 +410,34 @@ namespace UnityEngine
 					t = child;
 				}
 				Resources.AddComponents(t.gameObject, Resources.PrefabTypes(path), path, false);
-				foreach (Component c in t.gameObject.GetComponents<Component>())
+				Values(t, path, null);
+			}
+		}
+
+		// The values the window list sets on the components of t (of one assembly's classes only, when given).
+		static void Values(Transform t, string path, Assembly only)
+		{
+			foreach (Component c in t.gameObject.GetComponents<Component>())
+			{
+				if (only != null && c.GetType().Assembly != only)
 				{
-					foreach (FieldInfo f in c.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public))
+					continue;
+				}
+				foreach (FieldInfo f in c.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public))
+				{
+					string[] v = Resources.PrefabTypes(path + "." + f.Name);
+					string value = v == null ? null : string.Join(",", v).Trim();
+					if (value == null)
 					{
-						string[] v = Resources.PrefabTypes(path + "." + f.Name);
-						string value = v == null ? null : string.Join(",", v).Trim();
-						if (value == null)
-						{
-							continue;
-						}
-						if (f.GetValue(c) is List<EventDelegate> calls)
-						{
-							string[] call = value.Split('.');
-							calls.Add(new EventDelegate(Carrier(t, Resources.FindType(call[0].Substring(1))) as MonoBehaviour, call[1]));
-							continue;
-						}
-						f.SetValue(c, EditorValue(t, value, f.FieldType));
+						continue;
 					}
+					if (f.GetValue(c) is List<EventDelegate> calls)
+					{
+						string[] call = value.Split('.');
+						calls.Add(new EventDelegate(Carrier(t, Resources.FindType(call[0].Substring(1))) as MonoBehaviour, call[1]));
+						continue;
+					}
+					f.SetValue(c, EditorValue(t, value, f.FieldType));
 				}
 			}
 		}

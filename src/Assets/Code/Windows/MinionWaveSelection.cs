@@ -22,7 +22,7 @@ public class MinionWaveSelection : CWindow
 			m_waveNum = value;
 			if (m_waveLabel != null)
 			{
-				m_waveLabel.text = "Wave " + (m_waveNum + 1);
+				m_waveLabel.text = "Wave " + m_waveNum;
 			}
 		}
 	}
