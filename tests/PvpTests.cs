@@ -92,7 +92,7 @@ public class PvpTests : IDisposable
 		me.Send("wait 5");
 		me.Send("tap CommonUI PvPClicked");
 		me.Send("wait 3");
-		me.Send("tap PvPWindow FindGamePressed");
+		me.Send("tap PvPWindow/m_PlayButton");
 		RunBoth(me, other, () => me.Output.Contains(found), 60, found);
 	}
 
@@ -134,6 +134,20 @@ public class PvpTests : IDisposable
 			b.Send("screen RewardsPopup/m_pvp");
 			RunBoth(a, b, () => b.Output.Contains("m_pvp/m_starDiff  \"+1\""), 10, "rank change on the result screen");
 		}
+	}
+
+	// Each rank is four of the rank table's stars, as the result screen counts them: the win that crosses a rank is one star.
+	[Fact]
+	public void AWinAcrossARankShowsOneStar()
+	{
+		TestGame.LogIn();
+		CPlayer player = BridafenGlobalVariables.s_globalVariables.Player;
+		RewardPopup popup = (RewardPopup)CWindowManager.Singleton.CacheWindow("RewardsPopup");
+		player.m_pvpData = new PVPData { m_points = 3 };
+		popup.DisplayPvP(true);
+		player.m_pvpData.m_points = 4;
+		popup.DisplayPvP(false);
+		Assert.Equal(new[] { "+1", "+1", "Rank 4" }, new[] { popup.m_pvp.m_starDiff.text, popup.m_pvp.m_rankDiff.text, popup.m_pvp.m_rank.text });
 	}
 
 	class Recorded : GameMessage
