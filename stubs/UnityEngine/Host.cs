@@ -295,18 +295,6 @@ namespace UnityEngine
 			{
 				types.Insert(0, t);
 			}
-			// A stand-in's component on the object a field points at: the values the editor set on it ("Class.m_field.field = V").
-			if (types.Count == 0)
-			{
-				foreach (FieldInfo f in c.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public))
-				{
-					string[] v = Nested(c, f.Name);
-					if (v != null)
-					{
-						f.SetValue(c, EditorValue(c.transform, string.Join(",", v).Trim(), f.FieldType));
-					}
-				}
-			}
 			foreach (Type t in types)
 			{
 				foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
