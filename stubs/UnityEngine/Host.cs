@@ -404,28 +404,41 @@ namespace UnityEngine
 					{
 						child = new GameObject(part, go.m_prefab).transform;
 						child.SetParent(t, false);
+						t.m_children.Remove(child);
+						t.m_children.Insert(0, child);
 					}
 					t = child;
 				}
 				Resources.AddComponents(t.gameObject, Resources.PrefabTypes(path), path, false);
-				foreach (Component c in t.gameObject.GetComponents<Component>())
+				Values(t, path, false);
+			}
+		}
+
+		// "path.field = V" lines: the values the editor set on the components of the object at path (of the stand-ins'
+		// components only, where the game's own were wired already).
+		static void Values(Transform t, string path, bool standInsOnly)
+		{
+			foreach (Component c in t.gameObject.GetComponents<Component>())
+			{
+				if (standInsOnly && c.GetType().Assembly != typeof(Host).Assembly)
 				{
-					foreach (FieldInfo f in c.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public))
+					continue;
+				}
+				foreach (FieldInfo f in c.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public))
+				{
+					string[] v = Resources.PrefabTypes(path + "." + f.Name);
+					string value = v == null ? null : string.Join(",", v).Trim();
+					if (value == null)
 					{
-						string[] v = Resources.PrefabTypes(path + "." + f.Name);
-						string value = v == null ? null : string.Join(",", v).Trim();
-						if (value == null)
-						{
-							continue;
-						}
-						if (f.GetValue(c) is List<EventDelegate> calls)
-						{
-							string[] call = value.Split('.');
-							calls.Add(new EventDelegate(Carrier(t, Resources.FindType(call[0].Substring(1))) as MonoBehaviour, call[1]));
-							continue;
-						}
-						f.SetValue(c, EditorValue(t, value, f.FieldType));
+						continue;
 					}
+					if (f.GetValue(c) is List<EventDelegate> calls)
+					{
+						string[] call = value.Split('.');
+						calls.Add(new EventDelegate(Carrier(t, Resources.FindType(call[0].Substring(1))) as MonoBehaviour, call[1]));
+						continue;
+					}
+					f.SetValue(c, EditorValue(t, value, f.FieldType));
 				}
 			}
 		}
@@ -526,6 +539,7 @@ namespace UnityEngine
 			}
 			for (Type t = owner.GetType(); t != null && t.Assembly != typeof(Host).Assembly; t = t.BaseType)
 			{
+				Values(go.transform, t.Name + "." + name, true);
 				Children(go, t.Name + "." + name + "/");
 			}
 			go.SetActive(true);
