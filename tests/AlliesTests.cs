@@ -108,7 +108,7 @@ public class AlliesTests : IDisposable
 			Befriend(robin, Accounts.Find(2), DateTime.Now);
 			Befriend(robin, Accounts.Find(3));
 		});
-		TestGame.Tap("Stage1_1/m_button");
+		TestGame.Tap("Stage0_4/m_button");
 		TestGame.Tap("LevelInfoWindow", "EasyClicked");
 		TestGame.WaitFor("SocialWindow/m_slideDisplay/0");
 		SocialInventoryWindow window = SocialInventoryWindow.s_socialInventoryWindow;

@@ -91,8 +91,8 @@ public class FinishTests
 		Assert.Equal(550, BridafenGlobalVariables.s_globalVariables.Player.m_playerDBData.Currency1);
 
 		TestGame.Tap("EndBattleUi", "TownClicked");
-		Assert.True(Host.RunUntil(() => b.m_currentMapSpot != null && b.m_currentMapSpot.m_nodeName == "Stage1_2", 30f), Device.Screen());
-		Assert.Contains("Stage1_2/m_button", Device.Screen("m_deckContainer"));
+		Assert.True(Host.RunUntil(() => b.m_currentMapSpot != null && b.m_currentMapSpot.m_nodeName == "Stage0_5", 30f), Device.Screen());
+		Assert.Contains("Stage0_5/m_button", Device.Screen("m_deckContainer"));
 	}
 
 	[Fact]
@@ -135,8 +135,8 @@ public class FinishTests
 		ContinueToMenu();
 		TestGame.Tap("EndBattleUi", "NextClicked");
 		TestGame.WaitFor("LevelInfoWindow/m_levelName", 30f);
-		Assert.Equal("Stage1_2", b.m_currentMapSpot.m_nodeName);
-		Assert.Equal("Stage1_2", LevelInfoWindow.s_mapSpot.m_nodeName);
+		Assert.Equal("Stage0_5", b.m_currentMapSpot.m_nodeName);
+		Assert.Equal("Stage0_5", LevelInfoWindow.s_mapSpot.m_nodeName);
 	}
 
 	// The first stage's Medium reward is a hero (RewardDesc 'H', HeroLootTable 1: the Cleric): shown on the level's

@@ -56,7 +56,7 @@ public class InboxTests
 	public void WinningALevelFlagsItsAchievementAndClaimingItAddsTheReward()
 	{
 		TestGame.LogIn();
-		RalveZo.MapSpot spot = BridafenGameBoard.s_gameBoard.m_mapSpots[0];
+		RalveZo.MapSpot spot = BridafenGameBoard.s_gameBoard.m_mapSpots[3];
 		int id = 27 + spot.m_provinceNumber;
 		bool highScore;
 		// What the end of a won battle calls (BridafenGameboardUi.LevelComplete).

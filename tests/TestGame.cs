@@ -37,7 +37,7 @@ public static class TestGame
 	// From the world map: the first stage's level info (once it shows `shown`), a difficulty, the first ally offered.
 	public static void StartFirstStage(string difficulty = "EasyClicked", string shown = "52,000")
 	{
-		Tap("Stage1_1/m_button");
+		Tap("Stage0_4/m_button");
 		WaitFor(shown);
 		Tap("LevelInfoWindow", difficulty);
 		WaitFor("SocialWindow/m_slideDisplay/0");

@@ -15,8 +15,8 @@ public class WorldMapTests
 	{
 		TestGame.LogIn();
 		string map = Device.Screen();
-		Assert.Contains("GameBoard/m_deckContainer/Stage1_1", map);
-		Assert.DoesNotContain("Stage1_2", map);
+		Assert.Contains("GameBoard/m_deckContainer/Stage0_4", map);
+		Assert.DoesNotContain("Stage0_5", map);
 
 		TestGame.StartFirstStage();
 		TestGame.WaitFor("LoadingScreen");
@@ -47,15 +47,15 @@ public class WorldMapTests
 	{
 		TestGame.LogIn();
 		BridafenGameBoard gb = BridafenGameBoard.s_gameBoard;
-		WinEasy(gb.m_mapSpots[0]);
-		ReturnAfterFirstEasyWin(gb.m_mapSpots[0]);
-		Assert.DoesNotContain("Stage1_2", Device.Screen());
+		WinEasy(gb.m_mapSpots[3]);
+		ReturnAfterFirstEasyWin(gb.m_mapSpots[3]);
+		Assert.DoesNotContain("Stage0_5", Device.Screen());
 
-		Assert.True(Host.RunUntil(() => gb.m_currentMapSpot.m_nodeName == "Stage1_2", 20f), "still at " + gb.m_currentMapSpot.m_nodeName);
+		Assert.True(Host.RunUntil(() => gb.m_currentMapSpot.m_nodeName == "Stage0_5", 20f), "still at " + gb.m_currentMapSpot.m_nodeName);
 		string map = Device.Screen("m_deckContainer");
-		Assert.Contains("Stage1_1/m_button", map);
-		Assert.Contains("Stage1_2/m_button", map);
-		Assert.DoesNotContain("Stage1_3", map);
+		Assert.Contains("Stage0_4/m_button", map);
+		Assert.Contains("Stage0_5/m_button", map);
+		Assert.DoesNotContain("Stage0_6", map);
 	}
 
 	[Fact]
@@ -64,11 +64,11 @@ public class WorldMapTests
 		TestGame.LogIn();
 		BridafenGameBoard gb = BridafenGameBoard.s_gameBoard;
 		gb.m_mapSpots.ForEach(WinEasy);
-		ReturnAfterFirstEasyWin(gb.m_mapSpots[2]);
+		ReturnAfterFirstEasyWin(gb.m_mapSpots[14]);
 		TestGame.WaitFor("Medium Unlocked!");
 		TestGame.Tap("ModalDialog", "OnButton1");
 
-		TestGame.Tap("Stage1_1/m_button");
+		TestGame.Tap("Stage0_1/m_button");
 		TestGame.WaitFor("LevelInfoWindow");
 		string info = Device.Screen("LevelInfoWindow");
 		Assert.Contains("m_difficulties1/m_button  (button)", info);

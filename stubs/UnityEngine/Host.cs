@@ -510,12 +510,21 @@ namespace UnityEngine
 			{
 				more = Resources.PrefabTypes(t.Name + "." + name);
 			}
-			// "Class.m_field = Type, in m_other": the editor made it a child of the object m_other points at.
+			// "Class.m_field = Type, in m_other": the editor made it a child of the object m_other points at; "in Name": of the
+			// owner's unnamed child Name (its first child).
 			string inField = more == null ? null : Array.Find(more, m => m.Trim().StartsWith("in "));
 			if (inField != null && !prefab)
 			{
-				FieldInfo hf = owner.GetType().GetField(inField.Trim().Substring(3).Trim(), BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-				object holder = hf?.GetValue(owner);
+				string holderName = inField.Trim().Substring(3).Trim();
+				FieldInfo hf = owner.GetType().GetField(holderName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+				object holder = hf != null ? hf.GetValue(owner) : owner.transform.FindChild(holderName);
+				if (holder == null && hf == null)
+				{
+					holder = new GameObject(holderName, owner.m_gameObject.m_prefab);
+					((GameObject)holder).transform.SetParent(owner.transform, false);
+					owner.transform.m_children.Remove(((GameObject)holder).transform);
+					owner.transform.m_children.Insert(0, ((GameObject)holder).transform);
+				}
 				if (holder == null && hf != null && Wireable(hf.FieldType))
 				{
 					// m_other comes later in the class: the editor made it first.
