@@ -91,6 +91,16 @@ public class TutorialTests
 		Assert.True(Host.RunUntil(() => a.CurrentMap == "Map_00_01", 5f));		// started on the server (StartLevel.php)
 		Assert.Equal(1, a.QuestFlags["TutorialStep"]);
 		Assert.Equal(1, a.QuestFlags["WinFlag_00_00_Easy"]);
+
+		// the second battle: its hero placed, the wizard lifts Start Wave above his overlay and a tap on it sends the wave
+		Next();
+		Next();
+		TestGame.Tap("m_debugContainer/RangedSpot");
+		TestGame.Tap("CharacterSelectMenu/Entry0000");
+		TestGame.Tap("CharacterSelectMenu/Entry0000");
+		TestGame.WaitFor("TutorialWindow/Button  (button)");
+		TestGame.Tap("TutorialWindow/Button");
+		TestGame.WaitFor("m_waveCnt  \"1 / 2\"");
 	}
 
 	static int Entry()

@@ -66,7 +66,7 @@ public class WorldMapTests
 		gb.m_mapSpots.ForEach(WinEasy);
 		ReturnAfterFirstEasyWin(gb.m_mapSpots[14]);
 		TestGame.WaitFor("Medium Unlocked!");
-		TestGame.Tap("ModalDialog", "OnButton1");
+		TestGame.Tap("ModalDialog/m_button1");
 
 		TestGame.Tap("Stage0_1/m_button");
 		TestGame.WaitFor("LevelInfoWindow");
