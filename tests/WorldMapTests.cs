@@ -15,8 +15,8 @@ public class WorldMapTests
 	{
 		TestGame.LogIn();
 		string map = Device.Screen();
-		Assert.Contains("GameBoard/m_deckContainer/Stage1_1", map);
-		Assert.DoesNotContain("Stage1_2", map);
+		Assert.Contains("GameBoard/m_deckContainer/Stage0_4", map);
+		Assert.DoesNotContain("Stage0_5", map);
 
 		TestGame.StartFirstStage();
 		TestGame.WaitFor("LoadingScreen");
@@ -48,11 +48,11 @@ public class WorldMapTests
 		TestGame.LogIn();
 		BridafenGameBoard gb = BridafenGameBoard.s_gameBoard;
 		gb.m_mapSpots.ForEach(WinEasy);
-		ReturnAfterFirstEasyWin(gb.m_mapSpots[2]);
+		ReturnAfterFirstEasyWin(gb.m_mapSpots[14]);
 		TestGame.WaitFor("Medium Unlocked!");
-		TestGame.Tap("ModalDialog", "OnButton1");
+		TestGame.Tap("ModalDialog/m_button1");
 
-		TestGame.Tap("Stage1_1/m_button");
+		TestGame.Tap("Stage0_1/m_button");
 		TestGame.WaitFor("LevelInfoWindow");
 		string info = Device.Screen("LevelInfoWindow");
 		Assert.Contains("m_difficulties1/m_button  (button)", info);
