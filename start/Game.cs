@@ -39,6 +39,7 @@ public static class Game
 		SingletonManager.ShutdownAll();   // a previous run's, when booted again in one process
 		SyncedRandom.SetSeeds(0, 0);      // the battle's random numbers as at a fresh start
 		CAssetLoader.Singleton.Restart();
+		LevelInfoWindow.Restart();        // its stage, kept in a static
 		Host.LoadScene = LoadScene;
 		BuildFirstScene();
 	}

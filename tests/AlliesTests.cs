@@ -12,10 +12,11 @@ public class AlliesTests : IDisposable
 		GameServerHost.Stop();
 	}
 
-	// Another phone on the same server: its guest gets the next seeded account.
-	static void LogInOn(string device)
+	// Another phone on the same server, signed in to Facebook as fbUser: its guest gets that user's account.
+	static void LogInOn(string device, string fbUser)
 	{
 		Environment.SetEnvironmentVariable("BRIDAFEN_DEVICE", device);
+		Environment.SetEnvironmentVariable("BRIDAFEN_FB_USER", fbUser);
 		Game.Boot();
 		TestGame.WaitFor("LoginWindow");
 		PlayerPrefs.SetInt("QuestFlag.TutorialStep", 255);
@@ -49,13 +50,13 @@ public class AlliesTests : IDisposable
 		TestGame.Tap("SocialWindow/m_slideDisplay/0Frost Mage", "AcceptClicked");
 		Assert.Contains("m_accept  (button, disabled)", Device.Screen("SocialWindow/m_slideDisplay/0Frost Mage"));
 
-		LogInOn(robin + "-alex");
+		LogInOn(robin + "-alex", "100000000000002");
 		Assert.Equal(2, IMGameFace.m_account.PlayerID);
 		OpenAllies("Invitations");
 		TestGame.Tap("SocialWindow/m_slideDisplay/0Squire", "AcceptClicked");
-		Assert.Contains("\"1 / 20\"", Device.Screen("SocialWindow/m_numFriends"));
+		Assert.Contains("\"1 / 23\"", Device.Screen("SocialWindow/m_numFriends"));
 
-		LogInOn(robin);
+		LogInOn(robin, "100000000000001");
 		Assert.Equal(1, IMGameFace.m_account.PlayerID);
 		OpenAllies("Friends");
 		Assert.Equal(2, BridafenGlobalVariables.s_globalVariables.Player.m_friends[0].m_playerid);
@@ -72,7 +73,7 @@ public class AlliesTests : IDisposable
 	{
 		TestGame.LogIn();
 		seed(Accounts.Find(1));
-		LogInOn(Environment.GetEnvironmentVariable("BRIDAFEN_DEVICE"));
+		LogInOn(Environment.GetEnvironmentVariable("BRIDAFEN_DEVICE"), "100000000000001");
 	}
 
 	[Fact]
@@ -127,8 +128,6 @@ public class AlliesTests : IDisposable
 	[Fact]
 	public void FacebookTabListsFriendsWhoDoNotPlayAndRecordsTheInvite()
 	{
-		Environment.SetEnvironmentVariable("BRIDAFEN_FB_USER", "100000000000001");
-		FB.Login();	// the phone's user signs in to Facebook (after another test's logout)
 		TestGame.LogIn();
 		OpenAllies("FacebookFriends");
 		string list = Device.Screen("SocialWindow/m_fbList/m_gridEx");
@@ -144,10 +143,8 @@ public class AlliesTests : IDisposable
 		TestGame.LogIn();
 		Account robin = Accounts.Find(1);
 		int rewards = robin.Rewards.Count;
-		robin.FbInvites.Add("100000000000002");
-		Environment.SetEnvironmentVariable("BRIDAFEN_FB_USER", "100000000000002");
-		FB.Login();
-		LogInOn(Environment.GetEnvironmentVariable("BRIDAFEN_DEVICE") + "-alex");
+		robin.FbInvites.Add("100000000000003");
+		LogInOn(Environment.GetEnvironmentVariable("BRIDAFEN_DEVICE") + "-jordan", "100000000000003");	// a new player
 		Assert.True(Host.RunUntil(() => BridafenGlobalVariables.s_globalVariables.Player.m_fbInvites.Count == 1, 5f));
 		// as the end-battle menu opens it after the first win of stage 7
 		SocialInventoryWindow window = (SocialInventoryWindow)CWindowManager.Singleton.GetWindow("SocialWindow");

@@ -89,6 +89,7 @@ public class FinishTests
 		Assert.Equal(550, Account().Currency1);
 		Assert.Equal(105, Account().Currency2);
 		Assert.Equal(550, BridafenGlobalVariables.s_globalVariables.Player.m_playerDBData.Currency1);
+		Assert.Equal(17, BridafenGlobalVariables.s_globalVariables.Player.m_playerDBData.m_energy);	// the finish's balance
 
 		TestGame.Tap("EndBattleUi", "TownClicked");
 		Assert.True(Host.RunUntil(() => b.m_currentMapSpot != null && b.m_currentMapSpot.m_nodeName == "Stage1_2", 30f), Device.Screen());
@@ -125,6 +126,7 @@ public class FinishTests
 		Assert.Equal(21, Account().NumEnergy);
 		Assert.Equal(21, Account().Energy);
 		Assert.Equal(55, Account().NumHeroes);
+		Assert.Equal(55, BridafenGlobalVariables.s_globalVariables.Player.m_playerDBData.m_numHeroes);	// the castle's limit
 	}
 
 	[Fact]

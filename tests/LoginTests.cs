@@ -38,8 +38,8 @@ public class LoginTests
 		TestGame.WaitFor("LoginWindow");
 		Assert.Null(BridafenGlobalVariables.s_globalVariables.Player);
 
-		// the restarted game logs this device's guest in again
-		TestGame.Tap("LoginWindow", "GuestClicked");
+		// logged out of Facebook too, the player signs in again with the Facebook button
+		TestGame.Tap("LoginWindow", "FBClicked");
 		Assert.True(Host.RunUntil(() => CWindowManager.Singleton.IsWindowOpen("GameBoard"), 30f), Device.Screen());
 		Assert.Equal(1, IMGameFace.m_account.PlayerID);
 	}

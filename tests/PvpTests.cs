@@ -22,7 +22,7 @@ public class PvpTests : IDisposable
 		readonly Process m_process;
 		readonly StringBuilder m_output = new StringBuilder();
 
-		public Phone(string server)
+		public Phone(string server, string fbUser)
 		{
 			string device = Path.Combine(Path.GetTempPath(), "bridafen-tests", Guid.NewGuid().ToString("N"));
 			Directory.CreateDirectory(device);
@@ -35,6 +35,7 @@ public class PvpTests : IDisposable
 			};
 			info.Environment["BRIDAFEN_SERVER"] = server;
 			info.Environment["BRIDAFEN_DEVICE"] = device;
+			info.Environment["BRIDAFEN_FB_USER"] = fbUser;	// the guest gets that Facebook user's account
 			m_process = Process.Start(info);
 			m_process.OutputDataReceived += (s, e) => { lock (m_output) m_output.AppendLine(e.Data); };
 			m_process.BeginOutputReadLine();
@@ -100,8 +101,8 @@ public class PvpTests : IDisposable
 	public void TwoStartsPlayEachOtherToASurrender()
 	{
 		string server = GameServerHost.Start();
-		using (Phone a = new Phone(server))
-		using (Phone b = new Phone(server))
+		using (Phone a = new Phone(server, "100000000000001"))
+		using (Phone b = new Phone(server, "100000000000002"))
 		{
 			a.Send("wait 2");
 			b.Send("wait 2");

@@ -77,7 +77,7 @@ public class TownTests
 		string vault = Device.Screen("VaultPopup");
 		Assert.Contains("m_currentCubes  \"500 / 2,000\"", vault);
 		Assert.Contains("m_nextUpgrade  \"Level 2\"", vault);
-		Assert.Contains("m_nextMax  \"3,000\"", vault);
+		Assert.Contains("m_nextMax  \"2,500\"", vault);
 	}
 
 	[Fact]

@@ -6,14 +6,16 @@ using Xunit;
 // Job 23: the scripted tutorial of a new account.
 public class TutorialTests
 {
-	// A fresh login on a phone whose guest gets a new account (the seeded ones are other phones'); with flags, one that
-	// already has these quest flags.
+	// A fresh login on a phone whose guest gets a new account; with flags, the guest's account that already has these quest flags.
 	static Account LogInWithFlags(Dictionary<string, int> flags)
 	{
-		TestGame.Boot();
+		TestGame.Boot(null, null);
 		TestGame.WaitFor("LoginWindow");
-		foreach (Account x in Accounts.All) x.MobageId = x.MobageId == "" ? "phone" + x.Id : x.MobageId;
-		if (flags.Count > 0) Accounts.All.Add(new Account { Id = 9, QuestFlags = flags });
+		if (flags.Count > 0)
+		{
+			PlayerPrefs.SetString("MobageGuestId", "guest9");
+			Accounts.All.Add(new Account { Id = 9, MobageId = "guest9", QuestFlags = flags });
+		}
 		TestGame.Tap("LoginWindow", "GuestClicked");
 		Assert.True(Host.RunUntil(() => TutorialWindow.s_tutorialWindow != null && TutorialWindow.s_tutorialWindow.m_rootObject.activeInHierarchy, 30f), Device.Screen());
 		return Accounts.All[Accounts.All.Count - 1];

@@ -22,7 +22,7 @@ public partial class Account
 	// Session state, not seeded.
 	public int m_token;
 	public string m_oauthToken;
-	public DateTime m_login;
+	public DateTime m_login = DateTime.Now;	// a seeded account was last seen when the server started
 }
 
 public static class Accounts
@@ -53,6 +53,10 @@ public static class Accounts
 		if (File.Exists(path))
 		{
 			s_accounts = JsonSerializer.Deserialize<Seed>(File.ReadAllText(path), s_options).Accounts;
+			foreach (Account a in s_accounts)
+			{
+				a.AddLevels(1, StaticData.Int(Finish.LevelRow(a.Xp), "m_level"));
+			}
 		}
 		else
 		{
@@ -99,22 +103,27 @@ public static class Accounts
 		return Session(r, (q, a) => handler(a));
 	}
 
-	// An unknown login takes the first seeded account not yet bound to that kind of login, else a new account.
-	static Account Claim(Func<Account, string> key, Action<Account> bind)
+	// A login not known makes a new account, which starts at the tutorial.
+	static Account Create(Action<Account> bind)
 	{
-		Account a = s_accounts.Find(x => string.IsNullOrEmpty(key(x)));
-		if (a == null)
+		int id = 1;
+		foreach (Account x in s_accounts)
 		{
-			int id = 1;
-			foreach (Account x in s_accounts)
-			{
-				id = Math.Max(id, x.Id + 1);
-			}
-			a = new Account { Id = id, DisplayName = "Player " + id };
-			s_accounts.Add(a);
+			id = Math.Max(id, x.Id + 1);
 		}
+		Account a = new Account { Id = id, DisplayName = "Player " + id };
 		bind(a);
+		s_accounts.Add(a);
 		return a;
+	}
+
+	// A Facebook id goes to the account only while no account has it.
+	static void LinkFacebook(Account a, string fbId)
+	{
+		if (fbId.Length > 0 && FindByFbId(fbId) == null)
+		{
+			a.FbId = fbId;
+		}
 	}
 
 	static object StartSession(Account a)
@@ -131,8 +140,10 @@ public static class Accounts
 			displayName = a.DisplayName,
 			login = a.m_login.ToString(Server.TimeFormat)
 		};
-		// The live event comes with the login as with each check-in (IGameFace reads it there).
-		return Server.Ok(new { account = new object[] { new { player = player } } }, new { @event = Inbox.EventId }, new { eventTime = Inbox.EventEnd.ToString(Server.TimeFormat) });
+		// The live event, announcements and news come with the login as with each check-in (IGameFace reads them there).
+		List<object> answer = new List<object> { new { account = new object[] { new { player = player } } } };
+		answer.AddRange(Inbox.State(a));
+		return Server.Ok(answer.ToArray());
 	}
 
 	static object DebugLogin(Request r)
@@ -142,7 +153,7 @@ public static class Accounts
 		{
 			return Server.Fail(-100);
 		}
-		Account a = FindByDebugId(debugId) ?? Claim(x => x.DebugId, x => x.DebugId = debugId);
+		Account a = FindByDebugId(debugId) ?? Create(x => x.DebugId = debugId);
 		return StartSession(a);
 	}
 
@@ -153,23 +164,25 @@ public static class Accounts
 		{
 			return Server.Fail(-100);
 		}
-		Account a = FindByMobageId(mid) ?? Claim(x => x.MobageId, x => x.MobageId = mid);
+		// A login is matched by its Mobage id, then by its Facebook id (an account without a Mobage user takes this one, whose bank it uses).
+		Account a = FindByMobageId(mid) ?? FindByFbId(r.Field("fbid")) ?? Create(x => x.MobageId = mid);
+		if (a.MobageId.Length == 0)
+		{
+			a.MobageId = mid;
+		}
 		// A new account takes the Mobage nickname; a seeded one keeps the name it has.
 		if (r.Field("displayName").Length > 0 && (a.DisplayName.Length == 0 || a.DisplayName == "Player " + a.Id))
 		{
 			a.DisplayName = r.Field("displayName");
 		}
-		if (r.Field("fbid").Length > 0)
-		{
-			a.FbId = r.Field("fbid");
-		}
+		LinkFacebook(a, r.Field("fbid"));
 		a.m_oauthToken = "rt" + a.Id + "x" + s_random.Next().ToString("x8");
 		return Server.Ok(new { oauth_token = a.m_oauthToken });
 	}
 
 	static object GetAuthorizedCredential(Request r)
 	{
-		Account a = FindByMobageId(r.Field("mid"));
+		Account a = FindByMobageId(r.Field("mid")) ?? FindByFbId(r.Field("fbid"));
 		if (a == null)
 		{
 			return Server.Fail(-103);
@@ -179,10 +192,7 @@ public static class Accounts
 			return Server.Fail(-101);
 		}
 		a.m_oauthToken = null;
-		if (r.Field("fbid").Length > 0)
-		{
-			a.FbId = r.Field("fbid");
-		}
+		LinkFacebook(a, r.Field("fbid"));
 		return StartSession(a);
 	}
 }

@@ -6,8 +6,6 @@ using System.Text.Json;
 public static class Finish
 {
 	const int c_xpPerEnergy = 10;		// a won level gives this much experience for each energy it cost
-	const int c_friendPoints = 10;		// social points for fighting beside an ally's hero
-	const int c_strangerPoints = 5;		// ... beside a suggested player's hero
 	static readonly Random s_random = new Random();
 
 	public static void Register()
@@ -22,7 +20,7 @@ public static class Finish
 	}
 
 	// The XP table's row of the level that xp reaches.
-	static JsonElement LevelRow(int xp)
+	public static JsonElement LevelRow(int xp)
 	{
 		JsonElement[] rows = StaticData.Table("XP");
 		JsonElement reached = rows[0];
@@ -101,10 +99,13 @@ public static class Finish
 		}
 		List<object> rewards = new List<object>();
 		List<object> entries = new List<object> { new { rewards = rewards } };
+		Inbox.RecountEnergy(a);
 		if (r.IntField("status") != 1)
 		{
 			rewards.Add(new { EarnedXP = 0 });
 			rewards.Add(new { XP = a.Xp });
+			rewards.Add(new { eb = a.Energy });
+			rewards.Add(new { Time = a.RechargeTime.ToString(Server.TimeFormat) });
 			return Server.Ok(entries.ToArray());
 		}
 		JsonElement lr = level.Value;
@@ -131,7 +132,6 @@ public static class Finish
 						break;
 					case "E":
 						a.Energy += num;
-						rewards.Add(new { eb = a.Energy });
 						break;
 					default:
 						Loot(a, desc.Value, num, rewards);
@@ -143,39 +143,46 @@ public static class Finish
 		rewards.Add(new { Cubes = cubes });
 		rewards.Add(new { balance = a.Currency1 });
 
-		if (Int(after, "m_level") > Int(before, "m_level"))
+		bool levelUp = Int(after, "m_level") > Int(before, "m_level");
+		if (levelUp)
 		{
-			int heroes = Int(after, "m_numHeroes") - Int(before, "m_numHeroes");
-			int vault = Int(after, "m_numCubes") - Int(before, "m_numCubes");
-			int friends = Int(after, "m_numFriends") - Int(before, "m_numFriends");
-			int energy = Int(after, "m_energy") - Int(before, "m_energy");
-			int social = Int(after, "m_numSocialCubes") - Int(before, "m_numSocialCubes");
-			a.NumHeroes += heroes;
-			a.NumCurrency += vault;
-			a.NumFriends += friends;
-			a.NumSocialCurrency += social;
-			a.NumEnergy += energy;
+			int heroes = a.NumHeroes, vault = a.NumCurrency, friends = a.NumFriends, energy = a.NumEnergy, social = a.NumSocialCurrency;
+			a.AddLevels(Int(before, "m_level"), Int(after, "m_level"));
 			a.Energy = Math.Max(a.Energy, a.NumEnergy);	// a new level fills the energy
 			a.RechargeTime = DateTime.Now;
 			rewards.Add(new
 			{
 				LevelUp = new object[]
 				{
-					new { NewLevel = Int(after, "m_level") }, new { nh = heroes }, new { nc = vault },
-					new { nf = friends }, new { ne = energy }, new { ns = social }
+					new { NewLevel = Int(after, "m_level") }, new { nh = a.NumHeroes - heroes }, new { nc = a.NumCurrency - vault },
+					new { nf = a.NumFriends - friends }, new { ne = a.NumEnergy - energy }, new { ns = a.NumSocialCurrency - social }
 				}
 			});
-			rewards.Add(new { eb = a.Energy });
-			rewards.Add(new { Time = a.RechargeTime.ToString(Server.TimeFormat) });
 		}
+		rewards.Add(new { eb = a.Energy });
+		rewards.Add(new { Time = a.RechargeTime.ToString(Server.TimeFormat) });
 
+		// Fighting beside an ally's hero gives both players the social bonus (GameSettings m_SocialBonus, as the ally
+		// cards show it), beside a suggested player's hero half of it; the ally's owner collects his in the inbox.
 		int friendId = r.IntField("friendID", -2);
 		if (friendId != -2)
 		{
-			int points = Math.Max(0, Math.Min(friendId > 0 ? c_friendPoints : c_strangerPoints, a.NumSocialCurrency - a.Currency2));
+			int bonus = StaticData.Setting("m_SocialBonus");
+			int points = Math.Max(0, Math.Min(friendId > 0 ? bonus : bonus / 2, a.NumSocialCurrency - a.Currency2));
 			a.Currency2 += points;
 			rewards.Add(new { socialCurrency = a.Currency2 });
 			entries.Add(new { social = new object[] { new { earned = points } } });
+			Ally ally = a.Allies.Find(x => x.Id == friendId);
+			Account owner = ally == null ? null : Accounts.Find(ally.PlayerId);
+			if (owner != null)
+			{
+				owner.TempCurrency2 += bonus;
+			}
+		}
+		// A level-up sends the whole player row, where the game takes its new limits from.
+		if (levelUp)
+		{
+			rewards.Add(new { PlayerData = Player.PlayerRow(a) });
 		}
 		return Server.Ok(entries.ToArray());
 	}

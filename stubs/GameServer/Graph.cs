@@ -29,12 +29,22 @@ public static class Graph
 		{
 			return s_png;
 		}
-		if (what == "friends" && a != null)
+		// Friends are both ways: the user's seeded friends and every player who has him among his.
+		if (what == "friends")
 		{
 			List<object> data = new List<object>();
-			foreach (Friend f in a.Friends)
+			List<string> listed = new List<string>();
+			foreach (Friend f in a != null ? a.Friends : new List<Friend>())
 			{
 				data.Add(User(f.Id, f.Name, Accounts.FindByFbId(f.Id) != null, size));
+				listed.Add(f.Id);
+			}
+			foreach (Account x in Accounts.All)
+			{
+				if (x.FbId.Length > 0 && !listed.Contains(x.FbId) && x.Friends.Exists(f => f.Id == id))
+				{
+					data.Add(User(x.FbId, x.DisplayName, true, size));
+				}
 			}
 			return new { data = data };
 		}

@@ -12,7 +12,7 @@ public partial class Account
 
 public static class Inbox
 {
-	const int c_rewardMinutes = 7 * 24 * 60;			// how long an earned reward waits in the inbox
+	public const int c_rewardMinutes = 7 * 24 * 60;			// how long an earned reward waits in the inbox
 	static readonly byte[] s_png = Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mNkYPhfDwAChwGA60e6kgAAAABJRU5ErkJggg==");
 
 	// The live event (id 0: none) and its end; the news and announcements, from Data/Server/inbox.json.
@@ -71,16 +71,27 @@ public static class Inbox
 		time = energy >= max ? now : time.AddSeconds(back * rate);
 	}
 
-	static object Checkin(Account a)
+	// The story energy come back since it was last counted.
+	public static void RecountEnergy(Account a)
 	{
-		int energy = a.Energy, pvpEnergy = a.PvpEnergy;
-		DateTime time = a.RechargeTime, pvpTime = a.PvpRechargeTime;
+		int energy = a.Energy;
+		DateTime time = a.RechargeTime;
 		Recount(ref energy, a.NumEnergy, ref time, StaticData.Setting("m_energyRefilRateInSec"));
-		Recount(ref pvpEnergy, a.NumPVPEnergy, ref pvpTime, StaticData.Setting("m_pvpEnergyRefilRateInSec"));
 		a.Energy = energy;
 		a.RechargeTime = time;
+	}
+
+	// The energy, whether social cubes wait and whether another player changed his allies or invitations.
+	static object Checkin(Account a)
+	{
+		int pvpEnergy = a.PvpEnergy;
+		DateTime pvpTime = a.PvpRechargeTime;
+		RecountEnergy(a);
+		Recount(ref pvpEnergy, a.NumPVPEnergy, ref pvpTime, StaticData.Setting("m_pvpEnergyRefilRateInSec"));
 		a.PvpEnergy = pvpEnergy;
 		a.PvpRechargeTime = pvpTime;
+		int changed = a.SocialChanged ? 1 : 0;
+		a.SocialChanged = false;
 
 		var checkin = new
 		{
@@ -88,7 +99,8 @@ public static class Inbox
 			rechargeTime = a.RechargeTime.ToString(Server.TimeFormat),
 			pvpEnergy = a.PvpEnergy,
 			pvpRechargeTime = a.PvpRechargeTime.ToString(Server.TimeFormat),
-			tempCurrency2 = a.TempCurrency2
+			tempCurrency2 = a.TempCurrency2,
+			socialUpdate = changed
 		};
 		List<object> answer = new List<object> { new { checkin = checkin } };
 		answer.AddRange(State(a));
@@ -173,11 +185,8 @@ public static class Inbox
 				rewards.Add(new { balance = a.Currency1 });
 				break;
 			case "E":
-				int energy = a.Energy;
-				DateTime time = a.RechargeTime;
-				Recount(ref energy, a.NumEnergy, ref time, StaticData.Setting("m_energyRefilRateInSec"));
-				a.Energy = energy + desc.Value.GetProperty("m_num").GetInt32() * m.Num;
-				a.RechargeTime = time;
+				RecountEnergy(a);
+				a.Energy += desc.Value.GetProperty("m_num").GetInt32() * m.Num;
 				rewards.Add(new { eb = a.Energy });
 				rewards.Add(new { Time = a.RechargeTime.ToString(Server.TimeFormat) });
 				break;

@@ -41,6 +41,7 @@ public static class Levels
 		{
 			return Server.Fail(-2000);
 		}
+		Inbox.RecountEnergy(a);
 		if (a.Energy < cost)
 		{
 			return new { data = new object[] { new { status = -20 }, new { Energy = a.Energy }, new { Time = a.RechargeTime.ToString(Server.TimeFormat) } } };
@@ -99,7 +100,7 @@ public static class Levels
 		}
 	}
 
-	// ids players (the friends and the player), lv level reward IDs: every score they hold on those levels, the player's allies' and Facebook friends' too.
+	// ids players (the Facebook friends and the player), lv level reward IDs: every score they hold on those levels.
 	static object GetLevelLB(Request r, Account a)
 	{
 		List<Account> players = new List<Account> { a };
@@ -107,16 +108,6 @@ public static class Levels
 		{
 			int n;
 			Account p = int.TryParse(id, out n) ? Accounts.Find(n) : null;
-			if (p != null && !players.Contains(p)) players.Add(p);
-		}
-		foreach (Ally ally in a.Allies)
-		{
-			Account p = Accounts.Find(ally.PlayerId);
-			if (p != null && !players.Contains(p)) players.Add(p);
-		}
-		foreach (Friend f in a.Friends)
-		{
-			Account p = Accounts.FindByFbId(f.Id);
 			if (p != null && !players.Contains(p)) players.Add(p);
 		}
 		List<object> scores = new List<object>();

@@ -1,6 +1,7 @@
 // Stand-in for the game server's player scripts: the player's record, heroes, minions, decks and friends (GetPlayer.php, GetSocial.php).
 using System;
 using System.Collections.Generic;
+using System.Text.Json;
 
 // A hero or minion the player owns.
 public class Item
@@ -56,14 +57,14 @@ public partial class Account
 	public int PremiumCurrency { get; set; }
 	public int SummoningCurrency { get; set; }
 	public int TempCurrency2 { get; set; }
-	public int NumCurrency { get; set; } = 2000;		// vault size
-	public int NumSocialCurrency { get; set; } = 500;
-	public int NumHeroes { get; set; } = 50;
+	public int NumCurrency { get; set; }				// vault size
+	public int NumSocialCurrency { get; set; }
+	public int NumHeroes { get; set; }
 	public int NumMinions { get; set; } = 50;
-	public int NumFriends { get; set; } = 20;
-	public int NumEnergy { get; set; } = 20;
+	public int NumFriends { get; set; }
+	public int NumEnergy { get; set; }
 	public int NumPVPEnergy { get; set; } = 5;
-	public int Energy { get; set; } = 20;				// counted at RechargeTime
+	public int Energy { get; set; }					// counted at RechargeTime
 	public DateTime RechargeTime { get; set; } = DateTime.Now;
 	public int PvpEnergy { get; set; } = 5;
 	public DateTime PvpRechargeTime { get; set; } = DateTime.Now;
@@ -83,6 +84,31 @@ public partial class Account
 	public List<Ally> Allies { get; set; } = new List<Ally>();
 	public List<Ally> Invitations { get; set; } = new List<Ally>();
 
+	// A new account has the limits of the XP table's first level.
+	public Account()
+	{
+		AddLevels(0, 1);
+		Energy = NumEnergy;
+	}
+
+	// Adds what each level after from up to to brings (the XP table's row of a level holds what reaching it adds, as
+	// CastleWindow reads it); the limits of the first level are its row.
+	public void AddLevels(int from, int to)
+	{
+		foreach (JsonElement row in StaticData.Table("XP"))
+		{
+			int level = StaticData.Int(row, "m_level");
+			if (level > from && level <= to)
+			{
+				NumHeroes += StaticData.Int(row, "m_numHeroes");
+				NumCurrency += StaticData.Int(row, "m_numCubes");
+				NumFriends += StaticData.Int(row, "m_numFriends");
+				NumEnergy += StaticData.Int(row, "m_energy");
+				NumSocialCurrency += StaticData.Int(row, "m_numSocialCubes");
+			}
+		}
+	}
+
 	// A new id for a hero, minion, deck, gotcha or message: ids are the database's, one series for all accounts.
 	public int NewId()
 	{
@@ -101,17 +127,19 @@ public partial class Account
 
 	public Item AddHero(int defId, int level = 0)
 	{
-		Item item = new Item { Id = NewId(), DefId = defId, Level = level, New = true };
+		string collection = Player.SetBit(Collection, defId);
+		Item item = new Item { Id = NewId(), DefId = defId, Level = level, New = collection != Collection };	// new: never owned before
 		Heroes.Add(item);
-		Collection = Player.SetBit(Collection, defId);
+		Collection = collection;
 		return item;
 	}
 
 	public Item AddMinion(int defId, int level = 0)
 	{
-		Item item = new Item { Id = NewId(), DefId = defId, Level = level, New = true };
+		string collection = Player.SetBit(MinionCollection, defId);
+		Item item = new Item { Id = NewId(), DefId = defId, Level = level, New = collection != MinionCollection };
 		Minions.Add(item);
-		MinionCollection = Player.SetBit(MinionCollection, defId);
+		MinionCollection = collection;
 		return item;
 	}
 }

@@ -76,10 +76,20 @@ public static class Server
 		s_prefixes.Clear();
 	}
 
+	// The statuses the BRIDAFEN_SERVER_STATE setting answers every game script with (not the Mobage bank's).
+	static readonly Dictionary<string, int> s_states = new Dictionary<string, int> { { "maintenance", -10 }, { "update", -104 }, { "oldclient", -102 } };
+
 	// Returns the answer (string, byte[] or an object for JSON), or null for "not found".
 	internal static object Answer(Request r)
 	{
 		string name = r.Path.Substring(r.Path.LastIndexOf('/') + 1);
+		int state;
+		if (s_states.TryGetValue((Environment.GetEnvironmentVariable("BRIDAFEN_SERVER_STATE") ?? string.Empty).Trim(), out state)
+			&& name.EndsWith(".php", StringComparison.OrdinalIgnoreCase) && !r.Path.StartsWith("/bank/"))
+		{
+			// an old client is sent to the store's page of the game (RequiredVersion)
+			return new { data = new object[] { new { status = state }, new { RequiredVersion = "https://store.example/bridafen" } } };
+		}
 		Func<Request, object> handler;
 		if (s_names.TryGetValue(name, out handler))
 		{

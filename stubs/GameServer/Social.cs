@@ -191,7 +191,7 @@ public static class Allies
 		}
 		a.Referred = true;
 		string name = r.Field("playerName", a.DisplayName);
-		other.Rewards.Add(new RewardMsg { Id = other.NewId(), Title = "Referral", Description = name + " joined the game.", Length = 7, RewardId = 0, Num = StaticData.Setting("m_referralBonus") });
+		other.Rewards.Add(new RewardMsg { Id = other.NewId(), Title = "Referral", Description = name + " joined the game.", Length = Inbox.c_rewardMinutes, RewardId = 0, Num = StaticData.Setting("m_referralBonus") });
 		return Server.Ok();
 	}
 }

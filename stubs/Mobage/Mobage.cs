@@ -1,4 +1,4 @@
-// Stands in for the Mobage SDK (sign-in and billing): the signed-in user is the BRIDAFEN_MOBAGE_USER setting, or the device's own guest; bank data comes from the game server stand-in; purchases answer cancelled.
+// Stands in for the Mobage SDK (sign-in and billing): the signed-in user is the BRIDAFEN_MOBAGE_USER setting, the device's own guest or the Facebook user's; bank data comes from the game server stand-in; purchases answer cancelled.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -162,15 +162,21 @@ namespace Mobage
 
 		internal static User s_user;
 
-		// LOGIN_TYPE "guest" signs in this device's guest (grade 1, its id kept in PlayerPrefs); others the user of
-		// the setting (grade 2), cancelled when none is set. After a logout, "establish_session" (the start's silent
-		// sign-in) is cancelled until the player signs in again.
+		// LOGIN_TYPE "guest" signs in this device's guest (grade 1, its id kept in PlayerPrefs); "facebook" the Mobage
+		// user of the Facebook user of the setting BRIDAFEN_FB_USER ("fb" and his id); others the user of the setting
+		// BRIDAFEN_MOBAGE_USER (grade 2); cancelled when the setting is empty. After a logout, "establish_session"
+		// (the start's silent sign-in) is cancelled until the player signs in again.
 		public static void executeLoginWithParams(List<string> keys, List<string> values, executeLoginWithParams_onCompleteCallback callback)
 		{
 			int i = keys.IndexOf("LOGIN_TYPE");
 			bool guest = i >= 0 && i < values.Count && values[i] == "guest";
 			bool silent = i >= 0 && i < values.Count && values[i] == "establish_session";
+			string fbUser = (Environment.GetEnvironmentVariable("BRIDAFEN_FB_USER") ?? string.Empty).Trim();
 			string id = guest ? PlayerPrefs.GetString("MobageGuestId") : (Environment.GetEnvironmentVariable("BRIDAFEN_MOBAGE_USER") ?? string.Empty).Trim();
+			if (i >= 0 && i < values.Count && values[i] == "facebook")
+			{
+				id = fbUser.Length > 0 ? "fb" + fbUser : string.Empty;
+			}
 			if (silent && PlayerPrefs.GetInt("MobageLoggedOut") == 1)
 			{
 				id = string.Empty;
