@@ -68,6 +68,18 @@ public class AlliesTests : IDisposable
 		Assert.Empty(Accounts.Find(2).Allies);
 	}
 
+	[Fact]
+	public void AnInvitationFromAnotherPhoneShowsAfterTheCheckIn()
+	{
+		TestGame.LogIn();
+		Accounts.Find(1).Invitations.Add(new Ally { Id = 77, PlayerId = 3 });	// as InviteUser.php does for Casey's phone
+		Accounts.Find(1).SocialChanged = true;
+		BridafenGameFlow.Singleton.Checkin(true);
+		Host.Run(2f);
+		OpenAllies("Invitations");
+		Assert.Contains("m_friendName  \"Casey Rivers\"", Device.Screen("SocialWindow/m_slideDisplay"));
+	}
+
 	// Logs in, then changes the server's accounts and logs in again on the same device.
 	static void LogInWith(Action<Account> seed)
 	{

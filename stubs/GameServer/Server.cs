@@ -88,7 +88,7 @@ public static class Server
 			&& name.EndsWith(".php", StringComparison.OrdinalIgnoreCase) && !r.Path.StartsWith("/bank/"))
 		{
 			// an old client is sent to the store's page of the game (RequiredVersion)
-			return new { data = new object[] { new { status = state }, new { RequiredVersion = "https://store.example/bridafen" } } };
+			return state != -102 ? Fail(state) : new { data = new object[] { new { status = state }, new { RequiredVersion = "https://store.example/bridafen" } } };
 		}
 		Func<Request, object> handler;
 		if (s_names.TryGetValue(name, out handler))

@@ -38,9 +38,21 @@ public class PlayerDatatableManager
 		return CR_Load("GetPlayer.php", callback);
 	}
 
+	// Loaded again (a check-in's socialUpdate), the logged-in player's friends, invitations and requests follow.
 	public IEnumerator LoadSocial(LoadedPlayerCallback callback)
 	{
-		return CR_Load("GetSocial.php", callback);
+		return CR_Load("GetSocial.php", success =>
+		{
+			CPlayer player = BridafenGlobalVariables.s_globalVariables.Player;
+			if (success && player != null)
+			{
+				player.UpdateFriends();
+			}
+			if (callback != null)
+			{
+				callback(success);
+			}
+		});
 	}
 
 	IEnumerator CR_Load(string script, LoadedPlayerCallback callback)
