@@ -2,14 +2,14 @@ using System;
 using UnityEngine;
 using Xunit;
 
-// Job 8: the battle on the first level's map (Data/Projects/Map_01_01.json: two paths, two melee and two ranged spots, two waves).
+// Job 8: the battle on the first level's map (Data/Projects/Map_00_03.json, the tutorial world's fourth stage: two paths, two melee and two ranged spots, two waves).
 public class BattleTests
 {
-	// From the start: guest login, the first stage on Easy beside the suggested ally; the battle board loads Map_01_01.
+	// From the start: guest login, the first stage on Easy beside the suggested ally; the battle board loads Map_00_03.
 	static BridafenGameBoard StartBattle(Action<Account> seed = null)
 	{
 		for (int i = 0; i < 4; i++)
-			CAssetManager.Singleton.UnloadProject("Map_01_01", null);	// a previous test's board, left loaded
+			CAssetManager.Singleton.UnloadProject("Map_00_03", null);	// a previous test's board, left loaded
 		if (seed == null)
 			TestGame.LogIn();
 		else
@@ -24,7 +24,7 @@ public class BattleTests
 		BridafenGameBoard b = BridafenGameBoard.s_gameBoard;
 		TestGame.StartFirstStage();
 		Assert.True(Host.RunUntil(() => CWindowManager.Singleton.IsWindowOpen("BridafenGameBoardUi"), 60f), Device.Screen());
-		Assert.Equal("Map_01_01", BridafenGlobalVariables.s_globalVariables.Player.m_playerDBData.m_currentMap);
+		Assert.Equal("Map_00_03", BridafenGlobalVariables.s_globalVariables.Player.m_playerDBData.m_currentMap);
 		return b;
 	}
 

@@ -82,6 +82,7 @@ public class FinishTests
 		TestGame.WaitFor("m_requestLabel  \"Sent!\"");
 
 		Continue("RewardsPopup/m_numItems  \"50\"");
+		Continue("RewardsPopup/m_itemMsg  \"Summon Cubes\"");		// the stage's first-win reward
 		TestGame.Tap("RewardsPopup", "ContinueClicked");
 		Assert.True(Host.RunUntil(() => CWindowManager.Singleton.IsWindowOpen("EndBattleUi"), 5f), Device.Screen());
 		Assert.Contains("EndBattleUi/m_nextButton", Device.Screen("EndBattleUi"));

@@ -21,7 +21,7 @@ public class WorldMapTests
 		TestGame.StartFirstStage();
 		TestGame.WaitFor("LoadingScreen");
 		Assert.True(Host.RunUntil(() => CWindowManager.Singleton.IsWindowOpen("BridafenGameBoardUi"), 20f), Device.Screen());
-		Assert.Equal("Map_01_01", BridafenGlobalVariables.s_globalVariables.Player.m_playerDBData.m_currentMap);
+		Assert.Equal("Map_00_03", BridafenGlobalVariables.s_globalVariables.Player.m_playerDBData.m_currentMap);
 		Assert.Equal(17, Account().Energy);
 	}
 
