@@ -402,10 +402,7 @@ namespace UnityEngine
 					Transform child = t.FindChild(part);
 					if ((object)child == null)
 					{
-						child = new GameObject(part, go.m_prefab).transform;
-						child.SetParent(t, false);
-						t.m_children.Remove(child);
-						t.m_children.Insert(0, child);
+						child = FirstChild(t, part, go.m_prefab);
 					}
 					t = child;
 				}
@@ -435,7 +432,7 @@ namespace UnityEngine
 					if (f.GetValue(c) is List<EventDelegate> calls)
 					{
 						string[] call = value.Split('.');
-						calls.Add(new EventDelegate(Carrier(t, Resources.FindType(call[0].Substring(1))) as MonoBehaviour, call[1]));
+						calls.Add(new EventDelegate(EditorValue(t, call[0], typeof(MonoBehaviour)) as MonoBehaviour, call[1]));
 						continue;
 					}
 					f.SetValue(c, EditorValue(t, value, f.FieldType));
@@ -453,6 +450,16 @@ namespace UnityEngine
 			}
 			Component carrier = Carrier(t, Resources.FindType(value.Substring(1)));
 			return fieldType == typeof(GameObject) ? (object)carrier?.gameObject : carrier;
+		}
+
+		// An unnamed child the editor made under parent, placed first as the editor's children are.
+		static Transform FirstChild(Transform parent, string name, bool prefab)
+		{
+			Transform child = new GameObject(name, prefab).transform;
+			child.SetParent(parent, false);
+			parent.m_children.Remove(child);
+			parent.m_children.Insert(0, child);
+			return child;
 		}
 
 		static Component Carrier(Transform t, Type type)
@@ -520,10 +527,7 @@ namespace UnityEngine
 				object holder = hf != null ? hf.GetValue(owner) : owner.transform.FindChild(holderName);
 				if (holder == null && hf == null)
 				{
-					holder = new GameObject(holderName, owner.m_gameObject.m_prefab);
-					((GameObject)holder).transform.SetParent(owner.transform, false);
-					owner.transform.m_children.Remove(((GameObject)holder).transform);
-					owner.transform.m_children.Insert(0, ((GameObject)holder).transform);
+					holder = FirstChild(owner.transform, holderName, owner.m_gameObject.m_prefab);
 				}
 				if (holder == null && hf != null && Wireable(hf.FieldType))
 				{
