@@ -91,7 +91,7 @@ public class StoreTests
 		int heroes = Player.m_heroes.Count;
 		TestGame.Tap("CommonUI/m_recruiterButton");
 		TestGame.WaitFor("Basic Recruit");
-		TestGame.Tap("m_gridEx/m_currentItems0", "GachaClicked");
+		TestGame.Tap("RecruiterWindowNew/m_gridEx/Entry0000", "GachaClicked");
 
 		Assert.True(Host.RunUntil(() => CWindowManager.Singleton.CurrentWindow is RewardPopup, 10f), Device.Screen());
 		Assert.Equal(50, a.Currency2);

@@ -222,6 +222,10 @@ public static class Store
 		return Server.Ok(answer.ToArray());
 	}
 
+	// The tutorial's summon (RecruiterWindow.c_tutorialGachaId) calls the barbarian that its next steps camp (hero 5).
+	const string c_tutorialRecruiter = "9999";
+	const int c_tutorialHero = 5;
+
 	// A recruiter of the RecruiterTable: its cost in social, summon or premium cubes buys a hero of its rarities.
 	static object ClaimRecruiter(Account a, string recruiterId)
 	{
@@ -261,7 +265,8 @@ public static class Store
 			a.PremiumCurrency = balance;
 			paid = new { premiumBal = balance };
 		}
-		object hero = Recruit(a, row.Value.GetProperty("m_minRarity").GetInt32(), row.Value.GetProperty("m_maxRarity").GetInt32());
+		object hero = recruiterId == c_tutorialRecruiter ? HeroReward(a.AddHero(c_tutorialHero))
+			: Recruit(a, row.Value.GetProperty("m_minRarity").GetInt32(), row.Value.GetProperty("m_maxRarity").GetInt32());
 		return Server.Ok(new { rewards = new object[] { hero, paid } }, new { collection = a.Collection });
 	}
 
@@ -277,7 +282,11 @@ public static class Store
 				keys.Add(hero.GetProperty("key").GetInt32());
 			}
 		}
-		Item item = a.AddHero(keys[s_random.Next(keys.Count)]);
+		return HeroReward(a.AddHero(keys[s_random.Next(keys.Count)]));
+	}
+
+	static object HeroReward(Item item)
+	{
 		return new { Heroes = new object[] { Player.ItemRow(item) } };
 	}
 }

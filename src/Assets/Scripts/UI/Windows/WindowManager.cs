@@ -113,7 +113,7 @@ public class CWindowManager : MonoBehaviour {
 	public void UnloadWindow(string windowName) {
 		CWindow window = GetWindow(windowName);
 		if(window != null) {
-			m_openWindows.Remove(window);
+			CloseWindow(window);
 			m_windows.Remove(windowName);
 			Destroy(window.gameObject);
 			UpdateBackground();
