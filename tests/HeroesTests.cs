@@ -91,9 +91,9 @@ public class HeroesTests : IDisposable
 		TestGame.Tap("InventoryWindow/m_teamSelection", "TeamNameChanged");
 		TestGame.Tap("InventoryWindow", "ExitInventory");
 		Assert.True(Host.RunUntil(() => ServerHeroDeck().Name == "Vanguard", 5f));
-		Assert.Equal(new[] { 2, 3 }, ServerHeroDeck().List.OrderBy(i => i));
+		Assert.Equal(new[] { 1, 2, 3 }, ServerHeroDeck().List.OrderBy(i => i));	// the world map shown again fills the empty camp
 
-		// A restart on the same device and server: the login's auto-camp fills the empty camp again.
+		// A restart on the same device and server.
 		Game.Boot();
 		TestGame.WaitFor("LoginWindow");
 		TestGame.Tap("LoginWindow", "GuestClicked");

@@ -87,6 +87,8 @@ public class TownTests
 		TestGame.Tap("2Squire", "Clicked");
 		TestGame.Tap("HeroModificationWindow", "CampClicked");
 		Assert.True(Host.RunUntil(() => FindCamp("Camp1").Hero != null, 5f));
+		TestGame.Tap("HeroModificationWindow", "BackClicked");
+		TestGame.Tap("InventoryWindow", "ExitInventory");	// the town shows again
 		Assert.Contains("[Squire_Idle]", Device.Screen("m_deckContainer"));
 
 		// the same player on another phone: the camp comes back from his account

@@ -14,6 +14,9 @@ public class MinionWaveSelection : CWindow
 	private List<CActiveMinionItem> m_selected = new List<CActiveMinionItem>();
 	private List<UIButton> m_entries = new List<UIButton>();
 
+	// Over the running battle, which it leaves shown.
+	public override eWindowType WindowType { get { return eWindowType.kOverlay; } set { } }
+
 	public int WaveNum
 	{
 		get { return m_waveNum; }

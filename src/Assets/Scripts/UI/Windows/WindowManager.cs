@@ -35,6 +35,7 @@ public class CWindowManager : MonoBehaviour {
 
 	private Dictionary<string, CWindow> m_windows = new Dictionary<string, CWindow>();
 	private List<CWindow> m_openWindows = new List<CWindow>();
+	private List<CWindow> m_hiddenWindows = new List<CWindow>();	// open full windows under the full window on top
 	private CWindow m_closingWindow = null;
 	private float m_backTime = 0.0f;
 
@@ -64,14 +65,16 @@ public class CWindowManager : MonoBehaviour {
 		}
 	}
 
-	/** The last opened window that is still open. */
+	/** The last opened window that is still open and shown. */
 	public CWindow CurrentWindow {
 		get {
 			for(int i = m_openWindows.Count - 1; i >= 0; --i) {
 				if(m_openWindows[i] != null && m_openWindows[i].gameObject.activeSelf) {
 					return m_openWindows[i];
 				}
-				m_openWindows.RemoveAt(i);
+				if(!m_hiddenWindows.Contains(m_openWindows[i])) {
+					m_openWindows.RemoveAt(i);
+				}
 			}
 			return null;
 		}
@@ -155,6 +158,14 @@ public class CWindowManager : MonoBehaviour {
 	}
 
 	public void OpenWindow(CWindow window) {
+		// A full window hides the full windows it covers until it closes.
+		if(window.WindowType == eWindowType.kBase) {
+			foreach(CWindow covered in m_openWindows.FindAll(w => w != null && w != window && w.gameObject.activeSelf && w.WindowType == eWindowType.kBase)) {
+				covered.gameObject.SetActive(false);
+				m_hiddenWindows.Add(covered);
+			}
+		}
+		m_hiddenWindows.Remove(window);
 		if(!window.gameObject.activeSelf) {
 			window.gameObject.SetActive(true);
 		}
@@ -165,8 +176,8 @@ public class CWindowManager : MonoBehaviour {
 
 	/** Opens one window in place of another. */
 	public void ReplaceWindow(string openName, string closeName) {
-		CloseWindow(closeName);
 		OpenWindow(openName);
+		CloseWindow(closeName);
 	}
 
 	public void CloseWindow(string windowName) {
@@ -180,6 +191,7 @@ public class CWindowManager : MonoBehaviour {
 		if(window == null || window == m_closingWindow) {
 			return;
 		}
+		bool wasShown = !m_hiddenWindows.Remove(window);
 		bool wasOpen = m_openWindows.Remove(window);
 		if(wasOpen || window.gameObject.activeSelf) {
 			CWindow closing = m_closingWindow;
@@ -187,10 +199,12 @@ public class CWindowManager : MonoBehaviour {
 			window.Close();
 			m_closingWindow = closing;
 		}
-		// A full window gone, the one it covered (under any timed popup) shows what changed meanwhile.
-		CWindow covered = wasOpen && window.WindowType == eWindowType.kBase ? m_openWindows.FindLast(w => w != null && w.gameObject.activeSelf && w.WindowType != eWindowType.KTimed) : null;
+		// A full window gone, the full window it covered shows again and opens on what changed meanwhile.
+		CWindow covered = wasOpen && wasShown && window.WindowType == eWindowType.kBase ? m_openWindows.FindLast(w => m_hiddenWindows.Contains(w)) : null;
 		if(covered != null) {
-			covered.Reset();
+			m_hiddenWindows.Remove(covered);
+			covered.gameObject.SetActive(true);
+			covered.OnOpen();
 		}
 		UpdateBackground();
 	}
@@ -203,6 +217,7 @@ public class CWindowManager : MonoBehaviour {
 	}
 
 	public void CloseAllWindows() {
+		m_hiddenWindows.Clear();
 		List<CWindow> open = new List<CWindow>(m_openWindows);
 		for(int i = open.Count - 1; i >= 0; --i) {
 			CloseWindow(open[i]);
