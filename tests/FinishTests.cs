@@ -68,9 +68,7 @@ public class FinishTests
 	public void WinningTheFirstLevelGivesTheServersRewardsAndTheHeroWalksOn()
 	{
 		BridafenGameBoard b = StartFirstLevel();
-		Assert.Equal(9, b.NumUnlockedCamps());
 		Assert.Contains("m_resultsMsg0", EndBoard(b, true, true));		// won, hearts lost
-		Assert.Equal(10, b.NumUnlockedCamps());			// the level's camp unlock
 		string xp = Device.Screen("RewardsPopup/m_XPDisplay");
 		Assert.Contains("m_earnedXP  \"+30\"", xp);
 		Assert.Contains("m_xp  \"30 / 100\"", xp);

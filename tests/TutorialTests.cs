@@ -7,14 +7,16 @@ using Xunit;
 public class TutorialTests
 {
 	// A fresh login on a phone whose guest gets a new account; with flags, the guest's account that already has these quest flags.
-	static Account LogInWithFlags(Dictionary<string, int> flags)
+	static Account LogInWithFlags(Dictionary<string, int> flags, Action<Account> setUp = null)
 	{
 		TestGame.Boot(null, null);
 		TestGame.WaitFor("LoginWindow");
 		if (flags.Count > 0)
 		{
 			PlayerPrefs.SetString("MobageGuestId", "guest9");
-			Accounts.All.Add(new Account { Id = 9, MobageId = "guest9", QuestFlags = flags });
+			Account seeded = new Account { Id = 9, MobageId = "guest9", QuestFlags = flags };
+			setUp?.Invoke(seeded);
+			Accounts.All.Add(seeded);
 		}
 		TestGame.Tap("LoginWindow", "GuestClicked");
 		Assert.True(Host.RunUntil(() => TutorialWindow.s_tutorialWindow != null && TutorialWindow.s_tutorialWindow.m_rootObject.activeInHierarchy, 30f), Device.Screen());
@@ -118,6 +120,42 @@ public class TutorialTests
 		Assert.Equal("Map_00_01", BridafenGlobalVariables.s_globalVariables.Player.m_playerDBData.m_currentMap);
 		Assert.Equal(35, TutorialManager.Singleton().m_activeEntry.m_id);
 		Assert.True(Host.RunUntil(() => a.QuestFlags.GetValueOrDefault("TutorialStep") == 1, 5f));
+	}
+
+	// The tutorial world's first four stages won, at the tutorial step given.
+	static Dictionary<string, int> AtStep(int step)
+	{
+		return new Dictionary<string, int> { { "TutorialStep", step }, { "WinFlag_00_00_Easy", 1 }, { "WinFlag_00_01_Easy", 1 }, { "WinFlag_00_02_Easy", 1 }, { "WinFlag_00_03_Easy", 1 } };
+	}
+
+	[Fact]
+	public void TheSummoningStepRecruitsTheBarbarianThroughTheTutorialsRecruit()
+	{
+		Account a = LogInWithFlags(AtStep(5), x => x.SummoningCurrency = 10);
+		Assert.Equal(144, Entry());
+		TestGame.Tap("TutorialWindow/m_recruiterButton");
+		Assert.True(Host.RunUntil(() => Entry() == 146, 5f));
+		TestGame.Tap("RecruiterWindowNew/m_gridEx/Entry0001");
+		Assert.True(Host.RunUntil(() => Entry() == 148, 10f), Device.Screen());
+		Assert.Contains(a.Heroes, h => h.DefId == 5);
+		Assert.Equal(9, a.SummoningCurrency);
+	}
+
+	[Fact]
+	public void TheBarracksStepsCampTheBarbarianInTheKnightsPlace()
+	{
+		// the two tutorial heroes camped, the summoned barbarian waiting for a camp
+		Account a = LogInWithFlags(AtStep(10), x => { x.AddHero(5); x.HeroDecks[0].List.AddRange(new[] { 1, 2 }); });
+		Assert.Equal(301, Entry());
+		// each tap on the button the wizard lifts: barracks, the knight, Uncamp, Back, the barbarian, Camp, Back, Back
+		foreach (string tap in new[] { "m_barracksButton", "1Gilla", "m_bottomTween/m_uncampButton", "m_topLeftTween/m_homeButton",
+			"0Barbarian", "m_bottomTween/m_campButton", "m_topLeftTween/m_homeButton", "m_topLeftTween/m_homeButton" })
+		{
+			TestGame.WaitFor("TutorialWindow/" + tap);
+			TestGame.Tap("TutorialWindow/" + tap);
+		}
+		Assert.True(Host.RunUntil(() => a.HeroDecks[0].List.Count == 2 && a.HeroDecks[0].List.Contains(a.Heroes[2].Id), 5f));
+		Assert.DoesNotContain(2, a.HeroDecks[0].List);	// the knight
 	}
 
 	[Fact]
