@@ -119,7 +119,6 @@ public class CWindowManager : MonoBehaviour {
 			CloseWindow(window);
 			m_windows.Remove(windowName);
 			Destroy(window.gameObject);
-			UpdateBackground();
 		}
 	}
 
