@@ -158,6 +158,58 @@ public class TutorialTests
 		Assert.DoesNotContain(2, a.HeroDecks[0].List);	// the knight
 	}
 
+	// The step shown, then the tap on the wizard's message that closes it.
+	static void Close(int entry)
+	{
+		Assert.True(Host.RunUntil(() => Entry() == entry, 90f), Device.Screen());
+		Next();
+	}
+
+	[Fact]
+	public void TheArenaTutorialsWavesGoOutWhenSentAndItsWonMatchEndsIt()
+	{
+		Dictionary<string, int> flags = AtStep(22);
+		flags["EvolutionTutorialDone"] = 1;
+		for (int stage = 4; stage <= 11; stage++)
+		{
+			flags["WinFlag_00_" + stage.ToString("00") + "_Easy"] = 1;
+		}
+		Account a = LogInWithFlags(flags, x => x.HeroDecks[0].List.AddRange(new[] { 1, 2 }));
+		Assert.Equal(1010, Entry());
+		BridafenGlobalVariables.s_globalVariables.m_gameSettings.m_pvpGameLength = 40;	// a short match
+		TestGame.Tap("TutorialWindow/m_pvpButton");
+		Close(1011);
+		Assert.True(Host.RunUntil(() => Entry() == 1020, 5f));
+		TestGame.Tap("TutorialWindow/m_PlayButton");
+		Close(1021);
+		Close(1022);
+		Close(1023);
+		TestGame.Tap("m_debugContainer/MeleeSpot#0");
+		TestGame.Tap("CharacterSelectMenu/Entry0000");
+		TestGame.Tap("CharacterSelectMenu/Entry0000");
+		TestGame.Tap("m_debugContainer/RangedSpot#0");
+		TestGame.Tap("CharacterSelectMenu/Entry0000");
+		TestGame.Tap("CharacterSelectMenu/Entry0000");
+		Assert.True(Host.RunUntil(() => Entry() == 1025, 5f));
+		TestGame.Tap("TutorialWindow/Button");
+		Close(1026);
+		Assert.True(Host.RunUntil(() => Entry() == 1027, 5f));
+		TestGame.Tap("MinionWaveSelection/Minion0");
+		Close(1030);
+		TestGame.Tap("MinionWaveSelection/Minion1");
+		Assert.True(Host.RunUntil(() => Entry() == 1040, 5f));
+		TestGame.Tap("TutorialWindow/Button");
+		Assert.True(BridafenGameBoard.s_gameBoard.m_minionWavesReady);	// Start Wave sends the picked minions at once
+
+		// the minions reach the end of their road or fall, and the next pick opens
+		Close(1041);
+		Close(1042);
+		Assert.True(Host.RunUntil(() => Entry() == 1032, 120f), Device.Screen());
+		TestGame.WaitFor("TutorialWindow/m_continueButton");
+		TestGame.Tap("TutorialWindow/m_continueButton");
+		Assert.True(Host.RunUntil(() => a.QuestFlags.GetValueOrDefault("PvpTutorialDone") == 1, 5f));
+	}
+
 	[Fact]
 	public void SkipTutorialEndsItAndSavesTheUnlocksOnTheAccount()
 	{

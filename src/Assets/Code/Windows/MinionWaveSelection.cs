@@ -23,6 +23,7 @@ public class MinionWaveSelection : CWindow
 		set
 		{
 			m_waveNum = value;
+			BridafenGameBoard.s_gameBoard.m_minionWaveNumber = value;
 			if (m_waveLabel != null)
 			{
 				m_waveLabel.text = "Wave " + m_waveNum;
