@@ -43,7 +43,7 @@ public class FinishTests
 			b.m_players[0].RemoveHealth(b.m_players[0].m_health);
 		TestGame.WaitFor("BridafenGameBoardUi/m_continueButton", 150f);
 		string result = Device.Screen("BridafenGameBoardUi");
-		TestGame.Tap("BridafenGameBoardUi", "GameOverContinueClicked");
+		TestGame.Tap("BridafenGameBoardUi/m_continueButton");
 		TestGame.WaitFor("RewardsPopup/m_XPDisplay");
 		return result;
 	}
@@ -83,14 +83,14 @@ public class FinishTests
 		Continue("RewardsPopup/m_itemMsg  \"Summon Cubes\"");		// the stage's first-win reward
 		TestGame.Tap("RewardsPopup", "ContinueClicked");
 		Assert.True(Host.RunUntil(() => CWindowManager.Singleton.IsWindowOpen("EndBattleUi"), 5f), Device.Screen());
-		Assert.Contains("EndBattleUi/m_nextButton", Device.Screen("EndBattleUi"));
+		Assert.Contains("m_buttonTable/m_nextButton  (button)", Device.Screen("EndBattleUi"));
 		Assert.Equal(30, Account().Xp);
 		Assert.Equal(550, Account().Currency1);
 		Assert.Equal(105, Account().Currency2);
 		Assert.Equal(550, BridafenGlobalVariables.s_globalVariables.Player.m_playerDBData.Currency1);
 		Assert.Equal(17, BridafenGlobalVariables.s_globalVariables.Player.m_playerDBData.m_energy);	// the finish's balance
 
-		TestGame.Tap("EndBattleUi", "TownClicked");
+		TestGame.Tap("EndBattleUi/m_nonTutorialButtons/m_buttonTable/TownButton");
 		Assert.True(Host.RunUntil(() => b.m_currentMapSpot != null && b.m_currentMapSpot.m_nodeName == "Stage0_5", 30f), Device.Screen());
 		Assert.Contains("Stage0_5/m_button", Device.Screen("m_deckContainer"));
 	}
@@ -104,7 +104,7 @@ public class FinishTests
 		Continue("m_socialDisplay/m_socialPoints  \"0\"");
 		TestGame.Tap("RewardsPopup", "ContinueClicked");
 		Assert.True(Host.RunUntil(() => CWindowManager.Singleton.IsWindowOpen("EndBattleUi"), 5f), Device.Screen());
-		Assert.Contains("EndBattleUi/m_mapButton", Device.Screen("EndBattleUi"));
+		Assert.Contains("m_buttonTable/m_mapButton  (button)", Device.Screen("EndBattleUi"));
 		Assert.Equal(0, Account().Xp);
 		Assert.Equal(500, Account().Currency1);
 		Assert.Equal(9, b.NumUnlockedCamps());
@@ -135,7 +135,7 @@ public class FinishTests
 		BridafenGameBoard b = StartFirstLevel();
 		EndBoard(b, true);
 		ContinueToMenu();
-		TestGame.Tap("EndBattleUi", "NextClicked");
+		TestGame.Tap("EndBattleUi/m_nonTutorialButtons/m_buttonTable/m_nextButton");
 		TestGame.WaitFor("LevelInfoWindow/m_levelName", 30f);
 		Assert.Equal("Stage0_5", b.m_currentMapSpot.m_nodeName);
 		Assert.Equal("Stage0_5", LevelInfoWindow.s_mapSpot.m_nodeName);

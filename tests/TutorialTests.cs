@@ -77,11 +77,10 @@ public class TutorialTests
 		TestGame.Tap("CharacterSelectMenu/Entry0000");
 		Assert.True(Host.RunUntil(() => BridafenGameBoard.s_gameBoard.m_activeHeroes.Count == 2, 5f));
 
-		// the two heroes hold the road; the victory step takes only the results' continue button (its own click is the message)
+		// the two heroes hold the road; the victory step takes only the results' continue button
 		Assert.True(Host.RunUntil(() => Entry() == 24, 150f), Device.Screen());
 		TestGame.Tap("m_continueButton");
 		Assert.True(Host.RunUntil(() => Entry() != 24, 2f));
-		TestGame.Tap("BridafenGameBoardUi", "GameOverContinueClicked");
 		for (int i = 0; i < 10 && Entry() != 30; i++)
 		{
 			Host.Run(1f);

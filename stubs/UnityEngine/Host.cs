@@ -519,6 +519,12 @@ namespace UnityEngine
 			}
 			// "Class.m_field = Type, in m_other": the editor made it a child of the object m_other points at; "in Name": of the
 			// owner's unnamed child Name (its first child).
+			// "Class.m_field = Type, inactive": the editor saved it switched off, for the game's code to show.
+			bool inactive = more != null && Array.Exists(more, m => m.Trim() == "inactive");
+			if (inactive)
+			{
+				more = Array.FindAll(more, m => m.Trim() != "inactive");
+			}
 			string inField = more == null ? null : Array.Find(more, m => m.Trim().StartsWith("in "));
 			if (inField != null && !prefab)
 			{
@@ -555,7 +561,7 @@ namespace UnityEngine
 				Children(go, t.Name + "." + name + "/");
 				Values(go.transform, t.Name + "." + name, true);
 			}
-			go.SetActive(true);
+			go.SetActive(!inactive);
 			return result;
 		}
 	}
