@@ -145,7 +145,7 @@ public class AlliesTests : IDisposable
 		string list = Device.Screen("SocialWindow/m_fbList/m_gridEx");
 		Assert.Contains("m_name  \"Jordan E.\"", list);
 		Assert.DoesNotContain("Alex S.", list);
-		TestGame.Tap("SocialWindow/m_fbList/m_gridEx/Jordan E.", "ButtonClicked");
+		TestGame.Tap("SocialWindow/m_fbList/m_gridEx/Jordan E.");
 		Assert.True(Host.RunUntil(() => Accounts.Find(1).FbInvites.Contains("100000000000003"), 5f));
 	}
 
@@ -162,7 +162,7 @@ public class AlliesTests : IDisposable
 		SocialInventoryWindow window = (SocialInventoryWindow)CWindowManager.Singleton.GetWindow("SocialWindow");
 		window.m_socialState = SocialInventoryWindow.SocialWindowState.kReferral;
 		CWindowManager.Singleton.OpenWindow("SocialWindow");
-		TestGame.Tap("SocialWindow/m_fbList/m_gridEx/Robin T.", "ButtonClicked");
+		TestGame.Tap("SocialWindow/m_fbList/m_gridEx/Robin T.");
 		Assert.True(Host.RunUntil(() => robin.Rewards.Count == rewards + 1, 5f));
 		Assert.Equal(50, robin.Rewards[rewards].Num);
 		Assert.Empty(BridafenGlobalVariables.s_globalVariables.Player.m_fbInvites);

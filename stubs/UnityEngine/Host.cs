@@ -561,6 +561,11 @@ namespace UnityEngine
 				Children(go, t.Name + "." + name + "/");
 				Values(go.transform, t.Name + "." + name, true);
 			}
+			// "Class.m_owner.m_field.member = V" (Class on the owner's parent): a value on one prefab's part, as Nested.
+			foreach (Component pc in (object)owner.transform.parent != null ? owner.transform.parent.gameObject.GetComponents<Component>() : new Component[0])
+			{
+				Values(go.transform, pc.GetType().Name + "." + owner.name + "." + name, true);
+			}
 			go.SetActive(!inactive);
 			return result;
 		}
