@@ -381,12 +381,24 @@ namespace UnityEngine
 		// "Class.m_field.m_sub": the line for m_sub of the object that Class's m_field (on the parent) points at.
 		static string[] Nested(Component c, string field)
 		{
-			string[] found = null;
+			foreach (string key in NestedKeys(c, field))
+			{
+				string[] found = Resources.PrefabTypes(key);
+				if (found != null)
+				{
+					return found;
+				}
+			}
+			return null;
+		}
+
+		// "Class.m_owner.m_field" for each class on the owner's parent: the names of one prefab's part.
+		static IEnumerable<string> NestedKeys(Component c, string field)
+		{
 			foreach (Component pc in (object)c.transform.parent != null ? c.transform.parent.gameObject.GetComponents<Component>() : new Component[0])
 			{
-				found = found ?? Resources.PrefabTypes(pc.GetType().Name + "." + c.name + "." + field);
+				yield return pc.GetType().Name + "." + c.name + "." + field;
 			}
-			return found;
 		}
 
 		// "Class.m_field/Row/Cell/Name = Types": unnamed children the editor made under the object m_field points at, each
@@ -517,14 +529,14 @@ namespace UnityEngine
 			{
 				more = Resources.PrefabTypes(t.Name + "." + name);
 			}
-			// "Class.m_field = Type, in m_other": the editor made it a child of the object m_other points at; "in Name": of the
-			// owner's unnamed child Name (its first child).
 			// "Class.m_field = Type, inactive": the editor saved it switched off, for the game's code to show.
 			bool inactive = more != null && Array.Exists(more, m => m.Trim() == "inactive");
 			if (inactive)
 			{
 				more = Array.FindAll(more, m => m.Trim() != "inactive");
 			}
+			// "Class.m_field = Type, in m_other": the editor made it a child of the object m_other points at; "in Name": of the
+			// owner's unnamed child Name (its first child).
 			string inField = more == null ? null : Array.Find(more, m => m.Trim().StartsWith("in "));
 			if (inField != null && !prefab)
 			{
@@ -561,10 +573,10 @@ namespace UnityEngine
 				Children(go, t.Name + "." + name + "/");
 				Values(go.transform, t.Name + "." + name, true);
 			}
-			// "Class.m_owner.m_field.member = V" (Class on the owner's parent): a value on one prefab's part, as Nested.
-			foreach (Component pc in (object)owner.transform.parent != null ? owner.transform.parent.gameObject.GetComponents<Component>() : new Component[0])
+			// "Class.m_owner.m_field.member = V": a value on one prefab's part.
+			foreach (string key in NestedKeys(owner, name))
 			{
-				Values(go.transform, pc.GetType().Name + "." + owner.name + "." + name, true);
+				Values(go.transform, key, true);
 			}
 			go.SetActive(!inactive);
 			return result;
