@@ -22,7 +22,7 @@ public class LoginTests
 		TestGame.WaitFor("LoginWindow");
 		Accounts.Find(1).QuestFlags.Clear();
 		TestGame.Tap("LoginWindow", "GuestClicked");
-		Assert.True(Host.RunUntil(() => BridafenGameBoard.s_gameBoard != null, 30f), Device.Screen());
+		Assert.True(Host.RunUntil(() => CWindowManager.Singleton.IsWindowOpen("GameBoard"), 30f), Device.Screen());
 		Assert.Equal(GamePortion.kInBattle, BridafenGameBoard.s_gameBoard.m_gamePortion);
 		Assert.Equal("Map_00_00", BridafenGlobalVariables.s_globalVariables.Player.m_playerDBData.m_currentMap);
 	}

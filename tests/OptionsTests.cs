@@ -1,3 +1,4 @@
+using System;
 using UnityEngine;
 using Xunit;
 
@@ -27,5 +28,23 @@ public class OptionsTests
 		TestGame.Tap("ModalDialog", "OnButton1");
 		TestGame.WaitFor("LoginWindow");   // the game started again
 		Assert.Equal(2, Host.Log.FindAll(l => l == "Start Static Data Download").Count);
+	}
+
+	[Fact]
+	public void MaintenanceAnswerBeforeTheLoginRestartsTheGame()
+	{
+		Environment.SetEnvironmentVariable("BRIDAFEN_SERVER_STATE", "maintenance");
+		try
+		{
+			TestGame.Boot();
+			TestGame.WaitFor("\"Maintenance\"");
+			Environment.SetEnvironmentVariable("BRIDAFEN_SERVER_STATE", null);   // over when the player taps OK
+			TestGame.Tap("ModalDialog/m_button1");
+			TestGame.WaitFor("LoginWindow");   // the game started again
+		}
+		finally
+		{
+			Environment.SetEnvironmentVariable("BRIDAFEN_SERVER_STATE", null);
+		}
 	}
 }

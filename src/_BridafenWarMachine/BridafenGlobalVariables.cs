@@ -71,6 +71,10 @@ public class BridafenGlobalVariables : GeneralGlobalVariables
 			m_soundBank = gameObject.AddComponent<CAudioManager>();
 		}
 		CUIManager.Create();
+		// The town bar and the board are there from the start, for the game's Restart hides both, before the login too (a
+		// maintenance answer). Saved switched off, the bar wakes when first shown, the board once the player is loaded.
+		CommonUI.s_commonUI = (CommonUI)CWindowManager.Singleton.CacheWindow("CommonUI");
+		BridafenGameBoard.s_gameBoard = (BridafenGameBoard)CWindowManager.Singleton.CacheWindow("GameBoard");
 	}
 
 	void OnDestroy()
@@ -129,11 +133,11 @@ public class BridafenGlobalVariables : GeneralGlobalVariables
 			m_achievementDict[System.Convert.ToInt32(m_achievementList[i].m_achievementTableEntry.ID)] = m_achievementList[i];
 		}
 		m_dataLoaded = true;
-		CWindowManager.Singleton.CacheWindow("CommonUI");
 		CWindowManager.Singleton.CacheWindow("CharacterSelectMenu");
 		CWindowManager.Singleton.CacheWindow("CharacterSellMenu");
 		CWindowManager.Singleton.CacheWindow("ActiveCharacterSelectUI");
-		CWindowManager.Singleton.CacheWindow("GameBoard");
+		// The board, made at the start, wakes now that the player is loaded: its Awake loads the tutorial battle or the town.
+		CWindowManager.Singleton.GetWindow("GameBoard").gameObject.SetActive(true);
 	}
 
 	public void SaveCreepQuestFlags()

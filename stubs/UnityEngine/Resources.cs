@@ -100,7 +100,8 @@ namespace UnityEngine
 			}
 			// A prefab asset: not part of the scene, no messages; Instantiate makes live copies.
 			var go = Host.NewPrefab(path.Substring(path.LastIndexOf('/') + 1));
-			AddComponents(go, typeNames, path, true);
+			AddComponents(go, Array.FindAll(typeNames, n => n.Trim() != "inactive"), path, true);
+			go.SetActive(Array.TrueForAll(typeNames, n => n.Trim() != "inactive"));
 			return go;
 		}
 
