@@ -530,11 +530,7 @@ namespace UnityEngine
 				more = Resources.PrefabTypes(t.Name + "." + name);
 			}
 			// "Class.m_field = Type, inactive": the editor saved it switched off, for the game's code to show.
-			bool inactive = more != null && Array.Exists(more, m => m.Trim() == "inactive");
-			if (inactive)
-			{
-				more = Array.FindAll(more, m => m.Trim() != "inactive");
-			}
+			bool inactive = Resources.SavedInactive(more);
 			// "Class.m_field = Type, in m_other": the editor made it a child of the object m_other points at; "in Name": of the
 			// owner's unnamed child Name (its first child).
 			string inField = more == null ? null : Array.Find(more, m => m.Trim().StartsWith("in "));

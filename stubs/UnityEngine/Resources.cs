@@ -7,6 +7,7 @@ namespace UnityEngine
 {
 	public static class Resources
 	{
+		const string c_inactive = "inactive";	// a word among an object's types: the editor saved it switched off
 		static readonly string[] s_textExtensions = { ".txt", ".json", ".bytes", ".csv" };
 		static readonly Dictionary<string, Object> s_loaded = new Dictionary<string, Object>();
 		static readonly Dictionary<string, Type> s_types = new Dictionary<string, Type>();
@@ -100,9 +101,15 @@ namespace UnityEngine
 			}
 			// A prefab asset: not part of the scene, no messages; Instantiate makes live copies.
 			var go = Host.NewPrefab(path.Substring(path.LastIndexOf('/') + 1));
-			AddComponents(go, Array.FindAll(typeNames, n => n.Trim() != "inactive"), path, true);
-			go.SetActive(Array.TrueForAll(typeNames, n => n.Trim() != "inactive"));
+			AddComponents(go, typeNames, path, true);
+			go.SetActive(!SavedInactive(typeNames));
 			return go;
+		}
+
+		// Whether the object was saved switched off.
+		internal static bool SavedInactive(string[] typeNames)
+		{
+			return typeNames != null && Array.Exists(typeNames, n => n.Trim() == c_inactive);
 		}
 
 		// The components the editor put on an object: a prefab's, or "Class.m_field" for the object a field points at.
@@ -110,6 +117,10 @@ namespace UnityEngine
 		{
 			foreach (string typeName in typeNames)
 			{
+				if (typeName.Trim() == c_inactive)
+				{
+					continue;
+				}
 				Type t = FindType(typeName.Trim());
 				if (t == null)
 				{
