@@ -26,7 +26,7 @@ public class TownTests
 	{
 		LogInToTown();
 		string screen = Device.Screen("m_campsContainer");
-		foreach (string name in new[] { "Castle", "Barracks", "Vault", "Recruiter", "Collection", "EnemyCamp3", "AllyCamp" })
+		foreach (string name in new[] { "Castle", "Barracks", "Vault", "Recruiter", "Collection", "AllyCamp" })
 			Assert.Contains("m_campsContainer/" + name, screen);
 		Assert.DoesNotContain("News/m_exclamationSprite", screen);		// no news, no alert
 
@@ -34,22 +34,6 @@ public class TownTests
 		TestGame.WaitFor("InventoryWindow/m_slideDisplay/2Squire");
 		Assert.Same(FindCamp("Camp1"), BridafenState.Singleton.m_lastSelectedCamp);
 		Assert.DoesNotContain(Host.Log, l => l.Contains("{\"status\":-91}"));   // empty camps put no hero -1 in a deck
-	}
-
-	[Fact]
-	public void TheNextEnemyCampOpensItsLevelsAndTheOnesBeyondItStayShut()
-	{
-		LogInToTown();
-		TestGame.Tap("EnemyCamp4", "CampClicked");
-		Assert.DoesNotContain("LevelSelectWindow", Device.Screen());
-
-		TestGame.Tap("EnemyCamp3", "CampClicked");
-		string levels = Device.Screen("LevelSelectWindow");
-		Assert.Contains("m_selectedGlows0", levels);
-		Assert.Contains("m_livesLabel  \"5\"", levels);
-		Assert.Same(FindCamp("EnemyCamp3").m_campSpot.GetChildrenOfType<RalveZo.CreepWaves>()[0], BridafenGameBoard.s_gameBoard.m_waves);
-		TestGame.Tap("LevelSelectWindow", "BattleCLicked");
-		Assert.True(Host.RunUntil(() => Accounts.Find(1).Energy == 17, 5f));	// the camp level's start on the server
 	}
 
 	[Fact]

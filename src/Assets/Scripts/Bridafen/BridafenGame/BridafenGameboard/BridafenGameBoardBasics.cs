@@ -596,8 +596,7 @@ public partial class BridafenGameBoard : CWindow
                 BridafenGlobalVariables.s_globalVariables.Player.m_heroDecks.Add(deck);
             }
 
-            // the camps on the board; the first one not yet won is the one to attack next
-            Camp activeCamp = null;
+            // the camps on the board
             for (int i = 0; i < m_campSpots.Count; i++)
             {
                 RalveZo.CampSpot cs = m_campSpots[i];
@@ -606,14 +605,6 @@ public partial class BridafenGameBoard : CWindow
                 cs.m_camp.DragPanel = m_boardDragPanel;
                 cs.m_camp.Place(cs, null);
                 cs.m_camp.PostLoadInit();
-                if (activeCamp == null && !cs.m_playerOwned)
-                {
-                    activeCamp = cs.m_camp;
-                }
-            }
-            if (activeCamp != null)
-            {
-                activeCamp.SetActiveCamp(true);
             }
         }
 

@@ -43,8 +43,7 @@ public class LevelSelectWindow : CModalWindow
     public void OpenLevelSelect(Camp camp)
     {
         Init();
-        m_levels = camp.m_campSpot.GetChildrenOfType<RalveZo.CreepWaves>();
-
+        
         _OpenLevelSelect();
 
     }
