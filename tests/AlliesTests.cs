@@ -20,7 +20,7 @@ public class AlliesTests : IDisposable
 		Game.Boot();
 		TestGame.WaitFor("LoginWindow");
 		PlayerPrefs.SetInt("QuestFlag.TutorialStep", 255);
-		TestGame.Tap("LoginWindow", "GuestClicked");
+		TestGame.Tap("LoginWindow/m_panel/GuestButton");
 		Assert.True(Host.RunUntil(() => CWindowManager.Singleton.IsWindowOpen("GameBoard"), 30f), "no board after login");
 		Host.Run(1f);
 	}

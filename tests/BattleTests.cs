@@ -17,7 +17,7 @@ public class BattleTests
 			TestGame.Boot();
 			seed(Accounts.Find(1));
 			TestGame.WaitFor("LoginWindow");
-			TestGame.Tap("LoginWindow", "GuestClicked");
+			TestGame.Tap("LoginWindow/m_panel/GuestButton");
 			Assert.True(Host.RunUntil(() => CWindowManager.Singleton.IsWindowOpen("GameBoard"), 30f));
 			Host.Run(1f);
 		}
@@ -157,7 +157,7 @@ public class BattleTests
 		Assert.Equal(clock, b.GameClock);
 		TestGame.Tap("m_fallthroughCollider");
 
-		TestGame.Tap("BridafenGameBoardUi", "HelpClicked");
+		TestGame.Tap("BridafenGameBoardUi/m_helpButton");
 		TestGame.Tap("m_helpDisplayPrefab(Clone)#0", "Clicked");
 		Assert.Contains("HelpWindow/m_title  \"The Road\"", Device.Screen());
 		TestGame.Tap("m_fallthroughCollider");

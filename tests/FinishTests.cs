@@ -75,7 +75,7 @@ public class FinishTests
 
 		Continue("m_socialDisplay/m_friend/m_friendName  \"Alex Sample\"");
 		Assert.Contains("m_socialPoints  \"5\"", Device.Screen("RewardsPopup/m_socialDisplay"));
-		TestGame.Tap("RewardsPopup", "SendFriendRequest");
+		TestGame.Tap("RewardsPopup/m_socialDisplay/m_friendRequest");
 		Assert.True(Host.RunUntil(() => Accounts.Find(2).Invitations.Exists(i => i.PlayerId == Account().Id), 5f));
 		TestGame.WaitFor("m_requestLabel  \"Sent!\"");
 

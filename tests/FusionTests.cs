@@ -23,7 +23,7 @@ public class FusionTests : IDisposable
 		for (int i = 0; i < squires; i++) Server.AddHero(101);
 		Server.Currency1 = cubes;
 		Server.QuestFlags["EvolutionUnlocked"] = 1;
-		TestGame.Tap("LoginWindow", "GuestClicked");
+		TestGame.Tap("LoginWindow/m_panel/GuestButton");
 		Assert.True(Host.RunUntil(() => CWindowManager.Singleton.IsWindowOpen("GameBoard"), 30f), Device.Screen());
 		Host.Run(1f);
 		TestGame.Tap("CommonUI", "BarracksClicked");

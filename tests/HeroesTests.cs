@@ -96,7 +96,7 @@ public class HeroesTests : IDisposable
 		// A restart on the same device and server.
 		Game.Boot();
 		TestGame.WaitFor("LoginWindow");
-		TestGame.Tap("LoginWindow", "GuestClicked");
+		TestGame.Tap("LoginWindow/m_panel/GuestButton");
 		Assert.True(Host.RunUntil(() => Host.Log.Any(l => l.Contains("Loaded account 1")), 30f));
 		Host.Run(3f);
 		TestGame.Tap("CommonUI", "BarracksClicked");

@@ -21,7 +21,7 @@ public class LoginTests
 		TestGame.Boot();
 		TestGame.WaitFor("LoginWindow");
 		Accounts.Find(1).QuestFlags.Clear();
-		TestGame.Tap("LoginWindow", "GuestClicked");
+		TestGame.Tap("LoginWindow/m_panel/GuestButton");
 		Assert.True(Host.RunUntil(() => CWindowManager.Singleton.IsWindowOpen("GameBoard"), 30f), Device.Screen());
 		Assert.Equal(GamePortion.kInBattle, BridafenGameBoard.s_gameBoard.m_gamePortion);
 		Assert.Equal("Map_00_00", BridafenGlobalVariables.s_globalVariables.Player.m_playerDBData.m_currentMap);
@@ -39,7 +39,7 @@ public class LoginTests
 		Assert.Null(BridafenGlobalVariables.s_globalVariables.Player);
 
 		// logged out of Facebook too, the player signs in again with the Facebook button
-		TestGame.Tap("LoginWindow", "FBClicked");
+		TestGame.Tap("LoginWindow/m_panel/FacebookButton");
 		Assert.True(Host.RunUntil(() => CWindowManager.Singleton.IsWindowOpen("GameBoard"), 30f), Device.Screen());
 		Assert.Equal(1, IMGameFace.m_account.PlayerID);
 	}
@@ -49,7 +49,7 @@ public class LoginTests
 	{
 		TestGame.Boot();
 		TestGame.WaitFor("LoginWindow");
-		TestGame.Tap("LoginWindow", "MobageClicked");
+		TestGame.Tap("LoginWindow/m_panel/MobageButton");
 		Assert.True(Host.RunUntil(() => Host.Log.Contains("Attempt Login  Type = mobage")
 			&& BridafenGameFlow.Singleton.m_loginState == BridafenGameFlow.LoginState.kLoggedOut, 10f));
 		Assert.Contains("LoginWindow", Device.Screen());

@@ -88,7 +88,7 @@ public class PvpTests : IDisposable
 
 	static void FindGame(Phone me, Phone other, string account, string found)
 	{
-		me.Send("tap LoginWindow GuestClicked");
+		me.Send("tap LoginWindow/m_panel/GuestButton");
 		RunBoth(me, other, () => me.Output.Contains(" Loaded account " + account + " "), 60, "login of account " + account);
 		me.Send("wait 5");
 		me.Send("tap CommonUI PvPClicked");

@@ -18,7 +18,7 @@ public class StoreTests
 		a.Energy = energy;
 		a.RechargeTime = DateTime.Now.AddSeconds(-countedSecondsAgo);
 		TestGame.WaitFor("LoginWindow");
-		TestGame.Tap("LoginWindow", "GuestClicked");
+		TestGame.Tap("LoginWindow/m_panel/GuestButton");
 		Assert.True(Host.RunUntil(() => CWindowManager.Singleton.IsWindowOpen("GameBoard") && Player.m_premiumCoins == premium, 30f), "no board after login\n" + Device.Screen());
 		Host.Run(1f);
 		return a;

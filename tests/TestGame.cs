@@ -26,7 +26,7 @@ public static class TestGame
 	{
 		Boot();
 		WaitFor("LoginWindow");
-		Tap("LoginWindow", "GuestClicked");
+		Tap("LoginWindow/m_panel/GuestButton");
 		Assert.True(Host.RunUntil(() => CWindowManager.Singleton.IsWindowOpen("GameBoard"), 30f), "no board after login\n" + Device.Screen());
 		Host.Run(1f);
 	}

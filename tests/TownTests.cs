@@ -97,7 +97,7 @@ public class TownTests
 		Game.Boot();
 		TestGame.WaitFor("LoginWindow");
 		PlayerPrefs.SetString("MobageGuestId", guest);
-		TestGame.Tap("LoginWindow", "GuestClicked");
+		TestGame.Tap("LoginWindow/m_panel/GuestButton");
 		TestGame.WaitFor("m_campsContainer/Camp1");
 		Assert.True(Host.RunUntil(() => FindCamp("Camp1").Hero != null, 5f));
 		Assert.Equal("Squire", FindCamp("Camp1").Hero.m_data.m_name);

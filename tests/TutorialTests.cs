@@ -18,7 +18,7 @@ public class TutorialTests
 			setUp?.Invoke(seeded);
 			Accounts.All.Add(seeded);
 		}
-		TestGame.Tap("LoginWindow", "GuestClicked");
+		TestGame.Tap("LoginWindow/m_panel/GuestButton");
 		Assert.True(Host.RunUntil(() => TutorialWindow.s_tutorialWindow != null && TutorialWindow.s_tutorialWindow.m_rootObject.activeInHierarchy, 30f), Device.Screen());
 		return Accounts.All[Accounts.All.Count - 1];
 	}
@@ -248,7 +248,7 @@ public class TutorialTests
 	{
 		LogInWithFlags(new Dictionary<string, int>());
 		ToTheFirstPointer();
-		TestGame.Tap("BridafenGameBoardUi", "HelpClicked");
+		TestGame.Tap("BridafenGameBoardUi/m_helpButton");
 		TestGame.WaitFor("HelpWindow/m_helpDisplayPrefab(Clone)/m_uiButton");
 		TestGame.Tap("HelpWindow/m_helpDisplayPrefab(Clone)", "Clicked");
 		TestGame.WaitFor("HelpWindow/m_helpTextDisplay");
