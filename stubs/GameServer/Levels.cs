@@ -136,7 +136,7 @@ public static class Levels
 				continue;
 			}
 			Item hero = other.Heroes.Find(h => h.Id == other.SocialHero) ?? other.Heroes[0];
-			suggested.Add(new { hero = new { id = hero.Id, defID = hero.DefId, level = hero.Level, playerid = other.Id, friendID = -1, displayName = other.DisplayName, playerxp = other.Xp } });
+			suggested.Add(new { hero = new { id = hero.Id, defID = hero.DefId, level = hero.Level, playerid = other.Id, friendID = -1, displayName = other.DisplayName, playerxp = other.Xp, login = other.m_login.ToString(Server.TimeFormat) } });
 			if (suggested.Count == 3)
 			{
 				break;
