@@ -111,4 +111,41 @@ public class TownTests
 		Assert.Null(FindCamp("Camp1").Hero);
 		Assert.True(Host.RunUntil(() => Accounts.Find(1).QuestFlags["Town_Camp1Hero"] == 0, 5f));
 	}
+
+	// The same player logs in again on another phone; the town loads.
+	static void LogInAgain()
+	{
+		Environment.SetEnvironmentVariable("BRIDAFEN_DEVICE", Environment.GetEnvironmentVariable("BRIDAFEN_DEVICE") + "-2");
+		Game.Boot();
+		TestGame.WaitFor("LoginWindow");
+		TestGame.Tap("LoginWindow", "GuestClicked");
+		TestGame.WaitFor("m_campsContainer/Camp1");
+	}
+
+	// The deck the server holds after the player's own (the town's camp deck).
+	static string CampDeck()
+	{
+		return Accounts.Find(1).HeroDecks.Count > 1 ? string.Join(",", Accounts.Find(1).HeroDecks[1].List) : "";
+	}
+
+	[Fact]
+	public void AtEachLoadTheCampDeckHoldsExactlyTheCampsHeroes()
+	{
+		LogInToTown();
+		foreach (string[] camp in new[] { new[] { "Camp1", "2Squire" }, new[] { "Camp2", "1Archer" } })
+		{
+			TestGame.Tap(camp[0], "CampClicked");
+			TestGame.Tap(camp[1], "Clicked");
+			TestGame.Tap("HeroModificationWindow", "CampClicked");
+			Assert.True(Host.RunUntil(() => FindCamp(camp[0]).Hero != null, 5f));
+			TestGame.Tap("HeroModificationWindow", "BackClicked");
+			TestGame.Tap("InventoryWindow", "ExitInventory");
+		}
+		LogInAgain();	// the load saves the camps' deck
+		Assert.True(Host.RunUntil(() => CampDeck() == "1,2", 5f), CampDeck());
+
+		TestGame.Tap("Camp2", "RemoveClicked");	// the Archer leaves his camp
+		LogInAgain();
+		Assert.True(Host.RunUntil(() => CampDeck() == "1", 5f), CampDeck());
+	}
 }

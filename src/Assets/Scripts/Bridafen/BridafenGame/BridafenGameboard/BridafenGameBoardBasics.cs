@@ -581,6 +581,7 @@ public partial class BridafenGameBoard : CWindow
         if (m_campSpots != null && m_campSpots.Count > 0)
         {
             CDeck deck = BridafenGlobalVariables.s_globalVariables.Player.m_heroDecks.Count > 1 ? BridafenGlobalVariables.s_globalVariables.Player.m_heroDecks[1] : new CDeck();
+            deck.ClearCamp();
             string defaultDecks = string.Empty;
             for (int i = 0; i < m_campSpots.Count; i++)
             {
