@@ -305,7 +305,7 @@ namespace UnityEngine
 						continue;
 					}
 					// "Class.m_field =" with nothing after it: the editor pointed it at a parent carrying it, else left it empty.
-					string[] named = Nested(c, f.Name) ?? Resources.PrefabTypes(t.Name + "." + f.Name);
+					string[] named = Nested(c, f.Name) ?? Named(c.GetType(), t, f.Name);
 					if (named != null && named.Length == 0)
 					{
 						if (typeof(Component).IsAssignableFrom(ft) && f.GetValue(c) == null)
@@ -376,6 +376,18 @@ namespace UnityEngine
 					}
 				}
 			}
+		}
+
+		// "Class.m_field" for the component's own class, else for each base class down to the one declaring the field:
+		// what the editor set on one window for a field that its base class declares.
+		static string[] Named(Type type, Type declaring, string field)
+		{
+			string[] found = null;
+			for (Type t = type; found == null && t != declaring.BaseType; t = t.BaseType)
+			{
+				found = Resources.PrefabTypes(t.Name + "." + field);
+			}
+			return found;
 		}
 
 		// "Class.m_field.m_sub": the line for m_sub of the object that Class's m_field (on the parent) points at.
