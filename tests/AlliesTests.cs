@@ -98,7 +98,7 @@ public class AlliesTests : IDisposable
 			robin.Invitations.Add(new Ally { Id = 50, PlayerId = 3 });
 		});
 		OpenAllies("Invitations");
-		TestGame.Tap("SocialWindow", "AcceptAllInvitations");
+		TestGame.Tap("m_invitationBar/m_acceptAllButton");
 		Assert.Contains("Your list of allies is full.", Device.Screen("ModalDialog"));
 		TestGame.Tap("ModalDialog", "OnButton1");
 		TestGame.Tap("SocialWindow/m_slideDisplay/0Archer", "AcceptClicked");
@@ -107,7 +107,7 @@ public class AlliesTests : IDisposable
 		Assert.Single(Accounts.Find(1).Allies);
 		Assert.Single(Accounts.Find(1).Invitations);
 
-		TestGame.Tap("SocialWindow", "RejectAllInvitations");
+		TestGame.Tap("m_invitationBar/m_rejectAllButton");
 		TestGame.Tap("ModalDialog", "OnButton2");
 		Assert.True(Host.RunUntil(() => Accounts.Find(1).Invitations.Count == 0, 5f));
 		Assert.Empty(BridafenGlobalVariables.s_globalVariables.Player.Invitations);

@@ -44,7 +44,7 @@ public class HeroesTests : IDisposable
 		Assert.Contains("m_stats1  \"60/\"", details);
 		Assert.Contains("m_level  \"0/5\"", details);
 
-		TestGame.Tap("HeroModificationWindow", "ToggleClicked");
+		TestGame.Tap("HeroModificationWindow/m_toggleButton");
 		Assert.True(Host.RunUntil(() => Accounts.Find(1).SocialHero == 3, 5f));
 
 		Assert.Equal("ok", Device.Execute("drag HeroModificationWindow -200 0"));
@@ -144,7 +144,7 @@ public class HeroesTests : IDisposable
 		Assert.Contains("Collection_1/m_numFound  \"1 of 4\"", book);
 		Assert.Contains("m_ownedGrid/OwnedSquire/m_firstEvo/m_heroIcon  [Squire_Icon]", book);
 
-		TestGame.Tap("CollectionWindow", "MinionsTabClicked");
+		TestGame.Tap("CollectionWindow/m_buttonBGs2");
 		book = Device.Screen("CollectionWindow");
 		Assert.Contains("Collection_1/m_numFound  \"1 of 4\"", book);
 		Assert.Contains("Collection_2/m_numFound  \"1 of 4\"", book);

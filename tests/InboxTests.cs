@@ -31,7 +31,7 @@ public class InboxTests
 	{
 		TestGame.LogIn();
 		TestGame.Tap("m_campsContainer/News");
-		TestGame.Tap("InfoMsgWindow", "NewsClicked");
+		TestGame.Tap("InfoMsgWindow/m_newsButtonBG");
 		TestGame.WaitFor("Double cubes weekend");
 		Assert.True(Host.RunUntil(() => Accounts.Find(IMGameFace.m_account.PlayerID).NewsRead > DateTime.Now.AddMinutes(-1), 5f));
 	}
@@ -47,7 +47,7 @@ public class InboxTests
 		// The event banner comes next, its image from the image server, then "Join event".
 		TestGame.Tap("Announcement", "CloseWindow");
 		Assert.True(Host.RunUntil(() => Device.Screen("Announcement").Contains("Announcement/m_eventPopup"), 5f), Device.Screen("Announcement"));
-		TestGame.Tap("Announcement", "JoinEventClicked");
+		TestGame.Tap("Announcement/m_eventPopup/m_eventButton");
 		TestGame.WaitFor("UIRoot(Clone)/EventWindow", 5f);
 		Assert.Equal("2", PlayerPrefs.GetString("LastAnnID"));
 	}
