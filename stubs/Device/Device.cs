@@ -125,7 +125,7 @@ public static class Device
 	{
 		GameObject go = Find(path);
 		if (go == null) return "no active object at " + path;
-		Vector2 pos = ScreenPoint(go);
+		Vector2 pos = ScreenPoint(go.transform.position);
 		Input.mousePosition = pos;
 		Input.SetMouseButton(0, true);
 		UICamera.Press(go, true);
@@ -148,7 +148,8 @@ public static class Device
 	{
 		UIButton button = go.GetComponent<UIButton>();
 		if (button != null && !button.isEnabled) return what + " is disabled";
-		Vector2 pos = ScreenPoint(go);
+		Vector2 pos = ScreenPoint(go.transform.position);
+		if (!Receives(go, "OnPress") && !Receives(go, "OnClick")) go = Under(pos) ?? go;
 		Input.mousePosition = pos;
 		Input.SetMouseButton(0, true);
 		UICamera.Press(go, true);
@@ -193,10 +194,22 @@ public static class Device
 		return null;
 	}
 
-	static Vector2 ScreenPoint(GameObject go)
+	// A finger on an object that hears no touch goes through to the collider under it at that point (the board's
+	// minion touch under its minions).
+	static GameObject Under(Vector2 pos)
+	{
+		foreach (BoxCollider c in UnityEngine.Object.FindObjectsOfType<BoxCollider>())
+		{
+			Vector2 a = ScreenPoint(c.transform.TransformPoint(c.center - c.size * 0.5f)), b = ScreenPoint(c.transform.TransformPoint(c.center + c.size * 0.5f));
+			if (c.enabled && (pos.x - a.x) * (pos.x - b.x) <= 0 && (pos.y - a.y) * (pos.y - b.y) <= 0) return c.gameObject;
+		}
+		return null;
+	}
+
+	static Vector2 ScreenPoint(Vector3 world)
 	{
 		Camera cam = UICamera.currentCamera;
-		Vector3 p = cam != null ? cam.WorldToScreenPoint(go.transform.position) : go.transform.position;
+		Vector3 p = cam != null ? cam.WorldToScreenPoint(world) : world;
 		return new Vector2(p.x, p.y);
 	}
 

@@ -453,9 +453,14 @@ namespace UnityEngine
 		}
 
 		// A value the editor set on a field: "^Type" the object t or a parent carrying that type (its GameObject for a
-		// GameObject field), else the text as the field's type.
+		// GameObject field), "x, y, z" for a Vector3, else the text as the field's type.
 		static object EditorValue(Transform t, string value, Type fieldType)
 		{
+			if (fieldType == typeof(Vector3))
+			{
+				float[] xyz = Array.ConvertAll(value.Split(','), x => float.Parse(x, System.Globalization.CultureInfo.InvariantCulture));
+				return new Vector3(xyz[0], xyz[1], xyz[2]);
+			}
 			if (!value.StartsWith("^"))
 			{
 				return Convert.ChangeType(value, fieldType, System.Globalization.CultureInfo.InvariantCulture);
