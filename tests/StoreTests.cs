@@ -30,7 +30,7 @@ public class StoreTests
 		TestGame.Tap("m_campsContainer/Store");
 		TestGame.WaitFor("StoreWindow");
 		TestGame.Tap("StoreWindow", tab);
-		TestGame.WaitFor("m_currentItems0/m_title  \"" + firstItem);
+		TestGame.WaitFor("Entry0000/m_title  \"" + firstItem);
 	}
 
 	[Fact]
@@ -38,7 +38,7 @@ public class StoreTests
 	{
 		Account a = LogIn(25, 5);
 		OpenStore("ItemsTabClicked", "Energy Refill");
-		TestGame.Tap("m_gridEx/m_currentItems0");
+		TestGame.Tap("m_gridEx/Entry0000");
 		TestGame.WaitFor("Buy Energy Refill for 10 gold?");
 		TestGame.Tap("ModalDialog", "OnButton2");
 
@@ -55,7 +55,7 @@ public class StoreTests
 	{
 		Account a = LogIn(5, 5);
 		OpenStore("ItemsTabClicked", "Energy Refill");
-		TestGame.Tap("m_gridEx/m_currentItems0");
+		TestGame.Tap("m_gridEx/Entry0000");
 		TestGame.WaitFor("You have 5 gold; this costs 10. Buy more gold?");
 		TestGame.Tap("ModalDialog", "OnButton1");
 		Host.Run(1f);
@@ -78,7 +78,7 @@ public class StoreTests
 	{
 		Account a = LogIn(25, 20);
 		OpenStore("USCTabClicked", "100 Gold Cubes");
-		TestGame.Tap("m_gridEx/m_currentItems0");
+		TestGame.Tap("m_gridEx/Entry0000");
 		TestGame.WaitFor("Your purchase was cancelled.");
 		Assert.Equal(25, a.PremiumCurrency);
 		Assert.Equal(25, Player.m_premiumCoins);
