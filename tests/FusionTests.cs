@@ -84,6 +84,26 @@ public class FusionTests : IDisposable
 		Assert.Contains("m_stats1  \"78/\"", details);
 	}
 
+	// Closing a full window shows the one it covered: the fusion window, opened again from the hero's details (which
+	// brought the barracks forward under them), closes to the details each time, and they close to the barracks.
+	[Fact]
+	public void ClosingTheFusionWindowShowsTheHerosDetailsItCovered()
+	{
+		OpenBarracks(0);
+		TestGame.Tap("1Archer");
+		for (int i = 0; i < 2; i++)
+		{
+			TestGame.Tap("HeroModificationWindow/m_upgradeButton");
+			Host.Run(1f);
+			Assert.Equal("ok", Device.Execute("key escape"));
+			TestGame.WaitFor("HeroModificationWindow/m_name  \"Archer\"");
+			Assert.False(CWindowManager.Singleton.IsWindowOpen("InventoryWindow"));
+		}
+		Host.Run(1f);
+		Assert.Equal("ok", Device.Execute("key escape"));
+		TestGame.WaitFor("InventoryWindow/m_inventoryCount");
+	}
+
 	[Fact]
 	public void EvolvingTwoSquiresGivesAKnight()
 	{

@@ -35,7 +35,7 @@ public class CWindowManager : MonoBehaviour {
 
 	private Dictionary<string, CWindow> m_windows = new Dictionary<string, CWindow>();
 	private List<CWindow> m_openWindows = new List<CWindow>();
-	private List<CWindow> m_hiddenWindows = new List<CWindow>();	// open full windows under the full window on top
+	private Dictionary<CWindow, CWindow> m_coveredWindows = new Dictionary<CWindow, CWindow>();	// open full windows under a full window, with the one that covers each
 	private CWindow m_closingWindow = null;
 	private float m_backTime = 0.0f;
 
@@ -72,7 +72,7 @@ public class CWindowManager : MonoBehaviour {
 				if(m_openWindows[i] != null && m_openWindows[i].gameObject.activeSelf) {
 					return m_openWindows[i];
 				}
-				if(!m_hiddenWindows.Contains(m_openWindows[i])) {
+				if(!m_coveredWindows.ContainsKey(m_openWindows[i])) {
 					m_openWindows.RemoveAt(i);
 				}
 			}
@@ -161,10 +161,10 @@ public class CWindowManager : MonoBehaviour {
 		if(window.WindowType == eWindowType.kBase) {
 			foreach(CWindow covered in m_openWindows.FindAll(w => w != null && w != window && w.gameObject.activeSelf && w.WindowType == eWindowType.kBase)) {
 				covered.gameObject.SetActive(false);
-				m_hiddenWindows.Add(covered);
+				m_coveredWindows[covered] = window;
 			}
 		}
-		m_hiddenWindows.Remove(window);
+		m_coveredWindows.Remove(window);
 		if(!window.gameObject.activeSelf) {
 			window.gameObject.SetActive(true);
 		}
@@ -190,7 +190,9 @@ public class CWindowManager : MonoBehaviour {
 		if(window == null || window == m_closingWindow) {
 			return;
 		}
-		bool wasShown = !m_hiddenWindows.Remove(window);
+		CWindow coveredBy;
+		bool wasShown = !m_coveredWindows.TryGetValue(window, out coveredBy);
+		m_coveredWindows.Remove(window);
 		bool wasOpen = m_openWindows.Remove(window);
 		if(wasOpen || window.gameObject.activeSelf) {
 			CWindow closing = m_closingWindow;
@@ -198,10 +200,14 @@ public class CWindowManager : MonoBehaviour {
 			window.Close();
 			m_closingWindow = closing;
 		}
-		// A full window gone, the full window it covered shows again and opens on what changed meanwhile.
-		CWindow covered = wasOpen && wasShown && window.WindowType == eWindowType.kBase ? m_openWindows.FindLast(w => m_hiddenWindows.Contains(w)) : null;
-		if(covered != null) {
-			m_hiddenWindows.Remove(covered);
+		// A full window gone, the full windows it covered show again and open on what changed meanwhile
+		// (closed while covered itself, they stay under the window that covers it).
+		foreach(CWindow covered in m_openWindows.FindAll(w => w != null && m_coveredWindows.ContainsKey(w) && m_coveredWindows[w] == window)) {
+			if(!wasShown) {
+				m_coveredWindows[covered] = coveredBy;
+				continue;
+			}
+			m_coveredWindows.Remove(covered);
 			covered.gameObject.SetActive(true);
 			covered.OnOpen();
 		}
@@ -216,7 +222,7 @@ public class CWindowManager : MonoBehaviour {
 	}
 
 	public void CloseAllWindows() {
-		m_hiddenWindows.Clear();
+		m_coveredWindows.Clear();
 		List<CWindow> open = new List<CWindow>(m_openWindows);
 		for(int i = open.Count - 1; i >= 0; --i) {
 			CloseWindow(open[i]);
