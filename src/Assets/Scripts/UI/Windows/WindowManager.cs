@@ -157,10 +157,13 @@ public class CWindowManager : MonoBehaviour {
 	}
 
 	public void OpenWindow(CWindow window) {
-		// A full window hides the full windows it covers until it closes.
+		// A full window hides the full windows it covers until it closes; the board's own work (its ticks and
+		// coroutines) goes on under the windows over it.
 		if(window.WindowType == eWindowType.kBase) {
-			foreach(CWindow covered in m_openWindows.FindAll(w => w != null && w != window && w.gameObject.activeSelf && w.WindowType == eWindowType.kBase)) {
-				covered.gameObject.SetActive(false);
+			foreach(CWindow covered in m_openWindows.FindAll(w => w != null && w != window && w.gameObject.activeSelf && !m_coveredWindows.ContainsKey(w) && w.WindowType == eWindowType.kBase)) {
+				if(covered != BridafenGameBoard.s_gameBoard) {
+					covered.gameObject.SetActive(false);
+				}
 				m_coveredWindows[covered] = window;
 			}
 		}
