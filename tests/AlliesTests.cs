@@ -25,10 +25,10 @@ public class AlliesTests : IDisposable
 		Host.Run(1f);
 	}
 
-	static void OpenAllies(string tab)
+	static void OpenAllies(int tab)
 	{
-		TestGame.Tap("CommonUI", "SocialCampClicked");
-		TestGame.Tap("SocialWindow", tab);
+		TestGame.Tap("m_campsContainer/SocialCamp");
+		TestGame.Tap("SocialWindow/m_optionBar/m_buttonBGs" + tab);
 	}
 
 	static void Befriend(Account a, Account b, DateTime? used = null)
@@ -43,25 +43,25 @@ public class AlliesTests : IDisposable
 	{
 		TestGame.LogIn();
 		string robin = Environment.GetEnvironmentVariable("BRIDAFEN_DEVICE");
-		OpenAllies("SearchFriends");
+		OpenAllies(2);
 		Assert.Equal("ok", Device.Execute("type SocialWindow/m_searchInput \"alex\""));
-		TestGame.Tap("SocialWindow", "Search");
+		TestGame.Tap("SocialWindow/m_searchBar/SearchButton");
 		Assert.Contains("m_friendName  \"Alex Sample\"", Device.Screen("SocialWindow/m_slideDisplay"));
-		TestGame.Tap("SocialWindow/m_slideDisplay/0Frost Mage", "AcceptClicked");
+		TestGame.Tap("SocialWindow/m_slideDisplay/0Frost Mage/m_accept");
 		Assert.Contains("m_accept  (button, disabled)", Device.Screen("SocialWindow/m_slideDisplay/0Frost Mage"));
 
 		LogInOn(robin + "-alex", "100000000000002");
 		Assert.Equal(2, IMGameFace.m_account.PlayerID);
-		OpenAllies("Invitations");
-		TestGame.Tap("SocialWindow/m_slideDisplay/0Squire", "AcceptClicked");
+		OpenAllies(1);
+		TestGame.Tap("SocialWindow/m_slideDisplay/0Squire/m_accept");
 		Assert.Contains("\"1 / 23\"", Device.Screen("SocialWindow/m_numFriends"));
 
 		LogInOn(robin, "100000000000001");
 		Assert.Equal(1, IMGameFace.m_account.PlayerID);
-		OpenAllies("Friends");
+		OpenAllies(0);
 		Assert.Equal(2, BridafenGlobalVariables.s_globalVariables.Player.m_friends[0].m_playerid);
 		Assert.Contains("m_friendName  \"Alex Sample\"", Device.Screen("SocialWindow/m_slideDisplay"));	// his name kept over his phone's guest nickname
-		TestGame.Tap("SocialWindow/m_slideDisplay/0Frost Mage", "DeleteClicked");
+		TestGame.Tap("SocialWindow/m_slideDisplay/0Frost Mage/m_delete");
 		TestGame.Tap("ModalDialog", "OnButton2");
 		Assert.True(Host.RunUntil(() => Device.Screen("SocialWindow/m_numFriends").Contains("\"0 / 20\""), 5f));
 		Assert.Empty(Accounts.Find(1).Allies);
@@ -76,7 +76,7 @@ public class AlliesTests : IDisposable
 		Accounts.Find(1).SocialChanged = true;
 		BridafenGameFlow.Singleton.Checkin(true);
 		Host.Run(2f);
-		OpenAllies("Invitations");
+		OpenAllies(1);
 		Assert.Contains("m_friendName  \"Casey Rivers\"", Device.Screen("SocialWindow/m_slideDisplay"));
 	}
 
@@ -97,11 +97,11 @@ public class AlliesTests : IDisposable
 			Befriend(robin, Accounts.Find(2));
 			robin.Invitations.Add(new Ally { Id = 50, PlayerId = 3 });
 		});
-		OpenAllies("Invitations");
+		OpenAllies(1);
 		TestGame.Tap("m_invitationBar/m_acceptAllButton");
 		Assert.Contains("Your list of allies is full.", Device.Screen("ModalDialog"));
 		TestGame.Tap("ModalDialog", "OnButton1");
-		TestGame.Tap("SocialWindow/m_slideDisplay/0Archer", "AcceptClicked");
+		TestGame.Tap("SocialWindow/m_slideDisplay/0Archer/m_accept");
 		Assert.Contains("Your list of allies is full.", Device.Screen("ModalDialog"));
 		TestGame.Tap("ModalDialog", "OnButton1");
 		Assert.Single(Accounts.Find(1).Allies);
@@ -141,7 +141,7 @@ public class AlliesTests : IDisposable
 	public void FacebookTabListsFriendsWhoDoNotPlayAndRecordsTheInvite()
 	{
 		TestGame.LogIn();
-		OpenAllies("FacebookFriends");
+		OpenAllies(3);
 		string list = Device.Screen("SocialWindow/m_fbList/m_gridEx");
 		Assert.Contains("m_name  \"Jordan E.\"", list);
 		Assert.DoesNotContain("Alex S.", list);

@@ -41,7 +41,7 @@ public class BattleTests
 	// answers the run of per-frame sync hashes (the lock-step hash of every hero and creep, which only PvP checks).
 	static ulong ReleaseAndPlayOut(BridafenGameBoard b)
 	{
-		TestGame.Tap("m_earlyReleases0", "ReleaseClicked");
+		TestGame.Tap("m_earlyReleases0/Button");
 		ulong hashes = 0;
 		Assert.True(Host.RunUntil(() =>
 		{
@@ -83,7 +83,7 @@ public class BattleTests
 	{
 		BridafenGameBoard b = StartBattle();
 		Place(b, "m_debugContainer/MeleeSpot", "Entry0000", 1);
-		TestGame.Tap("m_earlyReleases0", "ReleaseClicked");
+		TestGame.Tap("m_earlyReleases0/Button");
 		Assert.True(Host.RunUntil(() => b.m_activeCreeps.Exists(c => c.m_health < c.m_baseHealth), 60f));
 	}
 
@@ -119,11 +119,11 @@ public class BattleTests
 	public void CallingTheNextWaveEarlyPaysItsBonus()
 	{
 		BridafenGameBoard b = StartBattle();
-		TestGame.Tap("m_earlyReleases0", "ReleaseClicked");
+		TestGame.Tap("m_earlyReleases0/Button");
 		Assert.True(Host.RunUntil(() => b.m_waves.m_waveNumber == 1 && b.m_waves.WaitingForNextWave(b.GameClock), 60f));
 		int gold = b.m_players[0].m_gold;
 		int bonus = FixedPoint.RoundToInt(b.m_waves.TimeUntilNextWave(b.GameClock)) + 10;
-		TestGame.Tap("m_earlyReleases0", "ReleaseClicked");
+		TestGame.Tap("m_earlyReleases0/Button");
 		Assert.True(Host.RunUntil(() => b.m_players[0].m_gold > gold, 5f));
 		Assert.InRange(b.m_players[0].m_gold - gold, bonus - 1, bonus);	// the coin flies out before it counts
 		Assert.False(b.m_waves.WaitingForNextWave(b.GameClock));
@@ -139,7 +139,7 @@ public class BattleTests
 		TestGame.Tap("m_debugContainer/MeleeSpot");
 		TestGame.Tap("m_fallthroughCollider");
 		Assert.False(CWindowManager.Singleton.IsWindowOpen("CharacterSellMenu"));
-		TestGame.Tap("m_earlyReleases0", "ReleaseClicked");
+		TestGame.Tap("m_earlyReleases0/Button");
 		TestGame.Tap("m_pauseButton");
 		Assert.True(CWindowManager.Singleton.IsWindowOpen("PauseMenu"));
 		FixedPoint clock = b.GameClock;
@@ -158,7 +158,7 @@ public class BattleTests
 		TestGame.Tap("m_fallthroughCollider");
 
 		TestGame.Tap("BridafenGameBoardUi/m_helpButton");
-		TestGame.Tap("m_helpDisplayPrefab(Clone)#0", "Clicked");
+		TestGame.Tap("m_helpDisplayPrefab(Clone)/m_uiButton#0");
 		Assert.Contains("HelpWindow/m_title  \"The Road\"", Device.Screen());
 		TestGame.Tap("m_fallthroughCollider");
 		TestGame.Tap("m_fallthroughCollider");
@@ -171,7 +171,7 @@ public class BattleTests
 	{
 		BridafenGameBoard b = StartBattle();
 		RalveZo.MapAreaEffect trap = (RalveZo.MapAreaEffect)b.m_mapData.m_activeWaves.m_passiveEvents[0];
-		TestGame.Tap("m_earlyReleases0", "ReleaseClicked");
+		TestGame.Tap("m_earlyReleases0/Button");
 		Assert.True(Host.RunUntil(() => b.m_activeCreeps.Exists(c => c.ContainsStatusEffect(trap.m_statusEffect)), 60f));
 		BridafenCreep slowed = b.m_activeCreeps.Find(c => c.ContainsStatusEffect(trap.m_statusEffect));
 		BridafenCreep other = b.m_activeCreeps.Find(c => c.m_path != trap.m_path);

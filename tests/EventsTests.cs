@@ -15,14 +15,14 @@ public class EventsTests
 	{
 		TestGame.Tap("EventCamp", "CampClicked");
 		TestGame.WaitFor("EventWindow/m_eventPointsLabel  \"0\"");
-		TestGame.Tap("EventWindow", "LevelSelectClicked");
+		TestGame.Tap("EventWindow/m_buttons/LevelsButton");
 		TestGame.WaitFor("EventItem1/m_title  \"Level 1\"");
 	}
 
 	// Play on the first level and the first ally offered.
 	static void PlayFirstEventLevel()
 	{
-		TestGame.Tap("EventItem1", "PlayClicked");
+		TestGame.Tap("EventItem1/m_playButton");
 		TestGame.WaitFor("SocialWindow/m_slideDisplay/0");
 		TestGame.Tap("m_slideDisplay/0Frost Mage", "Clicked");
 	}
@@ -39,7 +39,7 @@ public class EventsTests
 		Assert.Contains("TierEntry0001/m_reward  \"Tier 2\"", main);
 		Assert.Contains("TierEntry0001/m_remainingText  \"38 Remaining\"", main);
 		Assert.Contains("m_nextReward/m_rewardName  \"50 Blue Cubes\"", main);
-		TestGame.Tap("EventWindow", "LevelSelectClicked");
+		TestGame.Tap("EventWindow/m_buttons/LevelsButton");
 		TestGame.WaitFor("EventItem1/m_title  \"Level 1\"");
 		PlayFirstEventLevel();
 		Assert.True(Host.RunUntil(() => CWindowManager.Singleton.IsWindowOpen("BridafenGameBoardUi"), 30f), Device.Screen());
@@ -53,7 +53,7 @@ public class EventsTests
 
 		b.m_waves.m_meleeSpots[0].m_spot.PlaceHero(b.m_heroDeck[0]);
 		b.m_waves.m_rangedSpots[0].m_spot.PlaceHero(b.m_heroDeck[1]);
-		TestGame.Tap("m_earlyReleases0", "ReleaseClicked");
+		TestGame.Tap("m_earlyReleases0/Button");
 		Assert.True(Host.RunUntil(() => Account().EventScores.ContainsKey(1) && Account().EventScores[1].Points > 0, 120f), Device.Screen());
 		Assert.Equal(100, Account().EventScores[1].Points);
 		Assert.Equal(1001, Account().EventScores[1].Level);
@@ -85,7 +85,7 @@ public class EventsTests
 		TestGame.WaitFor("EventWindow/m_eventPointsLabel  \"250\"");
 		Assert.Contains("m_nextReward/m_rewardName  \"100 Blue Cubes\"", Device.Screen("EventWindow"));
 
-		TestGame.Tap("EventWindow", "LevelSelectClicked");
+		TestGame.Tap("EventWindow/m_buttons/LevelsButton");
 		TestGame.WaitFor("m_title  \"Level 2\"");
 		string levels = Device.Screen("m_levelSelect");
 		Assert.Equal(1, levels.Split("m_playButtonText  \"Replay\"").Length - 1);

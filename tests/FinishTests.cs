@@ -28,7 +28,7 @@ public class FinishTests
 		TestGame.Tap("CharacterSelectMenu/Entry0000");
 		b.m_waves.m_rangedSpots[0].m_spot.PlaceHero(b.m_heroDeck[1]);
 		Assert.True(Host.RunUntil(() => b.m_activeHeroes.Count == 2, 5f));
-		TestGame.Tap("m_earlyReleases0", "ReleaseClicked");
+		TestGame.Tap("m_earlyReleases0/Button");
 	}
 
 	// The board's end (played out, or the win the board forces, or no hearts left), then the result's Continue;

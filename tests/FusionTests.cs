@@ -26,17 +26,17 @@ public class FusionTests : IDisposable
 		TestGame.Tap("LoginWindow/m_panel/GuestButton");
 		Assert.True(Host.RunUntil(() => CWindowManager.Singleton.IsWindowOpen("GameBoard"), 30f), Device.Screen());
 		Host.Run(1f);
-		TestGame.Tap("CommonUI", "BarracksClicked");
+		TestGame.Tap("CommonUI/m_barracksButton");
 		TestGame.WaitFor("InventoryWindow/m_inventoryCount  \"" + (3 + squires) + " / 50\"");
 	}
 
 	// From the first Squire's details to the evolution window with the second Squire picked.
 	static void PickTwoSquires()
 	{
-		TestGame.Tap("0Squire", "Select");
-		TestGame.Tap("HeroModificationWindow", "EvolveClicked");
-		TestGame.Tap("EvolutionResultsWindow", "HeroSelect");
-		TestGame.Tap("1Squire", "Select");
+		TestGame.Tap("0Squire");
+		TestGame.Tap("HeroModificationWindow/m_bottomTween/m_evolveButton");
+		TestGame.Tap("EvolutionResultsWindow/m_selectGO");
+		TestGame.Tap("1Squire");
 		TestGame.WaitFor("EvolutionResultsWindow/m_attack2  \"27\"");
 	}
 
@@ -48,7 +48,7 @@ public class FusionTests : IDisposable
 		Assert.Equal("ok", Device.Execute("drag 2Squire 0 -400"));
 		Assert.Contains("m_shredAmount  \"20\"", Device.Screen("InventoryWindow"));
 
-		TestGame.Tap("InventoryWindow", "ShredSelectedPressed");
+		TestGame.Tap("InventoryWindow/m_shredSelectedGroup/ShredButton");
 		Assert.Contains("m_message  \"Shred 2 heroes?\"", Device.Screen("ModalDialog"));
 		TestGame.Tap("ModalDialog", "OnButton2");
 		TestGame.WaitFor("ShredPopup/m_message  \"+20 Blue Cubes\"");
@@ -63,21 +63,21 @@ public class FusionTests : IDisposable
 	public void FusingRaisesTheLevelAndTheShownStatsAndSpendsTheCubes()
 	{
 		OpenBarracks(0);
-		TestGame.Tap("1Archer", "Select");
-		TestGame.Tap("HeroModificationWindow", "FuseClicked");
-		TestGame.Tap("FusionWindow", "AddClicked");
-		TestGame.Tap("FusionWindow", "AddClicked");
+		TestGame.Tap("1Archer");
+		TestGame.Tap("HeroModificationWindow/m_upgradeButton");
+		TestGame.Tap("FusionWindow/m_addButton");
+		TestGame.Tap("FusionWindow/m_addButton");
 		string fusion = Device.Screen("FusionWindow");
 		Assert.Contains("m_totalCost  \"40\"", fusion);
 		Assert.Contains("m_addedAttrVal0  \"+2\"", fusion);
 
-		TestGame.Tap("FusionWindow", "Fuse");
+		TestGame.Tap("FusionWindow/m_confirmButton");
 		Assert.True(Host.RunUntil(() => Server.Heroes.Find(h => h.Id == 2).Level == 2, 5f));
 		Host.Run(1f);
 		Assert.Equal(460, Server.Currency1);
 		Assert.Equal(460, BridafenGlobalVariables.s_globalVariables.Player.GetCurrency(eCurrencyType.kBlueCubes));
 
-		TestGame.Tap("FusionWindow", "CloseWindow");
+		TestGame.Tap("FusionWindow/m_homeButton");
 		string details = Device.Screen("HeroModificationWindow");
 		Assert.Contains("m_level  \"2/5\"", details);
 		Assert.Contains("m_stats0  \"18/\"", details);
@@ -111,10 +111,10 @@ public class FusionTests : IDisposable
 		Assert.DoesNotContain(BridafenGlobalVariables.s_globalVariables.Player.m_heroes, h => h.m_defID == 102);
 
 		TestGame.Tap("ModalDialog", "OnButton1");
-		TestGame.Tap("CommonUI", "BarracksClicked");
-		TestGame.Tap("0Squire", "Select");
-		TestGame.Tap("HeroModificationWindow", "EvolveClicked");
-		TestGame.Tap("EvolutionResultsWindow", "HeroSelect");
+		TestGame.Tap("CommonUI/m_barracksButton");
+		TestGame.Tap("0Squire");
+		TestGame.Tap("HeroModificationWindow/m_bottomTween/m_evolveButton");
+		TestGame.Tap("EvolutionResultsWindow/m_selectGO");
 		Assert.Contains("m_title  \"Select Heroes\"", Device.Screen("ModalDialog"));
 	}
 
@@ -122,13 +122,13 @@ public class FusionTests : IDisposable
 	public void FusingBeyondTheAccountsCubesIsRefused()
 	{
 		OpenBarracks(0, 30);
-		TestGame.Tap("1Archer", "Select");
-		TestGame.Tap("HeroModificationWindow", "FuseClicked");
-		TestGame.Tap("FusionWindow", "AddClicked");
+		TestGame.Tap("1Archer");
+		TestGame.Tap("HeroModificationWindow/m_upgradeButton");
+		TestGame.Tap("FusionWindow/m_addButton");
 		Assert.Contains("m_addButton  (button, disabled)", Device.Screen("FusionWindow"));
 
 		Server.Currency1 = 10;
-		TestGame.Tap("FusionWindow", "Fuse");
+		TestGame.Tap("FusionWindow/m_confirmButton");
 		Assert.True(Host.RunUntil(() => Host.Log.Any(l => l.Contains("\"status\":-90")), 5f));
 		Assert.Equal(0, Server.Heroes.Find(h => h.Id == 2).Level);
 		Assert.Equal(0, BridafenGlobalVariables.s_globalVariables.Player.m_heroes.Find(h => h.m_id == 2).m_level);
@@ -143,7 +143,7 @@ public class FusionTests : IDisposable
 		CHeroItem marked = BridafenGlobalVariables.s_globalVariables.Player.m_heroes.Single(h => InventoryWindow.s_inventoryWindow.IsChecked(h));
 		Server.Heroes.RemoveAll(h => h.Id == marked.m_id);
 
-		TestGame.Tap("InventoryWindow", "ShredSelectedPressed");
+		TestGame.Tap("InventoryWindow/m_shredSelectedGroup/ShredButton");
 		TestGame.Tap("ModalDialog", "OnButton2");
 		TestGame.WaitFor("ModalDialog/m_title  \"These heroes could not be shredded.\"");
 		Assert.Equal(500, Server.Currency1);

@@ -15,7 +15,7 @@ public class HeroesTests : IDisposable
 	static void OpenHeroes()
 	{
 		TestGame.LogIn();
-		TestGame.Tap("CommonUI", "BarracksClicked");
+		TestGame.Tap("CommonUI/m_barracksButton");
 		TestGame.WaitFor("InventoryWindow/m_inventoryCount  \"3 / 50\"");
 	}
 
@@ -37,7 +37,7 @@ public class HeroesTests : IDisposable
 		OpenHeroes();
 		Assert.Equal("Frost Mage,Archer,Squire", Cards("InventoryWindow"));
 
-		TestGame.Tap("0Frost Mage", "Select");
+		TestGame.Tap("0Frost Mage");
 		string details = Device.Screen("HeroModificationWindow");
 		Assert.Contains("m_name  \"Frost Mage\"", details);
 		Assert.Contains("m_stats0  \"22/\"", details);
@@ -56,15 +56,15 @@ public class HeroesTests : IDisposable
 	public void SortByNameAndFilterOutMeleeAndFlyers()
 	{
 		OpenHeroes();
-		TestGame.Tap("InventoryWindow", "OpenFilterPopup");
+		TestGame.Tap("InventoryWindow/m_sortButtons/FilterButton");
 		TestGame.Tap("InventoryWindow/m_filterPopup/m_sortToggles6");
-		TestGame.Tap("InventoryWindow", "ClosePopupLists");
+		TestGame.Tap("InventoryWindow/m_filterPopup/CloseButton");
 		Assert.Equal("Archer,Frost Mage,Squire", Cards("InventoryWindow"));
 
-		TestGame.Tap("InventoryWindow", "OpenFilterPopup");
+		TestGame.Tap("InventoryWindow/m_sortButtons/FilterButton");
 		TestGame.Tap("InventoryWindow/m_filterPopup/m_filterToggles0");
 		TestGame.Tap("InventoryWindow/m_filterPopup/m_filterToggles2");
-		TestGame.Tap("InventoryWindow", "ClosePopupLists");
+		TestGame.Tap("InventoryWindow/m_filterPopup/CloseButton");
 		Assert.Equal("Archer,Frost Mage", Cards("InventoryWindow"));
 	}
 
@@ -72,11 +72,11 @@ public class HeroesTests : IDisposable
 	public void MinionInventoryAndDetails()
 	{
 		OpenHeroes();
-		TestGame.Tap("InventoryWindow", "OpenMinionInventory");
+		TestGame.Tap("InventoryWindow/m_topLeftTween/m_buttons0");
 		TestGame.WaitFor("MinionInventoryWindow/m_inventoryCount  \"2 / 50\"");
 		Assert.Equal("Skeleton Archer,Goblin Runt", Cards("MinionInventoryWindow"));
 
-		TestGame.Tap("1Goblin Runt", "Select");
+		TestGame.Tap("1Goblin Runt");
 		string details = Device.Screen("MinionModificationWindow");
 		Assert.Contains("m_name  \"Goblin Runt\"", details);
 		Assert.Contains("m_stats1  \"40/\"", details);		// its health
@@ -86,10 +86,10 @@ public class HeroesTests : IDisposable
 	public void DeckChangeIsSavedAndKeptAfterARestart()
 	{
 		OpenHeroes();
-		TestGame.Tap("m_teamSelection/02Squire", "RemoveClicked");
+		TestGame.Tap("m_teamSelection/02Squire/m_notEmpty/RemoveButton");
 		Assert.Equal("ok", Device.Execute("type m_teamSelection/m_teamName \"Vanguard\""));
 		TestGame.Tap("InventoryWindow/m_teamSelection", "TeamNameChanged");
-		TestGame.Tap("InventoryWindow", "ExitInventory");
+		TestGame.Tap("InventoryWindow/m_topLeftTween/m_homeButton");
 		Assert.True(Host.RunUntil(() => ServerHeroDeck().Name == "Vanguard", 5f));
 		Assert.Equal(new[] { 1, 2, 3 }, ServerHeroDeck().List.OrderBy(i => i));	// the world map shown again fills the empty camp
 
@@ -99,7 +99,7 @@ public class HeroesTests : IDisposable
 		TestGame.Tap("LoginWindow/m_panel/GuestButton");
 		Assert.True(Host.RunUntil(() => Host.Log.Any(l => l.Contains("Loaded account 1")), 30f));
 		Host.Run(3f);
-		TestGame.Tap("CommonUI", "BarracksClicked");
+		TestGame.Tap("CommonUI/m_barracksButton");
 		Assert.Contains("m_teamItem/m_name  \"Vanguard\"", Device.Screen("InventoryWindow/m_teamSelection"));
 		Assert.Equal(new[] { 1, 2, 3 }, ServerHeroDeck().List.OrderBy(i => i));
 	}
@@ -109,14 +109,14 @@ public class HeroesTests : IDisposable
 	{
 		OpenHeroes();
 		CDeck deck = BridafenGlobalVariables.s_globalVariables.Player.m_heroDecks[0];
-		TestGame.Tap("m_teamSelection/02Squire", "RemoveClicked");
-		TestGame.Tap("m_teamSelection/99Empty", "EmptyClicked");
-		TestGame.Tap("1Archer", "Select");
+		TestGame.Tap("m_teamSelection/02Squire/m_notEmpty/RemoveButton");
+		TestGame.Tap("m_teamSelection/99Empty/m_empty");
+		TestGame.Tap("1Archer");
 		Assert.Equal(new[] { 2, 3 }, deck.m_deckIDs);
 		Assert.False(CWindowManager.Singleton.IsWindowOpen("HeroModificationWindow"));
 
-		TestGame.Tap("m_teamSelection/99Empty", "EmptyClicked");
-		TestGame.Tap("2Squire", "Select");
+		TestGame.Tap("m_teamSelection/99Empty/m_empty");
+		TestGame.Tap("2Squire");
 		Assert.Equal(new[] { 2, 3, 1 }, deck.m_deckIDs);
 		Assert.Contains("m_teamSelection/02Squire/m_name  \"Squire\"", Device.Screen("InventoryWindow"));
 	}

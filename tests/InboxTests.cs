@@ -45,7 +45,7 @@ public class InboxTests
 		TestGame.WaitFor("Welcome, Commander!", 5f);
 
 		// The event banner comes next, its image from the image server, then "Join event".
-		TestGame.Tap("Announcement", "CloseWindow");
+		TestGame.Tap("m_fallthroughCollider");
 		Assert.True(Host.RunUntil(() => Device.Screen("Announcement").Contains("Announcement/m_eventPopup"), 5f), Device.Screen("Announcement"));
 		TestGame.Tap("Announcement/m_eventPopup/m_eventButton");
 		TestGame.WaitFor("UIRoot(Clone)/EventWindow", 5f);
@@ -67,14 +67,14 @@ public class InboxTests
 		Assert.True(Player.GetAchievement(id));
 		Assert.Equal(Vector3.zero, AchievementPopup.s_achievementPopup.m_slide.GetComponent<TweenPosition>().to);
 		Assert.True(Host.RunUntil(() => Player.m_rewardMsgItems.Exists(m => m.m_title == title), 5f));
-		TestGame.Tap("AchievementPopup", "ButtonClicked");
+		TestGame.Tap("AchievementPopup/m_slide");
 
 		CRewardMsgItem reward = Player.m_rewardMsgItems.Find(m => m.m_title == title);
 		int cubes = Player.m_playerDBData.m_currency1;
 		TestGame.Tap("m_campsContainer/News");
 		InfoMsgItem item = Array.Find(InfoMsgWindow.s_infoMsgWindow.GetComponentsInChildren<InfoMsgItem>(), i => i.RewardItem == reward);
 		Assert.Contains(item.name + "/m_title  \"" + title + "\"", Device.Screen("InfoMsgWindow"));
-		TestGame.Tap("m_gridEx/" + item.name, "ClaimReward");
+		TestGame.Tap("m_gridEx/" + item.name + "/m_button");
 		Assert.True(Host.RunUntil(() => CWindowManager.Singleton.CurrentWindow is RewardPopup, 5f));
 		Assert.Equal(cubes + 50, Player.m_playerDBData.m_currency1);
 		Assert.Equal(cubes + 50, Accounts.Find(IMGameFace.m_account.PlayerID).Currency1);
@@ -101,7 +101,7 @@ public class InboxTests
 
 		TestGame.Tap("m_campsContainer/News");
 		InfoMsgItem item = Array.Find(InfoMsgWindow.s_infoMsgWindow.GetComponentsInChildren<InfoMsgItem>(), i => i.RewardItem == reward);
-		TestGame.Tap("m_gridEx/" + item.name, "ClaimReward");
+		TestGame.Tap("m_gridEx/" + item.name + "/m_button");
 		Assert.True(Host.RunUntil(() => CWindowManager.Singleton.CurrentWindow is RewardPopup, 5f));
 		Assert.Contains("RewardsPopup/m_numItems  \"3\"", Device.Screen("RewardsPopup"));
 		Gotcha pack = Assert.Single(a.Gotchas);
@@ -123,7 +123,7 @@ public class InboxTests
 		TestGame.Tap("m_campsContainer/News");
 		InfoMsgItem item = Array.Find(InfoMsgWindow.s_infoMsgWindow.GetComponentsInChildren<InfoMsgItem>(), i => i.RewardItem == InfoMsgWindow.s_infoMsgWindow.m_socialAward);
 		Assert.Contains(item.name + "/m_awardCount  \"20\"", Device.Screen("InfoMsgWindow"));
-		TestGame.Tap("m_gridEx/" + item.name, "ClaimReward");
+		TestGame.Tap("m_gridEx/" + item.name + "/m_button");
 		Assert.True(Host.RunUntil(() => CWindowManager.Singleton.CurrentWindow is RewardPopup, 5f));
 		Assert.Contains("RewardsPopup/m_numItems  \"20\"", Device.Screen("RewardsPopup"));
 		Assert.Equal(120, a.Currency2);

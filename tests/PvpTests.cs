@@ -91,7 +91,7 @@ public class PvpTests : IDisposable
 		me.Send("tap LoginWindow/m_panel/GuestButton");
 		RunBoth(me, other, () => me.Output.Contains(" Loaded account " + account + " "), 60, "login of account " + account);
 		me.Send("wait 5");
-		me.Send("tap CommonUI PvPClicked");
+		me.Send("tap CommonUI/m_pvpButton");
 		me.Send("wait 3");
 		me.Send("tap PvPWindow/m_PlayButton");
 		RunBoth(me, other, () => me.Output.Contains(found), 60, found);

@@ -29,7 +29,7 @@ public class StoreTests
 	{
 		TestGame.Tap("m_campsContainer/Store");
 		TestGame.WaitFor("StoreWindow");
-		TestGame.Tap("StoreWindow", tab);
+		if (tab != null) TestGame.Tap("StoreWindow/" + tab);
 		TestGame.WaitFor("m_currentItems0/m_title  \"" + firstItem);
 	}
 
@@ -37,7 +37,7 @@ public class StoreTests
 	public void BuyingEnergyWithPremiumCurrencyRefillsItAndSpendsTheBalance()
 	{
 		Account a = LogIn(25, 5);
-		OpenStore("ItemsTabClicked", "Energy Refill");
+		OpenStore("m_itemsButton", "Energy Refill");
 		TestGame.Tap("m_gridEx/m_currentItems0");
 		TestGame.WaitFor("Buy Energy Refill for 10 gold?");
 		TestGame.Tap("ModalDialog", "OnButton2");
@@ -54,7 +54,7 @@ public class StoreTests
 	public void AnItemCostingMoreThanTheBalanceOffersGoldAndSpendsNothing()
 	{
 		Account a = LogIn(5, 5);
-		OpenStore("ItemsTabClicked", "Energy Refill");
+		OpenStore("m_itemsButton", "Energy Refill");
 		TestGame.Tap("m_gridEx/m_currentItems0");
 		TestGame.WaitFor("You have 5 gold; this costs 10. Buy more gold?");
 		TestGame.Tap("ModalDialog", "OnButton1");
@@ -77,7 +77,7 @@ public class StoreTests
 	public void BuyingPremiumCurrencyForMoneyIsCancelledByTheBilling()
 	{
 		Account a = LogIn(25, 20);
-		OpenStore("USCTabClicked", "100 Gold Cubes");
+		OpenStore(null, "100 Gold Cubes");	// it opens on its gold cubes tab
 		TestGame.Tap("m_gridEx/m_currentItems0");
 		TestGame.WaitFor("Your purchase was cancelled.");
 		Assert.Equal(25, a.PremiumCurrency);
@@ -91,7 +91,7 @@ public class StoreTests
 		int heroes = Player.m_heroes.Count;
 		TestGame.Tap("CommonUI/m_recruiterButton");
 		TestGame.WaitFor("Basic Recruit");
-		TestGame.Tap("RecruiterWindowNew/m_gridEx/Entry0000", "GachaClicked");
+		TestGame.Tap("RecruiterWindowNew/m_gridEx/Entry0000");
 
 		Assert.True(Host.RunUntil(() => CWindowManager.Singleton.CurrentWindow is RewardPopup, 10f), Device.Screen());
 		Assert.Equal(50, a.Currency2);

@@ -45,7 +45,7 @@ public class TownTests
 		TestGame.Tap("m_campsContainer/Castle");
 		Assert.Contains("The castle unlocks as you play.", Device.Screen("BuildingClosedWindow"));
 		Assert.DoesNotContain("CastleWindow", Device.Screen());
-		TestGame.Tap("BuildingClosedWindow", "CloseWindow");
+		TestGame.Tap("m_fallthroughCollider");
 
 		TownFlag("Castle").SetByte(0x81);
 		TestGame.Tap("m_campsContainer/Castle");
@@ -54,7 +54,7 @@ public class TownTests
 		Assert.Contains("m_xp  \"0 / 100\"", castle);
 		Assert.Contains("m_numHeroes  \"3/50\"", castle);
 		Assert.Contains("m_numCubes  \"2,000\"", castle);
-		TestGame.Tap("CastleWindow", "CloseWindow");
+		TestGame.Tap("m_fallthroughCollider");
 
 		TestGame.Tap("m_campsContainer/Vault");
 		string vault = Device.Screen("VaultPopup");
@@ -71,8 +71,8 @@ public class TownTests
 		TestGame.Tap("2Squire", "Clicked");
 		TestGame.Tap("HeroModificationWindow", "CampClicked");
 		Assert.True(Host.RunUntil(() => FindCamp("Camp1").Hero != null, 5f));
-		TestGame.Tap("HeroModificationWindow", "BackClicked");
-		TestGame.Tap("InventoryWindow", "ExitInventory");	// the town shows again
+		TestGame.Tap("HeroModificationWindow/m_topLeftTween/m_homeButton");
+		TestGame.Tap("InventoryWindow/m_topLeftTween/m_homeButton");	// the town shows again
 		Assert.Contains("[Squire_Idle]", Device.Screen("m_deckContainer"));
 
 		// the same player on another phone: the camp comes back from his account
@@ -89,7 +89,7 @@ public class TownTests
 		TestGame.Tap("Camp1", "CampClicked");		// its details, camped in the deck the camps fill
 		Assert.Contains("m_uncampButton", Device.Screen("HeroModificationWindow"));
 		Assert.DoesNotContain("m_campButton", Device.Screen("HeroModificationWindow"));
-		TestGame.Tap("HeroModificationWindow", "CloseWindow");
+		TestGame.Tap("HeroModificationWindow/m_topLeftTween/m_homeButton");
 
 		TestGame.Tap("Camp1", "RemoveClicked");
 		Assert.Null(FindCamp("Camp1").Hero);
@@ -122,8 +122,8 @@ public class TownTests
 			TestGame.Tap(camp[1], "Clicked");
 			TestGame.Tap("HeroModificationWindow", "CampClicked");
 			Assert.True(Host.RunUntil(() => FindCamp(camp[0]).Hero != null, 5f));
-			TestGame.Tap("HeroModificationWindow", "BackClicked");
-			TestGame.Tap("InventoryWindow", "ExitInventory");
+			TestGame.Tap("HeroModificationWindow/m_topLeftTween/m_homeButton");
+			TestGame.Tap("InventoryWindow/m_topLeftTween/m_homeButton");
 		}
 		LogInAgain();	// the load saves the camps' deck
 		Assert.True(Host.RunUntil(() => CampDeck() == "1,2", 5f), CampDeck());

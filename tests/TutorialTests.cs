@@ -69,7 +69,7 @@ public class TutorialTests
 		Assert.True(Host.RunUntil(() => Entry() == 12, 5f));
 		TestGame.Tap("CharacterSelectMenu/Entry0000");
 		Assert.True(Host.RunUntil(() => BridafenGameBoard.s_gameBoard.m_activeHeroes.Count == 1, 5f));
-		TestGame.Tap("m_earlyReleases0", "ReleaseClicked");
+		TestGame.Tap("m_earlyReleases0/Button");
 		Assert.True(Host.RunUntil(() => Entry() == 22, 30f));
 		TestGame.Tap("m_debugContainer/MeleeSpot");
 		Assert.True(Host.RunUntil(() => Entry() == 23, 5f));
@@ -250,7 +250,7 @@ public class TutorialTests
 		ToTheFirstPointer();
 		TestGame.Tap("BridafenGameBoardUi/m_helpButton");
 		TestGame.WaitFor("HelpWindow/m_helpDisplayPrefab(Clone)/m_uiButton");
-		TestGame.Tap("HelpWindow/m_helpDisplayPrefab(Clone)", "Clicked");
+		TestGame.Tap("HelpWindow/m_helpDisplayPrefab(Clone)/m_uiButton");
 		TestGame.WaitFor("HelpWindow/m_helpTextDisplay");
 		Assert.Contains("m_text  \"Tap a glowing spot", Device.Screen("HelpWindow"));
 	}
