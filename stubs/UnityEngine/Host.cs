@@ -42,6 +42,7 @@ namespace UnityEngine
 			s_time = 0;
 			s_fixedTime = 0;
 			s_frameCount = 0;
+			Input.Reset();
 			Random.seed = Random.k_startSeed;
 			s_levels.RemoveRange(1, s_levels.Count - 1);
 			s_pendingLevel = null;

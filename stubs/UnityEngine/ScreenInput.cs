@@ -62,6 +62,18 @@ namespace UnityEngine
 			}
 		}
 
+		// A new boot starts the frame count again: no press of the last one is left to come back at its frame.
+		internal static void Reset()
+		{
+			s_keys.Clear();
+			for (int i = 0; i < s_held.Length; ++i)
+			{
+				s_held[i] = false;
+				s_down[i] = new FrameEvent();
+				s_up[i] = new FrameEvent();
+			}
+		}
+
 		public static void SetKeyDown(KeyCode key)
 		{
 			if (!s_keys.TryGetValue(key, out FrameEvent e))
