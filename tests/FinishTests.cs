@@ -79,8 +79,8 @@ public class FinishTests
 		Assert.True(Host.RunUntil(() => Accounts.Find(2).Invitations.Exists(i => i.PlayerId == Account().Id), 5f));
 		TestGame.WaitFor("m_requestLabel  \"Sent!\"");
 
-		Continue("RewardsPopup/m_numItems  \"50\"");
-		Continue("RewardsPopup/m_itemMsg  \"Summon Cubes\"");		// the stage's first-win reward
+		Continue("RewardsPopup/m_itemDisplay/m_numItems  \"50\"");
+		Continue("RewardsPopup/m_itemDisplay/m_itemMsg  \"Summon Cubes\"");		// the stage's first-win reward
 		TestGame.Tap("RewardsPopup", "ContinueClicked");
 		Assert.True(Host.RunUntil(() => CWindowManager.Singleton.IsWindowOpen("EndBattleUi"), 5f), Device.Screen());
 		Assert.Contains("m_buttonTable/m_nextButton  (button)", Device.Screen("EndBattleUi"));

@@ -103,7 +103,7 @@ public class InboxTests
 		InfoMsgItem item = Array.Find(InfoMsgWindow.s_infoMsgWindow.GetComponentsInChildren<InfoMsgItem>(), i => i.RewardItem == reward);
 		TestGame.Tap("m_gridEx/" + item.name, "ClaimReward");
 		Assert.True(Host.RunUntil(() => CWindowManager.Singleton.CurrentWindow is RewardPopup, 5f));
-		Assert.Contains("RewardsPopup/m_numItems  \"3\"", Device.Screen("RewardsPopup"));
+		Assert.Contains("RewardsPopup/m_itemDisplay/m_numItems  \"3\"", Device.Screen("RewardsPopup"));
 		Gotcha pack = Assert.Single(a.Gotchas);
 		Assert.Equal(3, pack.Num);
 		Assert.Contains(Player.m_gotchaItems, g => g.ID == pack.Id && g.m_num == 3);
@@ -125,7 +125,7 @@ public class InboxTests
 		Assert.Contains(item.name + "/m_awardCount  \"20\"", Device.Screen("InfoMsgWindow"));
 		TestGame.Tap("m_gridEx/" + item.name, "ClaimReward");
 		Assert.True(Host.RunUntil(() => CWindowManager.Singleton.CurrentWindow is RewardPopup, 5f));
-		Assert.Contains("RewardsPopup/m_numItems  \"20\"", Device.Screen("RewardsPopup"));
+		Assert.Contains("RewardsPopup/m_itemDisplay/m_numItems  \"20\"", Device.Screen("RewardsPopup"));
 		Assert.Equal(120, a.Currency2);
 		Assert.Equal(0, a.TempCurrency2);
 		Assert.Equal(120, Player.m_playerDBData.Currency2);
