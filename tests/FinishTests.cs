@@ -164,7 +164,7 @@ public class FinishTests
 		Host.Run(1f);
 		TestGame.Tap("RewardsPopup/m_newHeroDisplay");
 		Assert.True(Host.RunUntil(() => !Device.Screen().Contains("m_newHeroDisplay/m_newItem"), 5f), Device.Screen());
-		Assert.Contains("RewardsPopup/m_gridEx/Entry0000/m_name  \"Cleric\"", Device.Screen());
+		Assert.Contains("RewardsPopup/m_heroList/m_gridEx/Entry0000/m_name  \"Cleric\"", Device.Screen());
 		ContinueToMenu();
 	}
 }

@@ -577,9 +577,14 @@ namespace UnityEngine
 			if (more != null)
 			{
 				Resources.AddComponents(go, more, name, false);
+				// The field's own component was wired above, beside its owner: its owner's lines ("Class.m_field.value") stay
+				// its values when the editor placed it in another child.
 				foreach (Component other in go.GetComponents<Component>())
 				{
-					Wire(other, depth - 1);
+					if ((object)other != result)
+					{
+						Wire(other, depth - 1);
+					}
 				}
 			}
 			for (Type t = owner.GetType(); t != null && t.Assembly != typeof(Host).Assembly; t = t.BaseType)
