@@ -306,7 +306,7 @@ namespace UnityEngine
 						continue;
 					}
 					// "Class.m_field =" with nothing after it: the editor pointed it at a parent carrying it, else left it empty.
-					string[] named = Nested(c, f.Name) ?? Named(c.GetType(), t, f.Name);
+					string[] named = Nested(c, f.Name) ?? Named(c.GetType(), t.BaseType, f.Name);
 					if (named != null && named.Length == 0)
 					{
 						if (typeof(Component).IsAssignableFrom(ft) && f.GetValue(c) == null)
@@ -379,12 +379,12 @@ namespace UnityEngine
 			}
 		}
 
-		// "Class.m_field" for the component's own class, else for each base class down to the one declaring the field:
-		// what the editor set on one window for a field that its base class declares.
-		static string[] Named(Type type, Type declaring, string field)
+		// "Class.m_field" for the object's own class, else for each base class up to (not including) stop: what the editor
+		// set on one window for a field that its base class declares.
+		static string[] Named(Type type, Type stop, string field)
 		{
 			string[] found = null;
-			for (Type t = type; found == null && t != declaring.BaseType; t = t.BaseType)
+			for (Type t = type; found == null && t != stop; t = t.BaseType)
 			{
 				found = Resources.PrefabTypes(t.Name + "." + field);
 			}
@@ -542,11 +542,7 @@ namespace UnityEngine
 				result = comp;
 			}
 			// "Class.m_field.m_sub" (Class on the owner's parent) before "OwnerClass.m_sub": one prefab's part differs.
-			string[] more = Nested(owner, name);
-			for (Type t = owner.GetType(); more == null && t != null; t = t.BaseType)
-			{
-				more = Resources.PrefabTypes(t.Name + "." + name);
-			}
+			string[] more = Nested(owner, name) ?? Named(owner.GetType(), null, name);
 			// "Class.m_field = Type, inactive": the editor saved it switched off, for the game's code to show.
 			bool inactive = Resources.SavedInactive(more);
 			// "Class.m_field = Type, in m_other": the editor made it a child of the object m_other points at; "in Name": of the
