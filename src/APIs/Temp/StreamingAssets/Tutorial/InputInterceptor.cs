@@ -6,6 +6,8 @@ public class InputInterceptor
 	private RalveZo.TutorialEntryData.InterceptedInput m_input;
 	private object m_inputObject;
 	private UITweener m_inputTweenObject;
+	private bool m_addedWidget = false;
+	private bool m_addedCollider = false;
 	public bool m_pulledForward = false;
 	private Transform m_cachedParent = null;
 	private bool m_wasAutosort = false;
@@ -188,11 +190,13 @@ public class InputInterceptor
 
 					// Needed to support UIWidget
 					int depth = NGUITools.CalculateNextDepth( target );
-					if ( target.collider == null )
+					m_addedCollider = target.collider == null;
+					if ( m_addedCollider )
 					{
 						BoxCollider bc = target.AddComponent<BoxCollider>();
 					}
-					if ( target.GetComponent<UIWidget>() == null )
+					m_addedWidget = target.GetComponent<UIWidget>() == null;
+					if ( m_addedWidget )
 					{
 						UIWidget finalWidget = target.AddComponent<UIWidget>();
 						finalWidget.width = (int)( Mathf.Abs(bounds.min.x) + Mathf.Abs(bounds.max.x) );
@@ -328,8 +332,12 @@ public class InputInterceptor
         {
             TweenPosition theTween = m_inputTweenObject as TweenPosition;
             GameObject target = theTween.gameObject;
-            Object.Destroy( target.GetComponent<UIWidget>() );
-            Object.Destroy( target.collider );
+            if ( m_addedWidget )
+                Object.Destroy( target.GetComponent<UIWidget>() );
+            if ( m_addedCollider )
+                Object.Destroy( target.collider );
+            m_addedWidget = false;
+            m_addedCollider = false;
 
             // Calc the local space position of the GO, to get its real x & y.
             Vector3 localDelta = Vector3.zero;
