@@ -557,7 +557,8 @@ public class BridafenGameboardUi : CWindow
         ResetIcons();
         m_continueButton.gameObject.SetActive(false);
         m_inputBlocker.gameObject.SetActive(true);
-        bool failHealth = (BridafenGameBoard.s_gameBoard.m_players[0].m_startHealth == BridafenGameBoard.s_gameBoard.m_players[0].m_health);
+        int localIndex = (BridafenGameBoard.s_gameBoard.m_levelMode == eLevelMode.kMultiplayer ? BridafenGlobalVariables.s_globalVariables.m_localPlayerIndex : 0);
+        bool failHealth = (BridafenGameBoard.s_gameBoard.m_players[localIndex].m_startHealth == BridafenGameBoard.s_gameBoard.m_players[localIndex].m_health);
         // Checks if the player used a hero and lost them to consider it not flawless
         if (failHealth && BridafenGameBoard.s_gameBoard.m_levelMode == eLevelMode.kMultiplayer)
         {
