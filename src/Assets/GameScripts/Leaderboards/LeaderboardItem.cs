@@ -120,7 +120,8 @@ public class LeaderboardItem : MonoBehaviour
             m_texture = new Texture2D(4, 4, TextureFormat.PVRTC_RGBA4, false);
         }       
 
-        WWW www = new WWW(m_data.m_picPath);
+        string picPath = m_data.m_picPath;
+        WWW www = new WWW(picPath);
 
                 // Wait until the website finish loading
             while(www.isDone == false)
@@ -130,7 +131,7 @@ public class LeaderboardItem : MonoBehaviour
 
             // If there are no errors loading the website
                 // set the picture found onto the UITexture
-            if(string.IsNullOrEmpty(www.error))
+            if(string.IsNullOrEmpty(www.error) && picPath == m_previousPicPath)
             {
                 www.LoadImageIntoTexture(m_texture);        
                 
