@@ -34,6 +34,7 @@ public partial class BridafenGameFlow : MonoBehaviour
             {
                 DebugConsole.LogWarning("Unable to parse Json file from friends request");
                 DebugConsole.Log(loader.text);
+                m_gettingFriends = false;
                 yield break;
             }
 
@@ -276,6 +277,7 @@ public partial class BridafenGameFlow : MonoBehaviour
         if (ri.m_status != 1)
         {
             DebugConsole.Log("Error getting referral token!\n" + ri.m_json);
+            m_referralReward = null;
             if (m_referralFailCB != null)
                 m_referralFailCB(false);
             m_referralFailCB = null;
@@ -302,6 +304,7 @@ public partial class BridafenGameFlow : MonoBehaviour
         if (verifier == null)
         {
             DebugConsole.Log("error " + error.ToString());
+            m_referralReward = null;
             if (m_referralFailCB != null)
                 m_referralFailCB(false);
             m_referralFailCB = null;
