@@ -18,6 +18,8 @@ public static class EditableDataObjectFactory
 		public MemberInfo m_member;
 		public string m_name;
 		public EditableDataObject m_root;
+		public int m_index;
+		public Type m_type;
 	}
 
 	static Dictionary<Type, Dictionary<string, MemberInfo>> s_members = new Dictionary<Type, Dictionary<string, MemberInfo>>();
@@ -183,9 +185,11 @@ public static class EditableDataObjectFactory
 				target = p.m_root.m_nodeName == p.m_name ? p.m_root : p.m_root.FindDescendent(p.m_name);
 			if (target == null)
 				target = CAssetManager.Singleton.FindNode(p.m_name);
-			Type memberType = p.m_member is FieldInfo ? ((FieldInfo)p.m_member).FieldType : ((PropertyInfo)p.m_member).PropertyType;
+			Type memberType = p.m_member == null ? p.m_type : p.m_member is FieldInfo ? ((FieldInfo)p.m_member).FieldType : ((PropertyInfo)p.m_member).PropertyType;
 			if (target == null || !memberType.IsInstanceOfType(target))
-				Debug.LogError("EditableDataObjectFactory: no " + memberType.Name + " " + p.m_name + " for " + p.m_owner.GetType().Name + "." + p.m_member.Name);
+				Debug.LogError("EditableDataObjectFactory: no " + memberType.Name + " " + p.m_name + " for " + p.m_owner.GetType().Name + (p.m_member != null ? "." + p.m_member.Name : "[" + p.m_index + "]"));
+			else if (p.m_member == null)
+				((IList)p.m_owner)[p.m_index] = target;
 			else
 				SetMember(p.m_owner, p.m_member, target);
 		}
@@ -226,6 +230,17 @@ public static class EditableDataObjectFactory
 		{
 			EditableDataObject node = (EditableDataObject)v;
 			return node.m_nodeName != null ? (object)node.m_nodeName : SaveNode(node);
+		}
+		if (v is EditableDataObjectAsset)
+			return ((EditableDataObjectAsset)v).m_assetPath;
+		if (v is FixedPoint)
+			return ((FixedPoint)v).ToDouble();
+		if (v.GetType().IsValueType && !(v is decimal))
+		{
+			ArrayList fields = new ArrayList();
+			foreach (FieldInfo f in v.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance))
+				fields.Add(SaveValue(f.GetValue(v)));
+			return fields;
 		}
 		if (v is IList)
 		{
@@ -359,7 +374,20 @@ public static class EditableDataObjectFactory
 				IList l = (IList)Activator.CreateInstance(type);
 				Type element = type.GetGenericArguments()[0];
 				for (int i = 0; i < list.Count; ++i)
+				{
+					if (list[i] is string && ((string)list[i]).Length > 0 && typeof(EditableDataObject).IsAssignableFrom(element))
+					{
+						PendingPointer p = new PendingPointer();
+						p.m_owner = l;
+						p.m_index = l.Add(null);
+						p.m_type = element;
+						p.m_name = (string)list[i];
+						p.m_root = root;
+						s_pending.Add(p);
+						continue;
+					}
 					l.Add(ConvertValue(element, list[i], root));
+				}
 				return l;
 			}
 			if (type.IsValueType)
