@@ -69,8 +69,8 @@ public class BuildingUI : MonoBehaviour
     m_project = po;
 
     RalveZo.BuildingData data = po.GetChild(typeof(RalveZo.BuildingData)) as RalveZo.BuildingData;
-    data.SetYAdjust();
     if ( data != null ) {
+      data.SetYAdjust();
       //update the building with this data and start playing the animation
       loadData.m_project = po;
       loadData.m_buildingData = data;
@@ -83,7 +83,11 @@ public class BuildingUI : MonoBehaviour
       ShowBuildingAlert();
     }
     else {
-      DebugConsole.LogError("Building not loaded + " + loadData.m_project.m_loadedAsset.m_assetPathStr);
+      DebugConsole.LogError("Building not loaded + " + po.m_loadedAsset.m_assetPathStr);
+      if ( m_buildingLoadedCB != null ) {
+        m_buildingLoadedCB();
+      }
+      return;
     }
     
     m_buildingSprite.Depth = 1;
