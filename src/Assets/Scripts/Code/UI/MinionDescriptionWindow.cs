@@ -614,7 +614,16 @@ public class MinionDescriptionWindow : CWindow
 	
 	public void CampClicked()
 	{
-		BridafenGlobalVariables.s_globalVariables.Player.CurrentMinionDeck.AddToDeck(m_item.m_id);
+		CDeck deck = null;
+		if (MinionInventoryWindow.s_inventoryWindow.m_teamSelection != null)
+		{
+			deck = MinionInventoryWindow.s_inventoryWindow.m_teamSelection.CurrentDeck;
+		}
+		else
+		{
+			deck = BridafenGlobalVariables.s_globalVariables.Player.CurrentMinionDeck;
+		}
+		deck.AddToDeck(m_item.m_id);
 		UpdateCamped();
 	}
 	
