@@ -287,7 +287,7 @@ public class EventWindow : CWindow
     /// </summary>
 	protected void RefreshNextReward()
 	{
-		int 						eventID = Convert.ToInt32(m_eventInfo.ID);
+		int 						eventID = (m_eventInfo != null) ? Convert.ToInt32(m_eventInfo.ID) : 0;
 		List<DatabaseObject>		rewards = StaticDatatableManager.Singleton.GetTable("EventRewards");
 		EventReward					reward = null;
 		int							difference = int.MaxValue;
@@ -299,7 +299,7 @@ public class EventWindow : CWindow
             currentPoints = m_eventInfo.m_points.m_points;
         }
 
-        if (rewards != null)
+        if (rewards != null && m_eventInfo != null)
         {
             for (int i = 0; i < rewards.Count; ++i)
             {
