@@ -216,6 +216,8 @@ public class TickManager : MonoBehaviour {
             m_startFixedTime += Time.fixedDeltaTime;
             m_deltaTime = 0.0f;
             m_deltaTimeFP = FixedPoint.zero;
+            m_deltaTimeAnim = 0.0f;
+            m_deltaTimeAnimFP = FixedPoint.zero;
             return;
         }
 
@@ -266,8 +268,8 @@ public class TickManager : MonoBehaviour {
             }
 
             m_lastTickProcessed++;
-            m_elapsedTime += m_deltaTime;
-            deltaTime += m_deltaTime;
+            m_elapsedTime += m_tickRate;
+            deltaTime += m_tickRate;
             deltaTimeFP += m_deltaTimeFP;
         }
 
