@@ -51,16 +51,19 @@ public partial class BridafenGameBoard : CWindow
 				{
 					highScores.Add(mapFlags.ToString());
 					mapIds.Add(rewardID.ToString());
+					totalScore = Math.Max(totalScore, rewardID);
 				}
 				if(int.TryParse(mapSpot.m_levelRewardMed.ID, out rewardID))
 				{
 					highScores.Add(mapFlags.ToString());
 					mapIds.Add(rewardID.ToString());
+					totalScore = Math.Max(totalScore, rewardID);
 				}
 				if(int.TryParse(mapSpot.m_levelRewardEasy.ID, out rewardID))
 				{
 					highScores.Add(mapFlags.ToString());
 					mapIds.Add(rewardID.ToString());
+					totalScore = Math.Max(totalScore, rewardID);
 				}
 			}
 			else if(mapSpot.m_winMedFlag.GetBool())
@@ -69,11 +72,13 @@ public partial class BridafenGameBoard : CWindow
 				{
 					highScores.Add(mapFlags.ToString());
 					mapIds.Add(rewardID.ToString());
+					totalScore = Math.Max(totalScore, rewardID);
 				}
 				if(int.TryParse(mapSpot.m_levelRewardEasy.ID, out rewardID))
 				{
 					highScores.Add(mapFlags.ToString());
 					mapIds.Add(rewardID.ToString());
+					totalScore = Math.Max(totalScore, rewardID);
 				}
 			}
 			else if(mapSpot.m_winEasyFlag.GetBool())
@@ -166,7 +171,7 @@ public partial class BridafenGameBoard : CWindow
 
 		if(BridafenGlobalVariables.s_globalVariables.Player.m_heroes != null)
 		{
-			if(BridafenGlobalVariables.s_globalVariables.TutorialStep != c_maxCamps || BridafenGlobalVariables.s_globalVariables.TutorialStep != 20)
+			if(BridafenGlobalVariables.s_globalVariables.TutorialStep != c_maxCamps && BridafenGlobalVariables.s_globalVariables.TutorialStep != 20)
 			{
 				for(int i = 0; i < BridafenGlobalVariables.s_globalVariables.Player.m_heroDecks.Count; i++)
 				{
