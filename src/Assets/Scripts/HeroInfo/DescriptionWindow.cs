@@ -576,7 +576,10 @@ public class DescriptionWindow : CWindow
 		}
 		else
 		{
-			BridafenGlobalVariables.s_globalVariables.Player.CurrentHeroDeck.AddToDeck(m_item.m_id);
+			if(InventoryWindow.s_inventoryWindow.m_teamSelection != null)
+				InventoryWindow.s_inventoryWindow.m_teamSelection.CurrentDeck.AddToDeck(m_item.m_id);
+			else
+				BridafenGlobalVariables.s_globalVariables.Player.CurrentHeroDeck.AddToDeck(m_item.m_id);
 		}
 		
 		UpdateCamped();		
