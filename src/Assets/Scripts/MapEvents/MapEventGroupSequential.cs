@@ -32,6 +32,10 @@ namespace RalveZo
 		
 		public override void Reset(bool coolDown = false)
 		{
+			if(!coolDown)
+			{
+				currentEventIndex = 0;
+			}
 			for(int i = 0; i < m_mapEvents.Count; i++)
 			{
 				m_mapEvents[i].Reset(coolDown);
