@@ -19,6 +19,7 @@ public class SpecialButton : FramedButton
 		scale.y = amount;
 		
 		m_fillMeterSprite.MakePixelPerfect();
+		m_fillMeterSprite.transform.localScale = scale;
 		
 		if( amount >= 1.0f )
 		{
