@@ -90,7 +90,7 @@ public class LevelInfoWindow : CModalWindow
 
         if (m_levelInfo != null)
         {
-            if (s_mapSpot.m_levelRewardEasy.m_levelInfoKey != null)
+            if (s_mapSpot.m_levelRewardEasy != null && s_mapSpot.m_levelRewardEasy.m_levelInfoKey != null)
             {
                 m_levelInfo.text = IdolLanguage.Get(s_mapSpot.m_levelRewardEasy.m_levelInfoKey);
             }
@@ -107,14 +107,14 @@ public class LevelInfoWindow : CModalWindow
         m_leaderboardEasierButton.isEnabled = false;
         m_leaderboardHarderButton.isEnabled = true;
         m_leaderboardDifficultyLabel.text = IdolLanguage.Get("liw.ui.easy");
-        bool gotLvlRewardID = Int32.TryParse(s_mapSpot.m_levelRewardEasy.ID, out m_leaderboardDifficultyID);
+        bool gotLvlRewardID = s_mapSpot.m_levelRewardEasy != null && Int32.TryParse(s_mapSpot.m_levelRewardEasy.ID, out m_leaderboardDifficultyID);
         if (!gotLvlRewardID){
             m_leaderboardDifficultyID = -1;
             DebugConsole.LogError("Error getting level reward ID for mapspot");
         }
         m_leaderboardLabel.text = IdolLanguage.Get("liw.ui.leaderboard");
 
-        string affinityName = StatData.GetSmallAffinitySpriteName(StatData.GetAffinity(s_mapSpot.m_levelRewardEasy.m_monsterAffinityStr));
+        string affinityName = s_mapSpot.m_levelRewardEasy != null ? StatData.GetSmallAffinitySpriteName(StatData.GetAffinity(s_mapSpot.m_levelRewardEasy.m_monsterAffinityStr)) : String.Empty;
 
         if (affinityName != String.Empty)
         {
@@ -513,7 +513,7 @@ public class LevelInfoWindow : CModalWindow
             }
             else
             {
-                m_leaderboardPlayerEntry.m_name = Application.isEditor ? IMGameFace.m_account.PlayerID.ToString() : BridafenGlobalVariables.s_globalVariables.m_user.displayName;
+                m_leaderboardPlayerEntry.m_name = (Application.isEditor || BridafenGlobalVariables.s_globalVariables.m_user == null) ? IMGameFace.m_account.PlayerID.ToString() : BridafenGlobalVariables.s_globalVariables.m_user.displayName;
                 m_leaderboardPlayerEntry.m_picPath = BridafenGlobalVariables.s_globalVariables.m_user != null ? BridafenGlobalVariables.s_globalVariables.m_user.thumbnailUrl : null;
             }
             m_initialized = true;
