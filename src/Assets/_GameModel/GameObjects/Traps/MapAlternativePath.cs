@@ -60,7 +60,7 @@ namespace RalveZo
 			BezierPath2D primaryPath = m_primaryPath;
 			bool moreSegments = true;
 			Fixed32 dangerZone = m_dangerZone.m_radius * m_dangerZone.m_radius;
-			while (moreSegments) {
+			while (moreSegments && !pathInfo.m_endReached) {
 				primaryPath = primaryPath.GetNextPoint(pathInfo, 10);
 				Fixed32 distSqr = Fixed2.DistanceSq(pathInfo.m_point,m_dangerZone.m_position);
 				if (distSqr < dangerZone) {
@@ -101,7 +101,7 @@ namespace RalveZo
 					Fixed32 damage = creep.m_health * Fixed32.Two;
 					creep.Damaged(damage, damageDirection, null, fixedDir, false, true, FixedPoint.One);
 				}
-				if (creep.m_path == m_primaryPath && creep.m_pathingInfo.m_segmentT <= m_turnBackPoint) {
+				if (GetActivePath() == m_alternativePath && creep.m_path == m_primaryPath && creep.m_pathingInfo.m_segmentT <= m_turnBackPoint) {
 					creep.TakeAlternativePath(m_alternativePath);
 				}
 			}
