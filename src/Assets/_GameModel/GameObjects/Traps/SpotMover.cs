@@ -101,7 +101,7 @@ namespace RalveZo
 			if (coolDown && m_timerType && m_state == SpotMoverState.kNewPos) {
 				Toggle();
 			}
-			if (!coolDown && !m_timerType) {
+			if (!coolDown) {
 				m_state = SpotMoverState.kOriginalPos;
 				m_targetSpot.m_position = m_originPos;
 				Vector3 pos = BridafenGameBoard.s_gameBoard.FixedToWorld(m_originPos, -1);
