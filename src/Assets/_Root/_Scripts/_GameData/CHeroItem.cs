@@ -122,6 +122,9 @@ public class CHeroItem : PersistentDataObject
 		m_id = other.m_id;
 		m_defID = other.m_defID;
 		m_level = other.m_level;
+		m_bonusAttack = other.m_bonusAttack;
+		m_bonusHealth = other.m_bonusHealth;
+		m_bonusSpeed = other.m_bonusSpeed;
 		SetupData();
 	}
 }
