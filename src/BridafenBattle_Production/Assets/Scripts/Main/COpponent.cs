@@ -168,7 +168,7 @@ public class COpponent
             m_heroes[i].SetupData();
         }
 
-        for (int i = 0; i < m_minions.Count; i++)
+        for (int i = 0; m_minions != null && i < m_minions.Count; i++)
         {
             if (m_campedMinions[i] == null)
             {
@@ -190,7 +190,10 @@ public class COpponent
         }
 
         BridafenGameFlow.Singleton.CheckHeroBundles(m_heroes);
-        BridafenGameFlow.Singleton.CheckMinionBundles(m_minions);
+        if (m_minions != null)
+        {
+            BridafenGameFlow.Singleton.CheckMinionBundles(m_minions);
+        }
     }
 
     public int FindHeroDefIdByID(int id)
