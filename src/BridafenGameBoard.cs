@@ -135,7 +135,7 @@ public partial class BridafenGameBoard : CWindow
                     break;
 
             }
-            if (m_players[playerIndex].m_gold >= BridafenGlobalVariables.s_globalVariables.m_gameSettings.m_upgradeCosts[upgradeLvl] && upgradeLvl < BridafenGlobalVariables.s_globalVariables.m_gameSettings.m_upgradeVals.Length)
+            if (upgradeLvl < BridafenGlobalVariables.s_globalVariables.m_gameSettings.m_upgradeVals.Length && m_players[playerIndex].m_gold >= BridafenGlobalVariables.s_globalVariables.m_gameSettings.m_upgradeCosts[upgradeLvl])
             {
                 hero.UpgradeHero(upgradeType,myPlayer);
             }
