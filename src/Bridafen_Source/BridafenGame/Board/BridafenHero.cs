@@ -127,8 +127,9 @@ public class BridafenHero : BridafenCharacter
             case UpgradeStatType.kHealth:
 
                 BridafenGameBoard.s_gameBoard.m_players[playerIndex].AddMoney(-BridafenGlobalVariables.s_globalVariables.m_gameSettings.m_upgradeCosts[m_battleHealthLvl], true);
+                FixedPoint prevBaseHealth = m_battleBaseHealth;
                 m_battleBaseHealth = BridafenGlobalVariables.s_globalVariables.m_gameSettings.m_upgradeVals[m_battleHealthLvl];
-                m_health *= this.m_battleBaseHealth;
+                m_health = m_health * this.m_battleBaseHealth / prevBaseHealth;
                 m_battleHealthLvl++;
                 break;
         }
