@@ -199,6 +199,7 @@ public class RecruiterWindow : CModalWindow
 		// See if the items exist.
 		if (items == null || items.Length == 0)
 		{
+			CUIManager.Singleton.DisableDialog();
 			return;
 		}
 		
@@ -281,7 +282,7 @@ public class RecruiterWindow : CModalWindow
 		// See if the items exist.
 		if (items == null || items.Length == 0)
 		{
-			return;
+			items = new UnityEngine.Transform[m_recruiterList.Count];
 		}
 
 		// Cycle through the items, clearing the object data.
