@@ -50,6 +50,7 @@ public class RefillTimer : MonoBehaviour
 		if( (m_currentEnergy >= numEnergy || m_displayEnergy >= numEnergy) )
 		{
 			m_energy.text = numEnergy + " / " + numEnergy;
+			m_displayEnergy = -1;
 			
 			if( m_bar != null )
 				m_bar.SetHealth( 1f );
