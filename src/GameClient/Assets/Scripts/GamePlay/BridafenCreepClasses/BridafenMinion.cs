@@ -1026,7 +1026,7 @@ public class BridafenMinion : BridafenCreep
 					BridafenCreep cur = creeps[i];
 					
 					if( cur.CanBeShot() == false )					continue;				// hero is out of the game
-					if ( cur.m_isLocal == m_parent.m_isLocal )		continue;				// hero is from friend - 'friendly fire' is ok
+					if ( cur.m_isLocal != m_parent.m_isLocal )		continue;				// creep is from opponent
 
 					Fixed32 d = Fixed2.DistanceSq( m_parent.m_currPos, cur.m_currPos ); 
 					if( d < rangeSq )
