@@ -15,9 +15,9 @@ public class BezierPath2D : EditableDataObject
     {
         for( int i = 0 ; i < m_pointInfo.Length - 1 ; i++ )
         {
-            if( t >= m_pointInfo[i].m_parameter && t < m_pointInfo[i+1].m_parameter )
+            if( t >= m_pointInfo[i].m_parameter && ( t < m_pointInfo[i+1].m_parameter || ( i == m_pointInfo.Length - 2 && t == m_pointInfo[i+1].m_parameter ) ) )
             {
-                return CalculateBezierPoint( t - m_pointInfo[i].m_parameter, i * 3 );
+                return CalculateBezierPoint( ( t - m_pointInfo[i].m_parameter ) / m_pointInfo[i].m_fractionOfWhole, i * 3 );
             }
         }
         return Fixed2.zero;
@@ -29,8 +29,8 @@ public class BezierPath2D : EditableDataObject
         {
             if( t >= m_pointInfo[i].m_parameter && t < m_pointInfo[i+1].m_parameter )
             {
-                Fixed2 pt = CalculateBezierPoint( t - m_pointInfo[i].m_parameter, i*3 );
-                tan = CalculateBezierTangent( t - m_pointInfo[i].m_parameter, i * 3 );
+                Fixed2 pt = CalculateBezierPoint( ( t - m_pointInfo[i].m_parameter ) / m_pointInfo[i].m_fractionOfWhole, i*3 );
+                tan = CalculateBezierTangent( ( t - m_pointInfo[i].m_parameter ) / m_pointInfo[i].m_fractionOfWhole, i * 3 );
                 return pt;
             }
         }
@@ -47,7 +47,7 @@ public class BezierPath2D : EditableDataObject
             distance -= m_pointInfo[idx].m_segLength;
             idx++;
         }
-        FixedPoint t = m_pointInfo[idx].m_parameter + distance/m_pointInfo[idx].m_segLength;
+        FixedPoint t = m_pointInfo[idx].m_parameter + distance/m_pointInfo[idx].m_segLength * m_pointInfo[idx].m_fractionOfWhole;
         return t;
     }
 
