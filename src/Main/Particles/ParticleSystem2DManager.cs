@@ -174,9 +174,9 @@ public partial class ParticleSystem2DManager : MonoBehaviour
             node.Value.m_pointedTo.m_system = null;
             node.Value.m_pointedTo.m_psNode = null;
             node.Value.m_pointedTo = null;
-
-            node.Value.m_segmentData = null;
         }
+
+        node.Value.m_segmentData = null;
 
         m_systems.Free(node);
     }
@@ -517,7 +517,7 @@ public partial class ParticleSystem2DManager : MonoBehaviour
         public void Start(ParticleSystem system, Transform parentObject, Vector3 pos)
         {
             m_system = system;
-            m_pos    = m_data.m_pos;
+            m_pos    = Vector3.zero;
 
             m_parent = parentObject;
 
@@ -659,6 +659,8 @@ public partial class ParticleSystem2DManager : MonoBehaviour
             m_pos       = pos;
             m_lastPos   = pos;
             m_speed     = Vector2.zero;
+            m_moved     = Vector3.zero;
+            m_systemTime = 0;
             m_numEmitters = data.m_emitters.Count;
             m_active = true;
 
