@@ -804,7 +804,7 @@ public partial class BridafenGameBoard : CWindow
 	public void DisplaySocial(BridafenHero hero)
 	{
 		m_socialIcon.SetHero(hero);
-		m_socialIcon.gameObject.SetActive(false);
+		m_socialIcon.gameObject.SetActive(hero != null);
 	}
 
 	public BridafenGameBoard.GameBoardMode boardMode
