@@ -32,7 +32,7 @@ namespace RalveZo {
 				{
 					return 0;
 				}
-				return ((float)m_achievementCounter.GetVal() / (float)m_achievementTableEntry.m_counter);
+				return ((float)m_achievementCounter.GetVal() / (float)m_achievementTableEntry.m_counter) * 100.0f;
 			}
 		}
 
