@@ -127,7 +127,7 @@ namespace RalveZo {
     }
 
     private Fixed2 GetStartPos() {
-      Fixed2 startPos = m_positionRadius.m_position + (m_animDirection * (FixedPoint)5);
+      Fixed2 startPos = m_positionRadius.m_position + (m_animDirection.Normalized() * (FixedPoint)5);
 
       EngineData.AnimEvent animEvent = null;
       if (m_turretWhileActiveAnim.m_animEvents != null && m_turretWhileActiveAnim.m_animEvents.Count > 0) {
