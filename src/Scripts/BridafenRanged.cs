@@ -453,6 +453,8 @@ public class BridafenRanged : BridafenHero
 			{
 				if(hero == this)
 					continue;
+				if(hero.m_isLocal != m_isLocal)
+					continue;
 				
 				FixedPoint dist = GetTargetDistance(hero.m_currPos);
 				if(dist >= 0)
@@ -653,7 +655,7 @@ public class BridafenRanged : BridafenHero
 
 	public static Fixed2 GetBestEnemyPoint(Fixed2 pos, Fixed32 rangeMinSq, Fixed32 rangeMaxSq, FixedPoint rangeMin, FixedPoint rangeMax, bool isLocal)
 	{
-		BridafenCreep creep = GetBestEnemy(pos, rangeMinSq, rangeMaxSq, rangeMin, rangeMax, true);
+		BridafenCreep creep = GetBestEnemy(pos, rangeMinSq, rangeMaxSq, rangeMin, rangeMax, isLocal);
 
 		Fixed2 point = Fixed2.Zero;
 		if(creep != null)
@@ -784,7 +786,7 @@ public class BridafenRanged : BridafenHero
 			AttackingAll();
 			break;
 		case BehaviorState.kHelpingAll:
-			HelpingFriend();
+			HelpingAll();
 			break;
 		case BehaviorState.kDying:
 			Dying();
