@@ -263,11 +263,11 @@ using System.Collections.Generic;
   private void DragFinished()
   {
       Reposition();
-      onDragFinished();
+      if (onDragFinished != null) onDragFinished();
   }
   private void Dragging()
   {
       Reposition();
-      onDragging();
+      if (onDragging != null) onDragging();
   }
 }
