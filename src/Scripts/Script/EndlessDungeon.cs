@@ -133,7 +133,7 @@ public class EndlessDungeon
 			
 			CreepWave _wave = new CreepWave();
 			_creepWaves.Add(_wave);
-			_creepWaves[i].m_children = new List<EditableDataObject>();
+			_wave.m_children = new List<EditableDataObject>();
 			
 			for (int j = 0; j < _serverWave.m_children.Count; ++j)
 			{
@@ -146,7 +146,7 @@ public class EndlessDungeon
 						_creepPos.m_creepDef = _creepType2Def[_creepPos.m_creepDef.m_creepType];
 						_creepPos.m_path = _originalMap.m_creepPaths[0];
 						_creepPos.m_activePath = _originalMap.m_creepPaths[0];
-						_originalMap.m_creepWaves[0].m_waves[i].m_children.Add(_creepPos);
+						_wave.m_children.Add(_creepPos);
 					}
 				}
 			}
