@@ -350,7 +350,7 @@ public class EndBattleUi : COverlayWindow
         }
         if (!flag2)
         {
-            bool show = BridafenGameboardUi.Singleton().m_wonLastFight && BridafenGameBoard.s_gameBoard.m_currentMapSpot.m_nextMapSpot != null && !((object)BridafenGameBoard.s_gameBoard.m_currentMapSpot.m_nextMapSpot == (object)BridafenGameBoard.s_gameBoard.m_currentMapSpot);
+            bool show = BridafenGameboardUi.Singleton().m_wonLastFight && BridafenGameBoard.s_gameBoard.m_currentMapSpot != null && BridafenGameBoard.s_gameBoard.m_currentMapSpot.m_nextMapSpot != null && !((object)BridafenGameBoard.s_gameBoard.m_currentMapSpot.m_nextMapSpot == (object)BridafenGameBoard.s_gameBoard.m_currentMapSpot);
             this.m_nextButton.SetActive(show);
             this.m_mapButton.SetActive(!show);
             this.m_buttonTable.Reposition();
@@ -365,7 +365,7 @@ public class EndBattleUi : COverlayWindow
                 this.m_background.height = s_mapHeight;
             }
         }
-        if ((((!BridafenGameboardUi.Singleton().m_wonPreviously && BridafenGameboardUi.Singleton().m_wonLastFight) && 
+        if ((((!BridafenGameboardUi.Singleton().m_wonPreviously && BridafenGameboardUi.Singleton().m_wonLastFight) && (BridafenGameBoard.s_gameBoard.m_currentMapSpot != null) && 
 			(BridafenGameBoard.s_gameBoard.m_currentMapSpot.m_provinceNumber == 0)) && (BridafenGameBoard.s_gameBoard.m_currentMapSpot.m_stageNumber == 7)) && ((BridafenGameBoard.s_gameBoard.m_levelID == 0) && (BridafenGlobalVariables.s_globalVariables.Player.m_fbInvites.Count > 0)))
         {
             SocialInventoryWindow window = (SocialInventoryWindow)CWindowManager.Singleton.GetWindow("SocialWindow");
