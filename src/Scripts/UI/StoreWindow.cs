@@ -229,10 +229,10 @@ public class StoreWindow : CWindow
 		yield return null;
 
 		
-		if(m_startIndex > 0 && m_itemDataList.Count > 0)
+		if(m_startIndex > 0 && m_inventoryItemDataList != null && m_inventoryItemDataList.Count > 0)
 		{
 			float screenOffset = Screen.width * 0.5f / m_scrollPanel.bounds.size.x;
-			m_scrollPanel.relativePositionOnReset = new Vector2((float) m_startIndex / m_itemDataList.Count + screenOffset, 0);
+			m_scrollPanel.relativePositionOnReset = new Vector2((float) m_startIndex / m_inventoryItemDataList.Count + screenOffset, 0);
 		}
 		else
 		{
@@ -799,6 +799,7 @@ public class StoreWindow : CWindow
 
 		if (children == null || children.Length == 0)
 		{
+			base.Close();
 			return;
 		}
 		if (m_inventoryItemDataList != null)
