@@ -312,6 +312,7 @@ public class UIMinionSlideDisplay : MonoBehaviour
 			{
                 m_dx = 0;
                 m_numAvgFrames = 0;
+                m_runningAvg = 0;
             }
             else
             {
