@@ -287,11 +287,11 @@ public class WorldMapHero : MonoBehaviour
         Vector3 displayPos = BridafenGameBoard.s_gameBoard.FixedToWorld(pos, -1f);
         
         if (m_assignedCharacterData != null)
-            pos.y += m_assignedCharacterData.m_yAdjust * c_scaleFactor;
+            displayPos.y += m_assignedCharacterData.m_yAdjust * c_scaleFactor;
         
-        pos.z *= 0.5f;
+        displayPos.z *= 0.5f;
 
-        return pos;
+        return displayPos;
     }
 
     public Vector3 DisplayToWorldPosition(Vector3 pos)
