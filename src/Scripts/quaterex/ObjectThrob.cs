@@ -49,6 +49,10 @@ public class ObjectThrob : MonoBehaviour {
 
   public void Stop()
   {
+    if (m_initialized == false)
+    {
+      Init();
+    }
     transform.localScale = m_baseScale;
     m_currentThrobScale = m_throbScale;
     m_throbCount = 0;
