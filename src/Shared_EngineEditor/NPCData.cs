@@ -33,7 +33,10 @@ namespace RalveZo
         {
             FixedPoint yAdjust = FixedPoint.FromInt(116);
 
-            yAdjust = yAdjust * m_idleAnim.textureAtlasData.m_textureScaledFP;
+            if(m_idleAnim != null)
+            {
+                yAdjust = yAdjust * m_idleAnim.textureAtlasData.m_textureScaledFP;
+            }
             
             m_yAdjust = yAdjust.ToInt();
         }
