@@ -182,8 +182,6 @@ public class StatusEffectTooltipWindow : TooltipWindow
 
 	public void TweenOpen()
 	{
-		m_cb = null;
-
 		if(m_requestClose)
 		{
 			m_tween.callWhenFinished = "TweenDone";
@@ -199,8 +197,11 @@ public class StatusEffectTooltipWindow : TooltipWindow
 
 		m_requestClose = false;
 
-		if(m_cb != null)
-			m_cb();
+		callback cb = m_cb;
+		m_cb = null;
+
+		if(cb != null)
+			cb();
 	}
 
 	public void SetCallback(callback cb)
