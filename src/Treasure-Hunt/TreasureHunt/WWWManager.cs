@@ -257,7 +257,7 @@ public class WWWManager : MonoBehaviour
 
         hashResults = MiniJSON.jsonDecode(json) as Hashtable;
 
-        if(hashResults == null)
+        if(hashResults == null || !(hashResults["data"] is ArrayList))
         {
             DebugConsole.LogWarning("Unable to parse Json file: " + URL);
             DebugConsole.Log( json );                
