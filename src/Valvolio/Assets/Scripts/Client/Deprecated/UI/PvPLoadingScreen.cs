@@ -199,6 +199,7 @@ public class PvPLoadingScreen : COverlayWindow
 		{
 			BridafenGameBoard.s_gameBoard.m_gamePortionStatus = GamePortionStatus.kLoadedAndReady;
 			base.CloseWindow();
+			m_open = false;
 		}
 	}
 
@@ -291,21 +292,25 @@ public class PvPLoadingScreen : COverlayWindow
 	{
 		if ( CBundleManifester.s_downloadingBundles != m_downloading )
 		{
-			if ( m_stopWatch.IsRunning == false )
-				m_stopWatch.Start();
-
 			m_downloading = CBundleManifester.s_downloadingBundles;
-			m_bundleDownloading.SetActive(true);
-			MessagePump.s_messagePump.SendDownloadingMessage();
-		}
-		else if (m_stopWatch.IsRunning)
-		{
-			m_stopWatch.Stop();
+			m_bundleDownloading.SetActive(m_downloading);
 
-			float stopTime = m_stopWatch.ElapsedMilliseconds * 0.001f;
+			if ( m_downloading )
+			{
+				if ( m_stopWatch.IsRunning == false )
+					m_stopWatch.Start();
 
-			DebugConsole.Log("<color=blue>==== PvP ====</color> Bundles Loaded Finish - Elapsed Time: " + stopTime + " seconds");
-			m_stopWatch.Reset();
+				MessagePump.s_messagePump.SendDownloadingMessage();
+			}
+			else if (m_stopWatch.IsRunning)
+			{
+				m_stopWatch.Stop();
+
+				float stopTime = m_stopWatch.ElapsedMilliseconds * 0.001f;
+
+				DebugConsole.Log("<color=blue>==== PvP ====</color> Bundles Loaded Finish - Elapsed Time: " + stopTime + " seconds");
+				m_stopWatch.Reset();
+			}
 		}
 
 		if ( CBundleManifester.s_downloadingBundles )
