@@ -47,6 +47,7 @@ public class PvPRefillTimer : MonoBehaviour
 		if ( m_currentEnergy >= maxEnergy || m_displayEnergy >= maxEnergy )
 		{
 			m_energy.text = maxEnergy + " / " + maxEnergy;
+			m_displayEnergy = -1;
 			if ( m_bar != null )
 				m_bar.SetHealth( 1f );
 			
