@@ -36,10 +36,10 @@ public class CNumberRollUpLabel : MonoBehaviour {
 		{
 			if( m_currentNum < m_finalNum )
 			{
-				m_currentNum += (int)(m_speed * Time.deltaTime);
+				m_currentNum += Mathf.CeilToInt(m_speed * Time.deltaTime);
 				m_label.text = string.Format("{0:#,###0}", m_currentNum );
 			}
-			if ( m_currentNum > m_finalNum )
+			if ( m_currentNum >= m_finalNum )
 			{
 				m_currentNum = m_finalNum;
 				m_label.text = string.Format("{0:#,###0}", m_currentNum );
