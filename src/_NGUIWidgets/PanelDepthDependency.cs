@@ -14,7 +14,7 @@ public class CPanelDepthDependency : MonoBehaviour {
 	
 	void OnEnable()
 	{
-		if( m_myPanel.depth != ( m_refPanel.depth + m_depthIncrement ) )
+		if( m_refPanel != null && m_myPanel.depth != ( m_refPanel.depth + m_depthIncrement ) )
         {
             m_myPanel.depth = m_refPanel.depth + m_depthIncrement;
         }
