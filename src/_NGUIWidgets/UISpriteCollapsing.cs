@@ -28,7 +28,8 @@ public class CUICollapseSprite : UISprite {
 
         if( m_collapseSpeed < 0f )
         {
-            m_collapseAmount = mSprite.height + mSprite.paddingBottom - 1f;
+            if( mSprite == null && atlas != null ) mSprite = atlas.GetSprite( spriteName );
+            if( mSprite != null ) m_collapseAmount = mSprite.height + mSprite.paddingBottom - 1f;
         }
     }
 
