@@ -174,7 +174,7 @@ public class IMSpriteSorter : MonoBehaviour
 	    //===add widget without collisions into widget lists
 	    for (int i=0;i<m_sprites.Count;i++)
 	    {
-			if (m_sprites[i].m_hasCollision==false)
+			if (m_sprites[i].m_hasCollision==false && m_sprites[i].Atlas!=null)
 			{
 				sprite = m_sprites[i];
 				
