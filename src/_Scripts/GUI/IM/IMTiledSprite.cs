@@ -46,6 +46,7 @@ public class IMTiledSprite : MonoBehaviour
 			{
 				m_sprites[i] = availableNguiSprites[i];
 				m_sprites[i].gameObject.name = atlasSprite.m_spriteName;
+				m_sprites[i].enabled = true;
 			}
 			else
 			{
