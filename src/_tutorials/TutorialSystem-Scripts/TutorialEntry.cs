@@ -191,6 +191,7 @@ public class TutorialEntry
 			if(m_waitBeforeInput != TutorialEntryData.InterceptedInput.kNone && m_inputHasBeenIntercepted)
 			{
 				TutorialManager.Singleton().RemoveInputInterceptor(m_waitBeforeInput, this);
+				m_inputHasBeenIntercepted = false;
 			}
 		break;
 		case TutorialState.kDisplaying:
