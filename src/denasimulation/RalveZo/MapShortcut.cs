@@ -670,6 +670,8 @@ namespace RalveZo
 
 		public override void Reset(bool coolDown=false)
 		{
+			base.Reset(false);//reset the creep waitlist and creep count
+			
 			m_active = (m_startType == StartType.kStartActive);
 		}
 	}
