@@ -412,6 +412,10 @@ public class IMAnimatedSprite : MonoBehaviour, System.IComparable<IMAnimatedSpri
         {
             return false;
         }
+        if (m_animData == null)
+        {
+            return false;
+        }
         EngineData.AtlasSpriteData atlasData = m_currentFrameData;
         UISpriteData uiData = m_currentUiSpriteData;
         if (m_animData.m_animType != EngineData.SpriteAnimData.AnimType.kBasic) {
@@ -420,7 +424,7 @@ public class IMAnimatedSprite : MonoBehaviour, System.IComparable<IMAnimatedSpri
         }
         
         float width = atlasData.m_originalWidth;
-        float height = atlasData.m_originalWidth;
+        float height = atlasData.m_originalHeight;
         float x0 = ((float)transform.localPosition.x) - width * 0.5f + uiData.paddingLeft;
         float x1 = ((float)transform.localPosition.x) + width * 0.5f - uiData.paddingRight;
         float y0 = ((float)transform.localPosition.y) + height*0.5f  - uiData.paddingTop;
