@@ -91,7 +91,7 @@ public class SplashScreenDisplay : CWindow
 		{
 			m_downloading = CBundleManifester.s_downloadingBundles;
 			
-			m_bundleDownloading.SetActive( true );
+			m_bundleDownloading.SetActive( m_downloading );
 		}
 		
 		if( CBundleManifester.s_downloadingBundles )
