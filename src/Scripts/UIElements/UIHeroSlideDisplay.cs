@@ -317,6 +317,7 @@ public class UIHeroSlideDisplay : MonoBehaviour
 			{
                 m_dx = 0;
                 m_numAvgFrames = 0;
+                m_runningAvg = 0;
             }
             else
             {
