@@ -104,6 +104,21 @@ public class BattleTests
 		Assert.Equal(25, b.m_players[0].m_gold);		// a camp that cost 0 refunds 0
 	}
 
+	// Each health upgrade sets the hero's health to its level's share of the whole; one past the settings' last is refused.
+	[Fact]
+	public void HealthUpgradesScaleToTheirLevelAndStopAtTheLast()
+	{
+		BridafenGameBoard b = StartBattle();
+		Place(b, "m_debugContainer/MeleeSpot", "Entry0000", 1);
+		BridafenHero hero = b.m_activeHeroes[0];
+		b.m_players[0].m_gold = 10000;
+		for (int i = 0; i < 6; i++)
+			b.UpgradedTower(0, hero.m_ID, "kHealth");
+		Assert.Equal(5, hero.m_battleHealthLvl);
+		Assert.InRange(hero.m_health.ToInt(), hero.BattleHealth - 1, hero.BattleHealth);
+		Assert.Equal(10000 - 25 - 50 - 100 - 200 - 400, b.m_players[0].m_gold);
+	}
+
 	// An empty board: each of the five creeps takes one of the five hearts.
 	[Fact]
 	public void CreepsThatGetThroughTakeTheHeartsAndLose()

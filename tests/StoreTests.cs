@@ -112,4 +112,16 @@ public class StoreTests
 		Assert.True(Host.RunUntil(() => { Thread.Sleep(10); return Device.Screen("CommonUI/m_energy").Contains("\"6 / 20\""); }, 60f), Device.Screen("CommonUI"));
 		Assert.Matches("m_timer  \"0[45]:[0-5][0-9]\"", Device.Screen("CommonUI/m_energy"));
 	}
+
+	// Energy that came back to full and is then spent shows the new balance.
+	[Fact]
+	public void EnergySpentAfterItRefilledShowsTheNewBalance()
+	{
+		LogIn(0, 19, 295);
+		Assert.Contains("\"19 / 20\"", Device.Screen("CommonUI/m_energy"));
+		Assert.True(Host.RunUntil(() => { Thread.Sleep(10); return Device.Screen("CommonUI/m_energy").Contains("\"20 / 20\""); }, 60f), Device.Screen("CommonUI"));
+		Player.m_playerDBData.m_energy = 18;	// one spent: counted at the same time, one less
+		Host.Run(0.5f);
+		Assert.Contains("\"19 / 20\"", Device.Screen("CommonUI/m_energy"));
+	}
 }

@@ -155,6 +155,8 @@ public class TutorialTests
 		}
 		Assert.True(Host.RunUntil(() => a.HeroDecks[0].List.Count == 2 && a.HeroDecks[0].List.Contains(a.Heroes[2].Id), 5f));
 		Assert.DoesNotContain(2, a.HeroDecks[0].List);	// the knight
+		// the hero window's bottom bar keeps the widget it has of its own once the wizard lets go of it
+		Assert.NotNull(((DescriptionWindow)CWindowManager.Singleton.GetWindow("HeroModificationWindow")).m_bottomTween.GetComponent<UIWidget>());
 	}
 
 	// The step shown, then the tap on the wizard's message that closes it.

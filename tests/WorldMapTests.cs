@@ -60,6 +60,24 @@ public class WorldMapTests
 		Assert.Equal("LevelInfoWindow HardClicked is disabled", Device.Tap("LevelInfoWindow", "HardClicked"));
 	}
 
+	// A device's wins of the first stage on every difficulty (its flags, no scores on the server yet) reach the server as
+	// the stage's score on each of its levels, and the furthest level as the map's progress.
+	[Fact]
+	public void TheDevicesHighScoresReachTheServerAsScoresOfTheirLevels()
+	{
+		TestGame.Boot(null, null);
+		TestGame.WaitFor("LoginWindow");
+		PlayerPrefs.SetString("MobageGuestId", "guest9");
+		Account a = new Account { Id = 9, MobageId = "guest9", QuestFlags = new System.Collections.Generic.Dictionary<string, int> {
+			{ "TutorialStep", 255 }, { "WinFlag_00_00_Easy", 1 }, { "WinFlag_00_00_Med", 1 }, { "WinFlag_00_00_Hard", 1 }, { "HighScore_00_00", (5000 << 3) | 7 } } };
+		Accounts.All.Add(a);
+		TestGame.Tap("LoginWindow/m_panel/GuestButton");
+		Assert.True(Host.RunUntil(() => a.HighScores.Count > 0, 30f), Device.Screen());
+		Assert.Equal(5000, a.HighScores["1"]);
+		Assert.Equal(5000, a.HighScores["3"]);
+		Assert.Equal(3, a.MapProgress);
+	}
+
 	[Fact]
 	public void NoEnergyOnTheServerRefusesTheStartAndOffersTheStore()
 	{
