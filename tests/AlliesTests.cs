@@ -2,7 +2,7 @@ using System;
 using UnityEngine;
 using Xunit;
 
-// Job 20: allies: search, invite, accept as the other player, delete; the full-list and sort rules.
+// Allies: search, invite, accept as the other player, delete; the full-list and sort rules.
 public class AlliesTests : IDisposable
 {
 	public void Dispose()

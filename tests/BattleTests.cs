@@ -2,7 +2,7 @@ using System;
 using UnityEngine;
 using Xunit;
 
-// Job 8: the battle on the first level's map (Data/Projects/Map_00_03.json, the tutorial world's fourth stage: two paths, two melee and two ranged spots, two waves).
+// The battle on the first level's map (Data/Projects/Map_00_03.json, the tutorial world's fourth stage: two paths, two melee and two ranged spots, two waves).
 public class BattleTests
 {
 	// From the start: guest login, the first stage on Easy beside the suggested ally; the battle board loads Map_00_03.

@@ -2,7 +2,7 @@ using System;
 using UnityEngine;
 using Xunit;
 
-// Job 21: the live event window and the endless dungeon's levels.
+// The live event window and the endless dungeon's levels.
 public class EventsTests
 {
 	static Account Account()

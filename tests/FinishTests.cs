@@ -2,7 +2,7 @@ using System;
 using UnityEngine;
 using Xunit;
 
-// Job 9: a level's end: FinishLevel.php, the rewards popup, the end-battle menu, back to the world map.
+// A level's end: FinishLevel.php, the rewards popup, the end-battle menu, back to the world map.
 public class FinishTests
 {
 	static Account Account()

@@ -3,7 +3,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// Jobs 13, 14, 15: shred, fuse and evolve heroes, from the town's barracks button.
+// Shred, fuse and evolve heroes, from the town's barracks button.
 public class FusionTests : IDisposable
 {
 	public void Dispose()

@@ -3,7 +3,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// Jobs 10, 11, 12, 16: heroes, minions, teams and the collection book, from the town's barracks button.
+// Heroes, minions, teams and the collection book, from the town's barracks button.
 public class HeroesTests : IDisposable
 {
 	public void Dispose()

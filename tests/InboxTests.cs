@@ -2,7 +2,7 @@ using System;
 using UnityEngine;
 using Xunit;
 
-// Jobs 3 and 19: check-in, news, announcements, achievements and the rewards inbox.
+// Check-in, news, announcements, achievements and the rewards inbox.
 public class InboxTests
 {
 	static CPlayer Player { get { return BridafenGlobalVariables.s_globalVariables.Player; } }

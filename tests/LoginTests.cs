@@ -2,7 +2,7 @@ using System;
 using UnityEngine;
 using Xunit;
 
-// Job 2: logging in and out.
+// Logging in and out.
 public class LoginTests
 {
 	[Fact]

@@ -2,7 +2,7 @@ using System;
 using UnityEngine;
 using Xunit;
 
-// Job 24 (options and debug commands) and job 4 (network and server errors).
+// Options and debug commands; network and server errors.
 public class OptionsTests
 {
 	[Fact]

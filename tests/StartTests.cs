@@ -4,7 +4,7 @@ using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
-// Job 1: the start, as `dotnet run --project start` runs it.
+// The start, as `dotnet run --project start` runs it.
 public class StartTests
 {
 	[Fact]

@@ -3,7 +3,7 @@ using System.IO;
 using UnityEngine;
 using Xunit;
 
-// Job 1, part 2: the static tables, the strings and the login window.
+// The start, continued: the static tables, the strings and the login window.
 public class StaticDataTests
 {
 	static ArrayList ServerJson(string name)

@@ -3,7 +3,7 @@ using System.Threading;
 using UnityEngine;
 using Xunit;
 
-// Jobs 17, 18 and 25: the store (premium currency for money, items for premium currency), the recruiter, energy.
+// The store (premium currency for money, items for premium currency), the recruiter, energy.
 public class StoreTests
 {
 	static CPlayer Player { get { return BridafenGlobalVariables.s_globalVariables.Player; } }

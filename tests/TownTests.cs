@@ -2,7 +2,7 @@ using System;
 using UnityEngine;
 using Xunit;
 
-// Job 5: the town's buildings and camps, the castle and the vault.
+// The town's buildings and camps, the castle and the vault.
 public class TownTests
 {
 	static Camp FindCamp(string name)

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
 
-// Job 23: the scripted tutorial of a new account.
+// The scripted tutorial of a new account.
 public class TutorialTests
 {
 	// A fresh login on a phone whose guest gets a new account; with flags, the guest's account that already has these quest flags.

@@ -2,7 +2,7 @@ using System;
 using UnityEngine;
 using Xunit;
 
-// Jobs 6 and 7: the world map's stage spots and locks, the level info window, starting a level.
+// The world map's stage spots and locks, the level info window, starting a level.
 public class WorldMapTests
 {
 	static Account Account()
