@@ -162,10 +162,10 @@ public class TutorialManager : MonoBehaviour
 		tutorialEntry.m_setToTrue = entryData.m_setToTrue;
 		if (entryData.m_nextEntryToQueue != 0)
 		{
-			int num = Singleton().FindEntry(entryData.m_nextEntryToQueue);
-			if (num != -1)
+			int entryIndex = Singleton().FindEntry(entryData.m_nextEntryToQueue);
+			if (entryIndex != -1)
 			{
-				tutorialEntry.m_nextEntriesToQueue.Add(num);
+				tutorialEntry.m_nextEntriesToQueue.Add(entryIndex);
 			}
 			else
 			{
@@ -229,16 +229,16 @@ public class TutorialManager : MonoBehaviour
 			inputInterceptor.m_receivers.Remove(entry);
 			if (inputInterceptor.m_pulledForward)
 			{
-				bool flag = false;
+				bool anyEnforcesInput = false;
 				for (int i = 0; i < inputInterceptor.m_receivers.Count; i++)
 				{
 					if (inputInterceptor.m_receivers[i].m_enforceInput)
 					{
-						flag = true;
+						anyEnforcesInput = true;
 						break;
 					}
 				}
-				if (!flag)
+				if (!anyEnforcesInput)
 				{
 					inputInterceptor.RestoreOriginalParent();
 				}
@@ -294,16 +294,16 @@ public class TutorialManager : MonoBehaviour
 
 	private void _ShowTutorial(int id)
 	{
-		int num = FindEntry(id);
-		if (num == -1)
+		int entryIndex = FindEntry(id);
+		if (entryIndex == -1)
 		{
 			return;
 		}
-		TutorialEntry tutorialEntry = m_tutorialEntries[num];
+		TutorialEntry tutorialEntry = m_tutorialEntries[entryIndex];
 		if (!(tutorialEntry.m_canStartQuestFlag != null) || tutorialEntry.m_canStartQuestFlag.GetBool() == tutorialEntry.m_startWhenTrue)
 		{
 			tutorialEntry.Reset();
-			m_activeEntryIndices.Add(num);
+			m_activeEntryIndices.Add(entryIndex);
 			if (id == 255)
 			{
 				TutorialWindow.s_tutorialWindow.Abort();
@@ -343,12 +343,12 @@ public class TutorialManager : MonoBehaviour
 					TutorialEntry tutorialEntry3 = m_tutorialEntries[tutorialEntry2.m_nextEntriesToQueue[k]];
 					if (tutorialEntry3.m_isValidCall == TutorialEntryData.BoolUtilMethod.kNone || tutorialEntry3.CallBoolUtilMethod(tutorialEntry3.m_isValidCall))
 					{
-						int num = tutorialEntry2.m_nextEntriesToQueue[k];
-						TutorialEntry tutorialEntry4 = m_tutorialEntries[num];
+						int nextIndex = tutorialEntry2.m_nextEntriesToQueue[k];
+						TutorialEntry tutorialEntry4 = m_tutorialEntries[nextIndex];
 						tutorialEntry4.Reset();
-						if (!m_activeEntryIndices.Contains(num))
+						if (!m_activeEntryIndices.Contains(nextIndex))
 						{
-							m_activeEntryIndices.Add(num);
+							m_activeEntryIndices.Add(nextIndex);
 						}
 						continue;
 					}
@@ -429,13 +429,13 @@ public class TutorialManager : MonoBehaviour
 
 	private void RouteInputThroughInterceptor(InputInterceptor interceptor)
 	{
-		bool flag = true;
+		bool allAccept = true;
 		for (int i = 0; i < interceptor.m_receivers.Count; i++)
 		{
 			TutorialEntry tutorialEntry = interceptor.m_receivers[i];
-			flag &= tutorialEntry.ProcessInputCallback();
+			allAccept &= tutorialEntry.ProcessInputCallback();
 		}
-		if (flag)
+		if (allAccept)
 		{
 			interceptor.TriggerOriginalInput();
 		}

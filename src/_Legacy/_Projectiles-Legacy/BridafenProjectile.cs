@@ -112,10 +112,10 @@ public class BridafenProjectile : MonoBehaviour
 		BridafenGameBoard.s_gameBoard.m_activeProjectiles.Add(this);
 		m_active = true;
 		GetTargetPos();
-		Fixed2 @fixed = startPos - launcherPos;
-		@fixed.Normalize();
-		@fixed *= m_data.m_projectileData.m_speed * c_fizzleTicks * TickManager.deltaTimeFP;
-		m_targetPos = startPos + @fixed;
+		Fixed2 fizzleOffset = startPos - launcherPos;
+		fizzleOffset.Normalize();
+		fizzleOffset *= m_data.m_projectileData.m_speed * c_fizzleTicks * TickManager.deltaTimeFP;
+		m_targetPos = startPos + fizzleOffset;
 		m_strengths = strengths;
 		m_statusData = statusEffect;
 	}
@@ -129,8 +129,8 @@ public class BridafenProjectile : MonoBehaviour
 			{
 				continue;
 			}
-			Fixed32 @fixed = Fixed2.DistanceSq(bridafenCreep.m_currPos, m_currPos);
-			if (@fixed < Fixed32.FromInt(3600))
+			Fixed32 distSq = Fixed2.DistanceSq(bridafenCreep.m_currPos, m_currPos);
+			if (distSq < Fixed32.FromInt(3600))
 			{
 			}
 		}
@@ -173,19 +173,19 @@ public class BridafenProjectile : MonoBehaviour
 		m_animSprite.UpdateTick(TickManager.deltaTimeAnimFP);
 		GetTargetPos();
 		m_direction = m_targetPos - m_currPos;
-		FixedPoint fixedPoint = m_direction.Magnitude();
-		FixedPoint fixedPoint2 = m_speed * TickManager.deltaTimeFP;
+		FixedPoint distance = m_direction.Magnitude();
+		FixedPoint step = m_speed * TickManager.deltaTimeFP;
 		m_direction.Normalize();
-		if (fixedPoint <= fixedPoint2 + c_hitDist)
+		if (distance <= step + c_hitDist)
 		{
 			if (m_targetChar != null)
 			{
-				bool flag = false;
+				bool onlyDoEffect = false;
 				if (m_statusData != null && m_statusData.m_primaryStatusEffect)
 				{
-					flag = true;
+					onlyDoEffect = true;
 				}
-				if (!flag)
+				if (!onlyDoEffect)
 				{
 					m_targetChar.Damaged(m_damage, m_direction, m_strengths, FixedPoint.Point2, false, true, m_moneyScale);
 				}
@@ -197,12 +197,12 @@ public class BridafenProjectile : MonoBehaviour
 			}
 			if (m_targetDummy != null)
 			{
-				bool flag2 = false;
+				bool onlyDoEffect = false;
 				if (m_statusData != null && m_statusData.m_primaryStatusEffect)
 				{
-					flag2 = true;
+					onlyDoEffect = true;
 				}
-				if (!flag2)
+				if (!onlyDoEffect)
 				{
 					m_targetDummy.Damaged(m_damage, m_direction, m_strengths, FixedPoint.Point2, false);
 				}
@@ -216,8 +216,8 @@ public class BridafenProjectile : MonoBehaviour
 			m_active = false;
 			return;
 		}
-		Fixed2 @fixed = m_direction * fixedPoint2;
-		m_currPos += @fixed;
+		Fixed2 move = m_direction * step;
+		m_currPos += move;
 		Vector3 vector = (Vector3)m_currPos.ToVector2();
 		m_animSprite.m_sortDepth = (float)(-BridafenGameBoard.BoardYtoZ(vector.y) + m_sortFudge);
 		base.transform.localPosition = vector + ((m_targetChar == null) ? Vector3.zero : RalveZo.MapData.CalcDisplayOffset(m_targetChar.m_isLocal));

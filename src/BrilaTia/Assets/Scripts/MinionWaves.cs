@@ -64,11 +64,11 @@ public class MinionWaves
 		{
 			return false;
 		}
-		bool flag = false;
+		bool hasUnreleased = false;
 		for (int i = m_currentWaveIndex; i < m_waves.Count; i++)
 		{
-			flag = m_waves[i].FindIndex((MinionPosition m) => !m.m_released) != -1;
-			if (flag)
+			hasUnreleased = m_waves[i].FindIndex((MinionPosition m) => !m.m_released) != -1;
+			if (hasUnreleased)
 			{
 				return true;
 			}
@@ -95,8 +95,8 @@ public class MinionWaves
 			waveNumber = 0;
 			return null;
 		}
-		bool flag = m_waves[m_currentWaveIndex].FindIndex((MinionPosition m) => !m.m_released) != -1;
-		if (!flag)
+		bool hasUnreleased = m_waves[m_currentWaveIndex].FindIndex((MinionPosition m) => !m.m_released) != -1;
+		if (!hasUnreleased)
 		{
 			if (m_cycleWaves)
 			{
@@ -119,13 +119,12 @@ public class MinionWaves
 			}
 		}
 		waveNumber = m_currentWaveNum;
-		int num = -1;
-		num = m_waves[m_currentWaveIndex].FindIndex((MinionPosition m) => !m.m_released && m.m_offset + m_currentWaveStart <= currentTime);
-		if (num == -1)
+		int dueIndex = m_waves[m_currentWaveIndex].FindIndex((MinionPosition m) => !m.m_released && m.m_offset + m_currentWaveStart <= currentTime);
+		if (dueIndex == -1)
 		{
 			return null;
 		}
-		MinionPosition minionPosition = m_waves[m_currentWaveIndex][num];
+		MinionPosition minionPosition = m_waves[m_currentWaveIndex][dueIndex];
 		minionPosition.m_released = true;
 		return minionPosition;
 	}

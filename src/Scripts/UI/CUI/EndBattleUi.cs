@@ -231,7 +231,7 @@ public class EndBattleUi : COverlayWindow
         base.transform.localScale = Vector3.one * 0.0001f;
         TweenScale component = TweenScale.Begin(base.gameObject, 0.5f, Vector3.one);
         component.value = Vector3.one * 0.0001f;
-        bool flag = false;
+        bool backToTown = false;
 		
         if (BridafenGlobalVariables.s_globalVariables.m_inTutorial && ((TutorialManager.Singleton().m_userWonLastBattle && !BridafenGameboardUi.Singleton().m_wonPreviously)  && 
 			(BridafenGameBoard.s_gameBoard.m_currentMapSpot != null) && (BridafenGameBoard.s_gameBoard.m_currentMapSpot.m_provinceNumber == 0)) && (BridafenGameBoard.s_gameBoard.m_levelID == 0))
@@ -243,7 +243,7 @@ public class EndBattleUi : COverlayWindow
                     {
                         BridafenGlobalVariables.s_globalVariables.SetBuildingLevel(Building.BuildingType.kStore, 1);
                     }
-                    flag = true;
+                    backToTown = true;
                     break;
 
                 case 4:
@@ -251,7 +251,7 @@ public class EndBattleUi : COverlayWindow
                     {
                         BridafenGlobalVariables.s_globalVariables.SetBuildingLevel(Building.BuildingType.kBarracks, 1);
                     }
-                    flag = true;
+                    backToTown = true;
                     break;
 
                 case 5:
@@ -263,7 +263,7 @@ public class EndBattleUi : COverlayWindow
                     {
                         BridafenGlobalVariables.s_globalVariables.SetBuildingLevel(Building.BuildingType.kAchievements, 1);
                     }
-                    flag = true;
+                    backToTown = true;
                     break;
 
                 case 6:
@@ -279,13 +279,13 @@ public class EndBattleUi : COverlayWindow
                     {
                         BridafenGlobalVariables.s_globalVariables.SetBuildingLevel(Building.BuildingType.kCollection, 1);
                     }
-                    flag = true;
+                    backToTown = true;
                     break;
 
                 case 7:
                     if (BridafenGlobalVariables.s_globalVariables.TutorialStep < 0x15)
                     {
-                        flag = true;
+                        backToTown = true;
                     }
                     break;
 
@@ -299,12 +299,12 @@ public class EndBattleUi : COverlayWindow
                     }
                     if (!BridafenGlobalVariables.s_globalVariables.m_globalPtrData.m_evolutionTutorialCompletedFlag.GetBool())
                     {
-                        flag = true;
+                        backToTown = true;
                     }
                     break;
 
                 case 11:
-                    flag = true;
+                    backToTown = true;
                     break;
 
                 case 12:
@@ -318,25 +318,25 @@ public class EndBattleUi : COverlayWindow
                     break;
             }
         }
-        if (flag)
+        if (backToTown)
         {
             TutorialManager.Singleton().UserForcedBackToTownAfterMission();
         }
-        bool flag2 = (BridafenGlobalVariables.s_globalVariables.m_inTutorial && ((BridafenGlobalVariables.s_globalVariables.TutorialStep < 4) || flag)) || (BridafenGameBoard.s_gameBoard.m_levelMode == eLevelMode.kMultiplayer);
-        this.m_nonTutorialButtons.SetActive(!flag2);
-        this.m_tutorialButtons.SetActive(flag2);
+        bool showTutorialButtons = (BridafenGlobalVariables.s_globalVariables.m_inTutorial && ((BridafenGlobalVariables.s_globalVariables.TutorialStep < 4) || backToTown)) || (BridafenGameBoard.s_gameBoard.m_levelMode == eLevelMode.kMultiplayer);
+        this.m_nonTutorialButtons.SetActive(!showTutorialButtons);
+        this.m_tutorialButtons.SetActive(showTutorialButtons);
         if (!BridafenGlobalVariables.s_globalVariables.m_inTutorial || TutorialManager.Singleton().m_userWonLastBattle)
         {
             if (BridafenGlobalVariables.s_globalVariables.m_inTutorial)
             {
-                this.m_tutorialButtonLabel.textKey = flag ? "ebui.ui.map" : "ebui.ui.tutorial";
+                this.m_tutorialButtonLabel.textKey = backToTown ? "ebui.ui.map" : "ebui.ui.tutorial";
             }
             else
             {
                 this.m_tutorialButtonLabel.textKey = "ebui.ui.tutorial";
             }
         }
-        else if (flag2)
+        else if (showTutorialButtons)
         {
             this.m_tutorialButtonLabel.textKey = "ebui.open.retry";
             if ((TutorialManager.Singleton() != null) && !BridafenGameBoard.s_gameBoard.inPvPTutorial)
@@ -348,7 +348,7 @@ public class EndBattleUi : COverlayWindow
         {
             return;
         }
-        if (!flag2)
+        if (!showTutorialButtons)
         {
             bool show = BridafenGameboardUi.Singleton().m_wonLastFight && BridafenGameBoard.s_gameBoard.m_currentMapSpot != null && BridafenGameBoard.s_gameBoard.m_currentMapSpot.m_nextMapSpot != null && !((object)BridafenGameBoard.s_gameBoard.m_currentMapSpot.m_nextMapSpot == (object)BridafenGameBoard.s_gameBoard.m_currentMapSpot);
             this.m_nextButton.SetActive(show);
