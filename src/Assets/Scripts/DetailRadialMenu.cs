@@ -325,7 +325,7 @@ public class DetailRadialMenu : GridMenu
 		}
     }
     
-    public void IsSupport( bool isSupport )
+    public void SetSupport( bool isSupport )
     {
     	m_radialItems[0].m_shouldBeEnabled = isSupport;    	
     	if( isSupport == true )

@@ -136,8 +136,8 @@ public class CommonUI : CWindow {
 		CWindowManager.Singleton.OpenWindow("PvPWindow");
 	}
 
-	public UIButton GetBarraqsButton() { return m_barracksButton; }
-	public UITweener GetBarraqsTweener() { return m_barracksTween; }
+	public UIButton GetBarracksButton() { return m_barracksButton; }
+	public UITweener GetBarracksTweener() { return m_barracksTween; }
 	public UIButton GetRecruiterButton() { return m_recruiterButton; }
 	public UITweener GetRecruiterTweener() { return m_recruiterTween; }
 	public UIButton GetPvPButton() { return m_pvpButton; }

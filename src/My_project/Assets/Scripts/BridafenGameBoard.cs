@@ -412,7 +412,7 @@ public partial class BridafenGameBoard : CWindow
 					{
 						target.m_go = s.gameObject;
 					}
-					m_characterSellMenu.IsSupport(s.m_spotType == Spot.SpotLocation.Support);
+					m_characterSellMenu.SetSupport(s.m_spotType == Spot.SpotLocation.Support);
 					m_sellText.text = s.m_campHero.GetSell(true).ToString();
 					m_characterSellMenu.m_hero = s.m_campHero.Hero;
 					m_characterSellMenu.CurrentSpot = s;
@@ -462,33 +462,33 @@ public partial class BridafenGameBoard : CWindow
 	{
 		if(s.m_campHero == null || s.m_campHero.Hero == null) return;
 
-		CampSelectWindow litem = BridafenGameBoard.s_gameBoard.m_heroDetails;
-		DetailRadialMenu item = BridafenGameBoard.s_gameBoard.m_characterSellMenu;
+		CampSelectWindow heroDetails = BridafenGameBoard.s_gameBoard.m_heroDetails;
+		DetailRadialMenu sellMenu = BridafenGameBoard.s_gameBoard.m_characterSellMenu;
 
 		m_heroDetails.m_item = s.m_campHero.Hero;
 		m_heroDetails.m_character = s.m_placementSpot.m_occupied;
 
 		CWindowManager.Singleton.EnableCollider(CloseCharInfo);
 		CWindowManager.Singleton.OpenWindow("ActiveCharacterSelectUI");
-		litem.m_reenableCollider = true; // have to manuall enable/disable b/c npgui isn't an active window
+		heroDetails.m_reenableCollider = true; // have to manuall enable/disable b/c npgui isn't an active window
 
 		Vector3 pos = s.transform.localPosition;
 		
-		float width = litem.m_background.width * 0.5f;
+		float width = heroDetails.m_background.width * 0.5f;
 
-		float dist = item.m_detailPadding * 3;
-		if(pos.x - litem.m_background.width - dist < -(BridafenGlobalVariables.s_globalVariables.m_refWidth * 0.5f / transform.localScale.x))
+		float dist = sellMenu.m_detailPadding * 3;
+		if(pos.x - heroDetails.m_background.width - dist < -(BridafenGlobalVariables.s_globalVariables.m_refWidth * 0.5f / transform.localScale.x))
 		{
 			pos.x += dist + width;
-			litem.m_parentSide = 1;
+			heroDetails.m_parentSide = 1;
 		}
 		else
 		{
-			litem.m_parentSide = -1;
+			heroDetails.m_parentSide = -1;
 			pos.x -= dist + width;
 		}
 		
-		litem.transform.localPosition = pos;
+		heroDetails.transform.localPosition = pos;
 
 	    if (s_gameBoard.m_rangedRadius != null)
 	    {

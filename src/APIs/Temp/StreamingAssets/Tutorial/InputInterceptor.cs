@@ -611,8 +611,8 @@ public class InputInterceptor
 			CommonUI commonUI2 = CWindowManager.Singleton.GetWindow("CommonUI") as CommonUI;
 			if (commonUI2 != null)
 			{
-				ret[0] = commonUI2.GetBarraqsButton();
-				ret[1] = commonUI2.GetBarraqsTweener();
+				ret[0] = commonUI2.GetBarracksButton();
+				ret[1] = commonUI2.GetBarracksTweener();
 			}
 			break;
 		case RalveZo.TutorialEntryData.InterceptedInput.kSummoningCollider:

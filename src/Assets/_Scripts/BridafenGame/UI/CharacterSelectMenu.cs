@@ -172,11 +172,11 @@ public class CharacterSelectMenu : SelectMenu {
     m_selectedRadialItem = null;
 
     int numItemsToDisplay = m_currentDisplayNum;
-    int dimixRows = 1;
-    int dimixCols = m_currentDisplayNum;
+    int gridRows = 1;
+    int gridCols = m_currentDisplayNum;
 
-    float gridWidth = (dimixCols * m_cellWidth + m_padding.x * (dimixCols - 1));
-    float gridHeight = dimixRows * m_cellHeight + m_padding.y * (dimixRows - 1);
+    float gridWidth = (gridCols * m_cellWidth + m_padding.x * (gridCols - 1));
+    float gridHeight = gridRows * m_cellHeight + m_padding.y * (gridRows - 1);
     float startPosX = 0;
     float startPosY = (-384 + m_cellHeight * 0.5f + m_backgroundPad.y) * transform.localScale.y;
 
@@ -184,7 +184,7 @@ public class CharacterSelectMenu : SelectMenu {
     temp.x = 0;
     m_scrollPanel.transform.localPosition = temp;
     float refWidth = (float)BridafenGlobalVariables.s_globalVariables.m_refWidth;
-    float tWidth = (m_cellWidth * dimixCols + m_padding.x * (dimixCols - 1) + m_backgroundPad.x * 2f);
+    float tWidth = (m_cellWidth * gridCols + m_padding.x * (gridCols - 1) + m_backgroundPad.x * 2f);
     Vector4 cr = m_scrollPanel.baseClipRegion;
 
     int bgWidthDiff = m_gridBackground.width - m_gridBackgroundInterior.width;

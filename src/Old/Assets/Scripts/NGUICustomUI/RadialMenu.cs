@@ -94,7 +94,7 @@ public class RadialMenu : SelectMenu {
         float d2r = Mathf.PI / 180.0f;
 
         int ringOuterCount = (int)Mathf.Min(m_minBeforeWrapping, num);
-        int ringMidnerCount = 0;
+        int ringInnerCount = 0;
 
         float ringRadi = m_innerRadius * 1.25f;
 
@@ -104,12 +104,12 @@ public class RadialMenu : SelectMenu {
 
             if ((num - ringOuterCount) > 0)
             {
-                ringMidnerCount = ringOuterCount;
-                ringOuterCount = (num - ringMidnerCount);
+                ringInnerCount = ringOuterCount;
+                ringOuterCount = (num - ringInnerCount);
             }
         }
 
-        if (ringMidnerCount > 0)
+        if (ringInnerCount > 0)
         {
             ringRadi = m_radius * 1.25f;
         }
@@ -163,9 +163,9 @@ public class RadialMenu : SelectMenu {
             currentPos += m_angleI;
         }
 
-        currentPos = -(ringMidnerCount - 1) * m_angle * 0.5f;
+        currentPos = -(ringInnerCount - 1) * m_angle * 0.5f;
 
-        if (ringMidnerCount > 0)
+        if (ringInnerCount > 0)
         {
             outerEntryAngle = -currentPos;
         }
@@ -193,7 +193,7 @@ public class RadialMenu : SelectMenu {
 			m_radialItems[i].gameObject.SetActive(false);
 		}
 		
-        m_radial.Radius = (ringMidnerCount > 0 ? m_radius : m_innerRadius) * m_scale;
+        m_radial.Radius = (ringInnerCount > 0 ? m_radius : m_innerRadius) * m_scale;
         m_radial.Angle = outerEntryAngle;
         m_radial.DisplayAngle = -m_displayAngle;
     }
