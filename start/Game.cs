@@ -68,7 +68,7 @@ public static class Game
 			// As the editor made it: wired before its Awake runs.
 			var go = new GameObject(entry[0]);
 			go.SetActive(false);
-			Host.Wire((Component)go.AddComponent(type));
+			Host.Wire(go.AddComponent(type));
 			go.SetActive(true);
 		}
 	}

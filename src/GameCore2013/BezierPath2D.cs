@@ -47,8 +47,7 @@ public class BezierPath2D : EditableDataObject
             distance -= m_pointInfo[idx].m_segLength;
             idx++;
         }
-        FixedPoint t = m_pointInfo[idx].m_parameter + distance/m_pointInfo[idx].m_segLength * m_pointInfo[idx].m_fractionOfWhole;
-        return t;
+        return m_pointInfo[idx].m_parameter + distance/m_pointInfo[idx].m_segLength * m_pointInfo[idx].m_fractionOfWhole;
     }
 
     public void InitPathInfo( PathingInfo info, FixedPoint startDist )

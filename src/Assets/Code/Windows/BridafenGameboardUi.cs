@@ -458,7 +458,7 @@ public class BridafenGameboardUi : CWindow
         GameObject item = m_rewardObjectManager.GetNextObject(m_moneyMsg, true);
         if (item != null)
         {
-            MessageRise rise = (MessageRise)item.GetComponent<MessageRise>();
+            MessageRise rise = item.GetComponent<MessageRise>();
             rise.Go(amount, pos, m_rewardObjectManager);
         }
     }
@@ -469,7 +469,7 @@ public class BridafenGameboardUi : CWindow
         MessageRise rise = null;
         if (item != null)
         {
-            rise = (MessageRise)item.GetComponent<MessageRise>();
+            rise = item.GetComponent<MessageRise>();
             rise.UseAsDebug(msg);
            
         }

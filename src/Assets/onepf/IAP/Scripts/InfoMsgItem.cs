@@ -73,7 +73,7 @@ public class InfoMsgItem : MonoBehaviour
                 SummonLoot summonLoot = (SummonLoot)StaticDatatableManager.Singleton.GeTableObjPtr("SummonLootTable", rewardDesc.m_TableID.ToString());
                 if (summonLoot != null)
                 {
-                    numAwards = (int)summonLoot.m_num;
+                    numAwards = summonLoot.m_num;
                 }
             }
             else if (rewardDesc.m_RewardType == 'E')

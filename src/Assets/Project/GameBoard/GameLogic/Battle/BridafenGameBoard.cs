@@ -327,7 +327,7 @@ public partial class BridafenGameBoard : CWindow
         // First do message pump, before calling the next tick
         if(MessagePump.s_messagePump != null)
         {
-            MessagePump.s_messagePump.TickUpdate((uint) m_crcTest.FrameCrc);
+            MessagePump.s_messagePump.TickUpdate(m_crcTest.FrameCrc);
         }
         
         // update coroutines
@@ -597,7 +597,7 @@ public partial class BridafenGameBoard : CWindow
             m_removingStatus.Clear();
 
             // First do message pump, before calling the next tick
-            MessagePump.s_messagePump.TickUpdate((uint)m_crcTest.FrameCrc);
+            MessagePump.s_messagePump.TickUpdate(m_crcTest.FrameCrc);
             
             // update coroutines
             CoroutineScheduler.Singleton.UpdateAllCoroutines(totalElapsedTicks, TickManager.TimeInSecondsFixed.ToFloat());
@@ -668,7 +668,7 @@ public partial class BridafenGameBoard : CWindow
     private void GameUiPauseTick(int totalElapsedTicks)
     {
         // First do message pump, before calling the next tick
-        MessagePump.s_messagePump.TickUpdate((uint)m_crcTest.FrameCrc);
+        MessagePump.s_messagePump.TickUpdate(m_crcTest.FrameCrc);
 
         // update coroutines
         CoroutineScheduler.Singleton.UpdateAllCoroutines(totalElapsedTicks, TickManager.TimeInSecondsFixed.ToFloat());
