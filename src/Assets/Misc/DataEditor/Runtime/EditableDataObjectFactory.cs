@@ -101,16 +101,8 @@ public static class EditableDataObjectFactory
 			if ((obj is EditableDataObject && (name == "type" || name == "children")) || !members.TryGetValue(name, out member))
 				continue;
 			Type memberType = member is FieldInfo ? ((FieldInfo)member).FieldType : ((PropertyInfo)member).PropertyType;
-			if (entry.Value is string && ((string)entry.Value).Length > 0 && typeof(EditableDataObject).IsAssignableFrom(memberType))
-			{
-				PendingPointer p = new PendingPointer();
-				p.m_owner = obj;
-				p.m_member = member;
-				p.m_name = (string)entry.Value;
-				p.m_root = root;
-				s_pending.Add(p);
+			if (AddPendingPointer(obj, member, -1, memberType, entry.Value, root))
 				continue;
-			}
 			try
 			{
 				SetMember(obj, member, ConvertValue(memberType, entry.Value, root));
@@ -173,6 +165,22 @@ public static class EditableDataObjectFactory
 	}
 
 	// Points every member written as a node name at that node of its project.
+	// A node named by a member (or by entry index of a list) is set once the whole tree has loaded.
+	static bool AddPendingPointer(object owner, MemberInfo member, int index, Type type, object value, EditableDataObject root)
+	{
+		if (!(value is string) || ((string)value).Length == 0 || !typeof(EditableDataObject).IsAssignableFrom(type))
+			return false;
+		PendingPointer p = new PendingPointer();
+		p.m_owner = owner;
+		p.m_member = member;
+		p.m_index = index;
+		p.m_type = type;
+		p.m_name = (string)value;
+		p.m_root = root;
+		s_pending.Add(p);
+		return true;
+	}
+
 	public static void CheckForNullPointers()
 	{
 		List<PendingPointer> pending = s_pending;
@@ -185,9 +193,8 @@ public static class EditableDataObjectFactory
 				target = p.m_root.m_nodeName == p.m_name ? p.m_root : p.m_root.FindDescendent(p.m_name);
 			if (target == null)
 				target = CAssetManager.Singleton.FindNode(p.m_name);
-			Type memberType = p.m_member == null ? p.m_type : p.m_member is FieldInfo ? ((FieldInfo)p.m_member).FieldType : ((PropertyInfo)p.m_member).PropertyType;
-			if (target == null || !memberType.IsInstanceOfType(target))
-				Debug.LogError("EditableDataObjectFactory: no " + memberType.Name + " " + p.m_name + " for " + p.m_owner.GetType().Name + (p.m_member != null ? "." + p.m_member.Name : "[" + p.m_index + "]"));
+			if (target == null || !p.m_type.IsInstanceOfType(target))
+				Debug.LogError("EditableDataObjectFactory: no " + p.m_type.Name + " " + p.m_name + " for " + p.m_owner.GetType().Name + (p.m_member != null ? "." + p.m_member.Name : "[" + p.m_index + "]"));
 			else if (p.m_member == null)
 				((IList)p.m_owner)[p.m_index] = target;
 			else
@@ -375,18 +382,10 @@ public static class EditableDataObjectFactory
 				Type element = type.GetGenericArguments()[0];
 				for (int i = 0; i < list.Count; ++i)
 				{
-					if (list[i] is string && ((string)list[i]).Length > 0 && typeof(EditableDataObject).IsAssignableFrom(element))
-					{
-						PendingPointer p = new PendingPointer();
-						p.m_owner = l;
-						p.m_index = l.Add(null);
-						p.m_type = element;
-						p.m_name = (string)list[i];
-						p.m_root = root;
-						s_pending.Add(p);
-						continue;
-					}
-					l.Add(ConvertValue(element, list[i], root));
+					if (AddPendingPointer(l, null, l.Count, element, list[i], root))
+						l.Add(null);
+					else
+						l.Add(ConvertValue(element, list[i], root));
 				}
 				return l;
 			}
