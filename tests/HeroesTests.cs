@@ -149,4 +149,18 @@ public class HeroesTests : IDisposable
 		Assert.Contains("Collection_1/m_numFound  \"1 of 4\"", book);
 		Assert.Contains("Collection_2/m_numFound  \"1 of 4\"", book);
 	}
+
+	// A hero or minion whose character data can't load (no definition) still ends its loading: a PvP start waits until
+	// the opponent's camped ones stop loading.
+	[Fact]
+	public void AHeroOrMinionThatCannotLoadEndsItsLoading()
+	{
+		TestGame.LogIn();
+		CActiveHeroItem hero = new CActiveHeroItem();
+		hero.Hero = new CHeroItem { m_defID = -1 };
+		CActiveMinionItem minion = new CActiveMinionItem();
+		minion.MinionItem = new CMinionItem { m_defID = -1 };
+		Assert.False(hero.m_loading);
+		Assert.False(minion.m_loading);
+	}
 }

@@ -147,16 +147,16 @@ public class MinionAssetManager : MonoBehaviour
 	
 	private void MinionLoaded(MinionLoadData loadData, ProjectObject po, LoadStatus status)
 	{
+		loadData.m_loadStatus = status;
 		if (status == LoadStatus.kLoaded)
 		{
 			loadData.m_project = po;
-			loadData.m_loadStatus = status;
 			loadData.m_characterData = po.GetChild(typeof(CharacterData)) as CharacterData;
+		}
 
-			if (loadData.m_loadedDelegate != null)
-			{
-				loadData.m_loadedDelegate(loadData);
-			}
+		if (loadData.m_loadedDelegate != null)
+		{
+			loadData.m_loadedDelegate(loadData);
 		}
 		
 		loadData.Clear();

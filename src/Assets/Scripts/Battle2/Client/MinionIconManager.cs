@@ -143,16 +143,16 @@ public class MinionIconManager : MonoBehaviour
 	
 	private void MinionLoaded(MinionIconLoadData loadData, ProjectObject po, LoadStatus status)
 	{
+		loadData.m_loadStatus = status;
 		if (status == LoadStatus.kLoaded)
 		{
 			loadData.m_project = po;
-			loadData.m_loadStatus = status;
 			loadData.m_characterData = po.GetChild(typeof(MinionIconData)) as MinionIconData;
-			
-			if (loadData.m_loadedDelegate != null)
-			{
-				loadData.m_loadedDelegate(loadData);
-			}
+		}
+
+		if (loadData.m_loadedDelegate != null)
+		{
+			loadData.m_loadedDelegate(loadData);
 		}
 		
 		loadData.Clear();
