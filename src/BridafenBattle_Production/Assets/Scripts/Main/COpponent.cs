@@ -89,13 +89,18 @@ public class COpponent
     {
         if (index >= 0 && index < m_campedHeroes.Length)
         {
+            if (m_campedHeroes[index] == null)
+            {
+                m_campedHeroes[index] = new CActiveHeroItem();
+            }
             m_campedHeroes[index].Hero = hero;
+            m_campedHeroes[index].m_isLocal = false;
         }
     }
 
     public void RemoveHero(int index)
     {
-        if (index >= 0 && index < m_campedHeroes.Length)
+        if (index >= 0 && index < m_campedHeroes.Length && m_campedHeroes[index] != null)
         {
             m_campedHeroes[index].RemoveHero();
         }
@@ -117,13 +122,18 @@ public class COpponent
     {
         if (index >= 0 && index < m_campedMinions.Length)
         {
+            if (m_campedMinions[index] == null)
+            {
+                m_campedMinions[index] = new CActiveMinionItem();
+            }
             m_campedMinions[index].MinionItem = minion;
+            m_campedMinions[index].m_isLocal = false;
         }
     }
     
     public void RemoveMinion(int index)
     {
-        if (index >= 0 && index < m_campedMinions.Length)
+        if (index >= 0 && index < m_campedMinions.Length && m_campedMinions[index] != null)
         {
             m_campedMinions[index].RemoveMinion();
         }
