@@ -10,6 +10,7 @@ public partial class ParticleSystem2DManager : MonoBehaviour
     private Stack<int>    m_freeParticleIndexes;
     private FreeList<ParticleEmitter> m_emitters;
     private FreeList<ParticleSystem> m_systems;
+    private List<LinkedListNode<ParticleEmitter>> m_stoppedEmitters = new List<LinkedListNode<ParticleEmitter>>();
 
     public static int s_uiLayer;
     public static int s_defaultLayer;
@@ -157,8 +158,14 @@ public partial class ParticleSystem2DManager : MonoBehaviour
         return m_emitters.GetFree();
     }
 
+    // an emitter whose particles still live goes back to the pool once they are gone (Step)
     public void FreeEmitter(LinkedListNode<ParticleEmitter> node)
     {
+        if (node.Value.m_numActiveParticles > 0)
+        {
+            m_stoppedEmitters.Add(node);
+            return;
+        }
         m_emitters.Free(node);
     }
 
@@ -235,6 +242,15 @@ public partial class ParticleSystem2DManager : MonoBehaviour
             {
                 KillParticle(p);
                 m_freeParticleIndexes.Push(i);
+            }
+        }
+
+        for (int i = m_stoppedEmitters.Count - 1; i >= 0; i--)
+        {
+            if (m_stoppedEmitters[i].Value.m_numActiveParticles == 0)
+            {
+                m_emitters.Free(m_stoppedEmitters[i]);
+                m_stoppedEmitters.RemoveAt(i);
             }
         }
     }
