@@ -349,7 +349,6 @@ public partial class BridafenGameFlow : MonoBehaviour
                     {
                         string giftCode = entry["gift_code"].ToString();
                         Mobage.SocialService.giftASC(giftCode, new SocialService.giftASC_onCompleteCallback(GiftASCCallback));
-                        StartCoroutine(CR_RemoveReferralBonus());
                     }
                 }
             }
@@ -390,6 +389,7 @@ public partial class BridafenGameFlow : MonoBehaviour
         if (status == SimpleAPIStatus.SimpleAPIStatusSuccess)
         {
             DebugConsole.Log("Player received " + amount + " Gold Qubes");
+            StartCoroutine(CR_RemoveReferralBonus());
             BridafenGlobalVariables.s_globalVariables.Player.ClearRewards();
             BridafenGlobalVariables.s_globalVariables.Player.m_goldReward = amount;
             if (!BridafenGlobalVariables.s_globalVariables.Player.m_rewardMsgItems.Contains(m_referralReward))
@@ -398,6 +398,7 @@ public partial class BridafenGameFlow : MonoBehaviour
         else
         {
             DebugConsole.LogError("GiftASC Failed! " + error.ToString());
+            m_referralReward = null;
             if (m_referralFailCB != null)
                 m_referralFailCB(false);
             m_referralFailCB = null;
