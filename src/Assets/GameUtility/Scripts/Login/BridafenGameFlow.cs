@@ -392,8 +392,6 @@ public partial class BridafenGameFlow : MonoBehaviour
             StartCoroutine(CR_RemoveReferralBonus());
             BridafenGlobalVariables.s_globalVariables.Player.ClearRewards();
             BridafenGlobalVariables.s_globalVariables.Player.m_goldReward = amount;
-            if (!BridafenGlobalVariables.s_globalVariables.Player.m_rewardMsgItems.Contains(m_referralReward))
-                GiftRewardPopup();
         }
         else
         {
